@@ -1,0 +1,12 @@
+namespace ElbeBex.Diag
+{
+    /// <summary>
+    /// Window view type paired with the diagnostics window view model.
+    /// </summary>
+    public class DiagWindowView : TileWindowView
+    {
+        public DiagWindowView()
+        {
+        }
+    }
+}

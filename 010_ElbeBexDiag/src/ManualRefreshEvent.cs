@@ -1,0 +1,5 @@
+namespace ElbeBex.Diag
+{
+    /// <summary> Ручное обновление. </summary>
+    public class ManualRefreshEvent { }
+}

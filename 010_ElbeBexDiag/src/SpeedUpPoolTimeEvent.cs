@@ -1,0 +1,5 @@
+namespace ElbeBex.Diag
+{
+    /// <summary> Событие влючения режима быстрого опроса. </summary>
+    public class SpeedUpPoolTimeEvent { }
+}

@@ -1,0 +1,12 @@
+namespace ElbeBex.Mds
+{
+    /// <summary>
+    /// View for BlockCommandWidgetViewModel.
+    /// </summary>
+    public class BlockCommandWidgetView : WidgetView
+    {
+        public BlockCommandWidgetView()
+        {
+        }
+    }
+}

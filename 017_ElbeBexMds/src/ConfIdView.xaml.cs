@@ -1,0 +1,15 @@
+namespace ElbeBex.Mds
+{
+    using System.Windows.Controls;
+
+    /// <summary>
+    /// Its layout comes from ControlsGroupView. It has no logic of its own.
+    /// </summary>
+    public class ConfIdView : ControlsGroupView
+    {
+        public ConfIdView()
+        {
+        }
+    }
+
+}

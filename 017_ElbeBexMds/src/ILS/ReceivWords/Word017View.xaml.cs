@@ -1,0 +1,9 @@
+using Caliburn.Micro;
+
+namespace ElbeBex.Mds.ILS.ReceivWords
+{
+    // ReSharper disable once UnusedMember.Global
+    public class Word017View : ControlsGroupView
+    {
+    }
+}

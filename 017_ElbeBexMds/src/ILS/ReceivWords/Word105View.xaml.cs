@@ -1,0 +1,14 @@
+using Caliburn.Micro;
+
+namespace ElbeBex.Mds.ILS.ReceivWords
+{
+    // ReSharper disable once UnusedMember.Global
+    public class Word105View : ControlsGroupView
+    {
+        /// <summary>
+        /// The constructor is empty; the layout comes from ControlsGroupView.
+        /// </summary>
+        public Word105View() { }
+
+    }
+}

@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Controls;
+using MahApps.Metro.Controls;
+using ElbeBex.Core.Service;
+using ElbeBex.View;
+using Net.Services.ASCD;
+using Net.Services.Mds;
+using ElbeBex.UrbNet.Mds;
+
+namespace ElbeBex.Mds.VOR.ReceivWords
+{
+    /// <summary>
+    /// Empty shell for the word 027 panel; all layout comes from ControlsGroupView.
+    /// </summary>
+    public class Word027View : ControlsGroupView
+    {
+        public Word027View()
+        {
+        }
+    }
+}

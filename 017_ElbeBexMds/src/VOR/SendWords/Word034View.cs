@@ -1,0 +1,9 @@
+namespace ElbeBex.Mds.VOR.SendWords
+{
+    /// <summary>
+    /// Empty view class; layout comes from ControlsGroupView.
+    /// </summary>
+    public class Word034View : ControlsGroupView
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace ElbeBex.Mds.VOR
+{
+	public class VorWordReceivingSetView : ControlsGroupView
+	{
+		
+	}
+}

@@ -1,0 +1,6 @@
+namespace ElbeBex.Mds.VOR
+{
+	public class VorWordSetToSendView : ControlsGroupView
+	{
+	}
+}

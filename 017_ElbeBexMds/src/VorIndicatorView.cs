@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace ElbeBex.Mds
+{
+	/// <summary>
+	/// View for VorIndicatorViewModel; all layout comes from WidgetView.
+	/// </summary>
+	public class VorIndicatorView : WidgetView
+	{
+	}
+}

@@ -1,0 +1,13 @@
+using MahApps.Metro.Controls;
+using System.Windows.Controls;
+
+namespace ElbeBex.Rcu {
+    public partial class VorWindowView : MetroWindow {
+        /// <summary>
+        /// Items, CommonItems, DisplayName and OpenShell names bind by convention; renaming them
+        /// detaches them.
+        /// </summary>
+        public VorWindowView() {
+        }
+    }
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Reactive;
+using System.Threading.Tasks;
+using NLog;
+using ElbeBex.Core;
+using Net.Services.Beacons;
+using ElbeBex.RcuV2.Annotations;
+using Net.Services;
+using Net.Services.Drivers.CfgGlideV2;
+
+namespace ElbeBex.RcuV2
+{
+    /// <summary>
+    /// Text cell editing the narrow SDM of channel level A; the grid shows the value times 100 and
+    /// the device stores the plain value.
+    /// </summary>
+    public class GlideModNarrowSdmCell : TextBoxGridCell<Unit, GlideModRev3ChannelLevel>
+    {
+        [NotNull]
+        private readonly IGlideV2 _glide;
+
+        private readonly GlideModConfigChannelEnum _channel;
+
+        [NotNull]
+        private readonly IAuthService _authService;
+
+        [NotNull]
+        private readonly IMapService _map;
+
+        private readonly Logger _logger = LogManager.GetCurrentClassLogger();
+
+        public GlideModNarrowSdmCell([NotNull] IGlideV2 glide, GlideModConfigChannelEnum channel,
+            [NotNull] IAuthService authService, [NotNull] IMapService map)
+        {
+            if (glide == null) throw new ArgumentNullException(nameof(glide));
+            if (authService == null) throw new ArgumentNullException(nameof(authService));
+            if (map == null) throw new ArgumentNullException(nameof(map));
+            DisplayName = GlideV2Helper.GetDisplayName(channel) + ", УК СГМ";
+            _glide = glide;
+            _channel = channel;
+            _authService = authService;
+            _map = map;
+        }
+
+        /// <summary>
+        /// This cell has no live data, so updates are ignored.
+        /// </summary>
+        public override void Update(Sample<Unit> data)
+        {
+        }
+
+
+        protected override decimal? InternalSelectEditedValue(GlideModRev3ChannelLevel dataValue)
+        {
+            var value = GlideV2Helper.GetSdm(dataValue.A);
+            // NaN from the device yields null so the cell shows no value; otherwise, for example,
+            // 0.8 is shown as 80.
+            return double.IsNaN(value) ? (decimal?) null : (decimal) value * 100;
+        }
+
+        protected override void InternalLogErrorCommitChanges(decimal editedValue, Exception ex)
+        {
+            _logger.Error(ex, "Error to edit complex {0}({1}) narrow SDM configuration '{2}' by {3}",
+                _glide.DevicePath, _map.GetDevice(_glide.DevicePath)?.DisplayName, _channel,
+                _authService.CurrentUser?.UserName);
+        }
+
+        protected override async Task<decimal> InternalWriteAndReadValue(decimal editedValue, bool withApply)
+        {
+            // Undoes the display scale: 80 entered becomes 0.8 before it is written.
+            editedValue /= 100;
+            // Reads the whole channel configuration so that only the SDM of level A changes when
+            // it is written back.
+            var value = await GlideV2Helper.GetConfiguration(_glide, _channel).ConfigureAwait(false);
+            GlideV2Helper.SetSdm(value.A, (double) editedValue);
+            await GlideV2Helper.SetConfiguration(_glide, _channel, value).ConfigureAwait(false);
+            if (withApply)
+            {
+                await _glide.Cfg.Apply().ConfigureAwait(true);
+            }
+            // Reads back from the device so the cell shows the stored value; a NaN read-back is
+            // shown as 0.
+            return InternalSelectEditedValue(await GlideV2Helper.GetConfiguration(_glide, _channel)) ?? 0;
+        }
+
+        protected override void InternalLogSuccessCommitChanges(decimal editedValue)
+        {
+            _logger.Info(string.Format("User '{0}' edit complex {1}({2}) configuration '{3}' narrow SDM. New value: {4} ",
+                _authService.CurrentUser?.UserName, _glide.DevicePath, _map.GetDevice(_glide.DevicePath)?.DisplayName,
+                _channel, editedValue));
+        }
+    }
+}

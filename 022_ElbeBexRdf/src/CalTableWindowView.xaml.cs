@@ -1,0 +1,10 @@
+using MahApps.Metro.Controls;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ElbeBex.Rdf
+{
+	public partial class CalTableWindowView : MetroWindow
+	{
+	}
+}

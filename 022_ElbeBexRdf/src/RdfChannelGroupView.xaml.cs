@@ -1,0 +1,8 @@
+using MahApps.Metro.Controls;
+
+namespace ElbeBex.Rdf
+{
+  public partial class RdfChannelGroupView : MetroWindow
+  {
+  }
+}

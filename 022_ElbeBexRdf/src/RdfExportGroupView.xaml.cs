@@ -1,0 +1,9 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ElbeBex.Rdf
+{
+	public partial class RdfExportGroupView : UserControl
+  {
+	}
+}

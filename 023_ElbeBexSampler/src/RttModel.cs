@@ -1,0 +1,10 @@
+namespace ElbeBex.Sampler {
+    /// <summary>
+    /// Holds no state, and the constructor does nothing.
+    /// </summary>
+    public class RttModel {
+        public RttModel() {
+            
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElbeBex.VelbeRa
+{
+    /// <summary>
+    /// The protected serialization constructor lets the exception be rebuilt when it crosses a
+    /// serialization boundary.
+    /// </summary>
+    [Serializable]
+    public class DeviceNotFoundException : Exception
+    {
+        public DeviceNotFoundException()
+        {
+        }
+
+        public DeviceNotFoundException(string message) : base(message)
+        {
+        }
+
+        public DeviceNotFoundException(string message, Exception inner) : base(message, inner)
+        {
+        }
+
+        protected DeviceNotFoundException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ElbeBex.UrbNet {
+    /// <summary>
+    /// Holds no data yet.
+    /// </summary>
+    public class VorAmpVoltage {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Tormeno.Net.Data
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    class Matcher
+    {
+    }
+}

@@ -1,0 +1,28 @@
+using Tormeno.Net.Desc.Attribute;
+using Tormeno.Net.Desc.DSL.Attribute.Lens;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Tormeno.Net.Desc.DSL.Scheme
+	{
+	public class SchemeCaseAttr
+		{
+		public static string cName		= "case";
+		public static string cPrefix	= "scheme";
+
+		public static bool tryApply(Tormeno.UDDB.Attribute attr,Action<IEnumerable<string>>	apply)
+			{
+			if (!attr.equal(cPrefix, cName))
+				return false;
+
+			if (attr.ArgsCount == 0)
+				throw new Exception("Найден пустой атрибут " + cName);
+
+			// Only argument values are passed on and argument names are dropped; an empty
+			// attribute raises a plain Exception rather than SchemeDSLException.
+			apply(attr.allArgs.Select(pair => pair.Value));
+			return true;
+			}
+		}
+	}

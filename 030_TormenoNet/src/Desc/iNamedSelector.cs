@@ -1,0 +1,10 @@
+namespace Tormeno.Net.Desc
+{
+    public interface iNamedSelector<out T> : iSelector<T>
+    {
+        /// <summary>
+        /// Lookup by name in addition to lookup by id.
+        /// </summary>
+        T getItem(string name);
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Tormeno.Net.Desc
+{
+    /// <summary>
+    /// Unknown is first, so an untouched result is neither passed nor failed.
+    /// </summary>
+    public enum eValidationTestResult
+    {
+        Unknown, Failed, Passed
+    }
+
+    public interface iValidator : iExceptionLogger<Exception>
+    {
+        string Name { get; }
+        eValidationTestResult test(iDeviceLibrary ctx);
+    }
+}

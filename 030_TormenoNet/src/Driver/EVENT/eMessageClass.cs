@@ -1,0 +1,10 @@
+namespace Tormeno.Net.Driver.EVENT
+{
+    public enum eMessageClass
+    {
+        /// <summary>
+        /// Message classes in rising severity.
+        /// </summary>
+        Debug, Trace, Info, Warning, Error
+    }
+}

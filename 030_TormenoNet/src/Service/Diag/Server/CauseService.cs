@@ -1,0 +1,20 @@
+using Tormeno.Net.Desc;
+using Tormeno.Net.Desc.HardDesc;
+using Tormeno.Net.Service.Diag.Model;
+using Tormeno.Net.Service.Publisher;
+using Tormeno.Net.Service.Publisher.Server;
+
+namespace Tormeno.Net.Service.Diag.Server
+{
+	public interface iObserver
+	{
+		bool cause(Cause c);
+	}
+	public interface iSaver
+	{
+		/// <summary>
+		/// Returns whether the state for the given address was stored.
+		/// </summary>
+		bool save(int address, eCauseState state, bool disabled, Instance val);
+	}
+}
