@@ -74,6 +74,14 @@ namespace Tormeno.UDDB
             args = new List<KeyValuePair<string, string>>(2);
         }
 
+        public Attribute(string pref, string _name)
+            : this(pref, _name, 0)
+        {
+            ePrefix p;
+            if (Enum.TryParse(pref, out p))
+                prefix = p;
+        }
+
         public Attribute(ePrefix pref, string _name, int _line)
             : this(pref.ToString(), _name, _line)
         {

@@ -335,7 +335,7 @@ namespace Tormeno.UDDB
         public const string union_s = "union";
         public const string uniom_item_id_s = "UnionItemID";
 
-        public static bool isPartial(AttributeList a)
+        public static bool isPartial(this AttributeList a)
         {
             return a[Attribute.ePrefix.Native, partial_s] != null;
         }

@@ -1,8 +1,4 @@
-using Tormeno.UDDB.Analyzer;
-using Tormeno.UDDB.Events;
-using Tormeno.UDDB.Grammar;
 using Tormeno.UDDB.Libs;
-using Tormeno.UDDB.SourceList;
 using System;
 using System.Collections.Generic;
 using System.IO;

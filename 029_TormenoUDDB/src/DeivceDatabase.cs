@@ -1,5 +1,3 @@
-using Tormeno.UDDB.Events;
-using Tormeno.UDDB.Grammar;
 
 namespace Tormeno.UDDB
 {

@@ -308,16 +308,16 @@ namespace Tormeno.UDDB
             {
                 if (build_node == true)
                 {
-                    PushResult pr = current_node.push(token);
+                    IfcNode.PushResult pr = current_node.push(token);
                     switch (pr)
                     {
-                        case PushResult.Ok:
+                        case IfcNode.PushResult.Ok:
                             goto L_CYCLE_END;
-                        case PushResult.Error:
+                        case IfcNode.PushResult.Error:
                             result = false;
                             build_node = false;
                             goto L_CYCLE_END;
-                        case PushResult.Complete:
+                        case IfcNode.PushResult.Complete:
                             build_node = false;
                             // The finished line is remembered so that a following '{' can open its
                             // body. The current node goes back to the parent so that the next

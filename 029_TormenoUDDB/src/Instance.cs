@@ -89,6 +89,11 @@ namespace Tormeno.UDDB
         /// Path segments are child names separated by dots. Returns false as soon as a segment is
         /// missing or the value does not parse.
         /// </summary>
+        public bool @set(string path, string value)
+        {
+            return @set(this, path, value);
+        }
+
         public static bool @set(Instance inst, string path, string value)
         {
             if (string.IsNullOrEmpty(path))

@@ -15,7 +15,7 @@ namespace Tormeno.UDDB
         /// no unit.
         /// </summary>
         public IntegerType() : this("s32", 4, true, 2147483647, -2147483648, 0, null) { }
-        public IntegerType(string name, int size, bool signed, long max, long min, long def, string unit)
+        public IntegerType(string name, int size, bool signed, long max, long min, long def = 0, string unit = null)
         {
             Name = name;
             this.size = size;

@@ -28,6 +28,18 @@ namespace Tormeno.UDDB
 			return base.Equals(obj);
 		}
 
+		private static bool compareDict<T>(Dictionary<string, T> a, Dictionary<string, T> b)
+		{
+			if (a.Count != b.Count) return false;
+			foreach (var pair in a)
+			{
+				T other;
+				if (!b.TryGetValue(pair.Key, out other)) return false;
+				if (!Equals(pair.Value, other)) return false;
+			}
+			return true;
+		}
+
 		public override MetaType MetaType {
 			get { return MetaType.Interface; }
 		}

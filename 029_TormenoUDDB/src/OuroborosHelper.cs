@@ -1,6 +1,6 @@
 namespace Tormeno.UDDB
 {
-    using UDDB.Libs;
+    using Tormeno.UDDB.Libs;
     using System;
 
     /// <summary>

@@ -47,24 +47,24 @@ namespace Tormeno.UDDB
 
 			// The class segment must be one of "method", "property", "event", "define" or "type".
 			// An unknown class is logged and gives null.
-			Func<Interface, string, IEnumerable<UDDB.Object>> obj_list = (ifc, class_name) => {
+			Func<Interface, string, IEnumerable<Tormeno.UDDB.Object>> obj_list = (ifc, class_name) => {
 				if (ifc == null) {
 					return null;
 				}
-				IEnumerable<UDDB.Object>  list = null;
+				IEnumerable<Tormeno.UDDB.Object>  list = null;
 				switch (class_name) {
-					case "method": list = ifc.AllMethods.TryCast<UDDB.Object>(); break;
-					case "property": list = ifc.AllProperties.TryCast<UDDB.Object>(); break;
-					case "event": list = ifc.AllEvents.TryCast<UDDB.Object>(); break;
-					case "define": list = ifc.AllDefines.TryCast<UDDB.Object>(); break;
-					case "type": list = ifc.AllTypes.TryCast<UDDB.Object>(); break;
+					case "method": list = ifc.AllMethods.TryCast<Tormeno.UDDB.Object>(); break;
+					case "property": list = ifc.AllProperties.TryCast<Tormeno.UDDB.Object>(); break;
+					case "event": list = ifc.AllEvents.TryCast<Tormeno.UDDB.Object>(); break;
+					case "define": list = ifc.AllDefines.TryCast<Tormeno.UDDB.Object>(); break;
+					case "type": list = ifc.AllTypes.TryCast<Tormeno.UDDB.Object>(); break;
 					default: db.log("Неизвестный класс элементов " + class_name); break;
 				}
 				return list;
 			};
 
 			// The match is exact and case-sensitive, and the first element with that name wins.
-			Func<IEnumerable<UDDB.Object>, string, UDDB.Object> select_element_by_name = (list, name) => {
+			Func<IEnumerable<Tormeno.UDDB.Object>, string, Tormeno.UDDB.Object> select_element_by_name = (list, name) => {
 
 				if (list == null) {
 					return null;
@@ -80,7 +80,7 @@ namespace Tormeno.UDDB
 				return null;
 			};
 
-			UDDB.Object obj = null;
+			Tormeno.UDDB.Object obj = null;
 			string[] s = path.Split('.');
 			switch (s.Length) {
 				case 1: {
@@ -113,7 +113,7 @@ namespace Tormeno.UDDB
 		/// Dispatches on MetaType. Every other meta type is treated as a data type, and an object
 		/// that is not a Type returns false.
 		/// </summary>
-		public static bool render(UDDB.Object obj, StringStream dest)
+		public static bool render(Tormeno.UDDB.Object obj, StringStream dest)
 		{
 			switch (obj.MetaType) {
 				case MetaType.Interface: return render(obj as Interface, dest);
@@ -295,7 +295,7 @@ namespace Tormeno.UDDB
 		/// Common header for every object: meta type, quoted name, title, description, then any
 		/// attributes.
 		/// </summary>
-		private static void objects(UDDB.Object o, StringStream s)
+		private static void objects(Tormeno.UDDB.Object o, StringStream s)
 		{
 			s.push(o.MetaType.ToString());
 			s.push(": '");
@@ -340,7 +340,7 @@ namespace Tormeno.UDDB
 		/// <summary>
 		/// Prints nothing at all when there are no attributes, not even the heading.
 		/// </summary>
-		private static void attr(UDDB.Object o, StringStream s)
+		private static void attr(Tormeno.UDDB.Object o, StringStream s)
 		{
 			if (o.Attr.Count > 0) {
 				s.push("Attribute list");

@@ -32,7 +32,7 @@ namespace Tormeno.UDDB
             unit = to.unit;
         }
     //Type interface---
-        public override UDDB.Type BaseType { get { return null; } }
+        public override Tormeno.UDDB.Type BaseType { get { return null; } }
         public override int ItemCount { get { return 0; } }
         public override int Bytesize { get { return size; } }
         public override int Bitsize { get { return size << 3; } }

@@ -229,7 +229,7 @@ namespace Tormeno.UDDB
                 // Arguments may be separated by commas. A comma or end of input is consumed; any
                 // other token is pushed back for the next argument to read.
                 StringStream.Token t = st.pop_token(out s);
-                if(t != StringStream.Token.Comma && t != StringStream.Token.None) {
+                if(t != StringStream.Token.Comma && t != StringStream.Token.Empty) {
                     st.rollback_pop();
                 }
             }
@@ -588,7 +588,7 @@ namespace Tormeno.UDDB
                     res = false;
                 }
                 StringStream.Token t = st.pop_token(out s);
-                if(t != StringStream.Token.Comma && t != StringStream.Token.None) {
+                if(t != StringStream.Token.Comma && t != StringStream.Token.Empty) {
                     st.rollback_pop();
                 }
             }

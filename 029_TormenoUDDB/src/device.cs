@@ -843,6 +843,9 @@ namespace Tormeno.UDDB
             base.copyFrom(o);
             const_mode = o.const_mode;
             type = o.type;
+            // The initializers go with the copy, so a saved copy keeps its values.
+            items.Clear();
+            items.AddRange(o.items);
             // Every copy gets its own instance from the type, and the source values are then
             // copied into it. This keeps the clones from sharing mutable values.
             if (type != null)

@@ -675,7 +675,7 @@ namespace Tormeno.UDDB
         /// throws. The extended stream receives the unformatted template, not the filled-in
         /// message.
         /// </summary>
-        public void error(string text, params Object[] param)
+        public void error(string text, params object[] param)
         {
             string tmp = "Ошибка " + String.Format(text, param);
 
@@ -707,7 +707,7 @@ namespace Tormeno.UDDB
             if (ExtendedErrorStream != null) ExtendedErrorStream.warn(text);
         }
 
-        public void warning(string text, params Object[] arg)
+        public void warning(string text, params object[] arg)
         {
             // Same format-string rule as error: the arguments are applied only for the trace and
             // ErrorStream.
@@ -915,7 +915,7 @@ namespace Tormeno.UDDB
                 Title = "Ouroboros"
             };
 
-            BasicType t;
+            SimpleType t;
             Typedef TD;
 
             // Types

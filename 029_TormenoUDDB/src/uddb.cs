@@ -318,7 +318,7 @@ namespace Tormeno.UDDB
 		public FixedPointType(): this("fp22", 4, 2, 4, 32767.9999, -32768, 0, null)
 		{}
 		
-		public FixedPointType(string name, int size_byte, int maintissa_byte, int dot_position, double max, double min, double def, string unit)
+		public FixedPointType(string name, int size_byte, int maintissa_byte, int dot_position, double max, double min, double def = 0, string unit = null)
 		{
 			this.Name = name;
 			this.size = size_byte;

@@ -11,7 +11,10 @@ namespace Tormeno.UDDB.Libs
     }
     public interface WriteStream
     {
-
+        void write_open_node(string name);
+        void write_close_node();
+        void write_attr(string key, string value);
+        void write_cdata(string value);
     }
 
 

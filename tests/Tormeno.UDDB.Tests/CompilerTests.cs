@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using Tormeno.UDDB;
+using Xunit;
+
+namespace Tormeno.UDDB.Tests
+{
+    /// <summary>
+    /// Registers the cp1251 code page once: IfcParser reads the sources in it.
+    /// </summary>
+    public class CodePagesFixture
+    {
+        public CodePagesFixture()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+    }
+
+    public class CompilerTests : IClassFixture<CodePagesFixture>, IDisposable
+    {
+        class Log : ErrorStream
+        {
+            public List<string> Lines = new List<string>();
+            public void error(string text) { Lines.Add(text); }
+        }
+
+        readonly string src, bin;
+
+        public CompilerTests()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "uddb-test-" + Guid.NewGuid().ToString("N"));
+            src = Path.Combine(root, "src");
+            bin = Path.Combine(root, "bin");
+            Directory.CreateDirectory(src);
+            Directory.CreateDirectory(bin);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Path.GetDirectoryName(src), true);
+        }
+
+        int uddbc(Log log, params string[] args)
+        {
+            return Uddbc.Program.run(args, log);
+        }
+
+        [Fact]
+        public void Compiled_image_loads_back_with_devices_interfaces_and_types()
+        {
+            foreach (var f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Sources")))
+                File.Copy(f, Path.Combine(src, Path.GetFileName(f)));
+            var log = new Log();
+
+            Assert.Equal(0, uddbc(log, "/c", "/s:" + src, "/b:" + bin, "/l:ru"));
+            Assert.Equal(0, uddbc(log, "/v", "/b:" + bin, "/l:ru"));
+
+            var db = new UDDB();
+            var info = db.load(bin, "ru");
+            Assert.Equal("ru", info.lang);
+            Assert.Equal(77, db.getDevice("Probe").VID);
+            Assert.Equal(100, db.getInterface("Probe.Sensor").ID);
+
+            var level = db.getProperty("Probe.Sensor.level").Type;
+            Assert.Equal("Level", level.Name);
+            Assert.Equal(MetaType.Integer, level.MetaType);
+
+            var reset = db.getMethod("Probe.Sensor.reset");
+            Assert.Equal("u8", reset.ReturnedType.Name);
+            Assert.Equal("Level", reset.Args["limit"].Name);
+
+            // The device holds a copy of the interface: its define keeps its values in the image.
+            var start = db.getInterface("Probe.Sensor").getDefine("start").Instance.String;
+            Assert.Contains("a:5", start);
+            Assert.Contains("b:300", start);
+        }
+
+        [Fact]
+        public void Source_error_is_reported_with_its_line_and_writes_no_image()
+        {
+            File.WriteAllText(Path.Combine(src, "bad.ifc"), "interface Bad\n{\n    id = 5\n    propertee u8 x\n}\n");
+            var log = new Log();
+
+            uddbc(log, "/c", "/s:" + src, "/b:" + bin, "/l:ru");
+
+            Assert.Contains(log.Lines, l => l.Contains("строке: 4") && l.Contains("propertee"));
+            Assert.False(File.Exists(UDDB.getImageName(bin, "ru")));
+        }
+
+        [Fact]
+        public void Validation_fails_on_a_file_that_is_not_an_image()
+        {
+            File.WriteAllText(UDDB.getImageName(bin, "ru"), "not an image");
+
+            Assert.Equal(1, uddbc(new Log(), "/v", "/b:" + bin, "/l:ru"));
+        }
+    }
+}
