@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.Composition;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using NLog;
@@ -7,6 +8,8 @@ using Formatting = Newtonsoft.Json.Formatting;
 
 namespace ElbeBex.Core
 {
+    [Export(typeof(ISettingsProvider))]
+    [PartCreationPolicy(CreationPolicy.Shared)]
     public class SettingsProvider : ISettingsProvider
     {
         private readonly ISettingsStorage _settingsStorage;
@@ -17,7 +20,8 @@ namespace ElbeBex.Core
 
         private readonly Logger _logger = LogManager.GetCurrentClassLogger();
 
-        public SettingsProvider(ISettingsStorage settingsStorage = null)
+        [ImportingConstructor]
+        public SettingsProvider([Import(AllowDefault = true)] ISettingsStorage settingsStorage = null)
         {
             _settingsStorage = settingsStorage ?? new IsolatedSettingsStorage();
         }
@@ -32,7 +36,7 @@ namespace ElbeBex.Core
                 var content = _settingsStorage.Load(key, secureString);
                 if (content == null)
                 {
-                    var setting = default(T);
+                    var setting = new T();
                     SaveSettings(key, setting, secureString);
                     return setting;
                 }

@@ -1,4 +1,6 @@
 using Newtonsoft.Json.Linq;
+using CommonKit.Configuration;
+using ElbeBex.Core.Profiles;
 
 namespace ElbeBex.Core.Config
 {
@@ -8,7 +10,7 @@ namespace ElbeBex.Core.Config
         /// A fresh TPocoType is passed as the default value, which is why a parameterless
         /// constructor is required.
         /// </summary>
-        public static TPocoType Get<TPocoType>(this IConfiguration src, string key)
+        public static TPocoType Get<TPocoType>(this IProfile src, string key)
             where TPocoType : new()
         {
             var defaultValue = new TPocoType();
@@ -19,20 +21,20 @@ namespace ElbeBex.Core.Config
         /// The key is the type's short name, so types with the same name in different namespaces
         /// share one entry.
         /// </summary>
-        public static TPocoType Get<TPocoType>(this IConfiguration src)
+        public static TPocoType Get<TPocoType>(this IProfile src)
             where TPocoType : new()
         {
             var defaultValue = new TPocoType();
             return src.Get(typeof(TPocoType).Name, defaultValue);
         }
 
-        public static void Set<TPocoType>(this IConfiguration src, TPocoType value)
+        public static void Set<TPocoType>(this IProfile src, TPocoType value)
             where TPocoType : new()
         {
             src.Set(typeof(TPocoType).Name, value);
         }
 
-        public static void Remove<TPocoType>(this IConfiguration src)
+        public static void Remove<TPocoType>(this IProfile src)
             where TPocoType : new()
         {
             src.Remove(typeof(TPocoType).Name);

@@ -1,4 +1,4 @@
-using ElbeBex.Core.Config;
+using CommonKit.Configuration;
 
 namespace ElbeBex.Core.Profiles
 {
