@@ -99,6 +99,7 @@ namespace Tormeno.UDDB {
             int errors = 0;
             this.arg_list.Clear();
             string t = st.read_open_node();
+            if (t == null) return true;
             while (t != null) {
                 if (t == "item") {
                     string name = null;

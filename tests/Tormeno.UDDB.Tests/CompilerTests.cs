@@ -71,6 +71,8 @@ namespace Tormeno.UDDB.Tests
             Assert.Equal("u8", reset.ReturnedType.Name);
             Assert.Equal("Level", reset.Args["limit"].Name);
 
+            // A method without arguments does not cut off the elements after it.
+            Assert.Equal(0, db.getMethod("Probe.Sensor.ping").Args.Count);
             // The device holds a copy of the interface: its define keeps its values in the image.
             var start = db.getInterface("Probe.Sensor").getDefine("start").Instance.String;
             Assert.Contains("a:5", start);
