@@ -41,7 +41,7 @@ namespace TELSAVEL.DM.DMS
         {
             get
             {
-                return WellKnownStuff.getInterfaceID(WellKnownInterface.Caps_Server);
+                return WellKnownStuff.getInterfaceID(WellKnownInterface.Caps);
             }
         }
 
@@ -86,7 +86,7 @@ namespace TELSAVEL.DM.DMS
                     // written.
                     if (DM.Dependencies.CapsDataProvider == null)
                     {
-                        h.Method.reply(h, eURBResultCode.NotSupported);
+                        h.Method.reply(h, eURBResultCode.ItemNotImplemented);
                         return;
                     }
                     // The key arrives untyped, so it goes through dynamic before the int cast; a
@@ -106,7 +106,7 @@ namespace TELSAVEL.DM.DMS
                     }
                     catch (Exception)
                     {
-                        h.Method.reply(h, eURBResultCode.Exception);
+                        h.Method.reply(h, eURBResultCode.UnknownUrbError);
                     }
                 };
             

@@ -4,7 +4,6 @@ using Tormeno.Net.Desc.Profile;
 using Tormeno.Net.Driver.CFG;
 using Tormeno.Net.Driver.Infra;
 using Tormeno.Net.Driver.RCU;
-using Tormeno.Net.Driver.TRBL;
 using Tormeno.Net.FrontEnd;
 using Tormeno.Net.Gears;
 using Tormeno.Net.Libs;
@@ -13,17 +12,14 @@ using Tormeno.Net.Ports;
 using Tormeno.Net.Service.Diag;
 using Tormeno.Net.Service.Diag.Server;
 using Tormeno.Net.Service.DM;
-using Tormeno.Net.Service.DM.DMConf;
+using static Tormeno.Net.Service.DM.DMConf;
 using Tormeno.Net.Service.Trace;
-using TELSAVEL.Console.Model.Accounts;
 using TELSAVEL.DM.DMS.Conf;
 using TELSAVEL.DM.DMS.Export;
 using TELSAVEL.DM.DMS.Nav;
 using System;
 using System.Linq;
 using System.Threading;
-using UTypes = Tormeno.Net.Desc.UType;
-using UTypeDef = Tormeno.Net.Desc.UType.Definition;
 
 namespace TELSAVEL.DM.DMS
 {
@@ -249,7 +245,7 @@ namespace TELSAVEL.DM.DMS
             // 4294967295.
             Self.Card.SN = (uint)virtual_device_sn;
             VirtualDeviceStuff.installURBDriver(Self);
-            Net.bind(new NetPath((byte)dir), Self);
+            Net.bind(new NetPath((byte)dir), Self, 0);
             // The map is put into passive mode right after this device is bound.
             Net.Map.ActiveMode = false;
 
@@ -271,7 +267,7 @@ namespace TELSAVEL.DM.DMS
             Self.Drivers.install(repo_server);
             
             Self.Drivers.install(
-                WellKnownStuff.getInterfaceID(WellKnownInterface.infra_0),
+                WellKnownStuff.getInterfaceID(WellKnownInterface.Infra), 0,
                 driver =>
                 {
                     (driver as InfraDriver).onIdentityUpdated += (name, is_direct_path, apth) =>
@@ -328,7 +324,7 @@ namespace TELSAVEL.DM.DMS
             // The configuration dump is written before ports are installed, so it is logged even
             // if the load fails.
             Conf.dumpConf(null);
-            var di = Self.Drivers.getDriver(WellKnownStuff.getInterfaceID(WellKnownInterface.infra_0)) as InfraDriver;
+            var di = Self.Drivers.getDriver(WellKnownStuff.getInterfaceID(WellKnownInterface.Infra)) as InfraDriver;
             di.InfraName = Conf.InfraTitle;
             // Ports are installed whether or not the configuration loaded cleanly, so a failed
             // configuration still brings up its links.
@@ -339,12 +335,12 @@ namespace TELSAVEL.DM.DMS
                 // the objects it loads.
                 onLoadComplete();
                 State = eDMState.Work;
-                SystemLog.write(null, eLogType.Important, "*** Работаю.");
+                SystemLog.write(null, eLogType.Info, "*** Работаю.");
             }
             else
             {
                 State = eDMState.ConfigurationFailed;
-                SystemLog.write(null, eLogType.Important, "*** Работа невозможна из за ошибок в конфигурации.");
+                SystemLog.write(null, eLogType.Info, "*** Работа невозможна из за ошибок в конфигурации.");
             }
             return Conf.LoadExceptions;
         }
@@ -386,7 +382,7 @@ namespace TELSAVEL.DM.DMS
                 }
             }
 
-            SystemLog.write(null, eLogType.Important, "Подключаю порты...");
+            SystemLog.write(null, eLogType.Info, "Подключаю порты...");
             // Directions 0 to 14 are scanned, and a port in the override list replaces the
             // configured port for the same direction.
             for (int i = 0; i < 15; i++)
@@ -444,7 +440,7 @@ namespace TELSAVEL.DM.DMS
                     {
                         // The warning suffix appears only when an override actually replaced a
                         // configured port.
-                        SystemLog.write(null, eLogType.Important, $"Подключен {port.Type}({port.Option}) порт на направление {direction} {(override_port != null && configuration_port != null ? ". Внимание! Параметры порта были изменены системными првилами." : string.Empty)}");
+                        SystemLog.write(null, eLogType.Info, $"Подключен {port.Type}({port.Option}) порт на направление {direction} {(override_port != null && configuration_port != null ? ". Внимание! Параметры порта были изменены системными првилами." : string.Empty)}");
                     }
                     else
                     {
@@ -456,7 +452,7 @@ namespace TELSAVEL.DM.DMS
                     SystemLog.write(null, eLogType.Error, $"Исключение при установке порта на направление '{direction}' - {e}");
                 }
             }
-            SystemLog.write(null, eLogType.Important, "Установка портов завершена.");
+            SystemLog.write(null, eLogType.Info, "Установка портов завершена.");
         }
 
         private void onDMGroupMessage(Tormeno.Net.Service.DM.Group g, Message message)
@@ -474,14 +470,14 @@ namespace TELSAVEL.DM.DMS
 
             switch (message.Type)
             {
-                case Message.eType.Try:
-                    // Only Try messages are stored in history, and they are assumed to be
+                case Message.eType.Trace:
+                    // Only Trace messages are stored in history, and they are assumed to be
                     // TraceMessage instances.
                     Dependencies.HistoryStore?.insert(HistoryRecord.make(message as TraceMessage));
                     break;
-                case Message.eType.OpResult:
-                case Message.eType.GroupState:
-                case Message.eType.DirectObjectState:
+                case Message.eType.Value:
+                case Message.eType.DmRating:
+                case Message.eType.Trouble:
                     break;
                 default:
                     // An unlisted message type throws inside the service's event callback.

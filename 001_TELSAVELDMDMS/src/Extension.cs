@@ -13,11 +13,11 @@ namespace TELSAVEL.DM.DMS
         {
             switch (s)
             {
-                    case eLinkState.Disconnected:
+                    case eLinkState.Offline:
                     return LinkState.Offline;
-                    case eLinkState.Normal:
+                    case eLinkState.Online:
                     return LinkState.Online;
-                    case eLinkState.Warning:
+                    case eLinkState.Degradation:
                     return LinkState.Degradation;
                     default:
                         throw new ArgumentOutOfRangeException();

@@ -1,7 +1,6 @@
 using Tormeno.Net;
 using Tormeno.Net.Gears;
 using Tormeno.Net.Libs;
-using Tormeno.Net.Model.Library;
 using Tormeno.Net.Service.DM;
 using System;
 using System.Collections.Generic;
@@ -94,17 +93,17 @@ namespace TELSAVEL.DM.DMS
 
         public static bool hasRatingArg(this eTraceID tid)
         {
-            return tid == eTraceID.group_rating_updated
-               || tid == eTraceID.group_open_attempt
-               || tid == eTraceID.group_close_attempt
-               || tid == eTraceID.group_reset_attempt
+            return tid == eTraceID.GroupRatingChanged
+               || tid == eTraceID.UserCommandOn1
+               || tid == eTraceID.UserCommandOff
+               || tid == eTraceID.UserCommandOn2
                ;
         }
 
         public static bool hasTroubleArg(this eTraceID tid)
         {
-            return tid == eTraceID.trouble_assert
-                || tid == eTraceID.trouble_deassert
+            return tid == eTraceID.TroubleRise
+                || tid == eTraceID.TroubleLeave
                 ;
         }
 
@@ -114,70 +113,70 @@ namespace TELSAVEL.DM.DMS
             {
                 case eTroubleID.None:
                     return eTroubleIDExt.None;
-                case eTroubleID.device_type_missmatch:
+                case eTroubleID.DeviceTypeMissmath:
                     return eTroubleIDExt.DeviceTypeMissmath;
-                case eTroubleID.device_missmatch:
+                case eTroubleID.DeviceMissed:
                     return eTroubleIDExt.DeviceMissed;
-                case eTroubleID.enviroment_controller_missmatch:
+                case eTroubleID.MissedEnviromentController:
                     return eTroubleIDExt.MissedEnviromentController;
-                case eTroubleID.env_smoke_sensor:
+                case eTroubleID.EnvSmokeSensorFail:
                     return eTroubleIDExt.EnvSmokeSensorFail;
-                case eTroubleID.env_movement_sensor:
+                case eTroubleID.EnvMovementSensorFail:
                     return eTroubleIDExt.EnvMovementSensorFail;
-                case eTroubleID.env_ac1:
+                case eTroubleID.EnvAC1Fail:
                     return eTroubleIDExt.EnvAC1Fail;
-                case eTroubleID.env_ac2:
+                case eTroubleID.EnvAC2Fail:
                     return eTroubleIDExt.EnvAC2Fail;
-                case eTroubleID.env_light_barrier:
+                case eTroubleID.EnvLightBarrierFail:
                     return eTroubleIDExt.EnvLightBarrierFail;
-                case eTroubleID.env_temp_sensor:
-                    // Any value other than GreaterThenThreshold is treated as the low-temperature
+                case eTroubleID.EnvTempSensorFail:
+                    // Any value other than Greate is treated as the low-temperature
                     // case.
-                    return msg.Value == eTroubleValueDict.GreaterThenThreshold
+                    return msg.Value == eTroubleValueDict.Greate
                         ? eTroubleIDExt.EnvTempSensorFail_Great
                         : eTroubleIDExt.EnvTempSensorFail_Less;
-                case eTroubleID.supply_ac1:
-                    // Any value other than Power1Alarm counts as the second power supply; the same
+                case eTroubleID.SupACFail:
+                    // Any value other than Supply1State counts as the second power supply; the same
                     // rule holds for the three cases below.
-                    return msg.Value == eTroubleValueDict.Power1Alarm
+                    return msg.Value == eTroubleValueDict.Supply1State
                         ? eTroubleIDExt.SupACFail_1
                         : eTroubleIDExt.SupACFail_2;
-                case eTroubleID.supply_batt:
-                    return msg.Value == eTroubleValueDict.Power1Alarm
+                case eTroubleID.SupBatteryLow:
+                    return msg.Value == eTroubleValueDict.Supply1State
                         ? eTroubleIDExt.SupBatteryLow_1
                         : eTroubleIDExt.SupBatteryLow_2;
-                case eTroubleID.supply_5v:
-                    return msg.Value == eTroubleValueDict.Power1Alarm
+                case eTroubleID.SupDCLow:
+                    return msg.Value == eTroubleValueDict.Supply1State
                         ? eTroubleIDExt.SupDCLow_1
                         : eTroubleIDExt.SupDCLow_2;
-                case eTroubleID.supply_24v:
-                    return msg.Value == eTroubleValueDict.Power1Alarm
+                case eTroubleID.Sup24VFail:
+                    return msg.Value == eTroubleValueDict.Supply1State
                         ? eTroubleIDExt.Sup24VFail_1
                         : eTroubleIDExt.Sup24VFail_2;
-                case eTroubleID.dev_operating_mode:
-                    return msg.Value == eTroubleValueDict.DevOpModeService
+                case eTroubleID.ComplexNonRemoteMode:
+                    return msg.Value == eTroubleValueDict.Service
                         ? eTroubleIDExt.ComplexMode_Service
-                        : msg.Value == eTroubleValueDict.DevOpModeDebug
+                        : msg.Value == eTroubleValueDict.Debug
                             ? eTroubleIDExt.ComplexMode_Debug
                             : eTroubleIDExt.ComplexMode_LC;
-                case eTroubleID.dev_rating:
-                    // Both video and plain alarms map to ComplexRating_Alarm.
-                    return msg.Value == eTroubleValueDict.Alarm_Video
+                case eTroubleID.ComplexRatingNotOk:
+                    // Both Fail and Alarm map to ComplexRating_Alarm.
+                    return msg.Value == eTroubleValueDict.Fail
                         ? eTroubleIDExt.ComplexRating_Alarm
                         : msg.Value == eTroubleValueDict.Alarm
                             ? eTroubleIDExt.ComplexRating_Alarm
                             : msg.Value == eTroubleValueDict.Warn
                                 ? eTroubleIDExt.ComplexRating_Warn
                                 : eTroubleIDExt.ComplexRating_Unknown;
-                case eTroubleID.dev_link:
-                    return msg.Value == eTroubleValueDict.LinkOffline
+                case eTroubleID.ComplexLinkNotOk:
+                    return msg.Value == eTroubleValueDict.Alarm
                         ? eTroubleIDExt.ComplexLinkAlarm
                         : eTroubleIDExt.ComplexLinkDeg;
-                case eTroubleID.device_normalstate:
+                case eTroubleID.ComplexRCFail:
                     return eTroubleIDExt.ComplexRCFail;
-                case eTroubleID.GroupNotRatingStateOk:
+                case eTroubleID.GroupRatingNotOk:
                    return eTroubleIDExt.GroupRatingNotOk;
-                case eTroubleID.Unexpected_activ_in_group:
+                case eTroubleID.UnexpectedActivityInGroup:
                     return eTroubleIDExt.UnexpectedActivityInGroup;
                 default:
                     throw new ArgumentOutOfRangeException();

@@ -1,11 +1,8 @@
 using System;
-using TELSAVEL.DM.DMS.History;
 using Tormeno.Net.Driver;
 using Tormeno.Net.FrontEnd;
-using TELSAVEL.DM.DMS.Trace;
 using Tormeno.Net.Desc;
 using Tormeno.Net;
-using Tormeno.Net.ByteSpecializedCopy;
 using Tormeno.Net.Log;
 
 using Tormeno.Net.Driver.RCU;
@@ -37,34 +34,34 @@ namespace TELSAVEL.DM.DMS
             if (initiator != null)
                 initiator(this);
 
-            Server.Methods["getInternalStatus"].Call = getInternalStatus;
-            Server.Methods["resetConfToDefault"].Call = resetConfToDefault;
+            Server.Methods.getItem("getInternalStatus").Call = getInternalStatus;
+            Server.Methods.getItem("resetConfToDefault").Call = resetConfToDefault;
 
-            Server.Methods["control"].Call = control;
-            Server.Methods["changeRole"].Call = changeRole;
+            Server.Methods.getItem("control").Call = control;
+            Server.Methods.getItem("changeRole").Call = changeRole;
 
-            Server.Methods["queryHistory"].Call = queryHistory;
-            Server.Methods["clearHistory"].Call = clearHistory;
+            Server.Methods.getItem("queryHistory").Call = queryHistory;
+            Server.Methods.getItem("clearHistory").Call = clearHistory;
 
-            Server.Methods["resolveIdentity"].Call = resolveIdentity;
-            Server.Methods["queryTrace"].Call = queryTrace;
-            Server.Methods["clearTrace"].Call = clearTrace;
+            Server.Methods.getItem("resolveIdentity").Call = resolveIdentity;
+            Server.Methods.getItem("queryTrace").Call = queryTrace;
+            Server.Methods.getItem("clearTrace").Call = clearTrace;
         }
 
         public void uninstall()
         {
-            Server.Methods["getInternalStatus"].Call = null;
-            Server.Methods["resetConfToDefault"].Call = null;
+            Server.Methods.getItem("getInternalStatus").Call = null;
+            Server.Methods.getItem("resetConfToDefault").Call = null;
 
-            Server.Methods["control"].Call = null;
-            Server.Methods["changeRole"].Call = null;
+            Server.Methods.getItem("control").Call = null;
+            Server.Methods.getItem("changeRole").Call = null;
 
-            Server.Methods["queryHistory"].Call = null;
-            Server.Methods["clearHistory"].Call = null;
+            Server.Methods.getItem("queryHistory").Call = null;
+            Server.Methods.getItem("clearHistory").Call = null;
 
-            Server.Methods["resolveIdentity"].Call = null;
-            Server.Methods["queryTrace"].Call = null;
-            Server.Methods["clearTrace"].Call = null;
+            Server.Methods.getItem("resolveIdentity").Call = null;
+            Server.Methods.getItem("queryTrace").Call = null;
+            Server.Methods.getItem("clearTrace").Call = null;
         }
 
         public void tick(int dt)
@@ -86,7 +83,7 @@ namespace TELSAVEL.DM.DMS
             // err_code
             if (state == null)
             {
-                h.Method.reply(h, eURBResultCode.dev_not_ready);
+                h.Method.reply(h, eURBResultCode.UnsupportedServer);
                 return;
             }
 
@@ -98,7 +95,7 @@ namespace TELSAVEL.DM.DMS
 
         void resetConfToDefault(iServerMethodHandle h)
         {
-            Configuration.generateDefaultConf(DM.Dependencies.CfgStore, ((iDevice)DM.Self).Card.VID, ((iNetDevice)DM.Self).Net.Library);
+            Configuration.generateDefaultConf(DM.Dependencies.CfgStore, ((Tormeno.Net.FrontEnd.iDevice)DM.Self).Card.CID, ((iNetDevice)DM.Self).Net.Library);
 
             if ((int)h.Args["reboot"].Value != 0)
                 DM.Conf.Repo.reboot();
@@ -126,7 +123,7 @@ namespace TELSAVEL.DM.DMS
             if (DM.onChangeRoleRequest == null)
                 h.RetValue.Value = 0;
             else
-                h.RetValue.Value = DM.onChangeRoleRequest((eRole)(int)h.Args.Value) ? 1 : 0;
+                h.RetValue.Value = DM.onChangeRoleRequest((eRole)(int)h.Args[0].Value) ? 1 : 0;
 
             h.Method.reply(h);
         }
@@ -135,7 +132,7 @@ namespace TELSAVEL.DM.DMS
         {
             if (DM.Dependencies.HistoryStore == null)
             {
-                h.RetValue.Value = 1;
+                h.RetValue.Value.rc = 1;
                 h.Method.reply(h);
                 return;
             }
@@ -157,7 +154,7 @@ namespace TELSAVEL.DM.DMS
                     h.RetValue.Value.all_cnt = result.AllRecordsCount;
                     h.RetValue.Value.filtered_cnt = result.FilteredCount;
                     h.RetValue.Value.skiped_cnt = result.SkipedCount;
-                    int taked = HistoryEncoder.encode((h.RetValue["data"] as VariantInstance).VariantValue, result.Records);
+                    int taked = HistoryEncoder.encode((h.RetValue.getItem("data") as VariantInstance).VariantValue, result.Records);
                     h.RetValue.Value.taked_cnt = taked;
                     h.RetValue.Value.rc = 0;
                     h.Method.reply(h);
@@ -165,8 +162,8 @@ namespace TELSAVEL.DM.DMS
             }
             catch (Exception e)
             {
-                Logger.write(null, eLogType.crash_lv, e.ToString());
-                h.RetValue.Value = 3;
+                Logger.write(null, eLogType.Error, e.ToString());
+                h.RetValue.Value.rc = 3;
                 h.Method.reply(h);
             }
         }
@@ -188,7 +185,7 @@ namespace TELSAVEL.DM.DMS
             }
             catch (Exception e)
             {
-                Logger.write(null, eLogType.crash_lv, e.ToString());
+                Logger.write(null, eLogType.Error, e.ToString());
                 h.RetValue.Value = 1;
                 h.Method.reply(h);
                 return;
@@ -224,7 +221,7 @@ namespace TELSAVEL.DM.DMS
             }
             catch (Exception e)
             {
-                Logger.write(null, eLogType.crash_lv, e.ToString());
+                Logger.write(null, eLogType.Error, e.ToString());
                 h.RetValue.Value.rc = 1;
                 h.RetValue.Value.key = (int)h.Args.Value.key;
                 h.Method.reply(h);
@@ -235,7 +232,7 @@ namespace TELSAVEL.DM.DMS
         {
             if (DM.Dependencies.TraceStore == null)
             {
-                h.RetValue.Value = 1;
+                h.RetValue.Value.rc = 1;
                 h.Method.reply(h);
                 return;
             }
@@ -257,7 +254,7 @@ namespace TELSAVEL.DM.DMS
                         h.RetValue.Value.skipped = skipped;
                         h.RetValue.Value.all = all;
 
-                        (h.RetValue["data"] as VariantInstance).VariantValue.write(msg, 0, msg.Length);
+                        (h.RetValue.getItem("data") as VariantInstance).VariantValue.write(msg, 0, msg.Length);
 
                         h.RetValue.Value.rc = 0;
                     }
@@ -267,7 +264,7 @@ namespace TELSAVEL.DM.DMS
             }
             catch (Exception e)
             {
-                Logger.write(null, eLogType.crash_lv, e.ToString());
+                Logger.write(null, eLogType.Error, e.ToString());
                 h.RetValue.Value.rc = 1;
                 h.Method.reply(h);
             }
@@ -290,7 +287,7 @@ namespace TELSAVEL.DM.DMS
             }
             catch (Exception e)
             {
-                Logger.write(null, eLogType.crash_lv, e.ToString());
+                Logger.write(null, eLogType.Error, e.ToString());
                 h.RetValue.Value = 0;
                 h.Method.reply(h);
                 return;

@@ -316,14 +316,6 @@ namespace TELSAVEL.DM.DMS.Nav
 		Usual = 3
 	}
 
-	public enum eNavServiceState : int
-	{
-		NotConfigured = 0,
-		ConfigurationFailed = 1,
-		Work = 2,
-		Disposed = 3
-	}
-
 	public enum eNavigationEvents : int
 	{
 		Rise = 0,

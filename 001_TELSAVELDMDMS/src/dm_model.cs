@@ -152,7 +152,7 @@ namespace TELSAVEL.DM.DMS // dm.model
             // init disables every group-channel cause first, so only the causes bound here become
             // enabled.
             Cause.Disabled = false;
-            Cause.State = Tormeno.Net.Service.Diag.eCauseState.Error;
+            Cause.State = Tormeno.Net.Service.Diag.eCauseState.Alarm;
         }
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace TELSAVEL.DM.DMS // dm.model
         /// <param name="id">Порядковый номер объекта в DM-модели</param>
         /// <param name="g">Группа DM-модели, к которой относитсяв объект</param>
         /// <param name="c">Диагностика, которая должна отображать состояние объекта</param>
-        public Object(Device d, int id, Group g, Cause c) : base(d.Name, id, c)
+        public Object(Tormeno.Net.Service.DM.Device d, int id, Group g, Cause c) : base(d.Name, id, c)
         {
             Device = d;
             Group = g;
@@ -192,7 +192,7 @@ namespace TELSAVEL.DM.DMS // dm.model
         /// <summary>
         /// Объект DM-конфигурации соответствующий оборудованию компоратора НАК
         /// </summary>
-        public Device Device { get; }
+        public Tormeno.Net.Service.DM.Device Device { get; }
 
         /// <summary>
         /// Группа DM-модели, к которой относится объект
@@ -404,10 +404,10 @@ namespace TELSAVEL.DM.DMS // dm.model
         {
             switch (r.Value)
             {
-                case DMRating.eDMRating.Norm: return Tormeno.Net.Service.Diag.eCauseState.Norm;
+                case DMRating.eDMRating.Norm: return Tormeno.Net.Service.Diag.eCauseState.Ok;
                 case DMRating.eDMRating.Warn: return Tormeno.Net.Service.Diag.eCauseState.Warning;
-                case DMRating.eDMRating.Error: return Tormeno.Net.Service.Diag.eCauseState.Error;
-                case DMRating.eDMRating.Invalid: return Tormeno.Net.Service.Diag.eCauseState.Fatal;
+                case DMRating.eDMRating.Alarm: return Tormeno.Net.Service.Diag.eCauseState.Alarm;
+                case DMRating.eDMRating.Unknown: return Tormeno.Net.Service.Diag.eCauseState.Alarm;
             }
             throw new ArgumentOutOfRangeException();
         }
@@ -421,11 +421,11 @@ namespace TELSAVEL.DM.DMS // dm.model
         {
             switch (r.Value)
             {
-                case Rating.eRating.Norm: return Tormeno.Net.Service.Diag.eCauseState.Norm;
-                case Rating.eRating.Inaccessible: return Tormeno.Net.Service.Diag.eCauseState.Warning;
-                case Rating.eRating.Critical: return Tormeno.Net.Service.Diag.eCauseState.Error;
-                case Rating.eRating.Emergency: return Tormeno.Net.Service.Diag.eCauseState.Fatal;
-                case Rating.eRating.Invalid: return Tormeno.Net.Service.Diag.eCauseState.Fatal;
+                case Rating.eRating.Ok: return Tormeno.Net.Service.Diag.eCauseState.Ok;
+                case Rating.eRating.Warn: return Tormeno.Net.Service.Diag.eCauseState.Warning;
+                case Rating.eRating.Fail: return Tormeno.Net.Service.Diag.eCauseState.Alarm;
+                case Rating.eRating.Alarm: return Tormeno.Net.Service.Diag.eCauseState.Alarm;
+                case Rating.eRating.Unknown: return Tormeno.Net.Service.Diag.eCauseState.Alarm;
             }
             throw new ArgumentOutOfRangeException();
         }

@@ -7,6 +7,7 @@ using Tormeno.Net.Desc;
 using Tormeno.Net.Desc.Profile;
 using Tormeno.Net.Service;
 using Tormeno.Net.Service.Trace;
+using Tormeno.Net.Service.Trace.Entities;
 
 namespace TELSAVEL.DM.DMS {
 	/// <summary>
@@ -33,7 +34,7 @@ namespace TELSAVEL.DM.DMS {
 			// Returns null when the message has no subject. Otherwise a known subject device
 			// supplies name and identity, and without one only the identity fields carried in the
 			// message are copied, leaving infra_title unset.
-			if(Message.Message.Subject.ItemType==eSubjectOption.None) return null;
+			if(Message.Message.Subject.ItemType==eSubjectOption.Empty) return null;
 
 			Identity iden=new Identity();
 			if(Message.SubjectDevice!=null) {
@@ -55,7 +56,7 @@ namespace TELSAVEL.DM.DMS {
 		public Identity getObjectIdentity() {
 			// Mirrors getSubjectIdentity for the object side: null when there is no object, device
 			// card when known, else identity from the message field.
-			if(Message.Message.Object.ItemType==eObjectOption.None) return null;
+			if(Message.Message.Object.ItemType==eObjectOption.Empty) return null;
 
 			Identity iden=new Identity();
 			if(Message.ObjectDevice!=null) {
@@ -90,13 +91,13 @@ namespace TELSAVEL.DM.DMS {
 			var opt=msg.makeOption();
 			stream.push_uint(opt.save());
 			if(opt.Timestamp) stream.push_uint(msg.Timestamp);
-			if(opt.SubjectOption!=eSubjectOption.None) {
+			if(opt.SubjectOption!=eSubjectOption.Empty) {
 				// Subject and object indexes come from assignIdentityIndex. Saving a message that
 				// has a subject or object without them throws instead of writing a record decode
 				// would misread.
 				if(!subj.HasValue) throw new ArgumentOutOfRangeException("subj","Ты забыл присвоить SubjectIdentityIndex перед сохранением");
 				stream.push_ushort(subj.Value); }
-			if(opt.ObjectOption!=eObjectOption.None) {
+			if(opt.ObjectOption!=eObjectOption.Empty) {
 				if(!obj.HasValue) throw new ArgumentOutOfRangeException("obj","Ты забыл присвоить ObjectIdentityIndex перед сохранением");
 				stream.push_ushort(obj.Value); }
 			msg.Namespace?.save(stream);
@@ -246,8 +247,8 @@ namespace TELSAVEL.DM.DMS {
 			if(mo.Timestamp) ts=UrbClock.urbTime2Native(src.pop_uint());
 			// Indexes are popped only when the options say they were written, keeping the stream
 			// aligned with save.
-			if(mo.SubjectOption!=eSubjectOption.None) subj=src.pop_ushort();
-			if(mo.ObjectOption!=eObjectOption.None) obj=src.pop_ushort();
+			if(mo.SubjectOption!=eSubjectOption.Empty) subj=src.pop_ushort();
+			if(mo.ObjectOption!=eObjectOption.Empty) obj=src.pop_ushort();
 
 			DmsTraceViewerMessage msg=new DmsTraceViewerMessage(ts,subj,obj);
 

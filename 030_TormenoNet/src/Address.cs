@@ -227,7 +227,7 @@ namespace Tormeno.Net
         {
             return create((node ? eBroadcastTarget.Node : eBroadcastTarget.Nothing)
                 | (point ? eBroadcastTarget.Point : eBroadcastTarget.Nothing)
-                | (dumb ? eBroadcastTarget.Dump : eBroadcastTarget.Nothing)
+                | (dumb ? eBroadcastTarget.Dumb : eBroadcastTarget.Nothing)
                 | (global ? eBroadcastTarget.Global : eBroadcastTarget.Nothing));
         }
 

@@ -4,6 +4,7 @@ namespace Tormeno.Net {
 	using UDDB;
 	using System;
 	using System.Text;
+	using Instance = Tormeno.Net.Desc.Instance;
 
 	public class DeviceCard : IEquatable<DeviceCard>, iSerializable {
 		/// <summary>
@@ -13,9 +14,9 @@ namespace Tormeno.Net {
 		private static Random rnd = new Random(7);
 
 		public DeviceCard() {
-			this.HV = new UDDB.Version(1);
-			this.SV = new UDDB.Version(1);
-			this.UV = new UDDB.Version(1);
+			this.HV = new Tormeno.UDDB.Version(1);
+			this.SV = new Tormeno.UDDB.Version(1);
+			this.UV = new Tormeno.UDDB.Version(1);
 		}
 
 		public DeviceCard(DeviceCard o) {
@@ -33,9 +34,9 @@ namespace Tormeno.Net {
 			// Ticks since 2000-01-01 are cut to their low 32 bits and XORed with a random value,
 			// so the serial number is not ordered by time.
 			this.SN = (uint)(DateTime.Now.Subtract(date1).Ticks) ^ (uint)rnd.Next(int.MaxValue);
-			this.HV = new UDDB.Version(1);
-			this.SV = new UDDB.Version(1);
-			this.UV = new UDDB.Version(1);
+			this.HV = new Tormeno.UDDB.Version(1);
+			this.SV = new Tormeno.UDDB.Version(1);
+			this.UV = new Tormeno.UDDB.Version(1);
 		}
 
 		public ushort DID { get; set; }
@@ -46,11 +47,11 @@ namespace Tormeno.Net {
 
 		public uint SN { get; set; }
 
-		public UDDB.Version HV { get; set; }
+		public Tormeno.UDDB.Version HV { get; set; }
 
-		public UDDB.Version SV { get; set; }
+		public Tormeno.UDDB.Version SV { get; set; }
 
-		public UDDB.Version UV { get; set; }
+		public Tormeno.UDDB.Version UV { get; set; }
 
 		public void copyFrom(DeviceCard o) {
 			this.DID = o.DID;
@@ -59,9 +60,9 @@ namespace Tormeno.Net {
 			this.SN = o.SN;
 			// Versions are rebuilt rather than shared, so changing this card's versions does not
 			// touch the source card.
-			this.HV = new UDDB.Version(o.HV.Hi, o.HV.Low);
-			this.SV = new UDDB.Version(o.SV.Hi, o.SV.Low);
-			this.UV = new UDDB.Version(o.UV.Hi, o.UV.Low);
+			this.HV = new Tormeno.UDDB.Version(o.HV.Hi, o.HV.Low);
+			this.SV = new Tormeno.UDDB.Version(o.SV.Hi, o.SV.Low);
+			this.UV = new Tormeno.UDDB.Version(o.UV.Hi, o.UV.Low);
 		}
 
 		/// <summary>

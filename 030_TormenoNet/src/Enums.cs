@@ -29,6 +29,11 @@ namespace Tormeno.Net
     {
         AbstractDevice = 0,
         Hub = 2,
+        /// <summary>
+        /// Test device, left out of the probe device lists: the abstract device, which the
+        /// compiler gives every interface (PROBE too), so it is no probe device of its own.
+        /// </summary>
+        dev_test = AbstractDevice,
         Console = 13,
         Server = 14,
         DMS = 264,
@@ -79,6 +84,15 @@ namespace Tormeno.Net
         Nav = 25,
         Boot = 34,
         /// <summary>
+        /// Function slots F1..F10 (ids just below Private; no fixed interface stands there).
+        /// </summary>
+        F1 = 245, F2 = 246, F3 = 247, F4 = 248, F5 = 249, F6 = 250, F7 = 251, F8 = 252, F9 = 253, F10 = 254,
+        /// <summary>
+        /// Names the probe parts use: the probe interface, and the device's own (private)
+        /// interface where a probe device overrides the probe types.
+        /// </summary>
+        probe = Probe, interface_probe = Probe, device = Private, interface_device = Private,
+        /// <summary>
         /// 255 is the largest interface id that fits in the 8-bit slot of a packed scheme ID.
         /// </summary>
         Private = 255,
@@ -111,6 +125,7 @@ namespace Tormeno.Net
         Info = 2,
         Warn = 4,
         Error = 8,
+        Debug = 16,
     }
 
     enum eNeighbourTask
@@ -137,6 +152,7 @@ namespace Tormeno.Net
         BadDataFormat = 3,
         Unknown = 4,
         UnresolvedURL = 5,
+        MessageNotSentTimeout = 6,
     }
 
     [Flags]

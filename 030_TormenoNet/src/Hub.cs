@@ -2,7 +2,6 @@ using Tormeno.Net.Desc;
 using Tormeno.Net.Driver;
 using Tormeno.Net.Gears;
 using Tormeno.Net.Graph;
-using Tormeno.Net.Lang;
 using Tormeno.Net.Log;
 using Tormeno.Net.Pipeline;
 using Tormeno.Net.Proto;
@@ -223,7 +222,7 @@ namespace Tormeno.Net
 
         public void setDirectionMode(int dir_id, bool connected_to_hub)
         {
-            eMode mode = connected_to_hub ? eMode.ToMaster : eMode.ToSlave;
+            eMode mode = connected_to_hub ? eMode.Bus : eMode.Line;
             if (Node == null)
                 channel.Mode = mode;
             else

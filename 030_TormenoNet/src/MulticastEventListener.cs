@@ -25,16 +25,16 @@ namespace Tormeno.Net
             {
                 // An event is either a broadcast or an echo. For anything other than echo, EchoID
                 // is -1.
-                Broadcast = pkt.TRN.Cmd == Pkt.eTransportCommand.Broadcast;
-                EchoID = pkt.TRN.Cmd == Pkt.eTransportCommand.Echo ? pkt.TRN.EchoID : -1;
+                Broadcast = pkt.TRN().Cmd == Pkt.eTransportCommand.Broadcast;
+                EchoID = pkt.TRN().Cmd == Pkt.eTransportCommand.Echo ? pkt.TRN().EchoID : -1;
                 // The back path is cloned so the event keeps its own copy of the packet's path.
-                Backpath = pkt.TRN.BPath.clone();
-                VID = pkt.URB.DeviceID;
-                Description = lib.getEvent(VID, pkt.URB.InterfaceID, pkt.URB.ElementID);
+                Backpath = pkt.TRN().BPath.clone();
+                VID = pkt.URB().DeviceID;
+                Description = lib.getEvent(VID, pkt.URB().InterfaceID, pkt.URB().ElementID);
                 Desc.Tuple args;
                 // Event arguments are decoded with the data factory that belongs to the packet's
                 // interface.
-                Pkt.OuroborosFrameStuff.loadEventArgs(pkt.URB, lib.getCommonDataFactory(pkt.URB.InterfaceID), out args);
+                Pkt.OuroborosFrameStuff.loadEventArgs(pkt.URB(), lib.getCommonDataFactory(pkt.URB().InterfaceID), out args);
                 Args = args;
             }
 
@@ -94,19 +94,19 @@ namespace Tormeno.Net
         /// </summary>
         void income(iPacket pkt)
         {
-            if( (pkt.TRN.Cmd == Pkt.eTransportCommand.Broadcast) && !broadcast)
+            if( (pkt.TRN().Cmd == Pkt.eTransportCommand.Broadcast) && !broadcast)
             {
                 return;
             }
-            if ((pkt.TRN.Cmd == Pkt.eTransportCommand.Echo) && !echo.isSubscribed(pkt.TRN.EchoID))
+            if ((pkt.TRN().Cmd == Pkt.eTransportCommand.Echo) && !echo.isSubscribed(pkt.TRN().EchoID))
             {
                 return;
             }
-            if( (pkt.URB == null) || pkt.URB.Empty)
+            if( (pkt.URB() == null) || pkt.URB().Empty)
             {
                 return;
             }
-            if(pkt.URB.Cmd != Pkt.eURBCommand.Event)
+            if(pkt.URB().Cmd != Pkt.eURBCommand.Event)
             {
                 return;
             }

@@ -3,7 +3,6 @@ using Tormeno.Net.Desc;
 using Tormeno.Net.Driver.URB;
 using Tormeno.Net.FrontEnd;
 using Tormeno.Net;
-using Tormeno.Net.Desc.Type;
 
 namespace Tormeno.Net
 {

@@ -79,7 +79,7 @@ namespace Tormeno.Net
                 eVirtualNetResult BindResult = Net.bind( path, device, backDir );
                 VirtualDeviceStuff.installURBDriver(device);
                 VirtualDeviceStuff.installNODEDriver(device);
-                if( BindResult != eVirtualNetResult.OK )
+                if( BindResult != eVirtualNetResult.Ok )
                 {
                     onComplete((int)BindResult, null, "bind failed:"+ BindResult );
                     return true;
@@ -113,7 +113,7 @@ namespace Tormeno.Net
                 }
 
                 eVirtualNetResult BindResult = VirtualNetStuff.bindSerialPort(Net, path, port_id, (byte)priority );
-                if (BindResult != eVirtualNetResult.OK)
+                if (BindResult != eVirtualNetResult.Ok)
                 {
                     onComplete((int)BindResult, null, "bind failed:" + BindResult);
                     return true;
@@ -143,7 +143,7 @@ namespace Tormeno.Net
                 // An empty portID, which is the default, is passed on as null rather than as an
                 // empty string.
                 eVirtualNetResult BindResult = VirtualNetStuff.bindUSBPort( Net, path, (port_id == string.Empty)? null: port_id, (byte)priority );
-                if (BindResult != eVirtualNetResult.OK)
+                if (BindResult != eVirtualNetResult.Ok)
                 {
                     onComplete((int)BindResult, null, "bind failed:" + BindResult);
                     return true;
@@ -171,7 +171,7 @@ namespace Tormeno.Net
                 }
 
                 eVirtualNetResult BindResult = VirtualNetStuff.bindUDPPort(Net, path, port_id, (byte)priority);
-                if (BindResult != eVirtualNetResult.OK)
+                if (BindResult != eVirtualNetResult.Ok)
                 {
                     onComplete((int)BindResult, null, "bind failed:" + BindResult);
                     return true;
@@ -195,7 +195,7 @@ namespace Tormeno.Net
                 }
                 eVirtualNetResult UnbindResult = Net.unbindPort( path );
 
-                if( UnbindResult != eVirtualNetResult.OK ) {
+                if( UnbindResult != eVirtualNetResult.Ok ) {
                     onComplete((int)UnbindResult, null, "unbind failed:"+ UnbindResult );
                     return true;
                 }
@@ -218,7 +218,7 @@ namespace Tormeno.Net
                 }
                 eVirtualNetResult UnbindResult = Net.unbindPort( path );
 
-                if( UnbindResult != eVirtualNetResult.OK ) {
+                if( UnbindResult != eVirtualNetResult.Ok ) {
                     onComplete((int)UnbindResult, null, "unbind failed:"+ UnbindResult );
                     return true;
                 }
@@ -471,7 +471,7 @@ namespace Tormeno.Net
                 {
                     if (dev.VirtualPath.Equals(path))
                     {
-                        if (id == eTopologyEvent.NodeAdded)
+                        if (id == eTopologyEvent.DeviceAdded)
                         {
                             // If a subscriptor for this path already exists, it is refreshed
                             // before the new subscribe, because the node at the path has just been
@@ -577,7 +577,7 @@ namespace Tormeno.Net
             }
             );
             result_code = EC;
-            if (rs == eInterpreterResultCode.OK)
+            if (rs == eInterpreterResultCode.Ok)
             {
                 return ret.ToString();
             }

@@ -34,7 +34,7 @@ namespace Tormeno.Net
                 return null;
             }
 
-            iInterface serverInterfaceDesc = self.Description.getInterface(id);
+            Desc.iInterface serverInterfaceDesc = self.Description.getInterface(id);
             if (serverInterfaceDesc == null)
             {
                 return null;
@@ -76,7 +76,7 @@ namespace Tormeno.Net
                 return null;
             }
 
-            iInterface serverInterfaceDesc = self.Description.getInterface(name);
+            Desc.iInterface serverInterfaceDesc = self.Description.getInterface(name);
             if (serverInterfaceDesc == null)
             {
                 return null;

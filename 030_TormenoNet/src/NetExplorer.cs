@@ -266,11 +266,11 @@ namespace Tormeno.Net
         {
             this.Map = map;
 
-            AccessLevel = new AccessLevel( AccessLevel.eLevel.Read );
+            AccessLevel = new AccessLevel( AccessLevel.eLevel.Guest );
 
-            var vic1 = VirtualDeviceStuff.createRemoteInterface(map.Net.MasterHub, null, WellKnownStuff.getInterfaceID(WellKnownInterface.Urb), 0, this);
-            var vic2 = VirtualDeviceStuff.createRemoteInterface(map.Net.MasterHub, null, WellKnownStuff.getInterfaceID(WellKnownInterface.Node), 0, this);
-            var vic3 = VirtualDeviceStuff.createRemoteInterface(map.Net.MasterHub, null, WellKnownStuff.getInterfaceID(WellKnownInterface.Infra), 0, this);
+            var vic1 = VirtualDeviceStuff.createRemoteInterface(map.Net.MasterHub, (iNetAddress)null, WellKnownStuff.getInterfaceID(WellKnownInterface.Urb), 0, this);
+            var vic2 = VirtualDeviceStuff.createRemoteInterface(map.Net.MasterHub, (iNetAddress)null, WellKnownStuff.getInterfaceID(WellKnownInterface.Node), 0, this);
+            var vic3 = VirtualDeviceStuff.createRemoteInterface(map.Net.MasterHub, (iNetAddress)null, WellKnownStuff.getInterfaceID(WellKnownInterface.Infra), 0, this);
 
             GetDeviceCardMethod = vic1.Interface.Methods.getItem("getDevCard");
 

@@ -36,12 +36,17 @@ namespace Tormeno.Net {
 			this.PortManager = new PortManager(this.LogSystem);
 			this.PortManager.registerAllWellKnownPortExplorer();
 			this.Ticker = ticker;
-			// With no ticker supplied, a private AutoTicker fires every 20 ms.
+			// With no ticker supplied, a private AutoTicker fires every 20 ms (WinForms build); elsewhere
+			// a private ManualTicker runs each time the caller calls syncTick().
 			if (this.Ticker == null)
+#if WINFORMS
 				this.Ticker = new AutoTicker(20, false) {
 					Interval = 20,
 					Enable = true,
 				};
+#else
+				this.Ticker = new ManualTicker();
+#endif
 			// The five stages run per tick as: port receive, net receive, net and port tick, net
 			// transmit, port transmit.
 			this.Ticker.PostPostTickEvent += this.Ticker_PostPostTickEvent;

@@ -39,7 +39,7 @@ namespace Tormeno.Net
             time_server = false;
             time_timeout = 1800000;
 
-            AccessLevel = new AccessLevel(AccessLevel.eLevel.Operator);
+            AccessLevel = new AccessLevel(AccessLevel.eLevel.User);
 
             ActiveMode = true;
         }
@@ -63,7 +63,7 @@ namespace Tormeno.Net
                 return;
             }
 
-            urb_ifc = VirtualDeviceStuff.createRemoteInterface(Device, null, WellKnownStuff.getInterfaceID(WellKnownInterface.Urb), 0, this);
+            urb_ifc = VirtualDeviceStuff.createRemoteInterface(Device, (iNetAddress)null, WellKnownStuff.getInterfaceID(WellKnownInterface.Urb), 0, this);
             updateEchoMapEvent = ClientFactory.make(urb_ifc.Interface, urb_ifc.Interface.Description.Events.getItem("UpdateEchoList"));
             updateEchoMapRequest = updateEchoMapEvent.createRequest(SystemUser.Instance, new MailAddress(0), 0);
         }

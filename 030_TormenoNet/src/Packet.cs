@@ -342,7 +342,7 @@ namespace Tormeno.Net
                 switch (trn.Cmd)
                 {
                     case eTransportCommand.Confirmation:
-                        if (trn.ResultCode == eTransportResultCode.Ok) view.type = PacketView.eType.System;
+                        if (trn.ResultCode == eTransportResultCode.Delivery) view.type = PacketView.eType.System;
                         else
                         {
                             view.type = PacketView.eType.Error;

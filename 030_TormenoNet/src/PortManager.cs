@@ -92,13 +92,13 @@ namespace Tormeno.Net
             if (timer >= RefreshTime)
             {
                 timer = 0;
-                // On refresh, a holder whose port is not Free has the port closed and released. A
-                // holder with no port is offered to the explorers to be charged.
+                // On refresh, a holder whose port is not open (closed or failed) has the port closed
+                // and released. A holder with no port is offered to the explorers to be charged.
                 foreach (var h in holders)
                 {
                     if (h.Port != null)
                     {
-                        if (h.Port.State != PortState.Free)
+                        if (h.Port.State != ePortState.Opened)
                         {
                             h.Port.close();
                             h.charge(null);

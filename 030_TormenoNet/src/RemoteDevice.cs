@@ -3,7 +3,6 @@ using Tormeno.Net.Desc;
 using Tormeno.Net.Driver.Infra;
 using Tormeno.Net.Driver.NODE;
 using Tormeno.Net.Driver.URB;
-using Tormeno.Net.Environment;
 using Tormeno.Net.FrontEnd;
 using Tormeno.Net.Map;
 

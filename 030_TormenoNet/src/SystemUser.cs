@@ -24,7 +24,15 @@ namespace Tormeno.Net
         private SystemUser()
         {
             // The built-in level is fixed at construction and cannot be changed from outside.
-            AccessLevel = new AccessLevel(AccessLevel.eLevel.BuiltIn);
+            AccessLevel = new AccessLevel(AccessLevel.eLevel.Root);
+        }
+
+        /// <summary>
+        /// Создает системного пользователя с правами lvl (fixed at construction).
+        /// </summary>
+        public SystemUser(AccessLevel lvl)
+        {
+            AccessLevel = lvl;
         }
 
         public AccessLevel AccessLevel { get; private set; }

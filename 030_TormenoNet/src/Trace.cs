@@ -85,14 +85,14 @@ namespace Tormeno.Net
                         // The rendered packet type selects a bit in the option mask: type 0 is bit
                         // 1 (System), type 1 is bit 2 (Error), type 2 is bit 4 (Command).
                         if ((((int)option) & (1 << ((int)t.type))) != 0)
-                            dev.Logger.write(rxs, Log.eLogType.Trace, t.ToString());
+                            dev.Logger.write(rxs, eLogType.Trace, t.ToString());
                     };
                 if (tx)
                     T = (pkt) =>
                     {
                         var t = pkt.render();
                         if ((((int)option) & (1 << ((int)t.type))) != 0)
-                            dev.Logger.write(txs, Log.eLogType.Trace, t.ToString());
+                            dev.Logger.write(txs, eLogType.Trace, t.ToString());
                     };
             }
             else
@@ -100,12 +100,12 @@ namespace Tormeno.Net
                 if (rx)
                     R = (pkt) =>
                     {
-                        dev.Logger.write(rxs, Log.eLogType.Trace, pkt.ToString());
+                        dev.Logger.write(rxs, eLogType.Trace, pkt.ToString());
                     };
                 if (tx)
                     T = (pkt) =>
                     {
-                        dev.Logger.write(txs, Log.eLogType.Trace, pkt.ToString());
+                        dev.Logger.write(txs, eLogType.Trace, pkt.ToString());
                     };
             }
             return dev.Hub.implantTracer(directionID, R, T);

@@ -109,7 +109,7 @@ namespace Tormeno.Net
         /// <param name="address">Адрес устройства на удаленной стороне.</param>
         /// <param name="remoteInterface">Информация о интерфейсе на удаленной стороне.</param>
         /// <returns>Протокол клиентского интерфейса-заместителя на стороне данного устройства.</returns>
-        public iRemoteClientInterface createRemoteInterface(iNetAddress address, iInterface remoteInterface, iUser user)
+        public iRemoteClientInterface createRemoteInterface(iNetAddress address, Desc.iInterface remoteInterface, iUser user)
         {
             if (remoteInterface == null)
             {
@@ -227,7 +227,7 @@ namespace Tormeno.Net
             // this range gets no server interface.
             for (int i = 0; i < 256; i++)
             {
-                iInterface desc = description.getInterface(i);
+                Desc.iInterface desc = description.getInterface(i);
                 if (desc != null)
                 {
                     ServerInterface serv_if = new ServerInterface(description.Library, desc);
@@ -324,55 +324,55 @@ namespace Tormeno.Net
         {
             // Lookup is by the remote VID, not this device's VID; if it is not found, the
             // interface call below returns null.
-            iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVID, interfaceID);
+            Desc.iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVID, interfaceID);
             return self.createRemoteInterface(addr, remoteInterface, user);
         }
 
         public static iRemoteClientInterface createRemoteInterface(this iVirtualDevice self, iNetAddress addr, string interfaceName, int remoteVid, iUser user)
         {
-            iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceName);
+            Desc.iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceName);
             return self.createRemoteInterface(addr, remoteInterface, user);
         }
 
         public static iRemoteClientInterface createRemoteInterface(this iVirtualDevice self, NetPath forwardPath, int interfaceID, int remoteVid, iUser user)
         {
             var address = AddressFactory.create(forwardPath);
-            iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceID);
+            Desc.iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceID);
             return self.createRemoteInterface(address, remoteInterface, user);
         }
 
         public static iRemoteClientInterface createRemoteInterface(this iVirtualDevice self, NetPath forwardPath, string interfaceName, int remoteVid, iUser user)
         {
             var address = AddressFactory.create(forwardPath);
-            iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceName);
+            Desc.iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceName);
             return self.createRemoteInterface(address, remoteInterface, user);
         }
 
         public static iRemoteClientInterface createRemoteInterface(this iVirtualDevice self, int echoID, int interfaceID, int remoteVid, iUser user)
         {
             var address = AddressFactory.create(echoID);
-            iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceID);
+            Desc.iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceID);
             return self.createRemoteInterface(address, remoteInterface, user);
         }
 
         public static iRemoteClientInterface createRemoteInterface(this iVirtualDevice self, int echoID, string interfaceName, int remoteVid, iUser user)
         {
             var address = AddressFactory.create(echoID);
-            iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceName);
+            Desc.iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceName);
             return self.createRemoteInterface(address, remoteInterface, user);
         }
 
         public static iRemoteClientInterface createRemoteInterface(this iVirtualDevice self, eBroadcastTarget target, int interfaceID, int remoteVid, iUser user)
         {
             var address = AddressFactory.create(target);
-            iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceID);
+            Desc.iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceID);
             return self.createRemoteInterface(address, remoteInterface, user);
         }
 
         public static iRemoteClientInterface createRemoteInterface(this iVirtualDevice self, eBroadcastTarget target, string interfaceName, int remoteVid, iUser user)
         {
             var address = AddressFactory.create(target);
-            iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceName);
+            Desc.iInterface remoteInterface = NetManager.Instance.DeviceLibrary.getInterface(remoteVid, interfaceName);
             return self.createRemoteInterface(address, remoteInterface, user);
         }
 

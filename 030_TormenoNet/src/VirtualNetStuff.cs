@@ -3,7 +3,6 @@ using Tormeno.Net.Log;
 using Tormeno.Net.Desc;
 using Tormeno.Net.Driver;
 using Tormeno.Net.FrontEnd;
-using Tormeno.Net.Gadgets;
 using Tormeno.Net.Graph;
 
 using Tormeno.Net.Ports;

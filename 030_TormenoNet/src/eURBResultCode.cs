@@ -43,6 +43,16 @@ namespace Tormeno.Net
         BadDataFormat,
         SemanticError,
         /// <summary>
+        /// Application-level refusals of a service (values follow SemanticError; a guess).
+        /// </summary>
+        ChanalClosed,
+        AppInactive,
+        NotRegistered,
+        /// <summary>
+        /// Name other parts use for UnknownInterfaceID.
+        /// </summary>
+        UnknownInterface = UnknownInterfaceID,
+        /// <summary>
         /// Codes from 100 up are reserved for user-defined results.
         /// </summary>
         UserCode = 100

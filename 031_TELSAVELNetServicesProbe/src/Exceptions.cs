@@ -5,6 +5,7 @@ using System;
 
 
 namespace TELSAVEL.Net.Services.Probe {
+#if false // second copy of ProfileRuntimeException; the built one is in ProfileKeeper.cs (it carries the Profile that ConnectionLost and NotOkResultCode read)
 	/// <summary>
 	/// Исключение в ходе исполнения работы сервиса
 	/// </summary>
@@ -17,6 +18,7 @@ namespace TELSAVEL.Net.Services.Probe {
 			base(sender,eLogType.Error, 1, msg, inner_exception) {
 		}
 	}
+#endif
 
 	public class OpenProfileTimeoutException : ProfileRuntimeException {
 

@@ -27,7 +27,7 @@ namespace TELSAVEL.Net.Services.Probe
     {
         public InterpretationException(string msg) : base(msg) { }
 
-        public Device Device { get; set; }
+        public Model.Device Device { get; set; }
     }
 
     /// <summary>

@@ -8,7 +8,6 @@ using TELSAVEL.Net.Services.Probe.Data;
 using TELSAVEL.Net.Services.Probe.Driver;
 using TELSAVEL.Net.Services.Probe.Lib;
 using TELSAVEL.Net.Services.Probe.Model;
-using TELSAVEL.Utils;
 
 namespace TELSAVEL.Net.Services.Probe {
     /// <summary>

@@ -1,5 +1,6 @@
 using Tormeno.Net;
 using Tormeno.Net.FrontEnd;
+using Tormeno.Net.Gears;
 using Tormeno.Net.Log;
 using TELSAVEL.Net.Services.Probe.Driver;
 using System;

@@ -127,7 +127,7 @@ namespace TELSAVEL.Net.Services.Probe {
 		public bool removeDevice(NetPath path) {
 			// Only the first matching device is removed; state-change handler is detached first.
 			for (int a=0; a<devices.Count; ++a)
-				if (devices[a].Address.Equals(path)){
+				if (devices[a].Address.Equals(new MailAddress(path))){
 					devices[a].onStateChanged-=deviceOnStateChanged;
 					devices[a].Dispose();
 					devices.RemoveAt(a);
@@ -141,7 +141,7 @@ namespace TELSAVEL.Net.Services.Probe {
 		/// </summary>
 		public iProbeDevice getDevice(NetPath path){
 			foreach (var d in devices)
-				if (d.Address.Equals(path))
+				if (d.Address.Equals(new MailAddress(path)))
 					return d;
 			return null;
 		}

@@ -10,7 +10,7 @@ namespace TELSAVEL.Net.Services.Probe {
     /// Реализация интерфейса профиля. 
     /// Профиль должен быть своболен в пределах сервиса, однако может быть присоединен к другому устройству - зеркалу.
     /// </summary>
-    public class Profile : iProfile, Tormeno.Net.iSyncObject {
+    public class Profile : iProfile, Tormeno.Net.iSyncObject, iProbeDriverUser {
         
         /// <summary>
         /// Registers with the driver and the device before the keeper exists, so anything the
@@ -117,7 +117,7 @@ namespace TELSAVEL.Net.Services.Probe {
         /// так как обработчик терминации удаляет подписку.
         /// </summary>	
         public void terminate(Action<ProbeResultCode> callback = null) {
-            // Sends paTerminate instead of paGoodbye; the callback is ignored here as well.
+            // Sends paKill instead of paDispose; the callback is ignored here as well.
             dropConnection(eProfileConnectionLostReason.LocalUser, force: true);
         }
 
@@ -247,7 +247,7 @@ namespace TELSAVEL.Net.Services.Probe {
             if (closed)
                 return;
             if (!skipRemoteSync)
-                control(force ? eProfileAction.paTerminate : eProfileAction.paGoodbye);
+                control(force ? eProfileAction.paKill : eProfileAction.paDispose);
             closed = true;
             if (onException != null)
                 onException(this, new ConnectionLost(this, rs));

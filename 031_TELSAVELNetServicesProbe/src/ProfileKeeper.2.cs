@@ -1,3 +1,4 @@
+using Tormeno.Net;
 using Tormeno.Net.Log;
 using System;
 using System.Linq;

@@ -30,7 +30,7 @@ namespace TELSAVEL.DM.DMS.Conf
                         // and skipped, and the rest keep loading.
                         PortConf p = PortConf.make(Int32.Parse(x.Descriptor.Name.Substring(cPortPrefix.Length)), x.read());
                         // Ports whose type is NULL are dropped silently, without any log entry.
-                        if (p.Type != PortConf.eType.NULL)
+                        if (p.Type != ePortType.None)
                         {
                             dst.Add(p);
                         }
@@ -54,7 +54,7 @@ namespace TELSAVEL.DM.DMS.Conf
                     try
                     {
                         IPConf p = IPConf.make(Int32.Parse(x.Descriptor.Name.Substring(cIPPrefix.Length)), x.read());
-                        if (p.Port.Type != PortConf.eType.NULL)
+                        if (p.Port.Type != ePortType.None)
                         {
                             dst.Add(p);
                         }
@@ -76,7 +76,7 @@ namespace TELSAVEL.DM.DMS.Conf
                     try
                     {
                         IP2Conf p = IP2Conf.make(Int32.Parse(x.Descriptor.Name.Substring(cIP2Prefix.Length)), x.read());
-                        if (p.Port.Type != PortConf.eType.NULL)
+                        if (p.Port.Type != ePortType.None)
                         {
                             dst.Add(p);
                         }
@@ -121,7 +121,7 @@ namespace TELSAVEL.DM.DMS.Conf
                     try
                     {
                         NavRdfIPConf p = NavRdfIPConf.make(Int32.Parse(x.Descriptor.Name.Substring(cRDFIPPrefix.Length)), x.read());
-                        if (p.Source != NavRdfIPConf.eSource.NULL)
+                        if (p.Source != eNavSource.Disabled)
                         {
                             dst_ip.Add(p);
                         }
@@ -388,7 +388,7 @@ namespace TELSAVEL.DM.DMS.Conf
             env.LightFail = (DMConf.FailAction)(int)data.Value.env.LightFail;
             env.TempSensorFail = (DMConf.FailAction)(int)data.Value.env.TempSensorFail;
             // The temperature range is always -10 to 80 and is never read from the record.
-            env.TempRange = new Range()
+            env.TempRange = new Tormeno.Net.Service.DM.Range()
             {
                 Min = -10,
                 Max = 80

@@ -65,7 +65,7 @@ namespace TELSAVEL.DM.DMS.Conf
         public void load()
         {
             exceptions.clear();
-            Logger.write(null, eLogType.INFO, "Загружаю конфигурацию...");
+            Logger.write(null, eLogType.Info, "Загружаю конфигурацию...");
 
             try
             {
@@ -113,12 +113,12 @@ namespace TELSAVEL.DM.DMS.Conf
 
             if (!exceptions.Empty)
             {
-                Logger.write(null, eLogType.ERROR, "В процессе загрузки возникли следующие ошибки:");
+                Logger.write(null, eLogType.Error, "В процессе загрузки возникли следующие ошибки:");
                 foreach (var ex in exceptions.Exceptions)
-                    Logger.write(null, eLogType.ERROR, ex.ToString());
+                    Logger.write(null, eLogType.Error, ex.ToString());
             }
 
-            Logger.write(null, eLogType.INFO, "Проверяю конфигурацию...");
+            Logger.write(null, eLogType.Info, "Проверяю конфигурацию...");
 
 
             try
@@ -126,28 +126,28 @@ namespace TELSAVEL.DM.DMS.Conf
                 ConfSpec spec = new ConfSpec();
                 // The palette index range covers every int value, so validation never rejects a
                 // palette index for being out of range.
-                spec.PalleteIndexRange = new Range() { Min = Int32.MinValue, Max = Int32.MaxValue };
+                spec.PalleteIndexRange = new Tormeno.Net.Service.DM.Range() { Min = Int32.MinValue, Max = Int32.MaxValue };
                 DMServiceConf.validate(spec);
             }
             catch (Exception ex)
             {
-                Logger.write(null, eLogType.ERROR, "Валидация вывявила следующие поблемы: " + ex.ToString());
+                Logger.write(null, eLogType.Error, "Валидация вывявила следующие поблемы: " + ex.ToString());
                 LoadExceptions.addException(ex);
             }
 
-            Logger.write(null, eLogType.INFO, "Загрузка завершена");
+            Logger.write(null, eLogType.Info, "Загрузка завершена");
         }
 
         public void save()
         {
-            Logger.write(null, eLogType.INFO, "Сохраняю конфигурацию.");
+            Logger.write(null, eLogType.Info, "Сохраняю конфигурацию.");
             Repo.save(Store);
         }
 
         public void dumpConf(iPrinter dst=null)
         { 
             if(dst==null)
-                dst = new LogPrinter(Logger, eLogType.NOTICE);
+                dst = new LogPrinter(Logger, eLogType.Info);
 
             dst.writeLine("--- Дамп конфигурации ---");
             dst.begin("Сетевые порты:", true);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TELSAVEL.DM.DMS.Conf;
 using TELSAVEL.DM.DMS.Export.Port;
-using TELSAVEL.DM.DMS.Track;
 using Tormeno.Net;
 using Tormeno.Net.Log;
 
@@ -80,7 +79,7 @@ namespace TELSAVEL.DM.DMS.Export
 
             foreach (NavRdfIPConf rdfconf in cfg.RDFIP)
             {
-                if( rdfconf.Source != eNavComplexType.None)
+                if( rdfconf.Source != eNavSource.Disabled)
                 {
                     // Each RDF exporter gets its own TCP server on its configured port. Creation
                     // here is not guarded, so a failure throws out of load.
@@ -171,7 +170,7 @@ namespace TELSAVEL.DM.DMS.Export
             {
                 // Failures are logged, not thrown, so one bad port does not stop the rest of the
                 // export setup.
-                Logger.write(null, eLogType.Information, string.Format("Исключение при создании порта экспорта {0}({1}): {2}", pc.Type, pc.Option, e));
+                Logger.write(null, eLogType.Info, string.Format("Исключение при создании порта экспорта {0}({1}): {2}", pc.Type, pc.Option, e));
             }
             return null;
         }

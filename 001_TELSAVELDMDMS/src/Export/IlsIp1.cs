@@ -12,7 +12,7 @@ namespace TELSAVEL.DM.DMS.Export
 	{
 		private int                  timer = 0; // Таймер отправки
 		private IPReason             reason;
-		private Desc.Instance        cause_reason = null;
+		private Tormeno.Net.Desc.Instance        cause_reason = null;
 	
 		public IlsIp1(ExportManager mgr, IPConf conf, iExportPort port)
 		{
@@ -49,7 +49,7 @@ namespace TELSAVEL.DM.DMS.Export
 					if (cause_reason == null)
 						cause_reason = Diagnostic.Reason.Class.instantiate();
 					cause_reason.Value = (int)reason;
-					Diagnostic.change(reason == IPReason.Ok ? Tormeno.Net.Service.Diag.eCauseState.Ok : Tormeno.Net.Service.Diag.eCauseState.Error, cause_reason);
+					Diagnostic.change(reason == IPReason.Ok ? Tormeno.Net.Service.Diag.eCauseState.Ok : Tormeno.Net.Service.Diag.eCauseState.Alarm, cause_reason, false);
 				}
 			}
 		}
@@ -109,10 +109,10 @@ namespace TELSAVEL.DM.DMS.Export
 				return;
 			}
 			switch (r.Value.Value) {
-				case DMRating.eDMRating.Ok:    st.Append("ok");    break;
+				case DMRating.eDMRating.Norm:    st.Append("ok");    break;
 				case DMRating.eDMRating.Warn:  st.Append("warn");  break;
-				case DMRating.eDMRating.Unkn:  st.Append("unkn");  break;
-				case DMRating.eDMRating.Error: st.Append("error"); break;
+				case DMRating.eDMRating.Unknown:  st.Append("unkn");  break;
+				case DMRating.eDMRating.Alarm: st.Append("error"); break;
 				default:
 					// Any rating outside the four known values throws.
 					throw new ArgumentOutOfRangeException();

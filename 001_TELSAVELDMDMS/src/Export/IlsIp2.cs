@@ -22,7 +22,7 @@ namespace TELSAVEL.DM.DMS.Export
 		private int                  timer = 0;
 		private int                  group_index = 0;
 		private IPReason             reason;
-		private Desc.Instance        cause_reason = null;
+		private Tormeno.Net.Desc.Instance        cause_reason = null;
         /// <summary>
         /// Holds only entries whose group is not None and exists in the model at load time; the key
         /// is the order number sent with the group.
@@ -65,7 +65,7 @@ namespace TELSAVEL.DM.DMS.Export
 					if (cause_reason == null)
 						cause_reason = Diagnostic.Reason.Class.instantiate();
 					cause_reason.Value = (int)reason;
-					Diagnostic.change(reason == IPReason.Ok ? Tormeno.Net.Service.Diag.eCauseState.Ok : Tormeno.Net.Service.Diag.eCauseState.Error, cause_reason);
+					Diagnostic.change(reason == IPReason.Ok ? Tormeno.Net.Service.Diag.eCauseState.Ok : Tormeno.Net.Service.Diag.eCauseState.Alarm, cause_reason, false);
 				}
 		}	}
 		
@@ -165,10 +165,10 @@ namespace TELSAVEL.DM.DMS.Export
 				return "off";
 			switch (rating.Value)
 			{
-				case DMRating.eDMRating.Ok:    return "norm";
+				case DMRating.eDMRating.Norm:    return "norm";
 				case DMRating.eDMRating.Warn:  return "warn";
-				case DMRating.eDMRating.Error: return "alarm";
-				case DMRating.eDMRating.Unkn:  return "unkn";
+				case DMRating.eDMRating.Alarm: return "alarm";
+				case DMRating.eDMRating.Unknown:  return "unkn";
 			}
 			// Any rating outside the four known values throws.
 			throw new ArgumentOutOfRangeException();

@@ -1,14 +1,12 @@
 using Tormeno.Net;
 using Tormeno.Net.Log;
 using Tormeno.Net.Ports;
-using TELSAVEL.DM.IO.AC24;
 using Microsoft.CSharp.RuntimeBinder;
 using Tormeno.Net.Service.DM;
 using System.Globalization;
 using System.Text;
 using TELSAVEL.DM.DMS.Export.Port;
 using TELSAVEL.DM.DMS.Nav;
-using TELSAVEL.DM.IO.AC24.Status;
 
 namespace TELSAVEL.DM.DMS.Export
 {
@@ -31,7 +29,7 @@ namespace TELSAVEL.DM.DMS.Export
 		private int                  timer1s   = 0;
 		private eRdfState            rdf_state = eRdfState.ok;
 		private IPReason             reason;
-		private Desc.Instance        cause_reason = null;
+		private Tormeno.Net.Desc.Instance        cause_reason = null;
 
 		public RDFIP(ExportManager emgr, iExportPort port, NavRdfIPConf conf)
 		{
@@ -73,7 +71,7 @@ namespace TELSAVEL.DM.DMS.Export
 					if (cause_reason == null)
 						cause_reason = Diagnostic.Reason.Class.instantiate();
 					cause_reason.Value = (int)reason;
-					Diagnostic.change(reason == IPReason.Ok ? Tormeno.Net.Service.Diag.eCauseState.Ok : Tormeno.Net.Service.Diag.eCauseState.Error, cause_reason);
+					Diagnostic.change(reason == IPReason.Ok ? Tormeno.Net.Service.Diag.eCauseState.Ok : Tormeno.Net.Service.Diag.eCauseState.Alarm, cause_reason, false);
 				}
 			}
 		}
@@ -118,7 +116,7 @@ namespace TELSAVEL.DM.DMS.Export
 		public void  updateLink(LinkState link)
 		{
 			// Only a disabled link changes the state; other link values leave it as it is.
-			if (link.Value == LinkState.eLinkState.Disabled)
+			if (link.Value == LinkState.eLinkState.Offline)
 				setState(eRdfState.unkn);
 		}
 

@@ -273,8 +273,8 @@ namespace TELSAVEL.DM.DMS.Nav
             if (rdf == null) return 0;
 
             if (rdf.Link.State == eLinkState.Offline) return 0;
-            if (rdf.ComplexState.Value != ComplexState.eComplexState.Work) return 0;
-            if (rdf.State != iRdf.RdfState.Work) return 0;
+            if (rdf.ComplexState.Value != ComplexState.eComplexState.On) return 0;
+            if (rdf.State != eRdfState.Ok) return 0;
             var cr = rdf.ComplexRating;
 
             if (cr.isUnknown || cr.isAlarm || cr.isFail) return 0;

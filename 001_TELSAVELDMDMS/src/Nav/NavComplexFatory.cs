@@ -159,12 +159,12 @@ namespace TELSAVEL.DM.DMS.Nav
 
             // The suffix is appended to the device's NetPath to address a sub-unit.
             C.MailAddress addr = C.AddressFactory.create(string.IsNullOrWhiteSpace(sfx) ? dev.Conf.NetPath : dev.Conf.NetPath + sfx);
-            iRemoteClientInterface ifc = C.VirtualNetStuff.makeCustomRemoteInterfaceForce(svc.DM.Net, addr, C.WellKnownStuff.getInterfaceID(C.WellKnownInterface.Device_Nav), C.SystemUser.Instance);
+            iRemoteClientInterface ifc = C.VirtualNetStuff.makeCustomRemoteInterfaceForce(svc.DM.Net, addr, C.WellKnownStuff.getInterfaceID(C.WellKnownInterface.Nav), C.SystemUser.Instance);
             ifc.Interface.Point = svc.DM.Self.Point;
             // Every kit is polled through this one method.
             act = ifc.callAction(cNav_pollPeleng_method_name);
             if (act == null) 
-                throw new Exception(string.Format("Не удалось создать CallAction для интерфейса {0} и метода {1}", C.WellKnownStuff.getInterfaceName(C.WellKnownInterface.Device_Nav), cNav_pollPeleng_method_name));
+                throw new Exception(string.Format("Не удалось создать CallAction для интерфейса {0} и метода {1}", C.WellKnownStuff.getInterfaceName(C.WellKnownInterface.Nav), cNav_pollPeleng_method_name));
         }
         public static void resolveDevice(NavService svc, string str, out Device dev)
         {

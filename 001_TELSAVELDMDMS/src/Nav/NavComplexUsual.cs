@@ -72,16 +72,16 @@ namespace TELSAVEL.DM.DMS.Nav
                 return eKitKeeperAdvice.SwitchOff;
             }
 
-            if (CP.ComplexState.Value.Value != ComplexState.eComplexState.Work)
+            if (CP.ComplexState.Value.Value != ComplexState.eComplexState.On)
             {
                 return eKitKeeperAdvice.SwitchOff;
             }
 
             // The kit choice follows the controller's ActiveKit: Left maps to A, Right to B, and
             // anything else to Off.
-            if (CP.ActiveKit == Device.eActiveKit.Left)
+            if (CP.ActiveKit == Device.eActiveKit.Kit1)
                 return eKitKeeperAdvice.SwitchToA;
-            if (CP.ActiveKit == Device.eActiveKit.Right)
+            if (CP.ActiveKit == Device.eActiveKit.Kit2)
                 return eKitKeeperAdvice.SwitchToB; 
             return eKitKeeperAdvice.SwitchOff;
         }

@@ -5,7 +5,6 @@ using Tormeno.Net;
 using TELSAVEL.DM.DMS.Conf;
 using TELSAVEL.DM.DMS.Export;
 using C = Tormeno.Net;
-using A = Tormeno.Net.Stuff;
 using Tormeno.Net.FrontEnd;
 using Tormeno.Net.Log;
 using Tormeno.Net.Service.Diag.Server;
@@ -117,7 +116,7 @@ namespace TELSAVEL.DM.DMS.Nav
 
             foreach (var exporter in DM.ExportManager.NavExporters)
             {
-                if (exporter.Source != eNavComplexType.None)
+                if (exporter.Source != eNavSource.Disabled)
                 {
                     // Exporters name their source by the enum text, and that text must equal a
                     // complex's Name.

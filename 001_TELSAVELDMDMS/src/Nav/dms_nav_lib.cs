@@ -27,18 +27,18 @@ namespace TELSAVEL.DM.DMS.Nav {
 			return list.Remove(lst);
 			}
 
-		#region explicit iNavListener Members
+		#region iNavListener Members
 		/// <summary>
 		/// Calls listeners in subscription order on the caller's thread. An exception from one
 		/// listener stops delivery to those after it.
 		/// </summary>
-		void iNavListener.updateBearing(eNavigationEvents eve,int freq,float angle,int channel) {
+		public void updateBearing(eNavigationEvents eve,int freq,float angle,int channel) {
 			list.ForEach(it => it.updateBearing(eve,freq,angle,channel));
 			}
-		void iNavListener.updateState(Rating rating,ComplexState state) {
+		public void updateState(Rating rating,ComplexState state) {
 			list.ForEach(it => it.updateState(rating,state));
 			}
-		void iNavListener.updateLink(LinkState link) {
+		public void updateLink(LinkState link) {
 			list.ForEach(it => it.updateLink(link));
 			}
 		#endregion
@@ -124,7 +124,7 @@ namespace TELSAVEL.DM.DMS.Nav {
 			protected set {
 				if(kit_state_a==value) return;
 				kit_state_a=value;
-				Logger.write(null,eLogType.Information,String.Format("Комплект 'A' перешел в состояние {0}",kit_state_a));
+				Logger.write(null,eLogType.Info,String.Format("Комплект 'A' перешел в состояние {0}",kit_state_a));
 				updateDiag();
 				}
 			}
@@ -137,7 +137,7 @@ namespace TELSAVEL.DM.DMS.Nav {
 			protected set {
 				if(kit_state_b==value) return;
 				kit_state_b=value;
-				Logger.write(null,eLogType.Information,String.Format("Комплект 'B' перешел в состояние {0}",kit_state_b));
+				Logger.write(null,eLogType.Info,String.Format("Комплект 'B' перешел в состояние {0}",kit_state_b));
 				updateDiag();
 				}
 			}
@@ -158,7 +158,7 @@ namespace TELSAVEL.DM.DMS.Nav {
 			protected set {
 				if(complex_status==value) return;
 				complex_status=value;
-				Logger.write(null,eLogType.Information,complex_status==eNavComplexKitStatus.None? "Выключаю": String.Format("Переключаю на комплект {0}",complex_status));
+				Logger.write(null,eLogType.Info,complex_status==eNavComplexKitStatus.Off? "Выключаю": String.Format("Переключаю на комплект {0}",complex_status));
 				updateDiag();
 				}
 			}

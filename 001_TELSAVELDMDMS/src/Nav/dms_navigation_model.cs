@@ -97,7 +97,7 @@ namespace TELSAVEL.DM.DMS.Nav {
 				if(state==value) return;
 				// The value logged is the previous state, since it is written before the
 				// assignment.
-				Logger.write(null,eLogType.Information,String.Format("state: {0}",state.ToString()));
+				Logger.write(null,eLogType.Info,String.Format("state: {0}",state.ToString()));
 				state=value;
 				// Change notifications are deferred: the flag is read and cleared in tick, so
 				// onChanged fires on the ticking thread at most once per tick.
@@ -111,7 +111,7 @@ namespace TELSAVEL.DM.DMS.Nav {
 			get { return complex_rating; }
 			private set {
 				if(complex_rating.Value==value.Value) return;
-				Logger.write(null,eLogType.Information,String.Format("rating: {0}",complex_rating.ToString()));
+				Logger.write(null,eLogType.Info,String.Format("rating: {0}",complex_rating.ToString()));
 				complex_rating=value;
 				changed=true; }
 			}
@@ -123,7 +123,7 @@ namespace TELSAVEL.DM.DMS.Nav {
 			get { return complex_state; }
 			set {
 				if(complex_state.Value==value.Value) return;
-				Logger.write(null,eLogType.Information,String.Format("status: {0}",complex_state.ToString()));
+				Logger.write(null,eLogType.Info,String.Format("status: {0}",complex_state.ToString()));
 				complex_state=value;
 				changed=true; }
 			}
@@ -149,7 +149,7 @@ namespace TELSAVEL.DM.DMS.Nav {
 			if(!endpoint.Complete) return;
 			endpoint.start();
 			}
-		void onPollComplete(iNetAction act,ResultCode rc,NetPath backpath,Object tag) {
+		void onPollComplete(iNetAction act,ResultCode rc,NetPath backpath,object tag) {
 			if(!rc.Ok) {
 				link.fail(rc);
 				// A failed call always marks the link failed. The device is flagged incompatible
@@ -181,7 +181,7 @@ namespace TELSAVEL.DM.DMS.Nav {
 				float ang=(int)p.getItem("angle").Value/100.0f;
 				int ch=(int)p.getItem("channel").Value;
 				int lvl=(int)p.getItem("level").Value;
-				if(TraceRawPelengData) Model.Logger.write(null,eLogType.Information,
+				if(TraceRawPelengData) Model.Logger.write(null,eLogType.Info,
 					$"incoming sample: {{bearing:{ang.ToString(AirModel.NumberFormat)}°, frequency:{freq} Hz, channel:{ch}, level:{lvl} dB}}");
 				Model.update(freq,ang,ch); }
 			//
@@ -339,12 +339,12 @@ namespace TELSAVEL.DM.DMS.Nav {
 			}
 
 		void rise(Slot s) {
-			Logger.write(null,eLogType.Information,String.Format("rise #{0} {{bearing:{1}°, frequency:{2} Hz, channel:{3} }}",s.id,s.angle.ToString(NumberFormat),s.frequency,s.channel));
+			Logger.write(null,eLogType.Info,String.Format("rise #{0} {{bearing:{1}°, frequency:{2} Hz, channel:{3} }}",s.id,s.angle.ToString(NumberFormat),s.frequency,s.channel));
 			OnEvent?.Invoke(eNavigationEvents.Rise,s.frequency,s.angle,s.channel);
 			}
 		void fall(Slot s) {
 			// Duration rounds up to whole seconds: 2500 ms shows as ~3 s and 0 ms as ~1 s.
-			Logger.write(null,eLogType.Information,String.Format("fall #{0} {{bearing:{1}°, frequency:{2} Hz, channel:{3}, duration: ~{4} s}}",s.id,s.angle.ToString(NumberFormat),s.frequency,s.channel,(timestamp-s.creation_timestamp)/1000+1));
+			Logger.write(null,eLogType.Info,String.Format("fall #{0} {{bearing:{1}°, frequency:{2} Hz, channel:{3}, duration: ~{4} s}}",s.id,s.angle.ToString(NumberFormat),s.frequency,s.channel,(timestamp-s.creation_timestamp)/1000+1));
 			OnEvent?.Invoke(eNavigationEvents.Fall,s.frequency,s.angle,s.channel);
 			}
 		void removeOldest() {

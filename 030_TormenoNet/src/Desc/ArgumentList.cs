@@ -30,7 +30,7 @@ namespace Tormeno.Net.Desc
 
         public void add(string name, iType t)
         {
-            this.args.Add(new Typedef(t) { Name = name });
+            this.args.Add(new Typedef(t, this.args.Count) { Name = name });
         }
 
         public void add(Typedef arg)

@@ -76,7 +76,7 @@ namespace Tormeno.Net.Desc
         public override iType Class
         { get { return type; } }
 
-        public override object Value
+        public override dynamic Value
         {
             get { return this; }
             set
@@ -120,7 +120,7 @@ namespace Tormeno.Net.Desc
 
         public override void parse(string value)
               {
-                        parse(new StringStream(value));
+                        parse(new StringStream(value, null));
               }
 
               /// <summary>
@@ -130,7 +130,7 @@ namespace Tormeno.Net.Desc
               /// </summary>
               private new void parse(StringStream st)
         {
-            if(!st.try_skip_token(StringStream.Token.ARRAY_BEGIN))
+            if(!st.try_skip_token(StringStream.Token.ArrayOpenBracket))
                 throw new InstanceSerializationException("Unrecognized array pattern");
             // Clears values from any earlier content: fixed slots are reset, and a variable array
             // becomes empty before items are appended.
@@ -138,7 +138,7 @@ namespace Tormeno.Net.Desc
             int i = 0;
             while (true)
             {
-                      if (st.try_skip_token(StringStream.Token.ARRAY_END))
+                      if (st.try_skip_token(StringStream.Token.ArrayCloseBracket))
                                 break;
                       if (FixedLength)
                       {
@@ -153,7 +153,7 @@ namespace Tormeno.Net.Desc
                       }
                       ++i;
 
-                      st.try_skip_token(StringStream.Token.COMA);
+                      st.try_skip_token(StringStream.Token.Comma);
                    }
         }
 

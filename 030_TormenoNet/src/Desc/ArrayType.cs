@@ -5,12 +5,12 @@ namespace Tormeno.Net.Desc {
  using Desc;
 public class ArrayType : iArrayType {
  readonly Hash hash = new Hash();
- public ArrayType() { Attributes = new UDDB.AttributeList(); }
+ public ArrayType() { Attributes = new Tormeno.UDDB.AttributeList(); }
  
  /// <summary>
  /// A nonzero record length makes the array fixed-length; zero means variable length.
  /// </summary>
- public ArrayType(iInterface ifc, UDDB.ArrayType t) : this() {
+ public ArrayType(iInterface ifc, Tormeno.UDDB.ArrayType t) : this() {
   UDDBStuff.copyFrom(this, t);
   Length = t.Length;
   FixedLength = t.Length != 0;
@@ -64,7 +64,7 @@ public class ArrayType : iArrayType {
 
  public string Text { get; set; }
 
- public UDDB.AttributeList Attributes { get; set; }
+ public Tormeno.UDDB.AttributeList Attributes { get; set; }
 
  /// <summary>
  /// A title from the list, matched by item_index, wins; with no match it falls back to

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Tormeno.UDDB;
-using Attribute = Tormeno.UDDB.Attribute;
 
 namespace Tormeno.Net.Desc
 {
@@ -12,7 +11,7 @@ public static class AttributeExtension
     /// <summary>
     /// Argument keys that parse as integers are treated as positional (unnamed) arguments.
     /// </summary>
-    public static bool isAutoAsignedArgName(string key)
+    public static bool isAutoAsignedArgName(this string key)
     {
         int  x;
 
@@ -23,7 +22,7 @@ public static class AttributeExtension
     /// Both name and prefix must match; the case-insensitive path throws if either stored value is
     /// null.
     /// </summary>
-    public static bool equal(this Attribute  attr, string prefix, string name, bool ignore_case = false)
+    public static bool equal(this Tormeno.UDDB.Attribute  attr, string prefix, string name, bool ignore_case = false)
     {
         if ( !ignore_case)
             return attr.Name == name && attr.PrefixString == prefix;
@@ -34,7 +33,7 @@ public static class AttributeExtension
     /// <summary>
     /// Aliases are tried in order; the first present one wins even if later ones also exist.
     /// </summary>
-    public static string getArg(this Attribute  attr, params string[]  aliases)
+    public static string getArg(this Tormeno.UDDB.Attribute  attr, params string[]  aliases)
     {
         string  attr_arg;
 
@@ -49,7 +48,7 @@ public static class AttributeExtension
     /// <summary>
     /// Falls back to positional index only when no alias matched.
     /// </summary>
-    public static string getArg(this Attribute  attr, int inx, params string[]  aliases)
+    public static string getArg(this Tormeno.UDDB.Attribute  attr, int inx, params string[]  aliases)
     {
         string  attr_arg;
 
@@ -67,7 +66,7 @@ public static class AttributeExtension
     /// Like getArg with index, but the positional fallback only counts if that argument has no
     /// explicit name, so a named argument at that index is not taken.
     /// </summary>
-    public static string getArg2(this Attribute  attr, int inx, params string[]  aliases)
+    public static string getArg2(this Tormeno.UDDB.Attribute  attr, int inx, params string[]  aliases)
     {
         string  attr_arg;
 
@@ -88,7 +87,7 @@ public static class AttributeExtension
     /// Throws both when the argument is absent and when it is not an integer; the message names the
     /// first alias, or the index if no aliases were given.
     /// </summary>
-    public static int getArgAsInt(this Attribute  attr, int inx, params string[] aliases)
+    public static int getArgAsInt(this Tormeno.UDDB.Attribute  attr, int inx, params string[] aliases)
     {
         string  attr_arg;
 
@@ -122,7 +121,7 @@ public static class AttributeExtension
     /// Returns false and leaves result untouched when no alias is present; a present but
     /// non-integer value throws.
     /// </summary>
-    public static bool getArgAsInt(this Attribute  attr, ref int  result, params string[] aliases)
+    public static bool getArgAsInt(this Tormeno.UDDB.Attribute  attr, ref int  result, params string[] aliases)
     {
         string  attr_arg;
 
@@ -143,7 +142,7 @@ public static class AttributeExtension
     /// <summary>
     /// A null list yields an empty sequence instead of throwing.
     /// </summary>
-    public static IEnumerable<Attribute>  Enumerate(this AttributeList  self)
+    public static IEnumerable<Tormeno.UDDB.Attribute>  Enumerate(this AttributeList  self)
     {
         if ( self == null) yield break;
 
@@ -151,7 +150,7 @@ public static class AttributeExtension
             yield return self[ i ];
     }
 
-    public static IEnumerable<Attribute>  EnumerateReversed(this AttributeList  self)
+    public static IEnumerable<Tormeno.UDDB.Attribute>  EnumerateReversed(this AttributeList  self)
     {
         if ( self == null) yield break;
 

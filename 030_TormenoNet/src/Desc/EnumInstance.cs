@@ -266,9 +266,9 @@ namespace Tormeno.Net.Desc
 			var t = st.pop_token(out checked_data);
 			// Quoted tokens select by name and integer tokens by value; any other token kind is
 			// rejected.
-			if (t == StringStream.Token.STRING1 ||
-				 t == StringStream.Token.STRING2) EnumName = checked_data;
-			else if (t == StringStream.Token.INTEGER) EnumValue = long.Parse(checked_data);
+			if (t == StringStream.Token.String ||
+				 t == StringStream.Token.Token) EnumName = checked_data;
+			else if (t == StringStream.Token.IntegerDigit) EnumValue = long.Parse(checked_data);
 			else throw new InstanceSerializationException("Failed load '" + checked_data + "' as Enum value");
 		}
 

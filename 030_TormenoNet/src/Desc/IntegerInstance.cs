@@ -46,7 +46,7 @@ namespace Tormeno.Net.Desc
         {
             get { return this.type; }
         }
-        public override object Value
+        public override dynamic Value
         {
             // Returns the instance itself, not the raw long, so dynamic callers can convert it
             // through TryConvert.
@@ -150,7 +150,7 @@ namespace Tormeno.Net.Desc
         {
             string s;
             StringStream.Token t = st.pop_token(out s);
-            if (t == StringStream.Token.Literal)
+            if (t == StringStream.Token.IntegerDigit)
                 IntegerValue = long.Parse(s);
             else
                 throw new InstanceSerializationException("Failed load '" + s + "' as Integer");

@@ -260,6 +260,8 @@ namespace Tormeno.Net.Desc {
 			byID = new Dictionary<int, T>();
 		}
 
+		public T this[string name] { get { return getItem(name); } }
+
 		public void add(T v, int id, string name) {
 			// Dictionary.Add throws on a duplicate ID or name; the ID goes in first, so a
 			// duplicate name leaves a stray ID entry.

@@ -46,7 +46,7 @@ namespace Tormeno.Net.Desc
         {
             get { return this.type; }
         }
-        public override object Value
+        public override dynamic Value
         {
             get { return this; }
             set
@@ -125,9 +125,8 @@ namespace Tormeno.Net.Desc
         {
             string s;
             StringStream.Token t = st.pop_token(out s);
-            // A Null token is also passed to double.Parse, so the result for it depends on the
-            // text StringStream hands back.
-            if (t == StringStream.Token.Null || t == StringStream.Token.Literal)
+            // An integer token is taken too ("5" loads as 5.0).
+            if (t == StringStream.Token.IntegerDigit || t == StringStream.Token.RealDigit)
                 RealValue = double.Parse(s, StringStream.NumberFormat);
             else
                 throw new InstanceSerializationException("Failed load '" + s + "' as Real");

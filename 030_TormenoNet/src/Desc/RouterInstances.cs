@@ -15,9 +15,9 @@ namespace Tormeno.Net.Desc {
 		public abstract iType Class { get; }
 
 		/// <summary>
-		/// Доступ к текущему значению по Box/Unbox
+		/// Доступ к текущему значению по Box/Unbox (dynamic: callers reach fields and convert through it)
 		/// </summary>
-		public abstract object Value {
+		public abstract dynamic Value {
 			get;
 			set;
 		}
@@ -97,6 +97,13 @@ namespace Tormeno.Net.Desc {
 
 		public virtual Instance getItem(int index) {
 			return null;
+		}
+
+		/// <summary>
+		/// The item of that name, or null.
+		/// </summary>
+		public Instance this[string name] {
+			get { return getItem(name); }
 		}
 
 		public Instance getItem(string name) {

@@ -33,7 +33,7 @@ namespace Tormeno.Net.Desc {
 		public override iType Class {
 			get { return type;}
 		}
-		public override object Value {
+		public override dynamic Value {
 			get {return this;}
 			set {
 				dynamic v=value;
@@ -109,9 +109,9 @@ namespace Tormeno.Net.Desc {
 		public override void load(StringStream st) {
 			string sx;
 			StringStream.Token t=st.pop_token(out sx);
-			// Identifiers and terminator tokens are accepted as well as quoted strings, so
+			// Identifiers and number tokens are accepted as well as quoted strings, so
 			// unquoted words load as text.
-			if (t==StringStream.Token.String || t==StringStream.Token.Identifier || t==StringStream.Token.Terminator || t==StringStream.Token.Terminator2) StringValue=sx;
+			if (t==StringStream.Token.String || t==StringStream.Token.Token || t==StringStream.Token.IntegerDigit || t==StringStream.Token.RealDigit) StringValue=sx;
 			else throw new InstanceSerializationException("Load String failed");
 		}
 		public override string ToString() {return str;}

@@ -34,7 +34,7 @@ namespace Tormeno.Net.Desc {
 		public override iType Class {
 			get { return type;}
 		}
-		public override object Value {
+		public override dynamic Value {
 			get {return this;}
 			set {
 				if (value is Instance) copyFrom((Instance) value);
@@ -52,9 +52,9 @@ namespace Tormeno.Net.Desc {
 			parse(new StringStream(value,null));
 		}
 		private void parse(StringStream st) {
-			if (!st.try_skip_token(StringStream.Token.StructBeg)) throw new InstanceSerializationException("Unrecognized struct pattern");
+			if (!st.try_skip_token(StringStream.Token.StructOpenBracket)) throw new InstanceSerializationException("Unrecognized struct pattern");
 			// Fields may be given by position or by name inside the braces.
-			st.try_parse_keyvalue_list(StringStream.Token.StructEnd, (int index,StringStream stream) => {items[index].load(stream);}
+			st.try_parse_keyvalue_list(StringStream.Token.StructCloseBracket, (int index,StringStream stream) => {items[index].load(stream);}
 				,(string name,StringStream stream) => {getItem(name).load(stream);});
 		}
 		public override void render(StringStream dest) {

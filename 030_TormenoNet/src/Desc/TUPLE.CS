@@ -236,7 +236,7 @@ namespace Tormeno.Net.Desc
 
 		}
 
-		public override object Value
+		public override dynamic Value
 		{
 			get
 			{
@@ -272,10 +272,10 @@ namespace Tormeno.Net.Desc
 
 		void parse(StringStream st)
 		{
-			if (!st.try_skip_token(StringStream.Token.TupleStart))
+			if (!st.try_skip_token(StringStream.Token.FuncOpenBracket))
 				throw new InstanceSerializationException("Unrecognized tuple pattern");
 			st.try_parse_keyvalue_list(
-			  StringStream.Token.TupleEnd,
+			  StringStream.Token.FuncCloseBracket,
 			  (int index, StringStream stream) => items[index].load(stream),
 			  (string name, StringStream stream) => getItem(name).load(stream)
 			);

@@ -50,7 +50,7 @@ public class Typedef : iType, iTypeProxy {
   set { text_ = value; }
  }
  
- UDDB.AttributeList attr_; public UDDB.AttributeList Attributes {
+ Tormeno.UDDB.AttributeList attr_; public Tormeno.UDDB.AttributeList Attributes {
   get {
    if (attr_ == null) return Type.Attributes;
    else return attr_;

@@ -395,21 +395,21 @@ public static class Types {
  /// Builds a wrapper from a database type record; host is passed to the types that resolve nested
  /// types. Null input or an unlisted meta type gives null.
  /// </summary>
- public static iType create(iInterface host, UDDB.Type wrapped_type) {
+ public static iType create(iInterface host, Tormeno.UDDB.Type wrapped_type) {
   iType t = null;
   if (wrapped_type == null) return null;
   switch (wrapped_type.MetaType) {
-  case MetaType.Void: t = new VoidType(wrapped_type as UDDB.VoidType); break;
-  case MetaType.Variant: t = new VariantType(wrapped_type as UDDB.VariantType); break;
-  case MetaType.Integer: t = new IntegerType(wrapped_type as UDDB.IntegerType); break;
-  case MetaType.FixedPoint: t = new RealType(wrapped_type as UDDB.FixedPointType); break;
-  case MetaType.String: t = new StringType(wrapped_type as UDDB.StringType); break;
-  case MetaType.Enum: t = new EnumType(host, wrapped_type as UDDB.EnumType); break;
-  case MetaType.Bitfield: t = new BitfieldType(host, wrapped_type as UDDB.BitfieldType); break;
-  case MetaType.Array: t = new ArrayType(host, wrapped_type as UDDB.ArrayType); break;
-  case MetaType.Struct: t = new StructType(host, wrapped_type as UDDB.StructType); break;
+  case MetaType.Void: t = new VoidType(wrapped_type as Tormeno.UDDB.VoidType); break;
+  case MetaType.Variant: t = new VariantType(wrapped_type as Tormeno.UDDB.VariantType); break;
+  case MetaType.Integer: t = new IntegerType(wrapped_type as Tormeno.UDDB.IntegerType); break;
+  case MetaType.FixedPoint: t = new RealType(wrapped_type as Tormeno.UDDB.FixedPointType); break;
+  case MetaType.String: t = new StringType(wrapped_type as Tormeno.UDDB.StringType); break;
+  case MetaType.Enum: t = new EnumType(host, wrapped_type as Tormeno.UDDB.EnumType); break;
+  case MetaType.Bitfield: t = new BitfieldType(host, wrapped_type as Tormeno.UDDB.BitfieldType); break;
+  case MetaType.Array: t = new ArrayType(host, wrapped_type as Tormeno.UDDB.ArrayType); break;
+  case MetaType.Struct: t = new StructType(host, wrapped_type as Tormeno.UDDB.StructType); break;
   // A union record arrives as a StructType record and is wrapped as UnionType.
-  case MetaType.Union: t = new UnionType(host, wrapped_type as UDDB.StructType); break;
+  case MetaType.Union: t = new UnionType(host, wrapped_type as Tormeno.UDDB.StructType); break;
   }
   return t;
  }

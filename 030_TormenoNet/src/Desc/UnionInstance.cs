@@ -98,7 +98,7 @@ namespace Tormeno.Net.Desc
 
         public override iType Class { get { return this.type; } }
 
-        public override object Value
+        public override dynamic Value
         {
             get { return this; }
             set
@@ -139,10 +139,10 @@ namespace Tormeno.Net.Desc
 
         public override void parse(string value)
         {
-            var ss = new StringStream(value);
+            var ss = new StringStream(value, null);
             // Text starting with '{' is the full "{name:value}" form. Otherwise the text is parsed
             // into the currently selected item.
-            if (ss.test_token(StringStream.Token.CURLY_BRACE_OPEN))
+            if (ss.test_token(StringStream.Token.StructOpenBracket))
                 this.load(ss);
             else
                 this.ItemValue.parse(value);
@@ -218,14 +218,14 @@ namespace Tormeno.Net.Desc
 
         public override void load(StringStream st)
         {
-            if (!st.try_skip_token(StringStream.Token.CURLY_BRACE_OPEN)) throw new InstanceSerializationException("Unrecognized union pattern");
+            if (!st.try_skip_token(StringStream.Token.StructOpenBracket)) throw new InstanceSerializationException("Unrecognized union pattern");
             string item_name;
-            if (st.pop_token(out item_name) != StringStream.Token.IDENTIFIER) throw new InstanceSerializationException("Unrecognized union pattern");
+            if (st.pop_token(out item_name) != StringStream.Token.Token) throw new InstanceSerializationException("Unrecognized union pattern");
             this.ItemName = item_name;
             StringStream.Token t;
-            if ((t =  st.pop_token(out item_name)) != StringStream.Token.COLON) throw new InstanceSerializationException("Unrecognized union pattern");
+            if ((t =  st.pop_token(out item_name)) != StringStream.Token.Colon) throw new InstanceSerializationException("Unrecognized union pattern");
             this.ItemValue.load(st);
-            if (!st.try_skip_token(StringStream.Token.CURLY_BRACE_CLOSE)) throw new InstanceSerializationException("Unrecognized union pattern");
+            if (!st.try_skip_token(StringStream.Token.StructCloseBracket)) throw new InstanceSerializationException("Unrecognized union pattern");
         }
 
         public override bool Equals(Instance other)

@@ -64,7 +64,7 @@ namespace Tormeno.Net.Desc
 
         public override iType Class { get { return type; } }
 
-        public override object Value {
+        public override dynamic Value {
             get { return this; }
 
             set {
@@ -92,7 +92,7 @@ namespace Tormeno.Net.Desc
             buff.clear();
             // Null or empty text leaves the value empty instead of failing.
             if (string.IsNullOrEmpty(value)) return;
-            StringStream st = new StringStream(value);
+            StringStream st = new StringStream(value, null);
             parse(st);
         }
 
@@ -102,10 +102,10 @@ namespace Tormeno.Net.Desc
 
             // The text must open with a curly-brace token; anything else is rejected before any
             // byte is stored.
-            if (!st.try_skip_token(StringStream.Token.Curl_Right))
+            if (!st.try_skip_token(StringStream.Token.StructOpenBracket))
                 throw new InstanceSerializationException("Unrecognized variant pattern");
 
-            st.try_parse_keyvalue_list(StringStream.Token.Curl_Left,
+            st.try_parse_keyvalue_list(StringStream.Token.StructCloseBracket,
                 (index, stream) =>
                 {
                     int value = 0;

@@ -61,7 +61,7 @@ namespace Tormeno.Net.Desc
 
         public override iType Class { get { return Type; } }
 
-        public override object Value { get { return null; } set { } }
+        public override dynamic Value { get { return null; } set { } }
 
         public override void parse(string value) { }
 

@@ -17,7 +17,7 @@ namespace Tormeno.Net.Desc
 
         private Observer observer = new Observer();
 
-        public static readonly UDDB.Attribute WellKnownTypeAttribute = new UDDB.Attribute(UDDB.Attribute.ePrefix.Public, "WellKnownType", 0);
+        public static readonly UDDB.Attribute WellKnownTypeAttribute = new UDDB.Attribute("Public", "WellKnownType", 0);
 
         public WellKnownTypeLibrary(iDeviceLibrary lib)
         {

@@ -6,5 +6,10 @@ namespace Tormeno.Net.Desc
         /// Lookup by name in addition to lookup by id.
         /// </summary>
         T getItem(string name);
+
+        /// <summary>
+        /// The same lookup by name.
+        /// </summary>
+        T this[string name] { get; }
     }
 }

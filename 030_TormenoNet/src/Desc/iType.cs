@@ -46,6 +46,8 @@ namespace Tormeno.Net.Desc
         Struct,
         Variant,
         Union,
-        Model
+        Model,
+        // Meta types the probe data types (031 Data.TypeLibrary) switch on.
+        Time, Object, Reference, Tuple, Record
     };
 }

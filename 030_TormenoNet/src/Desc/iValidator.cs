@@ -7,7 +7,9 @@ namespace Tormeno.Net.Desc
     /// </summary>
     public enum eValidationTestResult
     {
-        Unknown, Failed, Passed
+        Unknown, Failed, Passed,
+        // Names other parts use for the same results.
+        Fail = Failed, Pass = Passed
     }
 
     public interface iValidator : iExceptionLogger<Exception>

@@ -7,7 +7,7 @@ namespace Tormeno.Net.FrontEnd
   /// <summary>
   /// Представляет сторону сервера события. Отвечает за передачу / прием фрейма события и аргументов.
   /// </summary>
-  public class ClientEvent : iClientEvent
+  public class ClientEvent : iClientEvent, iSlot
   {
     public ClientEvent(iInterface ifc, iEvent desc)
     {

@@ -7,7 +7,7 @@ namespace Tormeno.Net.FrontEnd
   /// <summary>
   /// Представляет сторону сервера метода. Отвечает за передачу / прием фрейма вызова метода и аргументов, получение фрейма результата обработки и возвращаемого значения.
   /// </summary>
-  public class ClientMethod : iClientMethod
+  public class ClientMethod : iClientMethod, iSlot
   {
     public ClientMethod(iInterface ifc, iMethod desc)
     {

@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using Tormeno.Net.URB;
 using Tormeno.Net.Desc;
 using Tormeno.Net.Pkt;
+using Tuple = Tormeno.Net.Desc.Tuple;
 
 namespace Tormeno.Net.FrontEnd
 {
   /// <summary>
   /// Представляет интерфейс на стороне сервера.
   /// </summary>
-  public class ServerInterface : iServerInterface
+  public class ServerInterface : iServerInterface, iInterfaceBuilder
   {
     iURBPoint point = null;
     NamedSelector<iServerProperty> properties;
@@ -17,7 +18,7 @@ namespace Tormeno.Net.FrontEnd
     NamedSelector<iClientEvent> events;
     Dictionary<int, iServerEvent> event_servers;
 
-    public ServerInterface(iDeviceLibrary libs, iInterface desc)
+    public ServerInterface(iDeviceLibrary libs, Desc.iInterface desc)
     {
       Library = libs;
       Description = desc;
@@ -183,7 +184,7 @@ namespace Tormeno.Net.FrontEnd
 
     public iDeviceLibrary Library { get; private set; }
 
-    public iInterface Description { get; private set; }
+    public Desc.iInterface Description { get; private set; }
 
     public iDataFactory DataFactory { get; private set; }
 
@@ -203,14 +204,14 @@ namespace Tormeno.Net.FrontEnd
   /// <summary>
   /// Представляет интерфейс сервера.
   /// </summary>
-  public class ClientInterface : iClientInterface
+  public class ClientInterface : iClientInterface, iInterfaceBuilder
   {
     iURBPoint point = null;
     NamedSelector<iClientProperty> properties;
     NamedSelector<iClientMethod> methods;
     NamedSelector<iServerEvent> events;
 
-    public ClientInterface(iDeviceLibrary libs, iInterface desc)
+    public ClientInterface(iDeviceLibrary libs, Desc.iInterface desc)
     {
       Library = libs;
       Description = desc;
@@ -298,7 +299,7 @@ namespace Tormeno.Net.FrontEnd
 
     public iDeviceLibrary Library { get; private set; }
 
-    public iInterface Description { get; private set; }
+    public Desc.iInterface Description { get; private set; }
 
     public iDataFactory DataFactory { get; private set; }
 
@@ -679,15 +680,12 @@ namespace Tormeno.Net.FrontEnd
       return new Gears.SetAction(prop, self.VID, self.Sender) { Address = self.Address.clone() };
     }
 
-    /// <summary>
-    /// The int overload returns a GetAction built the same way as getAction, not a SetAction.
-    /// </summary>
-    public static Gears.GetAction setAction(this iRemoteClientInterface self, int id)
+    public static Gears.SetAction setAction(this iRemoteClientInterface self, int id)
     {
       var prop = self.Interface.Properties.getItem(id);
       if (prop == null)
         return null;
-      return new Gears.GetAction(prop, self.VID, self.Sender) { Address = self.Address.clone() };
+      return new Gears.SetAction(prop, self.VID, self.Sender) { Address = self.Address.clone() };
     }
 
     public static Gears.CallAction callAction(this iRemoteClientInterface self, string name)
@@ -714,12 +712,12 @@ namespace Tormeno.Net.FrontEnd
   /// </summary>
   public class SlotAdapter : iSlot
   {
-    public SlotAdapter(iElement e = null)
+    public SlotAdapter(Desc.iElement e = null)
     {
       Element = e;
     }
 
-    public iElement Element { get; set; }
+    public Desc.iElement Element { get; set; }
 
     public byte InterfaceID
     { get { return (byte)Element.Parent.ID; } }

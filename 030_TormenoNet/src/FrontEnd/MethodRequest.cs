@@ -3,13 +3,14 @@ using Tormeno.Net.Pkt;
 using Tormeno.Net.URB;
 using Tormeno.Net.Desc;
 using System;
+using Tuple = Tormeno.Net.Desc.Tuple;
 
 namespace Tormeno.Net.FrontEnd
 {
   /// <summary>
   /// Представляет запрос метода.
   /// </summary>
-  public class MethodRequest : iMethodRequest
+  public class MethodRequest : iMethodRequest, iPickler
   {
     class MethodReplyStream : ReplyStream<iMethodRequest>
     {

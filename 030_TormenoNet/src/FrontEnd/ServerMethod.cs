@@ -2,6 +2,7 @@ using Tormeno.Net.Desc;
 using Tormeno.Net.Libs;
 using Tormeno.Net.URB;
 using Tormeno.UDDB;
+using Instance = Tormeno.Net.Desc.Instance;
 
 namespace Tormeno.Net.FrontEnd
 {

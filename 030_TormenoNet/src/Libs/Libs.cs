@@ -105,6 +105,10 @@ namespace Tormeno.Net.Libs
 		Int32 pop();
 		Int32 peek();
 		bool push(byte value);
+		/// <summary>
+		/// Empties the stream.
+		/// </summary>
+		void clear();
 	}
 
 	public interface iSerialCollection : iSerialStream, iFlow, IEnumerable<byte>, System.Collections.IEnumerable

@@ -1,5 +1,7 @@
 using System;
+#if WINFORMS
 using System.Windows.Forms;
+#endif
 
 namespace Tormeno.Net.Libs {
 	// Реальный диспетчер тиков
@@ -43,6 +45,7 @@ namespace Tormeno.Net.Libs {
 		}
 	}
 
+#if WINFORMS
 	// Диспетчер тиков на базе сислибовского таймера
 	public class AutoTicker: ManualTicker {
 		private readonly Timer timer;
@@ -79,4 +82,5 @@ namespace Tormeno.Net.Libs {
 			set { timer.Interval = value; }
 		}
 	}
+#endif
 }

@@ -111,7 +111,7 @@ namespace Tormeno.Net.Pipeline {
 		public EchoManager Echos { get; private set; }
 
 		public void bubbling(iPipeline src, object sender, iPacket data, eSendResult code) {
-			if(code == eSendResult.NoError) {
+			if(code == eSendResult.Ok) {
 				if(PacketStuff.TRN(data).ReplyFree) {
 					if(PacketStuff.TRN(data).Hops == 1) {
 						confirm(data, eTransportResultCode.ReplyFreeDelivery);
@@ -226,7 +226,7 @@ namespace Tormeno.Net.Pipeline {
 				}
 				++id;
 			}
-			confirm(pkt, res ? eTransportResultCode.NoError : eTransportResultCode.OverflowDirection);
+			confirm(pkt, res ? eTransportResultCode.Delivery : eTransportResultCode.OverflowDirection);
 			return res;
 		}
 

@@ -2,9 +2,9 @@ using Tormeno.Net.Desc;
 using Tormeno.Net.FrontEnd;
 using Tormeno.Net.Libs;
 using Tormeno.Net.Pkt;
-using Tormeno.Net.Pkt.PacketParts;
 using Tormeno.UDDB.Libs;
 using System;
+using Tuple = Tormeno.Net.Desc.Tuple;
 
 namespace Tormeno.Net.Pkt {
 	/// <summary>
@@ -109,11 +109,11 @@ namespace Tormeno.Net.Pkt {
 		/// only.
 		/// </summary>
 		public static bool render (this OuroborosFrame self, StringStream dest, iDeviceLibrary dev_lib) {
-			iDevice dev = dev_lib.getDevice(self.DeviceID);
+			Desc.iDevice dev = dev_lib.getDevice(self.DeviceID);
 			if (dev == null) { dest.push("Unknown device"); return false; }
-			iInterface inter_face = dev.getInterface(self.InterfaceID);
+			Desc.iInterface inter_face = dev.getInterface(self.InterfaceID);
 			if (inter_face == null) { dest.push("Unknown interface"); return false; }
-			iElement element = inter_face.getElement(self.Cmd, self.ElementID);
+			Desc.iElement element = inter_face.getElement(self.Cmd, self.ElementID);
 			if (element == null) { dest.push("Unknown element"); return false; }
 			iDataFactory factory = dev_lib.getDataFactory(self.InterfaceID);
 			dest.push(self.Cmd);
@@ -193,11 +193,11 @@ namespace Tormeno.Net.Pkt {
 		/// the per-interface one. Result frames show their code as text.
 		/// </summary>
 		public static bool render (this OuroborosFrame self, PacketView dest, iDeviceLibrary dev_lib) {
-			iDevice dev = dev_lib.getDevice(self.DeviceID);
+			Desc.iDevice dev = dev_lib.getDevice(self.DeviceID);
 			if (dev == null) { dest.args = "Unknown device"; return false; }
-			iInterface inter_face = dev.getInterface(self.InterfaceID);
+			Desc.iInterface inter_face = dev.getInterface(self.InterfaceID);
 			if (inter_face == null) { dest.args = "Unknown interface"; return false; }
-			iElement element = inter_face.getElement(self.Cmd, self.ElementID);
+			Desc.iElement element = inter_face.getElement(self.Cmd, self.ElementID);
 			if (element == null) { dest.args = "Unknown element"; return false; }
 			iDataFactory factory = dev_lib.getCommonDataFactory(self.InterfaceID);
 			dest.inter_face = inter_face.Name;

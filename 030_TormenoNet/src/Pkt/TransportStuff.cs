@@ -54,7 +54,7 @@ namespace Tormeno.Net.Pkt {
 			self.Cmd = eTransportCommand.Confirmation;
 			self.ResultCode = code;
 			self.ReplyFree = false;
-			return false;
+			return true;
 		}
 
 		public static bool tryConvertToReply (this TransportFrame self) {

@@ -31,6 +31,7 @@ namespace Tormeno.Net.Pkt
 	[Flags]
 	public enum eBroadcastTarget
 	{
+		Nothing = 0,
 		Node = 1,
 		Point = 2,
 		Dumb = 4,

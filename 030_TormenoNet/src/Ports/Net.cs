@@ -12,7 +12,7 @@ using Tormeno.Net.Log;
 
 namespace Tormeno.Net.Ports {
 
-    public class FTDIPort : iPort, iSyncObject, iLogger {
+    public class FTDIPort : iPort, iSyncObject, iLogger, iBufferedFlow {
         private iLogNode log;
         private FTDI port;
         private FrameDetector framer;
@@ -685,7 +685,7 @@ namespace Tormeno.Net.Ports {
         }
     }
 
-    public class RS232Port : iPort, iSyncObject, iLogger {
+    public class RS232Port : iPort, iSyncObject, iLogger, iBufferedFlow {
         private iLogNode log;
         private AsyncSerialPort port;
         private FrameDetector framer;

@@ -49,7 +49,7 @@ namespace Tormeno.Net.Proto {
             public void bubbling(iPipeline src, Object sender, iPacket data, eSendResult code) {
                 // Successful sends produce nothing; only failures become confirmations for the
                 // up-link.
-                if(code==eSendResult.SEND_OK) return;
+                if(code==eSendResult.Ok) return;
 
                 // The confirmation carries the failure translated into a transport result code; a
                 // null result is skipped, but the warning below is logged either way.

@@ -51,7 +51,7 @@ namespace Tormeno.Net.URB {
 			Packet = pkt;
 			ReplyBackpath = PacketStuff.TRN(pkt).BPath;
 			if(PacketStuff.TRN(pkt).tryGetResultCode(out eTransportResultCode _code)) {
-				if(_code == eTransportResultCode.NoError) {
+				if(_code == eTransportResultCode.Delivery) {
 					Client.delivery(this);
 				} else {
 					Client.fail(this, new ResultCode(_code));
@@ -63,7 +63,7 @@ namespace Tormeno.Net.URB {
 				host.trashPacket(pkt, this, "Пакет без поля URB и не confirmation-типа");
 				return;
 			}
-			if(PacketStuff.URB(pkt).tryGetResultCode(out eURBResultCode urb_res) && urb_res != eURBResultCode.NoError) {
+			if(PacketStuff.URB(pkt).tryGetResultCode(out eURBResultCode urb_res) && urb_res != eURBResultCode.Ok) {
 				Client.fail(this, new ResultCode(urb_res));
 				return;
 			}

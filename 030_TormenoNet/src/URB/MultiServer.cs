@@ -9,7 +9,7 @@ namespace Tormeno.Net.URB {
 	//======================================================================================
 	//		MultiServer
 	//======================================================================================
-	public class MultiServer : iServer {
+	public class MultiServer : iServer, iServerSessionCompleter {
 		public MultiServer(URBPoint host) {
 			this.host = host;
 			session = new ServerSession();
@@ -66,7 +66,7 @@ namespace Tormeno.Net.URB {
 			eURBResultCode res = lastError;
 			if(voteOk.Accepted) {
 				res = (voteImpl.AcceptCount > 0) ?
-eURBResultCode.NoError : eURBResultCode.ItemNotImplemented;
+eURBResultCode.Ok : eURBResultCode.ItemNotImplemented;
 			}
 			ses.ReplyPacket = PacketStuff.createReply(ses.Packet, res);
 			ses.close();
@@ -75,7 +75,7 @@ eURBResultCode.NoError : eURBResultCode.ItemNotImplemented;
 			var rpkt = req.ReplyPacket;
 			if(rpkt != null) {
 				if(PacketStuff.URB(rpkt).tryGetResultCode(out eURBResultCode code)) {
-					if(code == eURBResultCode.NoError) {
+					if(code == eURBResultCode.Ok) {
 						voteOk.Accept();
 						voteImpl.Accept();
 					} else if(code == eURBResultCode.ItemNotImplemented) {

@@ -4,7 +4,7 @@ using Tormeno.Net.Pkt;
 namespace Tormeno.Net.URB {
 	public static class SlotHash {
 		public static int getHash(eURBCommand command, int interface_id, int element_id) {
-			return (int)(command == eURBCommand.Empty ? eURBCommand.Set : command) * (1 << 16)
+			return (int)(command == eURBCommand.Get ? eURBCommand.Set : command) * (1 << 16)
 			  + ((interface_id & 0x0000_00FF) << 8)
 			  + (element_id & 0x0000_00FF);
 		}

@@ -2,6 +2,7 @@ namespace TELSAVEL.Net.Services.Probe.Data
 {
     using System;
     using Tormeno.Net.Desc;
+    using Tormeno.Net.Libs;
 
     public class IntegerType : Type
     {

@@ -13,7 +13,7 @@ namespace TELSAVEL.Net.Services.Probe.Data {
     public class RecordDescriptor : iHashable, IReadOnlyList<KeyValuePair<string, Type>>
     {
         readonly List<KeyValuePair<string, Type>> items = new List<KeyValuePair<string, Type>>();
-        Hash hash;
+        Hash hash = new Hash();
 
         public RecordDescriptor()
         {

@@ -100,15 +100,6 @@ namespace TELSAVEL.Net.Services.Probe.Driver
         paClearStatistic = 0x33
     }
 
-    // режим сбора данных
-    public enum eProbeType {
-        Sampler,
-        Sensor,
-        Event,
-        State,
-        Proxy
-    }
-
     // Состояния канала
     public enum eProfileNotice
     {
@@ -140,5 +131,17 @@ namespace TELSAVEL.Net.Services.Probe.Driver
         Time = 4,
         Topic = 5,
         Data = 6
+    }
+}
+
+namespace TELSAVEL.Net.Services.Probe.Model
+{
+    // режим сбора данных
+    public enum eProbeType {
+        Sampler,
+        Sensor,
+        Event,
+        State,
+        Proxy
     }
 }

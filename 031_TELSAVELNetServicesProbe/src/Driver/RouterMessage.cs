@@ -73,6 +73,17 @@ namespace TELSAVEL.Net.Services.Probe.Driver
             return true;
         }
 
+        /// <summary>
+        /// Bit 4 of the probe tags (PROBE.ProbeTags.relative_time, above the four bits of the
+        /// probe kind): Time is a duration rather than an absolute time.
+        /// </summary>
+        public const UInt32 cRelativeTimeTag = 1U << 4;
+
+        public bool getRelativeTimeTag()
+        {
+            return (ProbeTags & cRelativeTimeTag) != 0;
+        }
+
         private UInt64 hash = 0;
         public UInt64 MessageHash
         {

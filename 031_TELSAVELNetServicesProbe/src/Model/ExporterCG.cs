@@ -131,12 +131,12 @@ namespace TELSAVEL.Net.Services.Probe.Model
             foreach (iType type in used_type.Values)
             {
                 // VOID types produce no line at all.
-                if (type.MetaType == eMetaType.VOID) continue;
+                if (type.MetaType == eMetaType.Void) continue;
                 // Real types are described by an unsigned integer of the same width, e.g. Size 4
                 // gives u32.
-                if (type.MetaType == eMetaType.RealType)
+                if (type.MetaType == eMetaType.Real)
                     prn.write("PROBE_TYPE_FPXX(").write(type.Name).write(",").write(getRealBaseTypeName(type as iRealType)).writeLine(")");
-                else if (type.MetaType == eMetaType.EnumType)
+                else if (type.MetaType == eMetaType.Enum)
                 {
                     var t = type as EnumType;
                     prn.write("PROBE_TYPE_ENUM(").write(type.Name).write(",").write(getIntegerBaseTypeName(t.UnderlayingType)).writeLine(")");

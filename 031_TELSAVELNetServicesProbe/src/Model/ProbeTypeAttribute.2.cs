@@ -3,6 +3,8 @@ using Tormeno.Net.Desc;
 using Tormeno.UDDB;
 using System;
 using System.Collections.Generic;
+using EnumType = Tormeno.Net.Desc.EnumType;
+using BitfieldType = Tormeno.Net.Desc.BitfieldType;
 
 namespace TELSAVEL.Net.Services.Probe.Model
 {

@@ -2,6 +2,7 @@ using System;
 using Tormeno.UDDB;
 using Tormeno.Net.Desc;
 using Attribute = Tormeno.UDDB.Attribute;
+using EnumType = Tormeno.Net.Desc.EnumType;
 
 namespace TELSAVEL.Net.Services.Probe.Model
 {

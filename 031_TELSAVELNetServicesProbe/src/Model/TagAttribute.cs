@@ -4,6 +4,9 @@ using Tormeno.UDDB;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BitfieldType = Tormeno.Net.Desc.BitfieldType;
+using BitfieldInstance = Tormeno.Net.Desc.BitfieldInstance;
+using Instance = Tormeno.Net.Desc.Instance;
 
 namespace TELSAVEL.Net.Services.Probe.Model
 {

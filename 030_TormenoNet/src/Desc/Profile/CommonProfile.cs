@@ -13,7 +13,7 @@ namespace Tormeno.Net.Desc.Profile
 
 		static CommonProfile()
 			{
-			DefaultProfileAttribute = new Attribute(Attribute.ePrefix.None, "profile");
+			DefaultProfileAttribute = new Attribute(Attribute.ePrefix.Native, "profile", 0);
 			}
 
 		public CommonProfile(iDeviceLibrary dbl)

@@ -6,7 +6,6 @@ using Tormeno.Net.Desc;
 using Tormeno.Net.Libs;
 
 using Tormeno.Net.FrontEnd;
-using static Tormeno.Net.FrontEnd.WellKnown;
 
 namespace Tormeno.Net.Driver.CFG
 {

@@ -1,8 +1,6 @@
 using Tormeno.Net.Desc;
-using Tormeno.Net.Desc.DGS;
 using Tormeno.Net.Desc.Profile;
 using Tormeno.Net.FrontEnd;
-using Host;
 using System;
 
 namespace Tormeno.Net.Driver.CPX
@@ -33,7 +31,7 @@ namespace Tormeno.Net.Driver.CPX
                 Complex.copyFrom(data);
                 // The host card ID is 16 bits wide, so a CID above 65535 keeps only its low 16
                 // bits there.
-                global::Host.Host.Card.CID = (UInt16)data.CID; 
+                Host.Host.Card.CID = (UInt16)data.CID; 
             }
 
             Initialised = res;
@@ -53,14 +51,14 @@ namespace Tormeno.Net.Driver.CPX
                 ComplexProfile profile = manager.getByCID(cid);
                 if (profile == null)
                 {
-                    Logger.write(this, eLogType.Error, "ComplexProfile with CID:" + cid + " not found");
+                    Host.Logger.write(this, eLogType.Error, "ComplexProfile with CID:" + cid + " not found");
                     return false;
                 }
                 return init(profile.Data);
             }
             catch (Exception ex)
             {
-                Logger.write(this, eLogType.Error, "ComplexProfile with CID:" + cid + " exception:" + ex.ToString());
+                Host.Logger.write(this, eLogType.Error, "ComplexProfile with CID:" + cid + " exception:" + ex.ToString());
             }
             return false;
         }

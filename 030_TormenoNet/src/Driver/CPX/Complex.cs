@@ -2,7 +2,6 @@ using System;
 using Tormeno.Net.Desc;
 using Tormeno.Net.Desc.Profile;
 using Tormeno.Net.FrontEnd;
-using Host;
 
 namespace Tormeno.Net.Driver.CPX
 {

@@ -5,13 +5,17 @@ using System.Collections.Generic;
 using System.Text;
 using Tormeno.Net.Desc;
 using Tormeno.Net.Desc.Attribute;
-using Tormeno.Net.Driver.CardIndex;
 using Tormeno.Net.FrontEnd;
 using Tormeno.Net.Gears;
 using Tormeno.Net.Libs;
 using Tormeno.Net.Log;
 using Tormeno.Net.Proto;
 using Tormeno.UDDB;
+using Tuple = Tormeno.Net.Desc.Tuple;
+using Instance = Tormeno.Net.Desc.Instance;
+using EnumInstance = Tormeno.Net.Desc.EnumInstance;
+using BitfieldInstance = Tormeno.Net.Desc.BitfieldInstance;
+using EnumType = Tormeno.Net.Desc.EnumType;
 
 #endregion
 
@@ -160,7 +164,7 @@ namespace Tormeno.Net.Driver.EVENT
 						try
 						{
 							iDeviceLibrary lib = handle.Event.Interface.Library;
-							iInterface ifc_desc = lib.getInterface(
+							Desc.iInterface ifc_desc = lib.getInterface(
 								(int)handle.Args.Value.args.sender_vid,
 								WellKnownStuff.getInterfaceID(WellKnownInterface.Private));
 							// ifc_desc can be null when the device library lacks the Private
@@ -250,7 +254,7 @@ namespace Tormeno.Net.Driver.EVENT
 
 		private readonly SubscriptionList<EventSource> sources;
 		private readonly SubscriptionList<iEventListener> listeners;
-		private readonly iUser user = new SystemUser(new UDDB.AccessLevel(UDDB.AccessLevel.eLevel.Inspector));
+		private readonly iUser user = new SystemUser(new UDDB.AccessLevel(UDDB.AccessLevel.eLevel.Admin));
 
 		public EventPreprocessorV2(iVirtualNet net, iLogNode parent = null)
 		{
@@ -272,13 +276,13 @@ namespace Tormeno.Net.Driver.EVENT
 		/// </summary>
 		public EventSource addSource(iNetAddress addr, string title, ushort vid)
 		{
-			iDevice device = Net.Library.getDevice(vid);
+			Desc.iDevice device = Net.Library.getDevice(vid);
 			if (device == null)
 			{
 				throw new NetException("Неизвестное устройство. VID:" + vid);
 			}
 
-			iInterface ife_desc = device.getInterface(WellKnownStuff.getInterfaceID(WellKnownInterface.Event));
+			Desc.iInterface ife_desc = device.getInterface(WellKnownStuff.getInterfaceID(WellKnownInterface.Event));
 			if (ife_desc == null)
 			{
 				throw new NetException("Устройство не поддерживает интерфейс EVENT.");

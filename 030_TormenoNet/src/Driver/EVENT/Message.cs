@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using Tormeno.Net.Driver.Infra;
-using Tormeno.Net.Driver.Log.Logger;
 
 namespace Tormeno.Net.Driver.EVENT{
     public class Message {

@@ -1,4 +1,3 @@
-using Host;
 using System;
 
 namespace Tormeno.Net.Driver.Flow

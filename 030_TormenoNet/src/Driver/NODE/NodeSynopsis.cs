@@ -1,7 +1,6 @@
 using System;
 
 using Tormeno.Net.Libs;
-using Tormeno.Net.Logic;
 
 namespace Tormeno.Net.Driver.NODE
 {

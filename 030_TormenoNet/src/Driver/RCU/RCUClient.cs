@@ -183,7 +183,7 @@ namespace Tormeno.Net.Driver.RCU
             }
             // Args[0] is reused between calls, so the enum value is written immediately before
             // every send.
-            mtdControl.Args[0].EnumValue = (int)cmd;
+            mtdControl.Args[0].asEnum().EnumValue = (int)cmd;
             mtdControl.send(compliter);
             // Each command also triggers a Status poll and restarts the polling timer.
             update();
@@ -196,7 +196,7 @@ namespace Tormeno.Net.Driver.RCU
                 }
                 return;
             }
-            mtdMode.Args[0].EnumValue = (int)mode;
+            mtdMode.Args[0].asEnum().EnumValue = (int)mode;
             mtdMode.send(compliter);
             update();
         }

@@ -12,7 +12,7 @@ namespace Tormeno.Net.Driver.RCU
     /// Contract of a remote control unit client: polled through tick, exposes link state, status
     /// and device card, and reports changes through onEvent.
     /// </summary>
-    public interface iRCUClient : iSyncObject
+    public interface iRCUClient : iSyncObject, IDisposable
     {
         iLinkState State { get; }
 
@@ -47,6 +47,10 @@ namespace Tormeno.Net.Driver.RCU
     public delegate void RCUCompliter(iRCUClient host, eCompleteResultCode code);
     public enum eCommand
     {
+        Off,
+        On1,
+        On2,
+        EmergencyContact,
         Reset,
         ResetRelays,
         RunSelfTest,
@@ -59,7 +63,9 @@ namespace Tormeno.Net.Driver.RCU
         Ok,
         NetError,
         AccessError,
-        UnknownError
+        UnknownError,
+        FalseReply,
+        AccessDenied
     }
 
     public enum eRCUClientEvent
@@ -74,11 +80,11 @@ namespace Tormeno.Net.Driver.RCU
     public static class RCUStuff
     {
         /// <summary>
-        /// Maps a flag onto the two modes: true selects SupervisorMode, false selects HandMode.
+        /// Maps a flag onto the two modes: true selects remote (supervisor) control, false selects local (hand) control.
         /// </summary>
         public static void mode(this iRCUClient self, bool supervisor_mode, RCUCompliter compliter = null)
         {
-            self.mode(supervisor_mode ? ComplexStatus.eMode.SupervisorMode : ComplexStatus.eMode.HandMode, compliter);
+            self.mode(supervisor_mode ? ComplexStatus.eMode.RemoteControl : ComplexStatus.eMode.LocalControl, compliter);
         }
     }
 }

@@ -3,40 +3,7 @@ using Tormeno.Net.Gears;
 
 namespace Tormeno.Net.Driver.RCU
 {
-	public enum eCompleteResultCode
-	{
-		Ok,
-		FalseReply,
-		AccessDenied,
-		NetError
-	}
-
-	public enum eRCUClientEvent
-	{
-		Offline,
-		Online,
-		Warning,
-		Handshake,
-		Updated
-	}
-
-	public interface iRCUClient : IDisposable
-	{
-		/// <summary>
-		/// State gives the link status; onEvent reports Offline, Online and other changes.
-		/// </summary>
-		iLinkState State { get; }
-		/// <summary>
-		/// The completer defaults to null, so a command can be sent without waiting for its result.
-		/// </summary>
-		void control(eCommand cmd, RCUCompliter compliter = null);
-		void mode(ComplexStatus.eMode mode, RCUCompliter compliter = null);
-		bool Active { get; set; }
-		int AutoUpdateTimeout { get; set; }
-		int ConnectionDropThreshold { get; set; }
-		ComplexStatus Status { get; }
-		event Action<iRCUClient, eRCUClientEvent> onEvent;
-	}
+	// eCompleteResultCode, eRCUClientEvent and iRCUClient are declared once, in RCUIface.cs.
 
 	public interface iRCUServer
 	{

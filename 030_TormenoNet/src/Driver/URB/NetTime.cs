@@ -1,5 +1,4 @@
 using Tormeno.Net.Libs;
-using Tormeno.Net.Logic;
 
 namespace Tormeno.Net.Driver.URB
 {

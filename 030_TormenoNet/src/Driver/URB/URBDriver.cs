@@ -2,7 +2,6 @@ using System;
 
 using Tormeno.Net.Libs;
 using Tormeno.Net.FrontEnd;
-using Tormeno.Net.Inspectors;
 using Tormeno.Net.Desc;
 
 namespace Tormeno.Net.Driver.URB

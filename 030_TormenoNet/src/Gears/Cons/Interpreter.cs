@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tormeno.UDDB.Libs;
+using Tuple = Tormeno.Net.Desc.Tuple;
 
 namespace Tormeno.Net.Gears.Cons {
 	/// <summary>
@@ -120,7 +121,7 @@ namespace Tormeno.Net.Gears.Cons {
 			while (true) {
 				Argument arg;
 				// A name followed by a symbol, as in "x:", is read as a named argument.
-				if (st.test_token(StringStream.Token.Name, StringStream.Token.Symbol)) {
+				if (st.test_token(StringStream.Token.Token, StringStream.Token.Colon)) {
 					order = false;
 					string name;
 					st.pop_token(out name);
@@ -144,7 +145,7 @@ namespace Tormeno.Net.Gears.Cons {
 					string text;
 					// Looks at the next token only to see whether the input has ended, then puts
 					// it back.
-					if (st.pop_token(out text) == StringStream.Token.None) {
+					if (st.pop_token(out text) == StringStream.Token.Empty) {
 						break;
 					}
 					st.rollback_pop();

@@ -1,6 +1,7 @@
 using Tormeno.Net.Desc;
 using System;
 using UDDB = Tormeno.UDDB;
+using Tuple = Tormeno.Net.Desc.Tuple;
 
 namespace Tormeno.Net.Gears.Cons {
 	public static class InterpreterLibrary {

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Text;
 
 namespace Tormeno.Net.Gears.Filter {
-	public interface iCondition<T> {
-		bool test(T v);
-	}
+	// iCondition<in T> is declared once, in iFilter.2.cs.
 
 	/// <summary>
 	/// Wraps a delegate as a condition; a null checker always fails the test.

@@ -1,9 +1,7 @@
 using System;
 
 namespace Tormeno.Net.Gears.Filter {
-	public interface iFilter<T> {
-		bool filter(T v);
-	}
+	// iFilter<T> is declared once, in iFilter.2.cs (with Condition and Action).
 
 	/// <summary>
 	/// Runs Action on the values that match Condition; both must be set before filter is called.

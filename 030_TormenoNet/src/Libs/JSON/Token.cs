@@ -4,37 +4,7 @@ using System.Text;
 
 namespace Tormeno.Net.Libs.JSON
 {
-    public enum eToken
-    {
-        EOF,
-        EOL,
-        LineComment,
-        BlockComment,
-        Atom,
-
-        Real,
-        Integer,
-        String,
-
-        Comma,
-        Colon,
-        Semi,
-        Pipe,
-
-        Dot,
-
-        BraceLeft,
-        BraceRight,
-        BracketLeft,
-        BracketRight,
-        CurlyLeft,
-        CurlyRight,
-        AngleLeft,
-        AngleRight,
-
-        Unknown
-    }
-
+    // eToken is declared once, in JSON.cs (the numbering Libs.eToken follows).
 
     /// <summary>
     /// Equality against a string compares only Value, not Type. GetHashCode throws when Value is

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 
 using Tormeno.Net.Log;
-using Tormeno.Net.Service.DM.DMConf;
+using static Tormeno.Net.Service.DM.DMConf;
 
 using RCU = Tormeno.Net.Driver.RCU;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Tormeno.Net.Driver.RCU;
 using Tormeno.Net.Driver;
-using Tormeno.Net.Service.Data;
 using Tormeno.Net.Libs;
 using Tormeno.Net.Log;
 

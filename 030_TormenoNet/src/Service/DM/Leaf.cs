@@ -15,11 +15,11 @@ namespace Tormeno.Net.Service.DM
 		private DMRating rank;
 		private TroubleMap troubles;
 
-		public Leaf(iNode group, string name, DMHandler<T> change_handler, iControlledValue<T> trouble_adapter = null)
+		public Leaf(iNode group, string name, DMHandler<T> handler, iControlledValue<T> trouble_adapter = null)
 		{
 			Parent = group;
 			Name = name;
-			DMRatingHandler = change_handler;
+			DMRatingHandler = handler;
 			TroubleAdapter = trouble_adapter;
 			// The trouble map is built before the node registers with its parent, so the parent
 			// never sees a leaf without one.
@@ -32,11 +32,11 @@ namespace Tormeno.Net.Service.DM
 		/// Delegates to the first constructor first, so the node is already attached to its parent
 		/// when the default is stored.
 		/// </summary>
-		public Leaf(iNode group, string name, DMHandler<T> change_handler, T default_value) : this(group, name, change_handler)
+		public Leaf(iNode group, string name, DMHandler<T> handler, T deep_reset_value) : this(group, name, handler)
 		{
-			this.def_value = default_value;
+			this.def_value = deep_reset_value;
 			// The field is written directly so that no ValueMessage is sent during construction.
-			this.state = default_value;
+			this.state = deep_reset_value;
 		}
 
 		public string Name { get; set; }

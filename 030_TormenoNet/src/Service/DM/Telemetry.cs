@@ -91,7 +91,7 @@ namespace Tormeno.Net.Service.DM
 			private bool isActualKit()
 			{
 				var state = this.Device.ActiveKit;
-				if (state == Device.eActiveKit.Unknown) return false;
+				if (state == Device.eActiveKit.None) return false;
 				if (this.Kit == eBindedKit.Both) return true;
 				if (state == Device.eActiveKit.Kit1 && this.Kit == eBindedKit.Kit1) return true;
 				if (state == Device.eActiveKit.Kit2 && this.Kit == eBindedKit.Kit2) return true;

@@ -53,12 +53,12 @@ namespace Tormeno.Net.Service.DM
 		}
 
 		/// <summary>
-		/// Online maps to None. Degradation and Broken follow LinkStateHandler's Warn and Alarm.
+		/// Online maps to None. Degradation and Offline follow LinkStateHandler's Warn and Alarm.
 		/// </summary>
 		public static eTroubleValueDict asLocalizableValue(this LinkState mode)
 		{
 			if (mode.Value == LinkState.eLinkState.Degradation) return eTroubleValueDict.Warn;
-			if (mode.Value == LinkState.eLinkState.Broken) return eTroubleValueDict.Alarm;
+			if (mode.Value == LinkState.eLinkState.Offline) return eTroubleValueDict.Alarm;
 			return eTroubleValueDict.None;
 		}
 	}

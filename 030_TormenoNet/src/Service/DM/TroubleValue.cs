@@ -24,13 +24,13 @@ namespace Tormeno.Net.Service.DM {
         /// <param name="tid">ID неисправности</param>
         /// <param name="rating">Класс аварийности неисправности</param>
         /// <param name="cfg">Уровень выставаемый этим параметром</param>
-        /// <param name="inverse">Флаг инверсии</param>
-        /// <param name="value_map">Набор значений для селекторного параметра неисправности. Может быть 0,1,2. 0-если val==false, 1-если val, 2-false|true</param>
-        public BoolValue(iNode parent, eTroubleID tid, DMRating rating, DMConf.FailAction cfg, bool inverse=false, eTroubleValueDict[] value_map = null) {
+        /// <param name="actve_when">Флаг инверсии: the value is a good-state flag (active when true), so the trouble is raised when it is false</param>
+        /// <param name="value_tags">Набор значений для селекторного параметра неисправности. Может быть 0,1,2. 0-если val==false, 1-если val, 2-false|true</param>
+        public BoolValue(iNode parent, eTroubleID tid, DMRating rating, DMConf.FailAction cfg, bool actve_when=false, eTroubleValueDict[] value_tags = null) {
             this.conf = cfg;
             this.src = new TroubleSource(parent, tid, rating);
-            this.Inverse = inverse;
-            this.ext_value = value_map;
+            this.Inverse = actve_when;
+            this.ext_value = value_tags;
             // The constructor rejects a value map with more than two entries; a null map means no
             // option is attached.
             if (ext_value!=null && ext_value.Length > 2) throw new ArgumentException("Список доп. аргументов для trouble должен состоять не более чем из двух значений");

@@ -525,7 +525,11 @@ namespace Tormeno.Net.Service.DM
             /// <summary>
             /// Выставить флаг Alarm
             /// </summary>
-            Alarm = 2
+            Alarm = 2,
+            /// <summary>
+            /// Name the trouble values use for Ignore: the source is never raised.
+            /// </summary>
+            Disabled = Ignore
         }
         /// <summary>
         /// Окружающая среда

@@ -83,5 +83,9 @@ namespace Tormeno.Net.Service.DM
 		ComplexModeService,
 		[Localization("Переключение в технологический режим", "ru")]
 		ComplexModeDebug,
+		[Localization("Изменение оценки первого комплекта: {Rank}", "ru")]
+		ComplexKit1,
+		[Localization("Изменение оценки второго комплекта: {Rank}", "ru")]
+		ComplexKit2,
 	}
 }

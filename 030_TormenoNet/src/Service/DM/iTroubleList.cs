@@ -36,7 +36,14 @@ namespace Tormeno.Net.Service.DM
 		[Localization("'Отладка'", "ru")]
 		Debug,
 		[Localization("'Сервис'", "ru")]
-		Service
+		Service,
+		/// <summary>
+		/// Which of the two supplies a supply trouble is about.
+		/// </summary>
+		[Localization("ИП1", "ru")]
+		Supply1State,
+		[Localization("ИП2", "ru")]
+		Supply2State
 	}
 	public interface iTroubleList
 	{

@@ -2,8 +2,6 @@ namespace Tormeno.Net.Service.Diag {
     using System.IO;
     using System.Linq;
     using Desc;
-    using Desc.DSL.Module;
-    using Desc.DSL.Symbol;
     using Model;
 
     /// <summary>
@@ -90,7 +88,7 @@ namespace Tormeno.Net.Service.Diag {
             private bool       new_line;
         }
 
-        public static void generate(TextWriter dst, Device dev)
+        public static void generate(TextWriter dst, Model.Device dev)
         {
             Printer prn = new Printer(dst);
 

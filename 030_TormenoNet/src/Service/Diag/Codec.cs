@@ -1,5 +1,6 @@
 namespace Tormeno.Net.Service.Diag
 {
+    using System;
     using Desc;
     using Libs;
 
@@ -97,8 +98,100 @@ namespace Tormeno.Net.Service.Diag
         }
     }
 
-    class Encoder
+    /// <summary>
+    /// Packs causes into the stream Decoder reads: a header byte (state, disabled, data length
+    /// code, "next cause" and "same channel" flags), the channel and cause bytes when the flags do
+    /// not spare them, then the reason's bytes (0, 1, 2, 4 or 8 of them). As the server's
+    /// observer it stops at the first cause that no longer fits: getBrokenCause gives it, so the
+    /// client can resume there.
+    /// </summary>
+    public class Encoder : Server.iObserver
     {
+        public const int DataCapacity = 200;
+
+        private readonly SerialStream reason_buffer = new SerialStream(16);
+        private Server.Cause broken;
+        private int last_channel, last_cause;
+
+        public Encoder()
+        {
+            Data = new SerialStream(DataCapacity);
+            clear();
+        }
+
+        public SerialStream Data { get; }
+
+        public void clear()
+        {
+            Data.clear();
+            broken = null;
+            last_channel = -1;
+            last_cause = -1;
+        }
+
+        public Server.Cause getBrokenCause()
+        {
+            return broken;
+        }
+
+        bool Server.iObserver.cause(Server.Cause c)
+        {
+            if (c.save(this))
+                return true;
+            broken = c;
+            return false;
+        }
+
+        public bool save(int address, eCauseState state, bool disabled, Instance reason)
+        {
+            int channel = (address >> 8) & 0xFF;
+            int cause = address & 0xFF;
+
+            reason_buffer.clear();
+            reason?.save(reason_buffer);
+            int len = reason_buffer.Length;
+            int len_code = packDataLength(len);
+            if (len_code < 0)
+                throw new InvalidOperationException("Аргумент причины " + address.ToString("X4") + " занимает " + len + " байт (допустимо 0, 1, 2, 4, 8)");
+
+            bool same_channel = channel == last_channel;
+            bool next_cause = last_cause >= 0 && cause == last_cause + 1;
+            int size = 1 + (same_channel ? 0 : 1) + (next_cause ? 0 : 1) + len;
+            if (Data.Capacity - Data.WritePosition < size)
+                return false;
+
+            int header = packState(state) | (disabled ? 4 : 0) | (len_code << 3) | (next_cause ? 0x40 : 0) | (same_channel ? 0x80 : 0);
+            Data.push((byte)header);
+            if (!same_channel) Data.push((byte)channel);
+            if (!next_cause) Data.push((byte)cause);
+            Data.write(reason_buffer.Host, reason_buffer.ReadPosition, len);
+
+            last_channel = channel;
+            last_cause = cause;
+            return true;
+        }
+
+        private static int packState(eCauseState s)
+        {
+            switch (s) {
+                case eCauseState.Ok: return 0;
+                case eCauseState.Warning: return 1;
+                case eCauseState.Alarm: return 2;
+                default: return 3;
+            }
+        }
+
+        private static int packDataLength(int len)
+        {
+            switch (len) {
+                case 0: return 0;
+                case 1: return 1;
+                case 2: return 2;
+                case 4: return 3;
+                case 8: return 4;
+                default: return -1;
+            }
+        }
     }
 
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Tormeno.Net.Libs;
 using Tormeno.Net.Desc;
 using Tormeno.Net.FrontEnd;
-using System.Windows.Forms;
 using Tormeno.Net.Gears;
 
 namespace Tormeno.Net.Service.Diag
@@ -16,6 +15,7 @@ namespace Tormeno.Net.Service.Diag
 
       VidChanged,
       UnsuportedDevice,
+      MissingDevice,
       MapTypeChanged,
 
       ConnectionLost,

@@ -1,8 +1,6 @@
 using Tormeno.Net.Libs;
 using Tormeno.Net.Service.Diag.Server;
 using Tormeno.Net.Service.Infra;
-using Tormeno.Net.Service.Push;
-using Tormeno.Net.Service.Push.Client;
 using System.Collections.Generic;
 
 namespace Tormeno.Net.Service.Diag
@@ -18,18 +16,7 @@ namespace Tormeno.Net.Service.Diag
 		Alarm,
 		Unknown
 	}
-	public enum eDiagDeviceEvent
-	{
-		StartHandshake,
-		UnsuportedDevice,
-		MissingDevice,
-		ConnectionLost,
-		VidChanged,
-		MapTypeChanged,
-		StartSyncing,
-		DoneSyncing,
-		Poll
-	}
+	// eDiagDeviceEvent is declared once, in Device.cs (with MissingDevice added there).
 	/// <summary>
 	/// Contravariant, so an aggregator over a base type also serves lists of derived types.
 	/// </summary>

@@ -55,7 +55,7 @@ namespace Tormeno.Net.Service.Diag {
             Host = null;
         }
 
-        public FrontEnd.Filter RemoteFilter => Host.Filter;
+        public Filter RemoteFilter => Host.Filter;
 
         public override string ToString() {
             var sb = new System.Text.StringBuilder();

@@ -107,7 +107,7 @@ namespace Tormeno.Net.Service.Diag
         public string FullName {
             get {
                 if (full_name == null)
-                    return full_name = getFullName('.');
+                    return full_name = this.getFullName('.');
 
                 return full_name;
             }

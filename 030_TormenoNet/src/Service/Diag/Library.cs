@@ -4,11 +4,9 @@ namespace Tormeno.Net.Service.Diag
     using System.Collections.Generic;
     using System.Linq;
     using Desc;
-    using Desc.DSL;
-    using Desc.DSL.Module;
-    using Desc.DSL.Symbol;
     using Libs;
     using UDDB;
+    using BitfieldType = Tormeno.Net.Desc.BitfieldType;
 
 
     public class Attributes

@@ -1,4 +1,3 @@
-using Tormeno.Net.Service.Push.Client;
 using System;
 
 namespace Tormeno.Net.Service.Diag

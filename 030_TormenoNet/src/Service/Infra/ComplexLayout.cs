@@ -1,4 +1,5 @@
 using System;
+using Tormeno.Net.Libs;
 
 namespace Tormeno.Net.Service.Infra {
     using Tormeno.Net.Driver.CPX;
@@ -41,7 +42,7 @@ namespace Tormeno.Net.Service.Infra {
 			}
 		}
 
-		public void rebuild(iRemoteDevice dev) {
+		public void rebuild(Tormeno.Net.iRemoteDevice dev) {
 			this.isComplex = false;
             // While a request is in flight the whole branch is skipped, including the profile
             // lookup. isComplex stays false until a reply or profile updates it.
@@ -93,7 +94,7 @@ namespace Tormeno.Net.Service.Infra {
             }
 		}
 
-		public Instance sieve(iRemoteDevice dev) {
+		public Instance sieve(Tormeno.Net.iRemoteDevice dev) {
 			if (this.kits == null) return null;
 			// Search order is Kit1, then Kit2, then Common; the first match wins.
 			var r = this.kits[0].sieve(dev);
@@ -215,7 +216,7 @@ namespace Tormeno.Net.Service.Infra {
             }
 			return ucount;
 		}
-		public Instance sieve(iRemoteDevice dev) {
+		public Instance sieve(Tormeno.Net.iRemoteDevice dev) {
 			// Units are matched only while the host instance has a bound device.
 			if (Host.Host.Device == null) return null;
 			foreach(var u in units_map) {
@@ -248,7 +249,7 @@ namespace Tormeno.Net.Service.Infra {
         public Kit Kit { get; }
         public int Direction { get; }
         public NetPath TargetPath { get; }
-        public override InfraNode sieve(iRemoteDevice dev) {
+        public override InfraNode sieve(Tormeno.Net.iRemoteDevice dev) {
             // Matches only a device at exactly the target path, then binds that device.
             if (!dev.VirtualPath.Equals(this.TargetPath)) return null;
             this.Device = dev;

@@ -156,7 +156,7 @@ namespace Tormeno.Net.Service.Infra {
             if (text != null) item.Preset.Text = text;
             // The item is appended before its device is bound, so it is attached when the binding
             // takes place.
-            addLast(item);
+            this.addLast(item);
             item.Device = dev;
             return item;
         }

@@ -28,7 +28,7 @@ namespace Tormeno.Net.Service.Infra
             root = new RootNode(this) { Name = "Infrastructure" };
 
             Blacklist = new Blacklist(new LogNode(Logger, "blacklist"));
-            Infra = new Parts.Bus.Infra(new LogNode(Logger, "infra"));
+            Infra = new Infra(new LogNode(Logger, "infra"));
             Layout = new Layout(new LogNode(Logger, "layout"));
             // Accepts every device that no earlier group claimed, and never times out.
             Restlist = new Group(new LogNode(Logger, "other"))
@@ -112,7 +112,7 @@ namespace Tormeno.Net.Service.Infra
 
         public Layout Layout { get; private set; }
 
-        public Parts.Bus.Infra Infra { get; private set; }
+        public Infra Infra { get; private set; }
 
         public Group Restlist { get; private set; }
 
@@ -139,6 +139,24 @@ namespace Tormeno.Net.Service.Infra
 
             root.walk<InfraNode>(Check, Check, null);
 
+            return ret;
+        }
+
+        /// <summary>
+        /// The instance a URL names, when the URL resolves.
+        /// </summary>
+        public iInstance getInstance(URL url)
+        {
+            if (url == null || !resolveAddress(url)) return null;
+            iInstance ret = null;
+            bool Check(iNode<InfraNode> node)
+            {
+                var inst = node.Value as Instance;
+                if (inst == null || !url.Equals(inst.createURL())) return true;
+                ret = inst;
+                return false;
+            }
+            root.walk<InfraNode>(Check, Check, null);
             return ret;
         }
 

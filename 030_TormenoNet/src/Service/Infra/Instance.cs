@@ -77,6 +77,7 @@ namespace Tormeno.Net.Service.Infra
         /// listed cases throws.
         /// </summary>
         private void device_OnEvent(iRemoteDevice dev, eTopologyEvent eventID, int arg) {
+            OnEvent?.Invoke(this, eventID, arg);
             switch (eventID) {
                 case eTopologyEvent.DeviceDroped:
                     free();
@@ -131,6 +132,30 @@ namespace Tormeno.Net.Service.Infra
         }
 
         public iVirtualNet Net { get; private set; }
+
+        #region iRemoteDevice: the bound device's map, state and events
+
+        public iNetTopology Map => device?.Map;
+
+        /// <summary>
+        /// With no device bound the instance counts as a zombie.
+        /// </summary>
+        public bool Zombie => device == null || device.Zombie;
+
+        public event RemoteDeviceEvent OnEvent;
+
+        public void ping(TopologyPingCompleter completer = null) {
+            device?.ping(completer);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// The instance's infrastructure name as a URL.
+        /// </summary>
+        public URL createURL() {
+            return new URL(InstanceCard?.InfraID.FullName);
+        }
 
         public Gears.iLinkState Status => status;
 

@@ -3,7 +3,6 @@ using System;
 using Tormeno.Net.Log;
 using Tormeno.Net.Libs;
 
-using Tormeno.Net.Parts.Bus;
 
 namespace Tormeno.Net.Service.Infra
 {

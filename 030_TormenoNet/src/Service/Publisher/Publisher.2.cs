@@ -1,6 +1,5 @@
 using Tormeno.Net.Gears;
 using Tormeno.Net.Libs;
-using Tormeno.Net.Service.Push.Client;
 using Tormeno.Net.URB;
 
 namespace Tormeno.Net.Service.Publisher

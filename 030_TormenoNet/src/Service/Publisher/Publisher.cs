@@ -108,6 +108,13 @@ namespace Tormeno.Net.Service.Publisher {
 				ss.tick(dt);
 			}
 
+			// Unsubscribed (or timed out) subscriptions leave their feed and the list.
+			foreach(PublisherSubscription ss in subscriptions.Where(s => s.Closed).ToList()) {
+				subscriptions.Remove(ss);
+				foreach(Feeder f in feeders) f.unsubscribe(ss);
+				onUnsubscribe?.Invoke(this,ss);
+			}
+
 			tx.tick(dt);
 		}
 
@@ -123,9 +130,12 @@ namespace Tormeno.Net.Service.Publisher {
 
 			if(fd==null) return eRC.UnknownFeed;
 
-			sub = new PublisherSubscription(makeHandle(),op,pass) {
+			var ps = new PublisherSubscription(makeHandle(),op,pass) {
 				SubscriptorAddress = AddressFactory.create(sender_addr)
 			};
+			sub = ps;
+			subscriptions.Add(ps);
+			fd.subscribe(ps);
 
 			// Issues Start with argument 0 before onSubscribe, so handlers see an already started
 			// subscription.

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Tormeno.Uddb.Collections;
 
 namespace Tormeno.Net.Service.Publisher {
 

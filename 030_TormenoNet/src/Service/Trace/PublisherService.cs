@@ -1,10 +1,10 @@
 using System;
-using System.Windows.Forms;
 using Tormeno.Net.Desc;
 using Tormeno.Net.Desc.Profile;
 using Tormeno.Net.FrontEnd;
 using Tormeno.Net.Gears;
 using Tormeno.Net.Libs;
+using Tormeno.Net.Service.Trace.Entities;
 
 
 namespace Tormeno.Net.Service.Trace

@@ -1,6 +1,7 @@
 using System;
 using Tormeno.Net.Desc.Profile;
 using Tormeno.Net.Libs;
+using Tormeno.Net.Service.Trace.Entities;
 
 namespace Tormeno.Net.Service.Trace
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Tormeno.Net.Desc.DSL.Symbol;
 using Tormeno.Net.Desc.Attribute;
 using Tormeno.Net.Libs;
-using Tormeno.Net.Desc.Model;
 using Tormeno.UDDB;
 using Attribute = Tormeno.UDDB.Attribute;
 

@@ -1,5 +1,4 @@
 using Tormeno.Net.Desc.Attribute;
-using Tormeno.Net.Desc.DSL.Attribute.Lens;
 using System;
 using System.Linq;
 

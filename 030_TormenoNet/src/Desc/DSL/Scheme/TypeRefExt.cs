@@ -1,4 +1,3 @@
-using Tormeno.Net.FileSystem;
 using System;
 
 namespace Tormeno.Net.Desc.DSL.Scheme

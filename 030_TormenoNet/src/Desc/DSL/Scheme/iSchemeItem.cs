@@ -5,7 +5,7 @@ namespace Tormeno.Net.Desc.DSL.Scheme
     /// </summary>
     public enum eSchemeItemType
     {
-        Static, Branch, Scheme
+        Static, Branch, Scheme, Optional
     }
 
     public enum eWellknownSchemeRole

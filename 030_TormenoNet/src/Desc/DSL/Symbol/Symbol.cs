@@ -7,8 +7,6 @@ using Tormeno.Net.Gears;
 
 using Tormeno.UDDB;
 
-using Tormeno.Net.Desc.Devices;
-using Tormeno.Net.Desc.DSL.Meta;
 
 namespace Tormeno.Net.Desc.DSL.Symbol
 {

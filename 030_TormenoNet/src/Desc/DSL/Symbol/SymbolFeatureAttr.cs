@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Tormeno.Net.Libs;
-using Tormeno.Net.Desc.DSL.Meta;
 using Tormeno.UDDB;
 
 namespace Tormeno.Net.Desc.DSL.Symbol

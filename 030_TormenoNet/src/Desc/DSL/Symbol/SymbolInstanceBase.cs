@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Tormeno.Net.Desc.DSL.Meta;
 using Tormeno.UDDB;
 using Tormeno.Net.Libs;
 using Tormeno.Net.Gears;
@@ -10,7 +9,7 @@ using Tormeno.Net.Gears;
 
 namespace Tormeno.Net.Desc.DSL.Symbol
 {
-    public class SymbolInstanceBase<T> : iFertile<T>, iProxy<T> where T:SymbolInstanceBase<T>
+    public class SymbolInstanceBase<T> : iFertile<T>, iProxy<T>, iNode<T> where T:SymbolInstanceBase<T>
     {
         private String dispaly_name;
         private List<T> items = new List<T>();

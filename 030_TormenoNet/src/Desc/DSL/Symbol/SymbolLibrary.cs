@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Tormeno.Net.Libs;
-using Tormeno.Net.Desc.Devices;
-using Tormeno.Net.Desc.DSL.Meta;
 
 
 // софтовые библиотеки с символами.

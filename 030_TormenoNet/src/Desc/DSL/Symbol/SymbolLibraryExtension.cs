@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Tormeno.Net.Desc.Devices;
 
 using Tormeno.Net.Desc.DSL.Symbol;
 

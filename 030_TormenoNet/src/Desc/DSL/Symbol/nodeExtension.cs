@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Tormeno.Net.Libs;
-using Tormeno.Net.Desc.DSL.Meta;
 using Tormeno.UDDB;
 
 using Tormeno.Net.Gears;

@@ -1,8 +1,5 @@
 using Tormeno.Net.Desc;
-using Tormeno.Net.Desc.HardDesc;
 using Tormeno.Net.Service.Diag.Model;
-using Tormeno.Net.Service.Publisher;
-using Tormeno.Net.Service.Publisher.Server;
 
 namespace Tormeno.Net.Service.Diag.Server
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Tormeno.Uddb.Collections;
 
 namespace Tormeno.Net.Service.Publisher.Server {
 
@@ -10,6 +9,7 @@ namespace Tormeno.Net.Service.Publisher.Server {
 		public Feeder(Publisher host,iFeed feed) {
 			Host = host;
 			Feed = feed;
+			Feed.onMessage += onMessage;
 		}
 
 		/// <summary>
@@ -20,6 +20,7 @@ namespace Tormeno.Net.Service.Publisher.Server {
 
 			if(Feed==null) return;
 
+			Feed.onMessage -= onMessage;
 			Feed = null;
 
 			foreach(iPublisherSubscription s in subscriptions) {

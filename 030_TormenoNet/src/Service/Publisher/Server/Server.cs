@@ -86,11 +86,11 @@ namespace Tormeno.Net.Service.Publisher.Server
 
             Interface.Methods["status"].Call = handle =>
             {
-                // An unknown handle gives BadArgument and no status fields.
+                // An unknown handle gives UnknownHandle and no status fields.
                 var sub = Publisher.getSubscription((int)handle.Args["h"].Value);
                 if (sub == null)
                 {
-                    handle.RetValue["rc"].Value = (int)eRC.BadArgument;
+                    handle.RetValue["rc"].Value = (int)eRC.UnknownHandle;
                 }
                 else
                 {
@@ -149,15 +149,15 @@ namespace Tormeno.Net.Service.Publisher.Server
                 var sub = Publisher.getSubscription((int)handle.Args["h"].Value);
                 if (sub == null)
                 {
-                    handle.RetValue["rc"].Value = (int) eRC.BadArgument;
+                    handle.RetValue["rc"].Value = (int) eRC.UnknownHandle;
                 }
                 else
                 {
-                    // Control needs the subscription's password. A mismatch gives NotAuth before
+                    // Control needs the subscription's password. A mismatch gives AccessDenied before
                     // any command runs.
                     if (!sub.checkPass(handle.Args["pass"].Value))
                     {
-                        handle.RetValue["rc"].Value = (int)eRC.NotAuth;
+                        handle.RetValue["rc"].Value = (int)eRC.AccessDenied;
                     }
                     else
                     {

@@ -8,5 +8,9 @@ namespace Tormeno.Net.Service.Publisher.Server
 		iFeedDescriptor Descriptor { get; }
 		void subscribe(iPublisherSubscription ss);
 		void unsubscribe(iPublisherSubscription ss);
+		/// <summary>
+		/// Raised for each message the feed publishes.
+		/// </summary>
+		event System.Action<iFeed, iMessage> onMessage;
 	}
 }

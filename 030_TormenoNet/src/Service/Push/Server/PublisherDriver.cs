@@ -75,7 +75,7 @@ namespace Tormeno.Net.Service.Push.Server {
             // the feed throws out of this handler instead of returning a code.
             server_interface.Methods.getItem("subscribe").Call = (iServerMethodHandle h) => {
                 int feed = h.Args.Value.feed_id;
-                int user_psw = h.Args.Value.sub_psw;
+                int user_psw = h.Args.Value.subscriber_psw;
                 iFeed f = Service.getFeed(feed);
                 if (f == null) {
                     h.RetValue.Value.rc = 2;

@@ -71,7 +71,13 @@ namespace Tormeno.Net.Service.Push.Server {
         }
         #endregion
 
+        /// <summary>
+        /// Queues the ping (or, answering the subscriber's ping, the pong) signal for the next
+        /// event.
+        /// </summary>
         void sayPing(bool pong = false) {
+            if (pong) pong_pending = true;
+            else ping_pending = true;
         }
 
         #region iResurgent
@@ -109,7 +115,7 @@ namespace Tormeno.Net.Service.Push.Server {
         /// </summary>
         eResultCode iSubscriptionHandler.control(eAction act, int arg) {
             Link.incoming();
-            if(act == eAction.Close) {
+            if(act == eAction.Unsubscribe) {
                 host.unsubscribe(this, arg);
                 return eResultCode.Ok;
             }
@@ -124,6 +130,7 @@ namespace Tormeno.Net.Service.Push.Server {
         /// fail_counter.
         /// </summary>
         void iSubscriptionHandler.onReply(int mid, ResultCode rc) {
+            if (mid == mid_counter) replied(rc);
             if(rc.Ok) {
                 Link.incoming();
             } else {

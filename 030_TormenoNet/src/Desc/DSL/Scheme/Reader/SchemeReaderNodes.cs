@@ -1,7 +1,7 @@
-using Tormeno.Net.FileSystem;
 using Tormeno.Net.Libs;
 using System;
 using System.Collections.Generic;
+using Tormeno.Net.Libs.Feature;
 
 namespace Tormeno.Net.Desc.DSL.Scheme.Reader
 {

@@ -1,0 +1,72 @@
+using Tormeno.Net.Libs;
+using Tormeno.Net.Pkt;
+using Xunit;
+
+namespace Tormeno.Net.Tests
+{
+    /// <summary>
+    /// The byte layer: SerialStreamStuff push/pop round trips and the packet's CRC16.
+    /// </summary>
+    [Collection("net")]
+    public class WireTests
+    {
+        [Fact]
+        public void SerialStream_values_and_segments_read_back_as_written()
+        {
+            var st = new SerialStream(64);
+            st.push_integer(-2, 1, true);
+            st.push_integer(0xBEEF, 2, false);
+            st.push_integer(-70000, 4, true);
+            st.push_fixedpoint(-1.5, 2, 1);
+            st.push_uinteger(300);
+            var seg = st.begin_write_segment();
+            st.push_data("ab", 4);
+            st.end_write_segment(seg);
+            st.push_byte(0x7E);
+
+            Assert.Equal(-2, st.pop_integer(1, true));
+            Assert.Equal(0xBEEF, st.pop_integer(2, false));
+            Assert.Equal(-70000, st.pop_integer(4, true));
+            Assert.Equal(-1.5, st.pop_fixedpoint(2, 1));
+            Assert.Equal(300ul, st.pop_uinteger());
+            var rseg = st.begin_read_segment();
+            Assert.Equal(4, rseg.Length);
+            st.skip_read_segment(rseg);
+            Assert.Equal(0x7E, st.pop_byte());
+            Assert.Throws<SerialStreamOverflowException>(() => st.pop_byte());
+        }
+
+        static Packet request()
+        {
+            var pkt = new Packet();
+            pkt.generatePID();
+            pkt.TRN.createMail(new NetPath("21"));
+            pkt.URB.Empty = false;
+            pkt.URB.Cmd = eURBCommand.Call;
+            pkt.URB.InterfaceID = 0;
+            pkt.URB.ElementID = 1;
+            pkt.URB.DeviceID = 13;
+            pkt.URB.Data.push_uint(0xA5A5A5A5);
+            return pkt;
+        }
+
+        [Fact]
+        public void Packet_survives_the_wire_and_a_damaged_byte_fails_its_crc()
+        {
+            var sent = request();
+            var wire = new SerialStream(256);
+            Assert.True(sent.serializePacket(wire));
+            var bytes = wire.Host[..wire.WritePosition];
+
+            var got = new Packet();
+            Assert.True(got.deserializePacket(new SerialStream(bytes, 0, bytes.Length)));
+            Assert.Equal(sent.getPID(), got.getPID());
+            Assert.Equal(13, got.URB.DeviceID);
+            got.URB.Data.ReadPosition = 0;
+            Assert.Equal(0xA5A5A5A5u, got.URB.Data.pop_uint());
+
+            bytes[bytes.Length - 3] ^= 0x10;
+            Assert.False(new Packet().deserializePacket(new SerialStream(bytes, 0, bytes.Length)));
+        }
+    }
+}
