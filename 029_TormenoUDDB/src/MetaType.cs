@@ -110,6 +110,7 @@ namespace Tormeno.UDDB
     public interface iUDDB
     {
         string Language { get; }
+        string GetVersion();
         int InterfaceCount { get; }
         Interface getInterface(int id);
         Interface getInterface(string fname);

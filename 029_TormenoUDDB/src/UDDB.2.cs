@@ -19,6 +19,7 @@ namespace Tormeno.UDDB
         /// </summary>
         private Ouroboros uddb;
         private EntropyStream transcoder;
+        private UDDBInfo info;
 
         /// <summary>
         /// Создает новый экземпляр прокси-класса
@@ -89,7 +90,7 @@ namespace Tormeno.UDDB
                 XReadStream reader = new XReadStream();
                 reader.load(transcoder);
 
-                UDDBInfo ret = load(reader, uddb);
+                UDDBInfo ret = info = load(reader, uddb);
                 uddb.Language = ret.lang;
                 // The carrier is detached so the decoder does not keep the disposed memory stream.
                 transcoder.Carrier = null;
@@ -110,7 +111,7 @@ namespace Tormeno.UDDB
             XReadStream reader = new XReadStream();
             reader.load(transcoder);
 
-            UDDBInfo ret = load(reader, uddb);
+            UDDBInfo ret = info = load(reader, uddb);
             uddb.Language = ret.lang;
             transcoder.Carrier = null;
 
@@ -279,6 +280,13 @@ namespace Tormeno.UDDB
         public string Language
         {
             get { return uddb.Language; }
+        }
+        /// <summary>
+        /// Версия загруженного образа (формат и время компиляции); null, если образ не загружался
+        /// </summary>
+        public string GetVersion()
+        {
+            return info == null ? null : "uddb v." + info.file_version + ", " + info.compile_time;
         }
         public int InterfaceCount
         {

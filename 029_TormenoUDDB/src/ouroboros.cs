@@ -569,6 +569,8 @@ namespace Tormeno.UDDB
 
         // получить/задать язык описания
         public string Language { set { language = value; } get { return language; } }
+        // Текстовые исходники версии не имеют
+        public string GetVersion() { return null; }
 
         // Загружает данные из потока st
         private bool load(XmlStream st)
