@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reactive.Linq;
 using Tormeno.Net.Desc;
 using Newtonsoft.Json;
-using Tormeno.Net.Desc.Types;
 
 namespace ElbeBex.UrbNet
 {

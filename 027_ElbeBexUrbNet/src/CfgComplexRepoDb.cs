@@ -306,17 +306,17 @@ namespace ElbeBex.UrbNet
             ushort res = 30583;
             foreach (var it in items)
             {
-                res = Crc16.CalcCrc16(res, (byte) it.Index);
+                res = global::Tormeno.Net.Libs.CRC16.calc(res, (byte) it.Index);
                 // Each character contributes only its low 8 bits. Names that differ only in the
                 // high byte of a character hash the same.
                 foreach (var c in it.ParamName)
                 {
-                    res = Crc16.CalcCrc16(res, (byte) c);
+                    res = global::Tormeno.Net.Libs.CRC16.calc(res, (byte) c);
                 }
 
                 // Map is fed high byte then low byte. Bits above 16 do not affect the hash.
-                res = Crc16.CalcCrc16(res, (byte) (it.Map >> 8));
-                res = Crc16.CalcCrc16(res, (byte) it.Map);
+                res = global::Tormeno.Net.Libs.CRC16.calc(res, (byte) (it.Map >> 8));
+                res = global::Tormeno.Net.Libs.CRC16.calc(res, (byte) it.Map);
             }
             return res;
         }

@@ -1,9 +1,6 @@
 using Tormeno.Net;
 using Tormeno.Net.Desc;
 using Tormeno.Net.Desc.Profile;
-using Tormeno.Net.Descriptor;
-using Tormeno.Net.FS;
-using Tormeno.Net.Physical;
 using ElbeBex.Core;
 
 namespace ElbeBex.UrbNet

@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Tormeno.Net;
 using Tormeno.Net.Desc;
-using Tormeno.Net.Desc.Type.Impl;
 using Newtonsoft.Json;
 using NLog;
 using ElbeBex.Core.Extentions;

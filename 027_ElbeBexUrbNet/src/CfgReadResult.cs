@@ -1,5 +1,4 @@
 using Tormeno.Net.Desc;
-using Tormeno.Net.Desc.Types;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

@@ -1,7 +1,6 @@
 using System;
 using Tormeno.Net;
 using Tormeno.Net.Desc;
-using Tormeno.Net.Desc.Type.Impl;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

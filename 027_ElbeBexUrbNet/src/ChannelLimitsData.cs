@@ -1,5 +1,4 @@
 using Tormeno.Net.Desc;
-using Tormeno.Net.Ser;
 
 using ElbeBex.Core.Common;
 

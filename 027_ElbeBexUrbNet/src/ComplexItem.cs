@@ -1,6 +1,5 @@
 using Tormeno;
 using Tormeno.Net.Desc;
-using Tormeno.Net.Form;
 using Newtonsoft.Json;
 
 namespace ElbeBex.UrbNet

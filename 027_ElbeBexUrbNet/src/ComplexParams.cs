@@ -1,6 +1,5 @@
 using Tormeno.Net.Desc;
 using Tormeno.Net.Desc.Profile;
-using Tormeno.Net.Desc.View;
 using Tormeno.Net.Driver.CPX;
 
 namespace ElbeBex.UrbNet

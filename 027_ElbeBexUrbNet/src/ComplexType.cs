@@ -1,7 +1,6 @@
 using Tormeno.Net;
 using Tormeno.Net.Desc;
 using Tormeno.Net.Desc.Profile;
-using Tormeno.Net.Desc.View;
 
 namespace ElbeBex.UrbNet
 {

@@ -10,10 +10,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using ElbeBex.Core.Common;
-using ElbeBex.Core.Net;
 using Tormeno.Net;
 using Tormeno.Net.Desc;
-using ElbeBex.Core.Services.UDDB.Emulators;
 using Description = Tormeno.Net.Desc.Instance;
 
 namespace ElbeBex.UrbNet

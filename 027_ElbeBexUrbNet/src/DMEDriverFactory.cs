@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Tormeno.Net;
-using ElbeBex.Core.Net;
 
 namespace ElbeBex.UrbNet
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Specialized;
 using System.Dynamic;
-using Tormeno.Net.Common;
 using Tormeno.Net.Desc;
 
 namespace ElbeBex.UrbNet
@@ -54,7 +53,7 @@ namespace ElbeBex.UrbNet
             // does not change the instance.
             switch (o.Class.MetaType)
             {
-                case eMetaType.None:
+                case eMetaType.Void:
                     result = null;
                     return true;
                 case eMetaType.Integer:
@@ -84,7 +83,7 @@ namespace ElbeBex.UrbNet
                 case eMetaType.Array:
                     result = GetOrCreateItem(o, name);
                     return true;
-                case eMetaType.Proc:
+                case eMetaType.Model:
                     result = GetOrCreateItem(o, name);
                     return true;
                 default:
@@ -125,7 +124,7 @@ namespace ElbeBex.UrbNet
                 if (item == null) return base.TrySetIndex(binder, indexes, value);
                 switch (item.Class.MetaType)
                 {
-                    case eMetaType.None:
+                    case eMetaType.Void:
                         return true;
                     case eMetaType.Integer:
                         // The value goes in as given. Whether it matches the element type is
@@ -149,7 +148,7 @@ namespace ElbeBex.UrbNet
                         return false;
                     case eMetaType.Array:
                         return false;
-                    case eMetaType.Proc:
+                    case eMetaType.Model:
                         return false;
                     default:
                         value = null;
@@ -172,8 +171,8 @@ namespace ElbeBex.UrbNet
             if (o == null) return base.TrySetMember(binder, value); // Just in case if nothing found
             switch (o.Class.MetaType)
             {
-                // A None item accepts any value and ignores it.
-                case eMetaType.None:
+                // A Void item accepts any value and ignores it.
+                case eMetaType.Void:
                     return  true;
                 case eMetaType.Integer:
                    o.Value = value;
@@ -197,7 +196,7 @@ namespace ElbeBex.UrbNet
                     return false;
                 case eMetaType.Array:
                     return false;
-                case eMetaType.Proc:
+                case eMetaType.Model:
                     return false;
                 default:
                     value = null;

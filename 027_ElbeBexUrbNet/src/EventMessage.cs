@@ -76,19 +76,19 @@ namespace ElbeBex.UrbNet
 
             switch (message.msg_class)
             {
-                case eMessageClass.debug:
+                case eMessageClass.Debug:
                     MessageClass = MessageClassEnum.Debug;
                     break;
-                case eMessageClass.trace:
+                case eMessageClass.Trace:
                     MessageClass = MessageClassEnum.Trace;
                     break;
-                case eMessageClass.info:
+                case eMessageClass.Info:
                     MessageClass = MessageClassEnum.Info;
                     break;
-                case eMessageClass.warning:
+                case eMessageClass.Warning:
                     MessageClass = MessageClassEnum.Warning;
                     break;
-                case eMessageClass.error:
+                case eMessageClass.Error:
                     MessageClass = MessageClassEnum.Error;
                     break;
                 default:

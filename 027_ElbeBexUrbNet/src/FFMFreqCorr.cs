@@ -1,7 +1,6 @@
 using Tormeno.Net.Desc;
 using Newtonsoft.Json;
 using ElbeBex.Core;
-using ElbeBex.Core.Descs;
 
 namespace ElbeBex.UrbNet
 {

@@ -1,8 +1,6 @@
 using Tormeno.Net.Desc;
-using Tormeno.Net.Urb;
 using Newtonsoft.Json;
 using ElbeBex.Core;
-using ElbeBex.Core.Descs;
 
 namespace ElbeBex.UrbNet
 {

@@ -15,11 +15,11 @@ namespace ElbeBex.UrbNet
         public DirectionStat(iPipeline dir, int direction)
         {
             Direction = direction;
-            // Any state other than st_stopped counts as plugged.
-            IsPluged = dir.State != eState.st_stopped;
-            TxPkt = dir.Stats[Statistics.Value.sTxPacket];
-            RxPkt = dir.Stats[Statistics.Value.sRxPacket];
-            DropPkt = dir.Stats[Statistics.Value.sDropPacket];
+            // Any state other than Unpluged counts as plugged.
+            IsPluged = dir.State != eState.Unpluged;
+            TxPkt = dir.Stats[Statistics.Value.TxPacket];
+            RxPkt = dir.Stats[Statistics.Value.RxPacket];
+            DropPkt = dir.Stats[Statistics.Value.ChannelPacketDroped];
         }
 
         public long DropPkt { get; set; }

@@ -106,14 +106,6 @@ namespace ElbeBex.UrbNet
         Task DisposeOnceAsync();
     }
     /// <summary>
-    /// Converts an object into a driver Instance, for example for ICfgComplex.Write&lt;T&gt;.
-    /// </summary>
-    public interface IUrbSerializable
-    {
-        Instance SerializeTo();
-    }
-
-    /// <summary>
     /// Fills an object from a driver Instance. ICfgComplex.Read&lt;T&gt; requires it together with
     /// a parameterless constructor.
     /// </summary>

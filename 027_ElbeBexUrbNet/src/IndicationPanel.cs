@@ -40,14 +40,14 @@ namespace ElbeBex.UrbNet
             // Sends every 4 seconds after a 100 ms start, on the dispatcher, and skips ticks while
             // a previous tick is still running or while the self-test owns the panel.
             _sendTimer = Observable.Timer(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(4))
-                .ObserveOnDispatcher()
+                .ObserveOn(new DispatcherSynchronizationContext(Dispatcher))
                 .Where(_ => !_isBusy && !_currentInfo.IsTestEnabled)
                 .Subscribe(_ => UpdateTick ());
 
             // Beeps at most once per 10 seconds, and only if the last send saw an error; PlaySound
             // clears the flag, so a persisting error re-arms it on the next send.
             _soundTimer = Observable.Timer(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(10))
-                .ObserveOnDispatcher ()
+                .ObserveOn(new DispatcherSynchronizationContext(Dispatcher))
                 .Where(_=> _enableSound)
                 .Subscribe (_ => PlaySound ());
         }
@@ -164,12 +164,12 @@ namespace ElbeBex.UrbNet
         private static IndicationPanelState GetState(IRcuDriver rcu)
         {
             if (rcu == null) return IndicationPanelState.Unknown;
-            if (rcu.LastConnectionState == ConnectionState.ConnectionError) return IndicationPanelState.Unknown;
+            if (rcu.LastConnectionState == ConnectionStateEnum.Disconnected) return IndicationPanelState.Unknown;
             if (rcu.LastStatus == null) return IndicationPanelState.Unknown;
             if (!rcu.LastStatus.IsValid) return IndicationPanelState.Unknown;
-            // An off or error device state rated Ok means the device is switched off, so it lights
+            // An off or switching-off device state rated Ok means the device is switched off, so it lights
             // Off rather than Ok.
-            if ((rcu.LastStatus.State.Value == ComplexStateEnum.OffAction || rcu.LastStatus.State.Value == ComplexStateEnum.Error) &&
+            if ((rcu.LastStatus.State.Value == ComplexStateEnum.OffAction || rcu.LastStatus.State.Value == ComplexStateEnum.Off) &&
                 rcu.LastStatus.Raiting.Value == RatingEnum.Ok) return IndicationPanelState.Off;
             switch (rcu.LastStatus.Raiting.Value)
             {

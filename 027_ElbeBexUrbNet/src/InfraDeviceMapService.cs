@@ -10,6 +10,7 @@ using Tormeno.Net.Service.Infra;
 using Tormeno.UDDB;
 using Tormeno.UDDB.Imp;
 using Tormeno.Net.FrontEnd;
+using Instance = Tormeno.Net.Service.Infra.Instance;
 using NLog;
 
 

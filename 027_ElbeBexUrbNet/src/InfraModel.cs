@@ -7,6 +7,7 @@ using Tormeno.Net.Desc;
 using Tormeno.UDDB;
 using Tormeno.UDDB.Imp;
 using Newtonsoft.Json;
+using Version = System.Version;
 
 namespace ElbeBex.UrbNet
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using Tormeno.Net.Common;
 using Tormeno.Net.Desc;
 
 
@@ -149,7 +148,7 @@ namespace ElbeBex.UrbNet
         }
 
         /// <summary>
-        /// Dispatches on the meta type to the matching printer. None, Union and Proc values print
+        /// Dispatches on the meta type to the matching printer. Void, Union and Model values print
         /// nothing, not even a title, and an unknown kind throws.
         /// </summary>
         public static void Print(this Instance src, StringBuilder sb, string title, int leftpadding, string paddingSt)
@@ -177,9 +176,9 @@ namespace ElbeBex.UrbNet
                 case eMetaType.Struct:
                     PrintInstance((StructInstance)src, sb, title, leftpadding, paddingSt);
                     break;
-                case eMetaType.None:
+                case eMetaType.Void:
                 case eMetaType.Union:
-                case eMetaType.Proc:
+                case eMetaType.Model:
                     return;
                 default:
                     throw new ArgumentOutOfRangeException();

@@ -1,6 +1,5 @@
 using System;
 using Tormeno.Net.Desc;
-using Tormeno.Net.Desc.View;
 using Tormeno.Net.Driver.CPX;
 
 namespace ElbeBex.UrbNet
@@ -14,7 +13,7 @@ namespace ElbeBex.UrbNet
 
         public void DeserializeFrom (Instance inst)
         {
-            switch (inst.Value) {
+            switch ((int)inst.Value) {
             case 0:
                 Value = KitTypeEnum.Kit1;
                 break;
@@ -57,17 +56,17 @@ namespace ElbeBex.UrbNet
         public void DeserializeFromProfile (eKit kit)
         {
             switch (kit) {
-            case eKit.kit1:
+            case eKit.Kit1:
                 Value = KitTypeEnum.Kit1;
                 break;
-            case eKit.kit2:
+            case eKit.Kit2:
                 Value = KitTypeEnum.Kit2;
                 break;
-            case eKit.common_kit:
+            case eKit.Common:
                 Value = KitTypeEnum.Common;
                 break;
-            // A profile with no_kit maps to Ignore, which is saved as code 3.
-            case eKit.no_kit:
+            // A profile with Unused maps to Ignore, which is saved as code 3.
+            case eKit.Unused:
                 Value = KitTypeEnum.Ignore;
                 break;
             default:

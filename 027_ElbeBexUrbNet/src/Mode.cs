@@ -14,7 +14,7 @@ namespace ElbeBex.UrbNet
         /// </summary>
         public void DeserializeFrom(Instance inst)
         {
-            switch (inst.Value)
+            switch ((string)inst.Value)
             {
                 case "mRemoteControl":
                     Value = ModeEnum.RemoteControl;

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Tormeno.Net;
-using Tormeno.Net.PacketTracer;
+using static Tormeno.Net.PacketTracer;
 using NLog;
 
 namespace ElbeBex.UrbNet

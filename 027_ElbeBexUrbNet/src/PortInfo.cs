@@ -11,7 +11,7 @@ namespace ElbeBex.UrbNet {
       VirtualPath = portHolder.Path.ToString();
       Settings = new PortSettings(portHolder.Path.ToString(), portHolder.Explorer.Type, portHolder.PortID, !portHolder.Disabled, portHolder.Label);
       // Any logical state other than the enum default counts as connected.
-      IsConnected = (portHolder.LogicalState != default(ePortLogicState));
+      IsConnected = (portHolder.LogicalState != default(Tormeno.Net.Pipeline.eState));
       // The last port error is kept only while disconnected, so a recovered port reports no stale
       // error.
       LastException = IsConnected ? null : portHolder.LastPortException;

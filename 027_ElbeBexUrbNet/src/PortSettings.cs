@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using ElbeBex.Core.Extentions;
-using Tormeno.Net.Desc.DSL;
 
 namespace ElbeBex.UrbNet
 {

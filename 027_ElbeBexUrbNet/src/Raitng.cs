@@ -28,7 +28,7 @@ namespace ElbeBex.UrbNet
         /// </summary>
         public void DeserializeFrom(Instance inst)
         {
-            switch (inst.Value)
+            switch ((string)inst.Value)
             {
                 case "rNone":
                     Value = RatingEnum.None;

@@ -58,9 +58,9 @@ namespace ElbeBex.UrbNet
             }
          }
         /// <summary>
-        /// The first two consecutive failures report Unstable and the third reports Disconnect.
-        /// Example: with DowngradeCount 2, errors 1 and 2 give Unstable and error 3 gives
-        /// Disconnect.
+        /// The first two consecutive failures report Downgrade and the third reports Disconnected.
+        /// Example: with DowngradeCount 2, errors 1 and 2 give Downgrade and error 3 gives
+        /// Disconnected.
         /// </summary>
         private void ConnectionDowngrade()
         {
@@ -70,7 +70,7 @@ namespace ElbeBex.UrbNet
                 return;
             }
             _errorCount++;
-            _connectionState = _errorCount > DowngradeCount ? ConnectionStateEnum.Disconnect : ConnectionStateEnum.Unstable;
+            _connectionState = _errorCount > DowngradeCount ? ConnectionStateEnum.Disconnected : ConnectionStateEnum.Downgrade;
             _connSubject.OnNext(_connectionState);
         }
         private void ConnectionUpgrade()

@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using Tormeno.Net;
 using Tormeno.Net.FrontEnd;
 using Tormeno.Net.Desc;
-using Tormeno.Net.Exceptions;
 using NLog;
 
 namespace ElbeBex.UrbNet

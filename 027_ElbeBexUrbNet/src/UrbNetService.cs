@@ -12,21 +12,17 @@ using System.Threading.Tasks;
 using System.Windows.Threading;
 using Tormeno.Net;
 using Tormeno.Net.Desc;
-using Tormeno.Net.Desc.Comm;
-using Tormeno.Net.Desc.DSL;
-using Tormeno.Net.Desc.DSL.Symbol;
 using Tormeno.Net.Driver.Infra;
 using Tormeno.Net.Driver.URB;
 using Tormeno.Net.Graph;
 using Tormeno.Net.Libs;
 using Tormeno.Net.Log;
 using Tormeno.Net.Ports;
-using Tormeno.Net.Service.Diag;
 using Tormeno.UDDB;
 using NLog;
 using ElbeBex.Core.Extentions;
-using Net.Services;
 using Tormeno.Net.Desc.Profile;
+using Type = System.Type;
 
 namespace ElbeBex.UrbNet
 {
@@ -91,8 +87,10 @@ namespace ElbeBex.UrbNet
           Name = "URB NET THREAD",
           IsBackground = true,
           CurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture ??
-                           System.Globalization.CultureInfo.DefaultThreadCurrentUICulture,
-          CurrentUICulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture
+                           System.Globalization.CultureInfo.DefaultThreadCurrentUICulture ??
+                           System.Globalization.CultureInfo.CurrentCulture,
+          CurrentUICulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture ??
+                             System.Globalization.CultureInfo.CurrentUICulture
         }.Start();
 
         // Waits while holding Sync, so other first callers queue on the lock rather than starting
@@ -184,15 +182,15 @@ namespace ElbeBex.UrbNet
     {
       switch (type)
       {
-        case eLogType.AT:
+        case eLogType.Trace:
           Logger.Trace("{0}:{1}", sender, text);
           break;
-        case eLogType.Warning:
-          // Warnings are written at Trace level just like AT and Debug messages; only Error maps
+        case eLogType.Warn:
+          // Warnings are written at Trace level just like Trace and Info messages; only Error maps
           // to Logger.Error.
           Logger.Trace("{0}:{1}", sender, text);
           break;
-        case eLogType.Debug:
+        case eLogType.Info:
           Logger.Trace("{0}:{1}", sender, text);
           break;
         case eLogType.Error:
@@ -213,7 +211,7 @@ namespace ElbeBex.UrbNet
 
       NetManager.Instance.PortManager.RefreshTime = PortRefreshTimeMs;
       NetManager.Instance.LogSystem.onMessage += LogSystemOnMessage;
-      NetManager.Instance.LogSystem.Filter = eLogType.ALLTYPE_FILTER;
+      NetManager.Instance.LogSystem.Filter = eLogType.Trace | eLogType.Info | eLogType.Warn | eLogType.Error;
 
       _defaultNet = NetManager.Instance.createNet(DefaultNetName);
 
@@ -240,10 +238,9 @@ namespace ElbeBex.UrbNet
       if (_clientDevice.Hub.Node != null)
         VirtualDeviceStuff.installNODEDriver(_clientDevice);
 
-      eVirtualNetResult ret = _defaultNet.bind(new NetPath(ClientBindVirtualPath), _clientDevice, ClientBindDirection,
-        (Byte) eLogType.ALLTYPE_FILTER);
+      eVirtualNetResult ret = _defaultNet.bind(new NetPath(ClientBindVirtualPath), _clientDevice, ClientBindDirection);
 
-      if (ret != eVirtualNetResult.eResult_Success)
+      if (ret != eVirtualNetResult.Ok)
       {
         Logger.Error("Couldn't bind client device to virtual net. Bind result={0}", ret);
         throw new LoadNetException("Couldn't bind client device to virtual net");
@@ -390,7 +387,7 @@ namespace ElbeBex.UrbNet
       VerifyLoaded("remove port");
 
       eVirtualNetResult res = _defaultNet.unbindPort(new NetPath(settings.Address));
-      if (res != eVirtualNetResult.eResult_Success)
+      if (res != eVirtualNetResult.Ok)
       {
         Logger.Error("Unable unbind port {0}. Result code = '{1}'", settings, res);
         throw new PortException(string.Format("Unable unbind port {0}. Result code = '{1}'", settings, res));
@@ -470,7 +467,7 @@ namespace ElbeBex.UrbNet
           throw new Exception(string.Format("Unknown port type {0}", settings.Type));
       }
 
-      if (bind != eVirtualNetResult.eResult_Success)
+      if (bind != eVirtualNetResult.Ok)
       {
         Logger.Error("Unable to bind {0} port. Disconnected code = {1} ", settings.Type, bind);
         throw new PortException(string.Format("Unable to bind {0} port. Disconnected code = {1} ", settings.Type, bind));
@@ -592,7 +589,7 @@ namespace ElbeBex.UrbNet
       public UrbUser()
       {
         // The single local user always has full access.
-        AccessLevel = new AccessLevel(AccessLevel.eLevel.ALL);
+        AccessLevel = new AccessLevel(AccessLevel.eLevel.Root);
       }
 
       public AccessLevel AccessLevel { get; private set; }

@@ -40,9 +40,9 @@ namespace ElbeBex.UrbNet
 
     public iVirtualNet Net { get; set; }
     /// <summary>
-    /// Never assigned in the code shown, so Init records a null version.
+    /// The database the net's device library was built from (set by Init).
     /// </summary>
-    public iUDDB Uddb { get; }
+    public iUDDB Uddb => DeviceLibrary?.UDDB;
     public UddbInfo UddbInfo { get; set; }
 
     /// <summary>

@@ -6,7 +6,6 @@ using NLog;
 using ElbeBex.Core;
 using ElbeBex.Core.Extentions;
 using ElbeBex.UrbNet;
-using ElbeBex.UrbNet.Tools;
 using Tormeno.Net.Desc;
 
 namespace ElbeBex.UrbNet
@@ -31,7 +30,7 @@ namespace ElbeBex.UrbNet
             instance.load(memberStream);
         }
 
-        public static Instance CreateVariant(byte[] data)
+        public static Instance CreateVariant(this byte[] data)
         {
             var variant = Types.variant.instantiate();
             variant.SetBytes( data);
@@ -133,7 +132,7 @@ namespace ElbeBex.UrbNet
                 // The first failing record aborts creation; records created before it stay in the
                 // store unapplied, since Save is not reached.
                 var result = await UrbMethodHelper.CallWithResult<CfgResultCode>(create, args);
-                if (result.Value != ResultCodeV2Enum.Ok)
+                if (result.Value != ResultCodeEnum.Ok)
                     throw new Exception($"Could'n create record {recordInfo}. Result code:{result}");
             }
             // Changes are applied before the reboot; rebooting first would leave the created
@@ -163,7 +162,7 @@ namespace ElbeBex.UrbNet
             if (_cfgIfc == null)
                 throw new Exception("Cfg driver not initialized");
             var result = await UrbMethodHelper.CallWithArgs<CfgResultCode>(_cfgIfc.Method("apply"));
-            if (result.Value != ResultCodeV2Enum.Ok)
+            if (result.Value != ResultCodeEnum.Ok)
                 throw new Exception("Could't apply changes. Result code:{0}".FormatWith(result.Value));
         }
 
@@ -179,7 +178,7 @@ namespace ElbeBex.UrbNet
             if (_cfgIfc == null)
                 throw new Exception("Cfg driver not initialized");
             var result = await UrbMethodHelper.CallWithArgs<CfgResultCode>(_cfgIfc.Method("rollback"));
-            if (result.Value != ResultCodeV2Enum.Ok)
+            if (result.Value != ResultCodeEnum.Ok)
                 throw new Exception("Could't rollback changes. Result code:{0}".FormatWith(result.Value));
         }
 
@@ -222,7 +221,7 @@ namespace ElbeBex.UrbNet
             descInfo.FillDescriptor(args.Value.desc);
             ((VariantInstance)args.getItem("data")).castFrom(value);
             var result = await UrbMethodHelper.CallWithResult<CfgResultCode>(write, args);
-            if (result.Value != ResultCodeV2Enum.Ok)
+            if (result.Value != ResultCodeEnum.Ok)
                 throw new CfgInternalDeviceException("Couldn't write cfg record:{0}. Result code:{1}".FormatWith(id, result.Value));
         }
 

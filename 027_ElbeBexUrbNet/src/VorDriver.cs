@@ -62,7 +62,7 @@ namespace ElbeBex.UrbNet
             var method = _monDevILS2.Active.Method("getVorCurData");
             Instance args = method.CreateArgs();
             args.Value.ch_num = "evcnCh1";
-            return UrbMethodHelper.CallWithResult<VorMonDevRtt>(method, null);
+            return UrbMethodHelper.CallWithResult<VorMonDevRtt>(method, args);
         }
 
         public Task<VorModRtt> ReadVorModRtt()

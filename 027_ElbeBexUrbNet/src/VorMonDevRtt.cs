@@ -1,6 +1,4 @@
-using Tormeno.Models;
 using Tormeno.Net.Desc;
-using Tormeno.Urb;
 
 namespace ElbeBex.UrbNet
 {

@@ -1,12 +1,12 @@
 using System;
 using Tormeno.Net.Desc;
 
-namespace ElbeBex.VelbeRa
+namespace ElbeBex.UrbNet
 {
     /// <summary>
     /// Maps the textual state codes onto ComplexStateEnum. Equality and hash depend only on Value.
     /// </summary>
-    public class ComplexState : IBelvovexDeserializable
+    public class ComplexState : IUrbDeserializable
     {
         public ComplexStateEnum Value { get; private set; }
 
@@ -14,7 +14,7 @@ namespace ElbeBex.VelbeRa
         {
             // Only the five listed codes are accepted. Any other code, including an empty one,
             // throws ArgumentOutOfRangeException, which aborts the enclosing ComplexStatus read.
-            switch (inst.Value)
+            switch ((string)inst.Value)
             {
                 case "csOff":
                     Value = ComplexStateEnum.Off;

@@ -1,9 +1,9 @@
 using Tormeno.Net.Desc;
 using Newtonsoft.Json;
 
-namespace ElbeBex.VelbeRa
+namespace ElbeBex.UrbNet
 {
-    public class ComplexStatus : IBelvovexDeserializable
+    public class ComplexStatus : IUrbDeserializable
     {
         public bool IsValid { get; private set; }
         public Raitng Raiting { get; private set; }

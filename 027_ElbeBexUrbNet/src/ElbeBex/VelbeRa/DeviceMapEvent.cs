@@ -1,4 +1,4 @@
-namespace ElbeBex.VelbeRa
+namespace ElbeBex.UrbNet
 {
     /// <summary>
     /// For AddDevice, OldInfo is null. For RemoveDevice, NewInfo is null. For InfoUpdated, both

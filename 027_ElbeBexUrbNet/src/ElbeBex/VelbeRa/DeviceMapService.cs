@@ -10,7 +10,7 @@ using ElbeBex.Core.Extentions;
 using NLog;
 using ElbeBex.Core;
 
-namespace ElbeBex.VelbeRa
+namespace ElbeBex.UrbNet
 {
     /// <summary>
     /// Keeps a cache of device info keyed by virtual path string and publishes add, remove and
@@ -169,28 +169,28 @@ namespace ElbeBex.VelbeRa
 
         /// <summary>
         /// Any event id not listed here throws ArgumentOutOfRangeException inside the map's event
-        /// callback. The point and progress events are accepted but deliberately do nothing.
+        /// callback. The synopsis and refresh progress events are accepted but deliberately do nothing.
         /// </summary>
         private void MapEvent( iNetTopology sender,  iRemoteDevice dev,  eTopologyEvent eventID,  int arg)
         {
             _logger.Trace("Device map event [{0}]:{1}", eventID, dev);
             switch (eventID)
             {
-                case eTopologyEvent.DEVICE_ADD:
+                case eTopologyEvent.DeviceAdded:
                     AddDevice(dev);
                 break;
-                case eTopologyEvent.DEVICE_REMOVE:
+                case eTopologyEvent.DeviceDroped:
                     RemoveDevice(dev);
                 break;
-                case eTopologyEvent.DEVICE_UPDATE:
+                case eTopologyEvent.DeviceUpdated:
+                case eTopologyEvent.DeviceCardUpdated:
+                case eTopologyEvent.AbsPathUpdated:
+                case eTopologyEvent.InfraUpdated:
                     UpdateDevice(dev);
                 break;
-                case eTopologyEvent.DEVICE_IA_POINT_ADD:
-                case eTopologyEvent.DEVICE_IA_POINT_REMOVE:
-                case eTopologyEvent.DEVICE_IA_POINT_VALUE:
-                case eTopologyEvent.DEVICE_IA_POINT_VALUE_EX:
-                case eTopologyEvent.DEVICE_COMMSTAT_PROGRESS:
-                case eTopologyEvent.REFRESH_STATE_CHANGED:
+                case eTopologyEvent.SynopsisUpdated:
+                case eTopologyEvent.RefreshStart:
+                case eTopologyEvent.RefreshComplete:
                 return;
                 default:
                 throw new ArgumentOutOfRangeException("eventID");

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace ElbeBex.VelbeRa
+namespace ElbeBex.UrbNet
 {
     /// <summary>
     /// The protected serialization constructor lets the exception be rebuilt when it crosses a

@@ -1,9 +1,9 @@
 using Tormeno.Net.Desc;
 using Newtonsoft.Json;
 
-namespace ElbeBex.VelbeRa
+namespace ElbeBex.UrbNet
 {
-    public class EnvironmentStruct : IBelvovexDeserializable
+    public class EnvironmentStruct : IUrbDeserializable
     {
         public bool IsValid { get; private set; }
         public long Temperature { get; private set; }

@@ -1,13 +1,13 @@
 using System;
 using Tormeno.Net.Desc;
 
-namespace ElbeBex.VelbeRa
+namespace ElbeBex.UrbNet
 {
     /// <summary>
     /// Maps the textual kit codes onto KitStateEnum. Only the three listed codes are accepted.
     /// Equality and hash use Value alone.
     /// </summary>
-    public class KitState : IBelvovexDeserializable
+    public class KitState : IUrbDeserializable
     {
         protected bool Equals(KitState other)
         {
@@ -25,7 +25,7 @@ namespace ElbeBex.VelbeRa
         {
             // An unknown or empty code throws ArgumentOutOfRangeException, and Value keeps
             // whatever it held before the call.
-            switch (inst.Value)
+            switch ((string)inst.Value)
             {
                 case "ksOff":
                     Value = KitStateEnum.Off;

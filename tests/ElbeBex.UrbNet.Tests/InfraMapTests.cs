@@ -1,0 +1,37 @@
+using System.Linq;
+using Tormeno.Net.Service.Infra;
+using Xunit;
+
+namespace ElbeBex.UrbNet.Tests
+{
+    /// <summary>
+    /// The infrastructure map (InfraDeviceMapService, a WPF DispatcherObject, followed through the
+    /// code) diffs the flattened tree of InfraNodeModelObserver: nodes are added and removed by Id
+    /// and type, and updated when any shown field differs.
+    /// </summary>
+    public class InfraMapTests
+    {
+        [Fact]
+        public void Tree_flattens_below_its_root_and_a_renamed_node_is_the_same_node_changed()
+        {
+            var root = new Layout(null);
+            var kit = new Group(null) { Name = "kit" };
+            var unit = new Group(null) { Name = "unit" };
+            root.add(kit);
+            kit.add(unit);
+            var observer = new InfraNodeModelObserver(1);
+
+            root.inspect(observer);
+            var before = observer.Items[1];
+            unit.Name = "unit 2";
+            var after = new InfraNodeModel(unit, InfraModelNodeType.Group, 1);
+
+            Assert.Equal(new[] { kit.NodeID, unit.NodeID }, observer.Items.Select(a => a.Id));
+            Assert.Equal(new long[] { 0, 1 }, observer.Items.Select(a => a.Level));
+            Assert.Equal(kit.NodeID, after.ParentId);
+            Assert.Equal(before.Id, after.Id);
+            Assert.NotEqual(before, after);
+            Assert.Equal(after, new InfraNodeModel(unit, InfraModelNodeType.Group, 1));
+        }
+    }
+}
