@@ -31,7 +31,10 @@ namespace Tormeno.Net.Tests
             var db = new UDDB.UDDB();
             db.load(UddbImage, "ru");
             NetManager.Instance.init(db, new ManualTicker());
+            // Ports are opened (holders charged) on the explorers' refresh: every 100 ms here.
             NetManager.Instance.PortManager.RefreshTime = 100;
+            foreach (var e in NetManager.Instance.PortManager.AllExplorers)
+                ((Ports.PortExplorer)e).RefreshTime = 100;
         }
 
         /// <summary>

@@ -145,6 +145,46 @@ namespace Tormeno.Net.Desc {
 
 		#endregion serialization
 
+		#region dynamic comparison
+		/// <summary>
+		/// Comparisons of a value with a plain one through the dynamic Value: an enum with a string
+		/// compares its element name, a number-like value (integer, real, enum, bitfield) with a
+		/// number compares numbers, a string value with a string compares text.
+		/// </summary>
+		public override bool TryBinaryOperation(System.Dynamic.BinaryOperationBinder binder, object arg, out object result) {
+			int cmp;
+			if (tryCompare(arg, out cmp)) {
+				switch (binder.Operation) {
+					case System.Linq.Expressions.ExpressionType.Equal: result = cmp == 0; return true;
+					case System.Linq.Expressions.ExpressionType.NotEqual: result = cmp != 0; return true;
+					case System.Linq.Expressions.ExpressionType.LessThan: result = cmp < 0; return true;
+					case System.Linq.Expressions.ExpressionType.LessThanOrEqual: result = cmp <= 0; return true;
+					case System.Linq.Expressions.ExpressionType.GreaterThan: result = cmp > 0; return true;
+					case System.Linq.Expressions.ExpressionType.GreaterThanOrEqual: result = cmp >= 0; return true;
+				}
+			}
+			return base.TryBinaryOperation(binder, arg, out result);
+		}
+
+		private bool tryCompare(object arg, out int cmp) {
+			cmp = 0;
+			if (arg is string) {
+				var s = (string)arg;
+				if (this is EnumInstance) { cmp = ((EnumInstance)this).EnumName == s ? 0 : 1; return true; }
+				if (this is StringInstance) { cmp = string.CompareOrdinal(((StringInstance)this).StringValue, s); return true; }
+				return false;
+			}
+			if (arg is Instance) { cmp = Equals((Instance)arg) ? 0 : 1; return true; }
+			if (arg is IConvertible && !(arg is bool)) {
+				double d;
+				if (!InstanceStuff.tryCastToDouble(this, out d)) return false;
+				cmp = d.CompareTo(Convert.ToDouble(arg, System.Globalization.CultureInfo.InvariantCulture));
+				return true;
+			}
+			return false;
+		}
+		#endregion
+
 		#region hash
 		public override int GetHashCode() {
 			return InternalGetHashCode();

@@ -100,12 +100,12 @@ namespace Tormeno.Net.Desc
 
             buff.clear();
 
-            // The text must open with a curly-brace token; anything else is rejected before any
-            // byte is stored.
-            if (!st.try_skip_token(StringStream.Token.StructOpenBracket))
+            // The text must open with a square bracket, as render writes it; anything else is
+            // rejected before any byte is stored.
+            if (!st.try_skip_token(StringStream.Token.ArrayOpenBracket))
                 throw new InstanceSerializationException("Unrecognized variant pattern");
 
-            st.try_parse_keyvalue_list(StringStream.Token.StructCloseBracket,
+            st.try_parse_keyvalue_list(StringStream.Token.ArrayCloseBracket,
                 (index, stream) =>
                 {
                     int value = 0;

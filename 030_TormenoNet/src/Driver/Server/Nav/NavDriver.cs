@@ -51,7 +51,8 @@ public class NavDriver : iDriver, iSyncObject, iNavDriver
                 h.Value.Value.straw =  InfoProvider.Straw;
             }
 
-            h.Property.reply( h, res);
+            // reply(h, code) sends the code alone: the value goes only with reply(h).
+            if (res == eURBResultCode.Ok) h.Property.reply( h); else h.Property.reply( h, res);
         });
 
         Server.Properties. getItem("ChannelsTable"). Get = new Action<Tormeno.Net.FrontEnd.iServerPropertyHandle>((h) =>
@@ -72,7 +73,7 @@ public class NavDriver : iDriver, iSyncObject, iNavDriver
                 }
             }
 
-            h.Property.reply( h, res);
+            if (res == eURBResultCode.Ok) h.Property.reply( h); else h.Property.reply( h, res);
         });
 
         Server.Methods. getItem("pollPeleng"). Call = new Action<iServerMethodHandle>((h) =>
@@ -89,7 +90,7 @@ public class NavDriver : iDriver, iSyncObject, iNavDriver
                 // poll yields nothing.
                 foreach ( var p in PelengProvider.poll())
                 {
-                    var  pp = InstanceStuff.asArray( h.RetValue). add();
+                    var  pp = InstanceStuff.asArray( h.RetValue.getItem("pelengs")). add();
 
                     pp.getItem("angle").Value = angle2code(p.angle);
                     pp.getItem("channel").Value = p.channel;
@@ -98,7 +99,7 @@ public class NavDriver : iDriver, iSyncObject, iNavDriver
                 }
             }
 
-            h.Method.reply( h, res);
+            if (res == eURBResultCode.Ok) h.Method.reply( h); else h.Method.reply( h, res);
         });
 
         this.Installed = true;

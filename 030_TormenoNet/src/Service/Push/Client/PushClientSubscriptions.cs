@@ -42,6 +42,7 @@ namespace Tormeno.Net.Service.Push.Client {
     public class ClientSubscription : iClientSubscription, IDisposable, iLogger {
 
         private eSubscriptionState state;
+        private bool subscribe_pending;
         private ClientSubscriptionConf conf;
         /// <summary>
         /// Remembers the last 8 message ids; a resend of an older one is treated as new.
@@ -153,7 +154,11 @@ namespace Tormeno.Net.Service.Push.Client {
 
             switch (state) {
             case eSubscriptionState.Subscribing:
+            // One subscribe request at a time: a new one goes only after the last one is answered.
+            if (subscribe_pending) break;
+            subscribe_pending = true;
             Service.Driver.subscribe(this, Password, result => {
+                subscribe_pending = false;
                 var rc = result.getItem("rc");
                 if (rc.Value == "rcOk")
                 {
@@ -168,6 +173,7 @@ namespace Tormeno.Net.Service.Push.Client {
                     Logger.write(null, eLogType.Warn, "Subscribing fault, rc:"+rc);
                 }
             }, s => {
+                subscribe_pending = false;
                 Listener?.exception(this, new LinkException(s));
                 State = eSubscriptionState.Offline;
                 Logger.write(null, eLogType.Warn, "Call method subscribe() fault, rc:" + s);
