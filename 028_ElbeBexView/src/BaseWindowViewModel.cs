@@ -9,6 +9,9 @@ namespace ElbeBex.View
 
     using NLog;
 
+    // The drivers' own IAsyncDisposable, not System's: the alias wins over the System import above.
+    using IAsyncDisposable = ElbeBex.UrbNet.IAsyncDisposable;
+
     /// <summary>
     ///     The base window view model.
     /// </summary>

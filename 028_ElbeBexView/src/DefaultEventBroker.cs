@@ -11,7 +11,7 @@ namespace ElbeBex.View
         private readonly Func<IEnumerable<IEventable>> _childs;
         private readonly Subject<EventMessage> _publisher = new Subject<EventMessage>();
 
-        public DefaultEventBroker(Func<IEventable> parent, Func<IEnumerable<IEventable>> childs)
+        public DefaultEventBroker(Func<IEventable> parent, Func<IEnumerable<IEventable>> childs = null)
         {
             // Null delegates become ones that return null, which stops bubbling at the root and
             // tunnelling at the leaves.

@@ -38,7 +38,7 @@ namespace ElbeBex.View
         /// and line breaks are left as they are. An empty separator makes Replace throw once a row
         /// exists.
         /// </summary>
-        public static void SaveToCsv<T>(IEnumerable<T> items, string fileName, string separator, string shieldSymbol, params CsvColumn<T>[] columns)
+        public static void SaveToCsv<T>(this IEnumerable<T> items, string fileName, string separator, string shieldSymbol, params CsvColumn<T>[] columns)
         {
             using (var f = new StreamWriter(File.Create(fileName), Encoding.UTF8))
             {

@@ -64,8 +64,8 @@ namespace ElbeBex.View
                     break;
                 // These keep the previous geometry but still show the glyph and apply its colour
                 // and opacity.
-                case Glyph.eType.CustomImage:
-                case Glyph.eType.None:
+                case Glyph.eType.Svg:
+                case Glyph.eType.Unknown:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();

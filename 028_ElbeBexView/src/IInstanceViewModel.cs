@@ -1,6 +1,5 @@
 using System.Windows;
 using Caliburn.Micro;
-using ElbeBex.Core.Managers;
 using ElbeBex.View;
 using ElbeBex.View.Properties;
 

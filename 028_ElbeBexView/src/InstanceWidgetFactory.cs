@@ -11,6 +11,14 @@ namespace ElbeBex.View
     /// </summary>
     public static class InstanceWidgetFactory
     {
+        /// <summary>
+        /// The editor of a whole value: its texts come from the value's type, and a constant value is read-only.
+        /// </summary>
+        public static IInstanceViewModel CreateInstancaAdapter(Instance instance, IEventable parent, bool isConst = false, int nestingLevel = 0)
+        {
+            return CreateInstancaAdapter(instance, parent, instance.Name, instance.Class.Title, instance.Class.Text, null, isConst, nestingLevel);
+        }
+
         public static  IInstanceViewModel CreateInstancaAdapter(Instance instance, IEventable parent, string name, string title, string description, string unit, bool readOnly = false, int overideTitleByNameNestingLevel = 0)
         {
             // In nested editors, a title equal to the class name is replaced by the instance's own
@@ -19,9 +27,8 @@ namespace ElbeBex.View
                 title = instance.Name;
             switch (instance.Class.MetaType)
             {
-                // Undefined and constant instances get no editor, so callers must accept null
-                // entries.
-                case eMetaType.Undefined:
+                // Void instances get no editor, so callers must accept null entries.
+                case eMetaType.Void:
                     return null;
                 case eMetaType.Integer:
                 {
@@ -47,8 +54,6 @@ namespace ElbeBex.View
                     return new ArrayInstanceViewModel(parent, title, description, (ArrayInstance)instance, (ArrayType)instance.Class, overideTitleByNameNestingLevel) { ReadOnly = readOnly };
                 case eMetaType.Struct:
                     return new StructInstanceViewModel(parent, title, description, instance, (StructType)instance.Class, unit, overideTitleByNameNestingLevel) { ReadOnly = readOnly };
-                case eMetaType.Constant:
-                    return null;
                 default:
                     // Any meta type not listed here throws.
                     throw new ArgumentOutOfRangeException();

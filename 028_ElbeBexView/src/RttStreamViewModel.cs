@@ -51,15 +51,15 @@ namespace ElbeBex.View
 
         private void UpdateState(RttStreamOverflowState rttStreamOverflowState)
         {
-            // Error and Warning flag the lower limit, the Above variants flag the upper one, and
+            // MinError and MinWarning flag the lower limit, the Max variants flag the upper one, and
             // Normal clears both.
             switch (rttStreamOverflowState)
             {
-                case RttStreamOverflowState.Error:
+                case RttStreamOverflowState.MinError:
                     MaxOverflow = OverflowState.Normal;
                     MinOverflow = OverflowState.Error;
                     break;
-                case RttStreamOverflowState.Warning:
+                case RttStreamOverflowState.MinWarning:
                     MaxOverflow = OverflowState.Normal;
                     MinOverflow = OverflowState.Warning;
                     break;
@@ -67,11 +67,11 @@ namespace ElbeBex.View
                     MaxOverflow = OverflowState.Normal;
                     MinOverflow = OverflowState.Normal;
                     break;
-                case RttStreamOverflowState.WarningAbove:
+                case RttStreamOverflowState.MaxWarning:
                     MaxOverflow = OverflowState.Warning;
                     MinOverflow = OverflowState.Normal;
                     break;
-                case RttStreamOverflowState.ErrorAbove:
+                case RttStreamOverflowState.MaxError:
                     MaxOverflow = OverflowState.Error;
                     MinOverflow = OverflowState.Normal;
                     break;

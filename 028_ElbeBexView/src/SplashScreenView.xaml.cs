@@ -9,6 +9,7 @@ namespace ElbeBex.View
     {
         public SplashScreenView()
         {
+            InitializeComponent();
         }
     }
 }

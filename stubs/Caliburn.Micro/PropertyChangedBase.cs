@@ -31,8 +31,7 @@ namespace Caliburn.Micro
 
         public void NotifyOfPropertyChange<TProperty>(Expression<Func<TProperty>> property)
         {
-            var body = property.Body is UnaryExpression unary ? unary.Operand : property.Body;
-            NotifyOfPropertyChange(((MemberExpression)body).Member.Name);
+            NotifyOfPropertyChange(property.GetMemberInfo().Name);
         }
 
         protected void OnPropertyChanged(PropertyChangedEventArgs e)

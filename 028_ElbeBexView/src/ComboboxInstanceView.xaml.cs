@@ -1,0 +1,13 @@
+namespace ElbeBex.View
+{
+    /// <summary>
+    /// Представление для <see cref="ComboboxInstanceViewModel"/>.
+    /// </summary>
+    public partial class ComboboxInstanceView
+    {
+        public ComboboxInstanceView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ElbeBex.View
+{
+    using Caliburn.Micro;
+
+    /// <summary>
+    /// Содержимое главного окна (браузер устройств).
+    /// </summary>
+    public interface IShellViewModel : IScreen
+    {
+    }
+}

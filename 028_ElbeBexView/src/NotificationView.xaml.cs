@@ -1,0 +1,13 @@
+namespace ElbeBex.View
+{
+    /// <summary>
+    /// Представление для <see cref="NotificationViewModel"/>.
+    /// </summary>
+    public partial class NotificationView
+    {
+        public NotificationView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace ElbeBex.View
+{
+    /// <summary>
+    /// Представление для <see cref="RttViewModel"/>.
+    /// </summary>
+    public partial class RttView
+    {
+        public RttView()
+        {
+            InitializeComponent();
+        }
+    }
+}

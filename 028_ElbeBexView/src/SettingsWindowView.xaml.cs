@@ -1,0 +1,13 @@
+namespace ElbeBex.View
+{
+    /// <summary>
+    /// Представление для <see cref="SettingsWindowViewModel"/>.
+    /// </summary>
+    public partial class SettingsWindowView
+    {
+        public SettingsWindowView()
+        {
+            InitializeComponent();
+        }
+    }
+}

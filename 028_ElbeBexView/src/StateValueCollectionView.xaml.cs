@@ -1,0 +1,13 @@
+namespace ElbeBex.View
+{
+    /// <summary>
+    /// Представление для <see cref="StateValueCollectionViewModel"/>.
+    /// </summary>
+    public partial class StateValueCollectionView
+    {
+        public StateValueCollectionView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace ElbeBex.View
+{
+    /// <summary>
+    /// Представление для <see cref="StateValueViewModel"/>.
+    /// </summary>
+    public partial class StateValueView
+    {
+        public StateValueView()
+        {
+            InitializeComponent();
+        }
+    }
+}
