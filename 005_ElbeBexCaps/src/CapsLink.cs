@@ -8,6 +8,7 @@ using ElbeBex.DeviceBrowser;
 using ElbeBex.UrbNet;
 using Net.Services.Caps;
 using Net.Services;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 
 namespace ElbeBex.Caps
 {

@@ -179,7 +179,7 @@ namespace ElbeBex.Caps
             if (result == null) return;
             template.Save(result);
             template.Dispose();
-            Process.Start(result);
+            Process.Start(new ProcessStartInfo(result) { UseShellExecute = true });
         }
 
 

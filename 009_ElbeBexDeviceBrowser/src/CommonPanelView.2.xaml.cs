@@ -25,10 +25,23 @@ namespace ElbeBex.DeviceBrowser
 
     }
 
+    /// <summary>
+    /// Link groups; the panel shows the groups in this order.
+    /// </summary>
     public enum DeviceAppGroup
     {
         Base,
+        Maintenance,
+        Tools,
+        Special,
+        Hardware,
+        Devices,
+        Settings,
+        Options,
+        Service,
         System,
+        UrbEditors,
+        DebugTools,
         Other
     }
 

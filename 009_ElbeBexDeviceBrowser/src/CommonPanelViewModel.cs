@@ -25,7 +25,7 @@ namespace ElbeBex.DeviceBrowser
                 IsVersionVisible = auth.Accept(CommonPanelVersionUserPermission.ID);
             });
             IsVersionVisible = auth.Accept(CommonPanelVersionUserPermission.ID);
-            DisplayName = RS.CommonPanelViewModel_CommonPanelViewModel_DisplayName;
+            DisplayName = RS.CommonPanelViewModel_DisplayName;
         }
 
         private DeviceInfo _info;

@@ -37,18 +37,28 @@ namespace ElbeBex.DeviceBrowser
 		}
 
 		/// <summary>
-		/// Each known group maps to a fixed accent brush. Any other group value throws
-		/// ArgumentOutOfRangeException.
+		/// Each group maps to one of three accent brushes (operation, system, other tools). A value
+		/// outside the enum throws ArgumentOutOfRangeException.
 		/// </summary>
 		private Brush ConvertToColor(DeviceAppGroup gr)
 		{
 			switch (gr)
 			{
 				case DeviceAppGroup.Base:
+				case DeviceAppGroup.Maintenance:
+				case DeviceAppGroup.Tools:
+				case DeviceAppGroup.Special:
                     return _baseBrush ?? (_baseBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#00838F")));
 				case DeviceAppGroup.System:
+				case DeviceAppGroup.Hardware:
+				case DeviceAppGroup.Devices:
+				case DeviceAppGroup.Settings:
+				case DeviceAppGroup.Options:
+				case DeviceAppGroup.Service:
                     return _systemBrush ?? (_systemBrush = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#607D8B")));
 				case DeviceAppGroup.Other:
+				case DeviceAppGroup.UrbEditors:
+				case DeviceAppGroup.DebugTools:
                     return _otherBrush ?? (_otherBrush = new SolidColorBrush((Color) ColorConverter.ConvertFromString("#757575")));
 				default:
 					throw new ArgumentOutOfRangeException(nameof(gr), gr, null);

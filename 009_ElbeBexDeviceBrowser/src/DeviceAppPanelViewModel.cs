@@ -8,6 +8,7 @@ using ElbeBex.Core;
 using ElbeBex.Core.Extentions;
 using ElbeBex.UrbNet;
 using RS = ElbeBex.DeviceBrowser.Properties.Resources;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 
 namespace ElbeBex.DeviceBrowser
 {
@@ -30,7 +31,7 @@ namespace ElbeBex.DeviceBrowser
 		        .SelectMany(a => a.OrderBy(app => app.OrderNumber))
 		        .Select(a => new DeviceAppLinkViewModel(a, TracerFactory.GetTracerTormeno(host), auth));
 			DeviceApps.AddRange(collection);
-			DisplayName = RS.DeviceAppPanelViewModel_DeviceAppPanelViewModel_;
+			DisplayName = RS.DeviceAppPanelViewModel_DisplayName;
 		}
 
 		public BindableCollection<DeviceAppLinkViewModel> DeviceApps { get; private set; }

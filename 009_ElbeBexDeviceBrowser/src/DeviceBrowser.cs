@@ -20,6 +20,7 @@ using ElbeBex.Core;
 using ElbeBex.DeviceBrowser.Properties;
 using ElbeBex.UrbNet;
 using ElbeBex.View;
+using RS = ElbeBex.DeviceBrowser.Properties.Resources;
 using SelectionMode = System.Windows.Controls.SelectionMode;
 using TreeView = System.Windows.Controls.TreeView;
 
@@ -41,9 +42,8 @@ namespace ElbeBex.DeviceBrowser
 
         private void SelectDevice(IDeviceViewModel deviceViewModel)
         {
-            // Dereferences the argument, so a selection-cleared event with a null device would
-            // throw here.
-            SelectedDevice = deviceViewModel.Info;
+            // A selection-cleared event (null device) clears the chosen device.
+            SelectedDevice = deviceViewModel?.Info;
         }
 
         public bool CanSelectMultiple

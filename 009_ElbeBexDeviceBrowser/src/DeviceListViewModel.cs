@@ -75,13 +75,13 @@ namespace ElbeBex.DeviceBrowser
 		{
 			switch (deviceMapEvent.Type)
 			{
-				case DeviceMapEventType.Add:
+				case DeviceMapEventType.AddDevice:
 					AddDevice(deviceMapEvent.NewInfo);
 					break;
-				case DeviceMapEventType.Remove:
+				case DeviceMapEventType.RemoveDevice:
 					RemoveDevice(deviceMapEvent.OldInfo);
 					break;
-				case DeviceMapEventType.Update:
+				case DeviceMapEventType.InfoUpdated:
 					UpdateDevice(deviceMapEvent.OldInfo, deviceMapEvent.NewInfo);
 					break;
 				default:

@@ -5,7 +5,7 @@ namespace ElbeBex.DeviceBrowser
 	public partial class InfraComplexDeviceView : UserControl
 	{
 	    /// <summary>
-	    /// The XAML declares no content, so this view renders empty.
+	    /// Shows the node header and, while expanded, its child nodes.
 	    /// </summary>
 	    public InfraComplexDeviceView()
 	    {

@@ -224,7 +224,7 @@ namespace ElbeBex.DeviceBrowser
                     case InfraModelNodeType.Group:
                         itemToAccount = new InfraGroupDeviceViewModel(item);
                         break;
-                    case InfraModelNodeType.Element:
+                    case InfraModelNodeType.Device:
                         itemToAccount = new InfraSingleDeviceViewModel(item);
                         break;
                     default:

@@ -8,6 +8,7 @@ using ElbeBex.UrbNet;
 using ElbeBex.View;
 using Tormeno.Net.Gears;
 using ElbeBex.DeviceBrowser.Properties;
+using RS = ElbeBex.DeviceBrowser.Properties.Resources;
 
 namespace ElbeBex.DeviceBrowser
 {
@@ -91,7 +92,7 @@ namespace ElbeBex.DeviceBrowser
                     Description = (VirtualPath == string.Empty) ? Resources.InfraDeviceViewModel_UpdateInfo_Offline : $"{VirtualPath} ({Resources.InfraDeviceViewModel_UpdateInfo_Offline})";
                     IsDowngrade = false;
                     break;
-                case eLinkState.Downgrade:
+                case eLinkState.Degradation:
                     Description = (VirtualPath == string.Empty) ? RS.InfraDeviceViewModel_UpdateInfo_ConnectionDowngrade : $"{VirtualPath} ({RS.InfraDeviceViewModel_UpdateInfo_ConnectionDowngrade})";
                     IsOnline = true;
                     IsDowngrade = true;

@@ -7,11 +7,9 @@ namespace ElbeBex.Events
     /// </summary>
     public partial class EventSettingsView : UserControl
     {
-        /// <summary>
-        /// As with the journal window, InitializeComponent is not called here.
-        /// </summary>
         public EventSettingsView()
         {
+            InitializeComponent();
         }
     }
 }

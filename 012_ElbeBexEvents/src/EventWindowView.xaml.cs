@@ -8,12 +8,9 @@ namespace ElbeBex.Events
     /// </summary>
     public partial class EventWindowView : MetroWindow
     {
-        /// <summary>
-        /// InitializeComponent is not called, so the XAML content comes from elsewhere if it is
-        /// loaded at all.
-        /// </summary>
         public EventWindowView()
         {
+            InitializeComponent();
         }
     }
 }

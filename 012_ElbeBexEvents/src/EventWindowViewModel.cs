@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
 using ElbeBex.Events.Properties;
+using EventMessage = ElbeBex.UrbNet.EventMessage;
 
 namespace ElbeBex.Events
 {

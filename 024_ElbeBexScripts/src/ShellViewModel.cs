@@ -1,6 +1,6 @@
 using System;
+using System.ComponentModel.Composition;
 using System.Linq;
-using System.Windows.Controls;
 using Caliburn.Micro;
 using CommonKit;
 using ElbeBex.Core.Config;
@@ -12,6 +12,8 @@ namespace ElbeBex.Scripts
 	/// Publishes the profile load and save events and also handles them itself, so other
 	/// subscribers can take part in the same profile.
 	/// </summary>
+	[Export]
+	[PartCreationPolicy(CreationPolicy.NonShared)]
 	public class ShellViewModel : Screen, IHandle<LoadProfileEvent>
 		, IHandle<SaveProfileEvent>
 	{
@@ -26,6 +28,7 @@ namespace ElbeBex.Scripts
 		public Conductor<MenuItem>.Collection.AllActive MainMenu { get; } =
 			new Conductor<MenuItem>.Collection.AllActive();
 
+		[ImportingConstructor]
 		public ShellViewModel(IProfileStorage profileStorage, IEventAggregator eventAggregator)
 		{
 			_profileStorage = profileStorage;

@@ -7,7 +7,7 @@ namespace ElbeBex.TraceViewer
     {
         public TraceViewerWindowView()
         {
-            
+            InitializeComponent();
         }
     }
 }

@@ -93,6 +93,15 @@ namespace ElbeBex.DeviceBrowser.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Просмотр версии устройства.
+        /// </summary>
+        public static string CommonPanelVersionUserPermission_CommonPanelVersionUserPermission_DisplayName {
+            get {
+                return ResourceManager.GetString("CommonPanelVersionUserPermission_CommonPanelVersionUserPermission_DisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Путь:.
         /// </summary>
         public static string CommonPanelView_Path {
@@ -314,6 +323,24 @@ namespace ElbeBex.DeviceBrowser.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Связь установлена не со всеми объектами.
+        /// </summary>
+        public static string InfraDeviceViewModel_UpdateInfo_ConnectionDowngrade {
+            get {
+                return ResourceManager.GetString("InfraDeviceViewModel_UpdateInfo_ConnectionDowngrade", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Нет данных.
+        /// </summary>
+        public static string InfraDeviceViewModel_UpdateInfo_HasNoData {
+            get {
+                return ResourceManager.GetString("InfraDeviceViewModel_UpdateInfo_HasNoData", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Невозможно установить связь со всеми объектами.
         /// </summary>
         public static string InfraDeviceViewModel_UpdateInfo_Offline {
@@ -328,6 +355,15 @@ namespace ElbeBex.DeviceBrowser.Properties {
         public static string MenuItem_SetDefaultUddbPath_Header_Default {
             get {
                 return ResourceManager.GetString("MenuItem_SetDefaultUddbPath_Header_Default", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Выбор устройства.
+        /// </summary>
+        public static string NetMapDialogViewModel_NetMapDialogViewModel_Select_device {
+            get {
+                return ResourceManager.GetString("NetMapDialogViewModel_NetMapDialogViewModel_Select_device", resourceCulture);
             }
         }
         
@@ -423,8 +459,7 @@ namespace ElbeBex.DeviceBrowser.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rx: {0}%
-        ///Tx: {1}%.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         public static string PortItemViewModel_Update_Rx_Tx_Text {
             get {

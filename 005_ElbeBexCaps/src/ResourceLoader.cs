@@ -1,0 +1,25 @@
+using System;
+using System.Windows;
+
+namespace ElbeBex.Caps
+{
+    /// <summary>
+    /// Merges this assembly's icon dictionary into the application resources at most once.
+    /// </summary>
+    public static class ResourceLoader
+    {
+        private static bool _isLoaded;
+
+        public static void EnsureResourcesLoaded()
+        {
+            if (!_isLoaded)
+            {
+                Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary
+                {
+                    Source = new Uri("pack://application:,,,/ElbeBex.Caps;component/Images/Icons.xaml", UriKind.Absolute)
+                });
+                _isLoaded = true;
+            }
+        }
+    }
+}
