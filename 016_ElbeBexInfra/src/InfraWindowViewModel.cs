@@ -44,11 +44,11 @@ namespace ElbeBex.Infra
         private bool _isLoaded;
 
         /// <summary>
-        /// Unanchored pattern: IsMatch succeeds if any part of a segment matches, meaning a letter
-        /// followed by at least one letter, digit or underscore, so "a" fails but "x-ab" passes.
+        /// The whole segment must match: a letter followed by at least one letter, digit or
+        /// underscore, so "a" and "x-ab" fail.
         /// </summary>
         private readonly Regex _nameValidator =
-            new Regex(@"[а-яА-Яa-zA-Z][а-яА-Яa-zA-Z0-9_]+", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            new Regex(@"^[а-яА-Яa-zA-Z][а-яА-Яa-zA-Z0-9_]+$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
         private bool _isNotLoaded = true;
 

@@ -8,6 +8,7 @@ namespace ElbeBex.TimeSync {
         /// Caliburn.Micro pairs this view with SyncTimeWindowViewModel by name.
         /// </summary>
         public SyncTimeWindowView() {
+            InitializeComponent();
         }
     }
 }

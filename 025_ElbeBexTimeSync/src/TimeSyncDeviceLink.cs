@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
-using ElbeBex.Cpx;
 using ElbeBex.Core;
 using ElbeBex.DeviceBrowser;
 using ElbeBex.UrbNet;
