@@ -73,13 +73,13 @@ namespace ElbeBex.PacketViewer
             // so no view model is created for that packet.
             switch (view.View.type)
             {
-                case PacketView.eType.GOOD:
+                case PacketView.eType.System:
                     IsSystem = true;
                     break;
-                case PacketView.eType.REQUEST:
+                case PacketView.eType.Error:
                     IsError = true;
                     break;
-                case PacketView.eType.ANSWER:
+                case PacketView.eType.Command:
                     IsSuccess = true;
                     break;
                 default:

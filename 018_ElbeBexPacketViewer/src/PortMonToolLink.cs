@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.Composition;
 using Caliburn.Micro;
 using ElbeBex.Core;
-using ElbeBex.Probe;
 using ElbeBex.View;
 
 namespace ElbeBex.PacketViewer

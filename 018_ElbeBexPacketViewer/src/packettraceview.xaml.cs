@@ -14,6 +14,7 @@ namespace ElbeBex.PacketViewer
         /// </summary>
         public PacketTraceView()
         {
+            InitializeComponent();
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 
-namespace ElbeBex.Probe
+namespace ElbeBex.PacketViewer
 {
     public static class ResourceLoader
     {
