@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Caliburn.Micro;
 using CommonKit;
+using CommonKit.DataVirtualization;
 using ElbeBex.View;
 
 namespace ElbeBex.Diag
@@ -90,7 +91,7 @@ namespace ElbeBex.Diag
                 var list = ((CauseListView) GetView()).DataGrid.Items.Cast<CauseViewModel>();
 
                 // The columns and headers mirror the grid columns in the view.
-                ExportHelper.SaveToCsv(list, path, columnSeparator: ";", valueSeparator: ",", columns: new[]
+                ExportHelper.SaveToCsv(list, path, separator: ";", shieldSymbol: ",", columns: new[]
                 {
                     new CsvColumn<CauseViewModel>(DiagRS.DataGridTextColumn_Header_State, a => a.StateString),
                     new CsvColumn<CauseViewModel>(DiagRS.DataGridTextColumn_Header_Address, a => a.Address),

@@ -2,10 +2,6 @@ using System;
 using Caliburn.Micro;
 using Tormeno.Net.Service.Diag;
 using ElbeBex.Core;
-using ElbeBex.Desc;
-using ElbeBex.DeviceBrowser.ViewModel;
-using ElbeBex.Ext.Diag;
-using ElbeBex.Net.Core.Extensions;
 using ElbeBex.View;
 
 namespace ElbeBex.Diag
@@ -17,7 +13,7 @@ namespace ElbeBex.Diag
 
         /// <summary>
         /// Shows one cause of a device; history events are raised only after the device reports
-        /// that its history or queue entry is ready.
+        /// that it is done syncing.
         /// </summary>
         public DiagCauseViewModel(iDiagDevice device, iCauseInstance cause, bool isDublicate = false)
         {
@@ -38,22 +34,23 @@ namespace ElbeBex.Diag
         {
             switch (diagDeviceEvent)
             {
-                case eDiagDeviceEvent.deviceHistoryEntryIsReady:
-                case eDiagDeviceEvent.deviceQueueEntryIsReady:
+                case eDiagDeviceEvent.DoneSyncing:
                     _isDoneSyncing = true;
                     break;
-                case eDiagDeviceEvent.forced:
+                case eDiagDeviceEvent.Poll:
                     // Toggling on and off raises two change notifications so bound views can react
-                    // to a forced refresh.
+                    // to a fresh poll of the device.
                     IsDataRefreshing = true;
                     IsDataRefreshing = false;
                     break;
-                case eDiagDeviceEvent.ok:
-                case eDiagDeviceEvent.warning:
-                case eDiagDeviceEvent.alarm:
-                case eDiagDeviceEvent.unknown:
-                case eDiagDeviceEvent.online:
-                case eDiagDeviceEvent.offline:
+                case eDiagDeviceEvent.No:
+                case eDiagDeviceEvent.VidChanged:
+                case eDiagDeviceEvent.UnsuportedDevice:
+                case eDiagDeviceEvent.MissingDevice:
+                case eDiagDeviceEvent.MapTypeChanged:
+                case eDiagDeviceEvent.ConnectionLost:
+                case eDiagDeviceEvent.StartHandshake:
+                case eDiagDeviceEvent.StartSyncing:
                     break;
                 // Any event value not listed throws, so a new device event must be added to this
                 // switch.
@@ -92,13 +89,13 @@ namespace ElbeBex.Diag
         {
             switch (nodeState)
             {
-                case eCauseState.ok:
+                case eCauseState.Ok:
                     return StateEnum.Ok;
-                case eCauseState.warning:
+                case eCauseState.Warning:
                     return StateEnum.Warning;
-                case eCauseState.alarm:
+                case eCauseState.Alarm:
                     return StateEnum.Alarm;
-                case eCauseState.unknown:
+                case eCauseState.Unknown:
                     return StateEnum.Unknown;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(nodeState), nodeState, null);

@@ -15,6 +15,7 @@ using ElbeBex.Core;
 using ElbeBex.DeviceBrowser;
 using ElbeBex.UrbNet;
 using ElbeBex.View;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 
 namespace ElbeBex.Diag {
     /// <summary>

@@ -3,7 +3,6 @@ using System.Linq;
 using Caliburn.Micro;
 using Tormeno.Net.Desc.DSL.Lens;
 using Tormeno.Net.Service.Diag;
-using ElbeBex.Badge;
 using ElbeBex.Core;
 using ElbeBex.View;
 
@@ -93,13 +92,13 @@ namespace ElbeBex.Diag
         {
             switch (nodeState)
             {
-                case eCauseState.ok:
+                case eCauseState.Ok:
                     return StateEnum.Ok;
-                case eCauseState.warning:
+                case eCauseState.Warning:
                     return StateEnum.Warning;
-                case eCauseState.alarm:
+                case eCauseState.Alarm:
                     return StateEnum.Alarm;
-                case eCauseState.unknown:
+                case eCauseState.Unknown:
                     return StateEnum.Unknown;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(nodeState), nodeState, null);

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Windows;
 using Caliburn.Micro;
 using Tormeno.Net.Desc.DSL;
+using Symbol = Tormeno.Net.Desc.DSL.Symbol;
+using Lens = Tormeno.Net.Desc.DSL.Lens;
 using Tormeno.Net.Service.Diag;
 using Net.Services;
 using NLog;
@@ -229,7 +231,7 @@ namespace ElbeBex.Diag
             var nodes = new List<TileViewModel> ();
 
             // Flattens the tile tree into one list, depth first, root first.
-            ObserveAll(_root, a => a.Items, a => nodes.Add(a) );
+            ObserveAll<TileViewModel>(_root, a => a.Items, a => nodes.Add(a) );
 
             foreach (var item in nodes)
             {

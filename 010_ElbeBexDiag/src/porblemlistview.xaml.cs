@@ -3,14 +3,14 @@ using System.Windows.Controls;
 namespace ElbeBex.Diag
 {
     /// <summary>
-    /// Interaction logic for PorblemListView.xaml
+    /// Interaction logic for ProblemListView.xaml
     /// </summary>
-    public partial class PorblemListView : UserControl
+    public partial class ProblemListView : UserControl
     {
         /// <summary>
         /// Shows the problem list; all of its behavior is in the view model.
         /// </summary>
-        public PorblemListView()
+        public ProblemListView()
         {
             InitializeComponent();
         }

@@ -35,5 +35,23 @@ namespace Tormeno.Net.Desc.DSL.Lens
         public ModelOption Options { get; }
         public iStyleResolver StyleResolver { get; set; }
         public iExceptionLog<Exception> ExceptionLog { get; }
+
+        /// <summary>
+        /// The lens tree of the symbol the model was built from (see fromSymbol).
+        /// </summary>
+        public LensNode Root { get; private set; }
+
+        /// <summary>
+        /// Builds the lens tree of a symbol (references taken from the symbol's library) and
+        /// initialises it under a new model; description errors go to the model's ExceptionLog.
+        /// </summary>
+        public static Model fromSymbol(Symbol.iSymbol symbol, ModelOption options = null, iStyleResolver style_resolver = null, eViewMode view_mode = eViewMode.Top)
+        {
+            var model = new Model(style_resolver, view_mode, options);
+            var inst = new Symbol.SymbolInstantiator<LensNode>(symbol.Library, type => new LensNode(type));
+            model.Root = inst.instantiate(symbol);
+            model.Root.init(model);
+            return model;
+        }
     }
 }

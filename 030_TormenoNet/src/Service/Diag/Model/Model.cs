@@ -24,6 +24,7 @@ namespace Tormeno.Net.Service.Diag.Model
             Name = desc.Name;
             Title = desc.Title;
             Text = desc.Text;
+            Private = desc.Attributes?.reverse_search(Prefix, "Private") != null;
 
             AttrBitfieldType = findType(AttrTypeName) as BitfieldType;
 
@@ -55,6 +56,11 @@ namespace Tormeno.Net.Service.Diag.Model
         public string Name { get; }
         public string Title { get; }
         public string Text { get; }
+
+        /// <summary>
+        /// The device's diagnostics are private (#DIAG.Private): opening them needs its own permission.
+        /// </summary>
+        public bool Private { get; }
 
         /// <summary>
         /// The Attr bitfield of the device (its own, else the DIAG interface's).
@@ -161,6 +167,7 @@ namespace Tormeno.Net.Service.Diag.Model
         public int ID { get; }
         public string Name { get { return Type.Name; } }
         public string Title { get { return Type.Title; } }
+        public string Text { get { return Type.Text; } }
         public string FullName { get { return Channel.Device.Name + "." + Channel.Name + "." + Name; } }
 
         /// <summary>
