@@ -6,12 +6,14 @@ using ElbeBex.Core;
 using ElbeBex.DeviceBrowser;
 using ElbeBex.UrbNet;
 using IWindowManager = Caliburn.Micro.IWindowManager;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 
 namespace ElbeBex.Gspn1Rcu
 {
     /// <summary>
     /// Shared policy: MEF builds one instance for the whole container.
     /// </summary>
+    [System.ComponentModel.Composition.Export(typeof(IDeviceAppLink))]
     [System.ComponentModel.Composition.PartCreationPolicy(System.ComponentModel.Composition.CreationPolicy.Shared)]
     public class Gspn1DeviceLink : IDeviceAppLink
     {

@@ -11,6 +11,7 @@ namespace ElbeBex.Gspn1Rcu
     /// <summary>
     /// Tool entry that opens the control-centre window without a device path.
     /// </summary>
+    [System.ComponentModel.Composition.Export(typeof(IToolLink))]
     public class Gspn1ToolLink : BaseToolLinkViewModel
     {
         private readonly IWindowManager _windowManager;
