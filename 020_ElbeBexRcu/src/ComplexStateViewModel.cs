@@ -56,7 +56,7 @@ namespace ElbeBex.Rcu
                 BeepControlEnabled = true;
             }
 
-             if (rate != RatingEnum.Norm && rate != RatingEnum.Unknown && BeepControlEnabled)
+             if (rate != RatingEnum.Ok && rate != RatingEnum.None && BeepControlEnabled)
             {
                 Console.Beep();
             }
@@ -70,17 +70,17 @@ namespace ElbeBex.Rcu
             {
                 // On link loss the remaining status rows are marked unknown since they can no
                 // longer be trusted.
-                case ConnectionStateEnum.Break:
-                    this["Связь"].Set("Авария", ValueStateEnum.Alarm);
+                case ConnectionStateEnum.Disconnected:
+                    this["Связь"].Set("Авария", ValueStateEnum.Error);
                     SetComplexStatusToUnknownState();
                     break;
 
-                case ConnectionStateEnum.Impare:
+                case ConnectionStateEnum.Downgrade:
                     this["Связь"].Set("Ухудшение", ValueStateEnum.Warning);
                     break;
 
-                case ConnectionStateEnum.Norma:
-                    this["Связь"].Set("Норма", ValueStateEnum.Success);
+                case ConnectionStateEnum.Connected:
+                    this["Связь"].Set("Норма", ValueStateEnum.Normal);
                     break;
                 default:
                     // Any unhandled enum value throws, so new link states must be added here.
@@ -104,20 +104,20 @@ namespace ElbeBex.Rcu
         {
             switch (value)
             {
-                case RatingEnum.Unknown:
+                case RatingEnum.None:
                     this[title].Set("Неизвестно", ValueStateEnum.Unknown);
                     break;
-                case RatingEnum.Norm:
-                    this[title].Set("Норма", ValueStateEnum.Success);
+                case RatingEnum.Ok:
+                    this[title].Set("Норма", ValueStateEnum.Normal);
                     break;
-                case RatingEnum.Impare:
+                case RatingEnum.Warning:
                     this[title].Set("Ухудшение", ValueStateEnum.Warning);
                     break;
-                case RatingEnum.StrongImpare:
+                case RatingEnum.Fail:
                     this[title].Set("Сильное ухудшение", ValueStateEnum.Warning);
                     break;
-                case RatingEnum.Break:
-                    this[title].Set("Авария", ValueStateEnum.Alarm);
+                case RatingEnum.Alarm:
+                    this[title].Set("Авария", ValueStateEnum.Error);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -128,16 +128,16 @@ namespace ElbeBex.Rcu
         {
             switch (value)
             {
-                case ModeEnum.Remote:
-                    this["Режим работы"].Set("ДУ", ValueStateEnum.Success);
+                case ModeEnum.RemoteControl:
+                    this["Режим работы"].Set("ДУ", ValueStateEnum.Normal);
                     break;
                 case ModeEnum.Service:
                     this["Режим работы"].Set("Сервисный", ValueStateEnum.Warning);
                     break;
-                case ModeEnum.Local:
+                case ModeEnum.LocalControl:
                     this["Режим работы"].Set("МУ", ValueStateEnum.Warning);
                     break;
-                case ModeEnum.Techno:
+                case ModeEnum.Debug:
                     this["Режим работы"].Set("Технологический", ValueStateEnum.Warning);
                     break;
                 default:
@@ -159,23 +159,23 @@ namespace ElbeBex.Rcu
                     this["Состояние"].Set("Выключено", ValueStateEnum.Unknown);
                     break;
                 case ComplexStateEnum.On:
-                    if (kit1State == KitStateEnum.On)
+                    if (kit1State == KitStateEnum.Active)
                     {
-                        this["Состояние"].Set("Комплект 1", ValueStateEnum.Success);
+                        this["Состояние"].Set("Комплект 1", ValueStateEnum.Normal);
                     }
-                    if (kit2State == KitStateEnum.On)
+                    if (kit2State == KitStateEnum.Active)
                     {
-                        this["Состояние"].Set("Комплект 2", ValueStateEnum.Success);
+                        this["Состояние"].Set("Комплект 2", ValueStateEnum.Normal);
                     }
                     break;
-                case ComplexStateEnum.StartKit1:
-                    this["Состояние"].Set("Включение комплект 1", ValueStateEnum.Success);
+                case ComplexStateEnum.On1Action:
+                    this["Состояние"].Set("Включение комплект 1", ValueStateEnum.Normal);
                     break;
-                case ComplexStateEnum.StartKit2:
-                    this["Состояние"].Set("Включение комплект 2", ValueStateEnum.Success);
+                case ComplexStateEnum.On2Action:
+                    this["Состояние"].Set("Включение комплект 2", ValueStateEnum.Normal);
                     break;
-                case ComplexStateEnum.Disable:
-                    this["Состояние"].Set("Выключение", ValueStateEnum.Success);
+                case ComplexStateEnum.OffAction:
+                    this["Состояние"].Set("Выключение", ValueStateEnum.Normal);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();

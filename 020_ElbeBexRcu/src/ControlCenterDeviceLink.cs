@@ -6,8 +6,6 @@ using ElbeBex.Core;
 using ElbeBex.DeviceBrowser;
 using ElbeBex.View;
 using Caliburn.Micro;
-using ElbeBex.Rcu.Properties;
-using RS = ElbeBex.Rcu.Properties.Resources;
 
 namespace ElbeBex.Rcu
 {

@@ -6,6 +6,7 @@ using Caliburn.Micro;
 using ElbeBex.Core.Extentions;
 using ElbeBex.UrbNet;
 using ElbeBex.View;
+using IAsyncDisposable = ElbeBex.UrbNet.IAsyncDisposable;
 
 namespace ElbeBex.Rcu
 {
@@ -66,10 +67,10 @@ namespace ElbeBex.Rcu
                 // so the active set is visible from the tab header alone.
                 Handlers.Add(
                     _rcu.Status.Subscribe(
-                        s => { Kit1DisplayName = Kit1DisplayNameTemplate.FormatWith(s.Kit1.State.Value == KitStateEnum.IsActive ? " *" : ""); }));
+                        s => { Kit1DisplayName = Kit1DisplayNameTemplate.FormatWith(s.Kit1.State.Value == KitStateEnum.Active ? " *" : ""); }));
                 Handlers.Add(
                     _rcu.Status.Subscribe(
-                        s => { Kit2DisplayName = Kit2DisplayNameTemplate.FormatWith(s.Kit2.State.Value == KitStateEnum.IsActive ? " *" : ""); }));
+                        s => { Kit2DisplayName = Kit2DisplayNameTemplate.FormatWith(s.Kit2.State.Value == KitStateEnum.Active ? " *" : ""); }));
                 // Registered in AsyncHandlers, so the DME driver is disposed asynchronously along
                 // with the RCU driver.
                 AsyncHandlers.Add((IAsyncDisposable) (_dme = UrbNetHelper.GetDME2(UrbNetService.Instance)));  
@@ -84,7 +85,7 @@ namespace ElbeBex.Rcu
                 InitRightPanel(_rcu);
 
 
-                StopProcess("Успешно подключились к устройству");
+                StopProcess("Успешно подключились к устройству", false);
             }
             catch (Exception e)
             {

@@ -497,19 +497,19 @@ namespace ElbeBex.Rcu
         {
             switch (hardware)
             {
-                case DMEStatus.Unknown:
+                case DMEStatus.None:
                     state.SetValueUnknown();
                     break;
-                case DMEStatus.Norm:
+                case DMEStatus.Ok:
                     state.SetValueNormal();
                     break;
-                case DMEStatus.Mdf:
+                case DMEStatus.Warning:
                     state.SetValueWarning();
                     break;
-                case DMEStatus.Down:
+                case DMEStatus.NotWork:
                     state.SetValueUnknown();
                     break;
-                case DMEStatus.Fail:
+                case DMEStatus.Alarm:
                     state.SetValueError();
                     break;
                 default:
@@ -524,15 +524,15 @@ namespace ElbeBex.Rcu
         {
             switch (hardware)
             {
-                case DMEStatus.Unknown:
+                case DMEStatus.None:
                     return "Неизвестно";
-                case DMEStatus.Norm:
+                case DMEStatus.Ok:
                     return "Норма";
-                case DMEStatus.Mdf:
+                case DMEStatus.Warning:
                     return "Ухудшение";
-                case DMEStatus.Down:
+                case DMEStatus.NotWork:
                     return "Не работает";
-                case DMEStatus.Fail:
+                case DMEStatus.Alarm:
                     return "Авария";
                 default:
                     throw new ArgumentOutOfRangeException("hardware");

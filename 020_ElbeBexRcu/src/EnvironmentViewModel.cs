@@ -23,66 +23,66 @@ namespace ElbeBex.Rcu
             {
                 if (v.AcFail1)
                 {
-                    GetOrCreate("Дополнительная сеть").Set("Авария", ValueStateEnum.Alarm);
+                    GetOrCreate("Дополнительная сеть").Set("Авария", ValueStateEnum.Error);
                 }
                 else
                 {
-                    GetOrCreate("Дополнительная сеть").Set("Норма", ValueStateEnum.Success);
+                    GetOrCreate("Дополнительная сеть").Set("Норма", ValueStateEnum.Normal);
                 }
 
                 if (v.AcFail2)
                 {
-                    GetOrCreate("Основная сеть").Set("Авария", ValueStateEnum.Alarm);
+                    GetOrCreate("Основная сеть").Set("Авария", ValueStateEnum.Error);
                 }
                 else
                 {
-                    GetOrCreate("Основная сеть").Set("Норма", ValueStateEnum.Success);
+                    GetOrCreate("Основная сеть").Set("Норма", ValueStateEnum.Normal);
                 }
 
                 if (v.SmokeSensor)
                 {
-                    GetOrCreate("Извещатель пожарный").Set("Пожар", ValueStateEnum.Alarm);
+                    GetOrCreate("Извещатель пожарный").Set("Пожар", ValueStateEnum.Error);
                 }
                 else
                 {
-                    GetOrCreate("Извещатель пожарный").Set("Норма", ValueStateEnum.Success);
+                    GetOrCreate("Извещатель пожарный").Set("Норма", ValueStateEnum.Normal);
                 }
 
                 if (v.MovementSensor)
                 {
-                    GetOrCreate("Датчик движения").Set("Проникновение", ValueStateEnum.Alarm);
+                    GetOrCreate("Датчик движения").Set("Проникновение", ValueStateEnum.Error);
                 }
                 else
                 {
-                    GetOrCreate("Датчик движения").Set("Норма", ValueStateEnum.Success);
+                    GetOrCreate("Датчик движения").Set("Норма", ValueStateEnum.Normal);
                 }
 
                 // The four branches cover every enabled/failed combination, so exactly one text is
                 // set.
                 if (v.LightBarrierEnable && v.LightBarrierFailed)
                 {
-                    GetOrCreate("Светоограждение").Set("Включено, Авария", ValueStateEnum.Alarm);
+                    GetOrCreate("Светоограждение").Set("Включено, Авария", ValueStateEnum.Error);
                 }
 
                 if (!v.LightBarrierEnable && v.LightBarrierFailed)
                 {
-                    GetOrCreate("Светоограждение").Set("Выключено, Авария", ValueStateEnum.Alarm);
+                    GetOrCreate("Светоограждение").Set("Выключено, Авария", ValueStateEnum.Error);
                 }
 
                 if (v.LightBarrierEnable && !v.LightBarrierFailed)
                 {
-                    GetOrCreate("Светоограждение").Set("Включено, Норма", ValueStateEnum.Success);
+                    GetOrCreate("Светоограждение").Set("Включено, Норма", ValueStateEnum.Normal);
                 }
 
                 if (!v.LightBarrierEnable && !v.LightBarrierFailed)
                 {
-                    GetOrCreate("Светоограждение").Set("Выключено, Норма", ValueStateEnum.Success);
+                    GetOrCreate("Светоограждение").Set("Выключено, Норма", ValueStateEnum.Normal);
                 }
 
                 // Invariant culture keeps the decimal separator independent of the operator's
                 // locale.
                 GetOrCreate("Температура в аппартной")
-                    .Set(v.Temperature.ToString(CultureInfo.InvariantCulture), ValueStateEnum.Success);
+                    .Set(v.Temperature.ToString(CultureInfo.InvariantCulture), ValueStateEnum.Normal);
             }
             else
             {

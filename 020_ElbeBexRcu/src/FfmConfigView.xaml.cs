@@ -7,6 +7,7 @@ namespace ElbeBex.Rcu {
         /// model.
         /// </summary>
         public FfmConfigView() {
+            InitializeComponent();
         }
     }
 }

@@ -135,10 +135,10 @@ namespace ElbeBex.Rcu
 				var channel = await _ffm.GetWorkChannel();
 				switch (channel)
 				{
-					case FFMChannelNumberEnum.Zero:
+					case FFMChannelNumberEnum.Channel1:
 						SelectedChannel = Channel1;
 						break;
-					case FFMChannelNumberEnum.One:
+					case FFMChannelNumberEnum.Channel2:
 						SelectedChannel = Channel2;
 						break;
 					default:
@@ -256,10 +256,10 @@ namespace ElbeBex.Rcu
 				switch (channelName)
 				{
 					case Channel1:
-						ch = FFMChannelNumberEnum.Zero;
+						ch = FFMChannelNumberEnum.Channel1;
 						break;
 					case Channel2:
-						ch = FFMChannelNumberEnum.One;
+						ch = FFMChannelNumberEnum.Channel2;
 						break;
 					default:
 						throw new ArgumentOutOfRangeException();

@@ -51,8 +51,8 @@ namespace ElbeBex.Rcu
                 var workTime = await _pcDriver.ReadKitStat();
                 // Whole hours plus minute remainder, e.g. 1 day 2 h 30 min shows "26 часов 30
                 // мин".
-                this["1 комплект"].Set($"{Math.Floor(workTime.Kit1WorkTime.TotalHours):F0} часов {workTime.Kit1WorkTime.Minutes:F0} мин", ValueStateEnum.Success);
-                this["2 комплект"].Set($"{Math.Floor(workTime.Kit2WorkTime.TotalHours):F0} часов {workTime.Kit2WorkTime.Minutes:F0} мин", ValueStateEnum.Success);
+                this["1 комплект"].Set($"{Math.Floor(workTime.Kit1WorkTime.TotalHours):F0} часов {workTime.Kit1WorkTime.Minutes:F0} мин", ValueStateEnum.Normal);
+                this["2 комплект"].Set($"{Math.Floor(workTime.Kit2WorkTime.TotalHours):F0} часов {workTime.Kit2WorkTime.Minutes:F0} мин", ValueStateEnum.Normal);
             }
             catch (Exception ex)
             {

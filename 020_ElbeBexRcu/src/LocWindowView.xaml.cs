@@ -7,6 +7,7 @@ namespace ElbeBex.Rcu {
         /// The SwitchSound button name must match a view-model member for convention binding.
         /// </summary>
         public LocWindowView() {
+            InitializeComponent();
         }
     }
 }

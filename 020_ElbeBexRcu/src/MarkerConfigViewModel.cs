@@ -57,16 +57,16 @@ namespace ElbeBex.Rcu
 
             ModulationFrequencyItems = new BindableCollection<NamedEnumItem<ModulationFrequencyEnum>>
             {
-                new NamedEnumItem<ModulationFrequencyEnum>(ModulationFrequencyEnum.Hz1300, "1300 Гц"),
-                new NamedEnumItem<ModulationFrequencyEnum>(ModulationFrequencyEnum.Hz3000, "3000 Гц"),
-                new NamedEnumItem<ModulationFrequencyEnum>(ModulationFrequencyEnum.Hz400, "400 Гц"),
+                new NamedEnumItem<ModulationFrequencyEnum>(ModulationFrequencyEnum.Freq1300Hz, "1300 Гц"),
+                new NamedEnumItem<ModulationFrequencyEnum>(ModulationFrequencyEnum.Freq3000Hz, "3000 Гц"),
+                new NamedEnumItem<ModulationFrequencyEnum>(ModulationFrequencyEnum.Freq400Hz, "400 Гц"),
             };
 
             ManipulationItems = new BindableCollection<NamedEnumItem<ManipulationEnum>>
             {
-                new NamedEnumItem<ManipulationEnum>(ManipulationEnum.Dot, "Тире"),
-                new NamedEnumItem<ManipulationEnum>(ManipulationEnum.Space, "Точка"),
-                new NamedEnumItem<ManipulationEnum>(ManipulationEnum.DotSpace, "Точка-Тире"),
+                new NamedEnumItem<ManipulationEnum>(ManipulationEnum.Dash, "Тире"),
+                new NamedEnumItem<ManipulationEnum>(ManipulationEnum.Dot, "Точка"),
+                new NamedEnumItem<ManipulationEnum>(ManipulationEnum.DotDash, "Точка-Тире"),
             };
 
 
@@ -79,9 +79,9 @@ namespace ElbeBex.Rcu
 
             CompatibilityItems = new BindableCollection<NamedEnumItem<MarkerCompatibilityEnum>>
             {
-                new NamedEnumItem<MarkerCompatibilityEnum>(MarkerCompatibilityEnum.Par10C, "ПАР-10С"),
+                new NamedEnumItem<MarkerCompatibilityEnum>(MarkerCompatibilityEnum.Par, "ПАР-10С"),
                 new NamedEnumItem<MarkerCompatibilityEnum>(MarkerCompatibilityEnum.Parsec, "Парсек"),
-                new NamedEnumItem<MarkerCompatibilityEnum>(MarkerCompatibilityEnum.Soft, "ILS 734/ШДУ/СП"),
+                new NamedEnumItem<MarkerCompatibilityEnum>(MarkerCompatibilityEnum.Dm, "ILS 734/ШДУ/СП"),
             };
 
             SetToDefault();
@@ -182,7 +182,7 @@ namespace ElbeBex.Rcu
                 CanSave = true;
                 // Choosing free mode unlocks the user configuration, but choosing another mode
                 // does not lock it again here. Only UpdateParam sets it back to false.
-                if (WorkMode != null && WorkMode.Value == MarkerWorkModeEnum.FreeMode)
+                if (WorkMode != null && WorkMode.Value == MarkerWorkModeEnum.UserType)
                 {
                     IsUserConfigEnable = true;
                 }
@@ -375,7 +375,7 @@ namespace ElbeBex.Rcu
 
                 // Unlike the WorkMode setter, this recomputes the flag both ways from the loaded
                 // mode.
-                if (WorkMode != null && WorkMode.Value == MarkerWorkModeEnum.FreeMode)
+                if (WorkMode != null && WorkMode.Value == MarkerWorkModeEnum.UserType)
                 {
                     IsUserConfigEnable = true;
                 }

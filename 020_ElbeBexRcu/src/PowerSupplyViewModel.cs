@@ -23,39 +23,39 @@ namespace ElbeBex.Rcu
             {
                 if (value.AcFail)
                 {
-                    this["Входная сеть"].Set("Авария", ValueStateEnum.Alarm);
+                    this["Входная сеть"].Set("Авария", ValueStateEnum.Error);
                 }
                 else
                 {
-                    this["Входная сеть"].Set("Норма", ValueStateEnum.Success);
+                    this["Входная сеть"].Set("Норма", ValueStateEnum.Normal);
                 }
 
                 if (value.BatteryLow)
                 {
-                    this["АБ"].Set("Авария", ValueStateEnum.Alarm);
+                    this["АБ"].Set("Авария", ValueStateEnum.Error);
                 }
                 else
                 {
-                    this["АБ"].Set("Норма", ValueStateEnum.Success);
+                    this["АБ"].Set("Норма", ValueStateEnum.Normal);
                 }
 
                 if (value.DcLow)
                 {
-                    this["Вых. ИБП"].Set("Авария", ValueStateEnum.Alarm);
+                    this["Вых. ИБП"].Set("Авария", ValueStateEnum.Error);
                 }
                 else
                 {
-                    this["Вых. ИБП"].Set("Норма", ValueStateEnum.Success);
+                    this["Вых. ИБП"].Set("Норма", ValueStateEnum.Normal);
                 }
 
                 // A set V24 flag is shown as a kit power fault.
                 if (value.V24)
                 {
-                    this["Питание комплекта"].Set("Авария", ValueStateEnum.Alarm);
+                    this["Питание комплекта"].Set("Авария", ValueStateEnum.Error);
                 }
                 else
                 {
-                    this["Питание комплекта"].Set("Норма", ValueStateEnum.Success);
+                    this["Питание комплекта"].Set("Норма", ValueStateEnum.Normal);
                 }
             }
             else

@@ -8,7 +8,6 @@ using ElbeBex.Core.Extentions;
 using ElbeBex.UrbNet;
 using Caliburn.Micro;
 using ElbeBex.DeviceBrowser;
-using ElbeBex.Rcu.Properties;
 using ElbeBex.View;
 using IWindowManager = Caliburn.Micro.IWindowManager;
 
@@ -90,14 +89,14 @@ namespace ElbeBex.Rcu
 
         /// <summary>
         /// Checks run in priority order and the first match wins: busy or invalid status locks
-        /// everything, a transition state (Running1, Running2, Off) shows its target with buttons
+        /// everything, a transition state (On1Action, On2Action, Off) shows its target with buttons
         /// disabled, and only a settled status allows new commands.
         /// </summary>
         private void UpdateComplexState(ComplexStatus newValue)
         {
             // Computed before the early returns so the service indicator follows the status even
             // while a switch command runs or the status is invalid.
-            IsInService = newValue.Mode.Value == ModeEnum.Service || newValue.Mode.Value == ModeEnum.LocalOnly;
+            IsInService = newValue.Mode.Value == ModeEnum.Service || newValue.Mode.Value == ModeEnum.LocalControl;
             if (IsActionInProgress)
             {
                 SetAllControlsToUnavailable();
@@ -110,13 +109,13 @@ namespace ElbeBex.Rcu
                 return;
             }
 
-            if (newValue.State.Value == ComplexStateEnum.Running1)
+            if (newValue.State.Value == ComplexStateEnum.On1Action)
             {
                 SetKit1Activating();
                 return;
             }
 
-            if (newValue.State.Value == ComplexStateEnum.Running2)
+            if (newValue.State.Value == ComplexStateEnum.On2Action)
             {
                 SetKit2Activating();
                 return;
@@ -324,7 +323,7 @@ namespace ElbeBex.Rcu
 
         public System.Threading.Tasks.Task On1()
         {
-            return InternalSwitch(SwitchCommand.One);
+            return InternalSwitch(SwitchCommand.SwitchOn1);
         }
 
         /// <summary>
@@ -373,7 +372,7 @@ namespace ElbeBex.Rcu
 
         public System.Threading.Tasks.Task On2()
         {
-            return InternalSwitch(SwitchCommand.Two);
+            return InternalSwitch(SwitchCommand.SwitchOn2);
         }
 
         public bool CanOff
@@ -400,7 +399,7 @@ namespace ElbeBex.Rcu
 
         public System.Threading.Tasks.Task Off()
         {
-            return InternalSwitch(SwitchCommand.Off);
+            return InternalSwitch(SwitchCommand.SwitchOff);
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ namespace ElbeBex.Rcu {
         /// Each Edit* button name must match a view-model member exactly to stay wired.
         /// </summary>
         public VorRttView() {
+            InitializeComponent();
         }
     }
 }

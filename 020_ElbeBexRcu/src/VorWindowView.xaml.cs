@@ -8,6 +8,7 @@ namespace ElbeBex.Rcu {
         /// detaches them.
         /// </summary>
         public VorWindowView() {
+            InitializeComponent();
         }
     }
 }
