@@ -225,7 +225,6 @@ namespace ElbeBex.Rdf
 
             port.ReadTimeout = 0;
             port.WriteTimeout = 100;
-            port.TelsavelEnable = true;
             port.DtrEnable = true;
         }
         /// <summary>

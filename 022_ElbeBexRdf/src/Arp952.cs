@@ -110,7 +110,6 @@ namespace ElbeBex.Rdf
 
             port.ReadTimeout = 0;
             port.WriteTimeout = 10;
-            port.TelsavelEnable = true;
             port.DtrEnable = true;
         }
         public void Start(iBufferedFlow port, Instance param)

@@ -74,7 +74,7 @@ namespace ElbeBex.Rdf
         private EExportState ConvertState(RdfState rdfTargetFrame)
         {
             // A lost link takes priority over any reported state.
-            if (rdfTargetFrame.ConnectionState == RdfStateEnum.NotResponse)
+            if (rdfTargetFrame.ConnectionState == RdfConnectionState.Disconnected)
             {
                 return EExportState.LinkFail;
             }

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using NLog;
-using ElbeBex.RcuV2;
 
 namespace ElbeBex.Rdf
 {

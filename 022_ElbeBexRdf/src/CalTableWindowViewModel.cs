@@ -12,17 +12,11 @@ using System.Windows.Threading;
 using Caliburn.Micro;
 using MahApps.Metro.Controls.Dialogs;
 using Net.Services;
-using Net.Services.Drivers.Mem;
-using Net.Services.Extensions;
 using Net.Services.Rdf;
 using ElbeBex.Core.Extentions;
-using ElbeBex.Core.Wpf.Extentions;
 using ElbeBex.DeviceBrowser;
-using ElbeBex.Logs.Extentions;
 using ElbeBex.Rdf.View.AngleCalibrationTable;
 using ElbeBex.View;
-using ElbeBex.View.MetroControls;
-using ElbeBex.View.Microsoft.WindowsAPICodePack.ShellExtensions;
 using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 
 

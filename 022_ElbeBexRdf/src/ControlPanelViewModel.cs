@@ -6,12 +6,11 @@ using Caliburn.Micro;
 using NLog;
 using ElbeBex.Core;
 using ElbeBex.UrbNet;
-using ElbeBex.RcuV2.Annotations;
+using JetBrains.Annotations;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Linq.Expressions;
 using Net.Services;
-using Net.Services.Rcu;
 using Net.Services.Trace;
 using ElbeBex.View;
 
@@ -115,7 +114,7 @@ namespace ElbeBex.Rdf
 
                 // IsInProgress and IsOnAction stay set after this returns. Only a SwitchedOn or
                 // SwitchingOff status clears them.
-                await _driver.Switch(SwitchCommand.SwitchOn, false);
+                await _driver.Switch(SwitchCommand.SwitchOn1, false);
             }
             catch (NullReferenceException)
             {
@@ -323,8 +322,8 @@ namespace ElbeBex.Rdf
         }
 
         /// <summary>
-        /// SwitchedOn and SwitchingOff release the _action gate. The preparing states and
-        /// SwitchingOn take it, so a transition begun elsewhere also blocks On and Off here. Any
+        /// On and Off release the _action gate. On1Action, On2Action and OffAction
+        /// take it, so a transition begun elsewhere also blocks On and Off here. Any
         /// other state changes nothing.
         /// </summary>
         public void OnNext(ComplexStatus value)
@@ -340,23 +339,23 @@ namespace ElbeBex.Rdf
 
             switch (value.State.Value)           
             {
-                case ComplexStateEnum.SwitchingOff:                    
+                case ComplexStateEnum.Off:                    
                     SetAllKitsNotActive();
                     Interlocked.Exchange(ref _action, 0);
                     break;
-                case ComplexStateEnum.SwitchedOn:
+                case ComplexStateEnum.On:
                     SetKitActive();
                     Interlocked.Exchange(ref _action, 0);
                     break;
-                case ComplexStateEnum.PreparingForSwitchingOn:                    
+                case ComplexStateEnum.On1Action:                    
                     SetKitActivating();
                     Interlocked.Exchange(ref _action, 1);
                     break;
-                case ComplexStateEnum.SwitchingOn:                  
+                case ComplexStateEnum.On2Action:                  
                     SetKitActivating();
                     Interlocked.Exchange(ref _action, 1);
                     break;
-                case ComplexStateEnum.PreparingForSwitchingOff:                                       
+                case ComplexStateEnum.OffAction:                                       
                     SetAllKitsNotActive();
                     Interlocked.Exchange(ref _action, 1);
                     break;

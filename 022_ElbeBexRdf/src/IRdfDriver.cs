@@ -8,7 +8,7 @@ namespace ElbeBex.Rdf
     /// Contract for one direction-finder device: connection, state, targets, frames, configuration,
     /// self-test and file upload.
     /// </summary>
-    public interface IRdfDriver: INetService, IAsyncDisposable
+    public interface IRdfDriver: INetService, ElbeBex.UrbNet.IAsyncDisposable
 	{
         /// <summary>
         /// devicePath names the device to connect to. It is the only input the connection needs.

@@ -7,7 +7,7 @@ namespace ElbeBex.Rdf
     /// <summary>
     /// Owns the set of exporters and sends the incoming export events on to them.
     /// </summary>
-    public interface IRdfExportService : INetService, IAsyncDisposable,IHandle<RdfExportFrameEvent>,IHandle,IHandle<RdfExportStateEvent>,IHandle<RdfExportTargetAction>
+    public interface IRdfExportService : INetService, ElbeBex.UrbNet.IAsyncDisposable,IHandle<RdfExportFrameEvent>,IHandle,IHandle<RdfExportStateEvent>,IHandle<RdfExportTargetAction>
     {
         IObservable<RdfExportAction> OnChanged { get; }
 

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using Caliburn.Micro;
 using ElbeBex.Core;
-using ElbeBex.RcuV2.Annotations;
+using JetBrains.Annotations;
 using ElbeBex.UrbNet;
 using Net.Services;
 using Net.Services.Trace;

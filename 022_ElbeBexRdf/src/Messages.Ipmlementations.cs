@@ -9,7 +9,7 @@ namespace ElbeBex.Rdf
     /// </summary>
     public class TableChangedByUserEvent : EventMessage
     {
-        public TableChangedByUserEvent(int tableNumber) : base(EventDirection.Up)
+        public TableChangedByUserEvent(int tableNumber) : base(EventDirection.Bubble)
         {
             TableNumber = tableNumber;
         }
@@ -25,7 +25,7 @@ namespace ElbeBex.Rdf
     /// </summary>
     internal class TablesSavedEvent : EventMessage
     {
-        public TablesSavedEvent() : base(EventDirection.Down)
+        public TablesSavedEvent() : base(EventDirection.Tunnel)
         {
 
         }

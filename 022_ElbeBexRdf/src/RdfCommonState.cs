@@ -1,6 +1,5 @@
 using Tormeno.Net.Desc;
 using ElbeBex.UrbNet;
-using ElbeBex.View.DeviceViews;
 
 namespace ElbeBex.Rdf
 {

@@ -10,13 +10,13 @@ using Tormeno.Net.Desc;
 using MahApps.Metro.Controls.Dialogs;
 using Net.Services;
 using Net.Services.Rdf;
-using Net.Services.Settings;
 using Net.Services.Trace;
 using NLog;
 using ElbeBex.Core;
 using ElbeBex.Core.Extentions;
 using ElbeBex.DeviceBrowser;
 using ElbeBex.UrbNet;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 using ElbeBex.View;
 using TaskEx = Net.Services.TaskEx;
 

@@ -1,4 +1,5 @@
 using System;
+using Semver;
 using System.Collections.Concurrent;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;

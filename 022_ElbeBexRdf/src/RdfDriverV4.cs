@@ -1,3 +1,4 @@
+using Semver;
 using System.Collections.Concurrent;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;

@@ -1,4 +1,5 @@
 using System;
+using Semver;
 using System.Threading;
 using System.Threading.Tasks;
 using ElbeBex.Core.Common;
@@ -97,13 +98,13 @@ namespace ElbeBex.Rdf
 
             switch (result.IntegralEvaluation)
             {
-                case EAlarmStateEnum.EasNorm:
+                case RdfV5.EAlarmStateEnum.EasNorm:
                     state = RdfStateEnum.Normal;
                     break;
-                case EAlarmStateEnum.EasWarning:
+                case RdfV5.EAlarmStateEnum.EasWarning:
                     state = RdfStateEnum.Warning;
                     break;
-                case EAlarmStateEnum.EasAlarm:
+                case RdfV5.EAlarmStateEnum.EasAlarm:
                     state = RdfStateEnum.Error;
                     break;
                 default:
@@ -114,9 +115,9 @@ namespace ElbeBex.Rdf
 
             CurrentState = new RdfState(RdfConnectionState.Connected,
                                         state,
-                                        result.SwitchState == ESwitchStateEnum.EssOn ? RdfSwitchState.On : RdfSwitchState.Off,
+                                        result.SwitchState == RdfV5.ESwitchStateEnum.EssOn ? RdfSwitchState.On : RdfSwitchState.Off,
                                         result.MuDu == 0 ? RdfWorkModeEnum.Radio : RdfWorkModeEnum.RadioElectronics,
-                                        result.SelfControlState == SelfControlStateEnum.Running
+                                        result.SelfControlState == RdfV5.SelfControlStateEnum.Running
                                             ? RdfSelfControlState.On
                                             : RdfSelfControlState.Off);
             StateSubject.OnNext(CurrentState);

@@ -9,6 +9,8 @@ namespace ElbeBex.Rdf
         Warning,
         Error,
         None,
+        ok = Normal,
+        Yellow = Warning,
     }
 
     public enum RdfConnectionState
@@ -51,6 +53,12 @@ namespace ElbeBex.Rdf
         Unknown,
         Enabled,
         Disabled,
+        Enable = Enabled,
+        Disable = Disabled,
+        Running = Enabled,
+        NotRunning = Disabled,
+        On = Enabled,
+        Off = Disabled,
     }
 
     public enum RdfStateEnum
@@ -59,6 +67,7 @@ namespace ElbeBex.Rdf
         Normal,
         Warning,
         Error,
+        Ok = Normal,
     }
 
     /// <summary>
@@ -69,6 +78,10 @@ namespace ElbeBex.Rdf
         Unknown,
         Enabled,
         Disabled,
+        On = Enabled,
+        Off = Disabled,
+        PassiveEnabled = Enabled,
+        PassiveDisabled = Disabled,
     }
 
     public enum RdfTargetActionEnum
@@ -83,5 +96,12 @@ namespace ElbeBex.Rdf
         Unknown,
         LocalControl,
         RemoteControl,
+        // The names the drivers of each version give the device's MU (0) and DU (1) modes.
+        Local = LocalControl,
+        Remote = RemoteControl,
+        Active = LocalControl,
+        Passive = RemoteControl,
+        Radio = LocalControl,
+        RadioElectronics = RemoteControl,
     }
 }

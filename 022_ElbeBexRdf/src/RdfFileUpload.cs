@@ -1,4 +1,5 @@
 using System;
+using Semver;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -199,7 +200,7 @@ namespace ElbeBex.Rdf
             catch (ArgumentOutOfRangeException e)
             {
                 //РДФ v5
-                return new SemVersion(5, 0, 0, "", "");
+                return new SemVersion(5, 0, 0);
             }
             catch (FailException e)
             {
@@ -208,7 +209,7 @@ namespace ElbeBex.Rdf
                 {
                     //РДФ v1 и v2 не имеют свойства pInterfaceVersion
                     //соответственно при вызове его должна возвращаться ошибка 3 ("eURBResultCode.Ouroboros_InvalidMethodCall")
-                    return new SemVersion(1, 0, 0, "", "");
+                    return new SemVersion(1, 0, 0);
                 }
 
                 if (e.ResultCode.isOuroborosCode() &&
@@ -216,7 +217,7 @@ namespace ElbeBex.Rdf
                 {
                     //В РДФ v5 происходит переход на ойроборос 1.5
                     //которые переопределил Ouroboros_NotImplemented
-                    return new SemVersion(5, 0, 0, "", "");
+                    return new SemVersion(5, 0, 0);
                 }
 
                 throw;

@@ -187,11 +187,7 @@ namespace ElbeBex.Rdf
 
   public partial class RdfActInfo
   {
-    /// <summary>
-    /// Delegates to a three-argument constructor of this partial class.
-    /// </summary>
     public RdfActInfo()
-      : this(null, null, null)
     { }
 
     public IEnumerable<ChannelConfig> ChannelsConfig { get; set; }

@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Caliburn.Micro;
 using NLog;
-using Tormeno.Protocols;
 using ElbeBex.Rdf.Properties;
 using ElbeBex.Core;
 using ElbeBex.UrbNet;

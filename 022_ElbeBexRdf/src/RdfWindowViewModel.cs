@@ -1,6 +1,7 @@
 using System;
 using Caliburn.Micro;
 using ElbeBex.UrbNet;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 using System.ComponentModel.Composition;
 using System.Reactive.Linq;
 using System.Threading.Tasks;

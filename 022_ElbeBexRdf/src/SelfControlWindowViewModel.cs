@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using Tormeno.Urb;
+using ElbeBex.UrbNet;
 using ElbeBex.View;
 
 namespace ElbeBex.Rdf

@@ -7,7 +7,7 @@ namespace ElbeBex.Rdf
     /// </summary>
     public class TabelChangedByUserEvent : EventMessage
     {
-        public TabelChangedByUserEvent() : base(EventDirection.Up)
+        public TabelChangedByUserEvent() : base(EventDirection.Bubble)
         {
 
         }

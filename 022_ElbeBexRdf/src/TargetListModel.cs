@@ -4,18 +4,9 @@ using System.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
 using NLog;
-using ElbeBex.View.Markers;
 
 namespace ElbeBex.Rdf
 {
-    public interface ITargetListModel : IDisposable, IObserver<RdfTargetFrame>, IObservable<RdfTargetFrame>
-    {
-        RdfTarget[] Targets { get; }
-
-        RdfTargetFrame[] Frames { get; }
- 
-    }
-
     /// <summary>
     /// Keeps one target per channel and publishes Begin, Update and End actions plus the accepted
     /// frames.

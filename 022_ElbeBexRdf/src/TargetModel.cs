@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reactive.Subjects;
 using Tormeno.Net.Desc;
 using ElbeBex.Core;
-using ElbeBex.RcuV2;
 
 namespace ElbeBex.Rdf
 {

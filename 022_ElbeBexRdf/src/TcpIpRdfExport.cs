@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using ElbeBex.Core.Common.Extensions;
 
 namespace ElbeBex.Rdf
 {

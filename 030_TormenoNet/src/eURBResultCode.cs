@@ -53,6 +53,14 @@ namespace Tormeno.Net
         /// </summary>
         UnknownInterface = UnknownInterfaceID,
         /// <summary>
+        /// Names the RDF-734 drivers (022) use: a method or property the server does not have
+        /// (code 3), one it has not implemented, a write refused in read-only (passport) mode.
+        /// </summary>
+        Ouroboros_InvalidMethodCall = UnknownItemID,
+        resNoSuchProperty = UnknownItemID,
+        Ouroboros_NotImplemented = ItemNotImplemented,
+        UrbResult_PasportOnlyReadMode_Error = ReadonlyProperty,
+        /// <summary>
         /// Codes from 100 up are reserved for user-defined results.
         /// </summary>
         UserCode = 100

@@ -7,10 +7,14 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using CommonKit;
 using Net.Services.Rdf.RadiationPattern;
-using ElbeBex.RcuV2.Annotations;
+using ElbeBex.Rdf.RdfV5;
+using JetBrains.Annotations;
 
 namespace ElbeBex.Rdf.RadiationPattern
 {
+  // The pattern driver's configuration, not ElbeBex.Rdf.RdfConfig of the parent namespace.
+  using RdfConfig = Net.Services.Rdf.RadiationPattern.RdfConfig;
+
   /// <summary>
   /// Polls the config, bearings and pattern for the selected channel and keeps the channel list and
   /// chart in step.
