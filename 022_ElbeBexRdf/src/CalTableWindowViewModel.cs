@@ -425,8 +425,8 @@ namespace ElbeBex.Rdf
                     CalibrationRS.CalTableWindowViewModel_ExportToFile_Version_2_0,
                     TableFormatVersion.Version2, false, false) });
 
-            var file = IoC.Get<IWindowManager>().ShowSaveFileDialog(CalibrationRS.CalTableWindowViewModel_SaveFileDialog, "RDF_Table",
-                CalibrationRS.CalTableWindowViewModel_ExportToFile_File_Microsoft_Excel___csv);
+            var file = IoC.Get<IWindowManager>().ShowSaveFileDialog(CalibrationRS.CalTableWindowViewModel_SaveFileDialog, ".csv",
+                CalibrationRS.CalTableWindowViewModel_ExportToFile_File_Microsoft_Excel___csv, defaultFileName: "RDF_Table");
 
             if (file.IsNullOrWhiteSpace())
                 return;
