@@ -12,6 +12,11 @@ using Instance = Tormeno.Net.Desc.Instance;
 
 namespace ElbeBex.Rdf.Tests
 {
+  [CollectionDefinition("rdf-uddb")]
+  public class RdfUddbCollection : ICollectionFixture<RdfUddbFixture>
+  {
+  }
+
   /// <summary>
   /// Compiles the RDF-734 descriptions (uddb/) once and opens them as 030's device library.
   /// </summary>
@@ -123,7 +128,8 @@ namespace ElbeBex.Rdf.Tests
     }
   }
 
-  public class FileUploadTests : IClassFixture<RdfUddbFixture>
+  [Collection("rdf-uddb")]
+  public class FileUploadTests
   {
     readonly RdfUddbFixture _uddb;
 

@@ -7,7 +7,8 @@ using Xunit;
 
 namespace ElbeBex.Rdf.Tests
 {
-  public class RadiationPatternTests : IClassFixture<RdfUddbFixture>
+  [Collection("rdf-uddb")]
+  public class RadiationPatternTests
   {
     readonly RdfUddbFixture _uddb;
 

@@ -4,7 +4,8 @@ using Xunit;
 
 namespace ElbeBex.Rdf.Tests
 {
-  public class TelemetryTests : IClassFixture<RdfUddbFixture>
+  [Collection("rdf-uddb")]
+  public class TelemetryTests
   {
     readonly RdfUddbFixture _uddb;
 
