@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using ElbeBex.UrbNet;
+using IAsyncDisposable = ElbeBex.UrbNet.IAsyncDisposable;
 namespace ElbeBex.Guid
 {
     public class GuidDriver : IGuidDriver, INetService, IAsyncDisposable

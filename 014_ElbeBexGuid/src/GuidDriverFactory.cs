@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using Tormeno.Net;
 using ElbeBex.UrbNet;
+using IAsyncDisposable = ElbeBex.UrbNet.IAsyncDisposable;
 
 namespace ElbeBex.Guid
 {

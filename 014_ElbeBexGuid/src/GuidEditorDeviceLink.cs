@@ -12,8 +12,8 @@ namespace ElbeBex.Guid
 {
 
     /// <summary>
-    /// Exported as one shared instance, so the constructor, which registers the driver factory with
-    /// the network service, runs once per container rather than once per opened editor.
+    /// Exported as one shared instance, so the constructor runs once per container rather than once
+    /// per opened editor.
     /// </summary>
     [Export(typeof(IDeviceAppLink))]
     [PartCreationPolicy(CreationPolicy.Shared)]
@@ -25,9 +25,8 @@ namespace ElbeBex.Guid
         [ImportingConstructor]
         public GuidEditorDeviceLink(IWindowManager windowManager, IAuthService userManager)
         {
-            // The factory must be registered before any window calls
-            // GuidDriverFactoryHelper.GetGuid, or no IGuidDriver can be resolved for the device.
-            UrbNetService.Instance.RegisterService(new GuidDriverFactory());
+            // GuidDriverFactory is an exported INetServiceFactory: the start registers it once, with
+            // the other exports, before any window calls GuidDriverFactoryHelper.GetGuid.
             ImageResourceLoader.EnsureImageLoaded();
             _windowManager = windowManager;
             _userManager = userManager;
