@@ -5,12 +5,12 @@ namespace ElbeBex.Cpx
     using System.Reactive.Subjects;
     using System.Windows;
 
-    using Tormeno.Core;
-    using Tormeno.UrbNet;
+    using ElbeBex.Core;
+    using ElbeBex.UrbNet;
 
     using Caliburn.Micro;
 
-    using Tormeno.View;
+    using ElbeBex.View;
 
     /// <summary>
     /// Non-shared export: every window gets its own config model, so edits in one editor never leak
@@ -181,13 +181,13 @@ namespace ElbeBex.Cpx
         
         /// <summary>
         /// Converts device milliseconds to seconds, e.g. 1500 becomes 1.5. Any reserve type other
-        /// than SF2011 shows as not cold reserve.
+        /// than Cold shows as not cold reserve.
         /// </summary>
         public void UpdateValues(ComplexInfo par)
         {
             ReuseFailKit = par.Params.ReuseFailedKit;
             // Reserve.Value is read directly, so Reserve must not be null in the incoming info.
-            IsColdReserve = par.Params.Reserve.Value == ReservTypeEnum.SF2011;
+            IsColdReserve = par.Params.Reserve.Value == ReservTypeEnum.Cold;
             PowerOnDelay = Math.Round(par.Params.PowerOnDelay / 1000.0, 3);
             UnknowStateDelay = Math.Round(par.Params.UnknowStateDelay / 1000.0, 3);
             FirstKspDelay = Math.Round(par.Params.FirstKspDelay / 1000.0, 3);
@@ -202,9 +202,8 @@ namespace ElbeBex.Cpx
         public void SerializeTo(ComplexInfo par)
         {
             par.Params.ReuseFailedKit = ReuseFailKit;
-            // Cold reserve maps to SF2011; otherwise the reserve is always written as None, even
-            // if the device held another type.
-            par.Params.Reserve.Value = IsColdReserve ? ReservTypeEnum.SF2011 : ReservTypeEnum.None;
+            // Cold reserve maps to Cold; otherwise the reserve is always written as Hot.
+            par.Params.Reserve.Value = IsColdReserve ? ReservTypeEnum.Cold : ReservTypeEnum.Hot;
             par.Params.PowerOnDelay = (int)(PowerOnDelay * 1000);
             par.Params.UnknowStateDelay = (int)(UnknowStateDelay * 1000);
             par.Params.FirstKspDelay = (int)(FirstKspDelay * 1000);

@@ -2,8 +2,8 @@ namespace ElbeBex.Cpx
 {
     using System.Linq;
 
-    using Tormeno.Core.Extentions;
-    using Tormeno.UrbNet;
+    using ElbeBex.Core.Extentions;
+    using ElbeBex.UrbNet;
 
     using Caliburn.Micro;
 
@@ -20,9 +20,9 @@ namespace ElbeBex.Cpx
 
         public ComplexViewModel(DeviceTypeInfo[] deviceTypes)
         {
-            this.Kit1 = new KitViewModel(this._commonDirections, KitTypeEnum._1, deviceTypes) { DisplayName = RS.ComplexViewModel_ComplexViewModel_Kit1 };
-            this.Kit2 = new KitViewModel(this._commonDirections, KitTypeEnum._2, deviceTypes) { DisplayName = RS.ComplexViewModel_ComplexViewModel_Kit2 };
-            this.Kit3 = new KitViewModel(this._commonDirections, KitTypeEnum._none, deviceTypes) { DisplayName = RS.ComplexViewModel_ComplexViewModel_noKit };
+            this.Kit1 = new KitViewModel(this._commonDirections, KitTypeEnum.Kit1, deviceTypes) { DisplayName = RS.ComplexViewModel_ComplexViewModel_Kit1 };
+            this.Kit2 = new KitViewModel(this._commonDirections, KitTypeEnum.Kit2, deviceTypes) { DisplayName = RS.ComplexViewModel_ComplexViewModel_Kit2 };
+            this.Kit3 = new KitViewModel(this._commonDirections, KitTypeEnum.Common, deviceTypes) { DisplayName = RS.ComplexViewModel_ComplexViewModel_noKit };
             // Runs after all kits are built so each one starts with every direction on.
             this._commonDirections.SetAll(true);
 
@@ -46,9 +46,9 @@ namespace ElbeBex.Cpx
             this.Kit3.Items.Clear();
 
             // Kit.Value is read for every item, so Kit must not be null.
-            par.Items.Where(b => b.Kit.Value == KitTypeEnum._1).ForEach(b => this.Kit1.AddDevice(b));
-            par.Items.Where(b => b.Kit.Value == KitTypeEnum._2).ForEach(b => this.Kit2.AddDevice(b));
-            par.Items.Where(b => b.Kit.Value == KitTypeEnum._none).ForEach(b => this.Kit3.AddDevice(b));
+            par.Items.Where(b => b.Kit.Value == KitTypeEnum.Kit1).ForEach(b => this.Kit1.AddDevice(b));
+            par.Items.Where(b => b.Kit.Value == KitTypeEnum.Kit2).ForEach(b => this.Kit2.AddDevice(b));
+            par.Items.Where(b => b.Kit.Value == KitTypeEnum.Common).ForEach(b => this.Kit3.AddDevice(b));
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace ElbeBex.Cpx
             {
                 var device = new ComplexItem();
                 unitViewModel.SerializeTo(device);
-                device.Kit.Value = KitTypeEnum._1;
+                device.Kit.Value = KitTypeEnum.Kit1;
                 par.Items.Add(device);
             }
             
@@ -73,7 +73,7 @@ namespace ElbeBex.Cpx
             {
                 var device = new ComplexItem();
                 unitViewModel.SerializeTo(device);
-                device.Kit.Value = KitTypeEnum._2;
+                device.Kit.Value = KitTypeEnum.Kit2;
                 par.Items.Add(device);
             }
 
@@ -81,7 +81,7 @@ namespace ElbeBex.Cpx
             {
                 var device = new ComplexItem();
                 unitViewModel.SerializeTo(device);
-                device.Kit.Value = KitTypeEnum._none;
+                device.Kit.Value = KitTypeEnum.Common;
                 par.Items.Add(device);
             }
         }

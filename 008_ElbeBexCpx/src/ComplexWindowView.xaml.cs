@@ -8,5 +8,12 @@ namespace ElbeBex.Cpx
   /// </summary>
   public partial class ComplexWindowView : MetroWindow
   {
+    /// <summary>
+    /// Caliburn.Micro pairs this view with ComplexWindowViewModel by name.
+    /// </summary>
+    public ComplexWindowView()
+    {
+      InitializeComponent();
+    }
   }
 }

@@ -5,16 +5,16 @@ namespace ElbeBex.Cpx
     using System.Linq;
     using System.Xml.Serialization;
 
-    using Tormeno.Core;
-    using Tormeno.Core.Extentions;
-    using Tormeno.UrbNet;
-    using Tormeno.View;
+    using ElbeBex.Core;
+    using ElbeBex.Core.Extentions;
+    using ElbeBex.UrbNet;
+    using ElbeBex.View;
 
     using Caliburn.Micro;
 
     using NLog;
 
-    using WindowsManagerExtentions = Tormeno.View.WindowsManagerExtentions;
+    using WindowsManagerExtentions = ElbeBex.View.WindowsManagerExtentions;
 
     /// <summary>
     /// Non-shared, so each Execute gets a fresh window with its own driver and state.

@@ -9,10 +9,10 @@ namespace ElbeBex.Cpx
 
     using Caliburn.Micro;
 
-    using Tormeno.Core;
-    using Tormeno.DeviceBrowser;
-    using Tormeno.UrbNet;
-    using Tormeno.View;
+    using ElbeBex.Core;
+    using ElbeBex.DeviceBrowser;
+    using ElbeBex.UrbNet;
+    using ElbeBex.View;
 
     using NLog;
 

@@ -5,7 +5,7 @@ namespace ElbeBex.Cpx
 
     using Caliburn.Micro;
 
-    using Tormeno.Core;
+    using ElbeBex.Core;
 
     [Export(typeof(UserPermission))]
     public class OpenCpxEditorPermission : UserPermission

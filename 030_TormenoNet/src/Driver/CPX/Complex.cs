@@ -82,7 +82,7 @@ namespace Tormeno.Net.Driver.CPX
 
             if (v.Class.Name == "Complex")
             {
-                CID = v.Value.CID;
+                CID = v.Value.cid;
                 Units.load(v.getItem("items"));
                 Param.load(v.Value.param);
                 return;
@@ -110,7 +110,7 @@ namespace Tormeno.Net.Driver.CPX
 
             if (v.Class.Name == "Complex")
             {
-                v.Value.CID = CID;
+                v.Value.cid = CID;
                 Units.save(v.getItem("items"));
                 Param.save(v.Value.param);
                 return;

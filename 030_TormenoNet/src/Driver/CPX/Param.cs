@@ -44,10 +44,11 @@ namespace Tormeno.Net.Driver.CPX
 		}
 
 		/// <summary>
-		/// This reads the record into the fields. first_ksp_delay feeds after_ksp_state_delay, and
-		/// unknow_state_delay feeds first_after_ksp_state_delay.
+		/// This reads the record into the fields (as Complex.load and ComplexProfile call it).
+		/// first_ksp_delay feeds after_ksp_state_delay, and unknow_state_delay feeds
+		/// first_after_ksp_state_delay.
 		/// </summary>
-		public void save(Instance v)
+		public void load(Instance v)
 		{
 			after_ksp_state_delay = v.Value.first_ksp_delay;
 			first_after_ksp_state_delay = v.Value.unknow_state_delay;
@@ -57,14 +58,14 @@ namespace Tormeno.Net.Driver.CPX
 			// The reserve value passes through int, so any integer becomes an eTypeOfReserve even
 			// if it is not a defined member.
 			reserve = (eTypeOfReserve)(int)v.Value.reserve;
-			reuse_failed_kit = v.Value.reuse_failed_kit;
+			reuse_failed_kit = (int)v.Value.reuse_failed_kit != 0;
 		}
 
 
 		/// <summary>
-		/// This writes the fields into the record, using the same pairing of names as save().
+		/// This writes the fields into the record, using the same pairing of names as load().
 		/// </summary>
-		public void load(Instance v)
+		public void save(Instance v)
 		{
 			v.Value.first_ksp_delay = (uint)after_ksp_state_delay;
 			v.Value.unknow_state_delay = (uint)first_after_ksp_state_delay;
@@ -72,7 +73,7 @@ namespace Tormeno.Net.Driver.CPX
 			v.Value.not_ready_delay = (uint)not_ready_delay;
 			v.Value.power_on_delay = (uint)power_on_delay;
 			v.Value.reserve = (int)reserve;
-			v.Value.reuse_failed_kit = (bool)reuse_failed_kit;
+			v.Value.reuse_failed_kit = reuse_failed_kit ? 1 : 0;
 		}
 	}
 }
