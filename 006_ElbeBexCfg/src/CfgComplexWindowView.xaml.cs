@@ -10,6 +10,7 @@ namespace ElbeBex.Cfg
     {
         public CfgComplexWindowView()
         {
+            InitializeComponent();
         }
     }
 }

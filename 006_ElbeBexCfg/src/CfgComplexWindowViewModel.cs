@@ -14,6 +14,7 @@ using ElbeBex.Core;
 using ElbeBex.DeviceBrowser;
 using ElbeBex.UrbNet;
 using ElbeBex.View;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 
 namespace ElbeBex.Cfg
 {
@@ -523,7 +524,7 @@ namespace ElbeBex.Cfg
             try
             {
                 StartProcess(RS.CfgComplexWindowViewModel_Print_procCap, RS.CfgComplexWindowViewModel_Print_ProcMsg);
-                string path = _windowManager.ShowSaveFileDialog(RS.CfgComplexWindowViewModel_Print_DlgName, _settigns.LastSaveFolder);
+                string path = _windowManager.ShowSaveFileDialog(RS.CfgComplexWindowViewModel_Print_DlgName, initialDirectory: _settigns.LastSaveFolder);
                 if (path == null)
                     return;
 

@@ -6,6 +6,7 @@ using Caliburn.Micro;
 using ElbeBex.Core;
 using ElbeBex.DeviceBrowser;
 using ElbeBex.UrbNet;
+using ElbeBex.View;
 
 namespace ElbeBex.Cfg
 {

@@ -6,6 +6,7 @@ using Caliburn.Micro;
 using Tormeno.Net.Desc;
 using ElbeBex.UrbNet;
 using ElbeBex.View;
+using EventMessage = ElbeBex.View.EventMessage;
 
 namespace ElbeBex.Cfg
 {
@@ -195,7 +196,7 @@ namespace ElbeBex.Cfg
     /// </summary>
     public class PropertyChangedErrorEvent : EventMessage
     {
-        public PropertyChangedErrorEvent(Exception ex, CfgComplexRecordInfo info)
+        public PropertyChangedErrorEvent(Exception ex, CfgComplexRecordInfo info) : base(EventDirection.Bubble)
         {
             Ex = ex;
             Info = info;
@@ -211,7 +212,7 @@ namespace ElbeBex.Cfg
     /// </summary>
     public class PropertyChangedEvent : EventMessage
     {
-        public PropertyChangedEvent(CfgComplexRecordInfo info)
+        public PropertyChangedEvent(CfgComplexRecordInfo info) : base(EventDirection.Bubble)
         {
             Info = info;
         }

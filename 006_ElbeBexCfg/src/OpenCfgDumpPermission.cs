@@ -1,5 +1,4 @@
 using ElbeBex.Core;
-using ElbeBex.Core.UI;
 using System.ComponentModel.Composition;
 
 namespace ElbeBex.Cfg
