@@ -9,6 +9,7 @@ using ElbeBex.Core;
 using ElbeBex.DeviceBrowser;
 using ElbeBex.UrbNet;
 using Net.Services;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 using ElbeBex.View;
 
 namespace ElbeBex.Probe

@@ -446,21 +446,21 @@ namespace ElbeBex.Probe
 
         private void UpdateButtonVisibility()
         {
-            // OPEN with edits allows Reconnect; OPEN without edits allows only Disconnect; CLOSE
+            // Online with edits allows Reconnect; Online without edits allows only Disconnect; Offline
             // allows only Connect; any other state disables all three.
-            if (ConnectionStatus == ProfileKeeper.eState.OPEN && HasChanges)
+            if (ConnectionStatus == ProfileKeeper.eState.Online && HasChanges)
             {
                 CanReconnect = true;
                 CanDisconnect = true;
                 CanConnect = false;
             }
-            else if (ConnectionStatus == ProfileKeeper.eState.OPEN && !HasChanges)
+            else if (ConnectionStatus == ProfileKeeper.eState.Online && !HasChanges)
             {
                 CanReconnect = false;
                 CanDisconnect = true;
                 CanConnect = false;
             }
-            else if (ConnectionStatus == ProfileKeeper.eState.CLOSE)
+            else if (ConnectionStatus == ProfileKeeper.eState.Offline)
             {
                 CanConnect = true;
                 CanDisconnect = false;

@@ -6,6 +6,7 @@ using Caliburn.Micro;
 using Tormeno.Net;
 using TELSAVEL.Net.Services.Probe;
 using TELSAVEL.Net.Services.Probe.Driver;
+using Message = TELSAVEL.Net.Services.Probe.Driver.Message;
 
 namespace ElbeBex.Probe
 {

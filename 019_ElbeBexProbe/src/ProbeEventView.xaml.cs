@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace ElbeBex.Probe
+{
+    /// <summary>
+    /// Interaction logic for ProbeEventView.xaml
+    /// </summary>
+    public partial class ProbeEventView : UserControl
+    {
+        public ProbeEventView()
+        {
+            InitializeComponent();
+        }
+    }
+}
