@@ -19,7 +19,8 @@ using ElbeBex.Core;
 using ElbeBex.DeviceBrowser;
 using ElbeBex.UrbNet;
 using ElbeBex.View;
-using RS = ElbeBex.Boot.Properties.Resources;
+using RS = ElbeBex.Boot.RS;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 using ErrorEventArgs = System.IO.ErrorEventArgs;
 
 namespace ElbeBex.Boot

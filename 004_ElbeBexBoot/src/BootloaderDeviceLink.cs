@@ -8,7 +8,7 @@ using ElbeBex.Core;
 using ElbeBex.DeviceBrowser;
 using ElbeBex.UrbNet;
 using ElbeBex.View;
-using RS = ElbeBex.Boot.Properties.Resources;
+using RS = ElbeBex.Boot.RS;
 
 namespace ElbeBex.Boot
 {

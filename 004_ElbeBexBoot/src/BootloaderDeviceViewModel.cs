@@ -17,6 +17,7 @@ using Caliburn.Micro;
 using CommonKit;
 using NLog;
 using ElbeBex.View;
+using DeviceInfo = Net.Services.DeviceInfo;
 
 namespace ElbeBex.Boot
 {

@@ -1,0 +1,24 @@
+using System;
+using System.Windows;
+
+namespace ElbeBex.Boot.Images
+{
+    /// <summary>
+    /// Merges the tool's icon dictionary into the application resources once per process.
+    /// </summary>
+    public static class ImageResourceLoader
+    {
+        private static bool _isLoaded;
+
+        public static void EnsureImageLoaded()
+        {
+            if (_isLoaded) return;
+
+            Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary()
+            {
+                Source = new Uri("pack://application:,,,/ElbeBex.Boot;component/Images/Icons.xaml", UriKind.Absolute)
+            });
+            _isLoaded = true;
+        }
+    }
+}
