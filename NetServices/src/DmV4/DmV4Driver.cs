@@ -61,6 +61,8 @@ namespace Net.Services.DmV4
   public class DmV4Driver : IDmV4
   {
     public const int Timeout = 5000;
+    /// <summary>How often the DMS diagnostics are polled (ms): the centre shows changes within a second.</summary>
+    public const int RefreshTime = 1000;
     private const long SafeKey = 1213679690L;
     private const string GroupChannelPrefix = "dcGroup";
 
@@ -80,7 +82,7 @@ namespace Net.Services.DmV4
       _net = net;
       Path = path;
       var addr = new MailAddress(new NetPath(path));
-      _diag = new DiagnosticService(net.Net, new DiagLibrary(net.DeviceLibrary));
+      _diag = new DiagnosticService(net.Net, new DiagLibrary(net.DeviceLibrary)) { RefreshTimeout = RefreshTime };
       _device = _diag.subscribe(addr, DmV4Helper.DmsVid);
       _private = net.Net.makeCustomRemoteInterface(addr, WellKnownStuff.getInterfaceID(WellKnownInterface.Private), DmV4Helper.DmsVid);
       if (_private == null)
@@ -311,7 +313,7 @@ namespace Net.Services.DmV4
           int len = data.pop_byte();
           var raw = new byte[len];
           data.read(raw, 0, len);
-          var msg = decoder.decode(new SerialStream(raw), result.Exception);
+          var msg = decoder.decode(new SerialStream(raw, 0, len), result.Exception);
           result.Records.Add(new TraceRecord
           {
             Created = msg.Timestamp,
