@@ -4,7 +4,6 @@ using System.Linq;
 using CommonKit;
 using Tormeno.Net.Desc;
 using Net.Services.DmV4;
-using TELSAVEL.DM.DMS.Nav;
 using ElbeBex.View;
 
 namespace ElbeBex.DmRcu

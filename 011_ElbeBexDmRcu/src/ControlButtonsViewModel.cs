@@ -4,10 +4,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using CommonKit;
-using Net.Services.DMS;
 using Net.Services.DmV4;
 using ElbeBex.Core;
-using ElbeBex.RcuV2;
 using ElbeBex.View;
 
 namespace ElbeBex.DmRcu {

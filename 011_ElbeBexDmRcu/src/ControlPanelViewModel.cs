@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using Caliburn.Micro;
 using NLog;
-using Net.Services.DMS;
 using Net.Services.DmV4;
 using ElbeBex.Core;
 using ElbeBex.View;

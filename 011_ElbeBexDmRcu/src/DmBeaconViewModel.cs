@@ -319,7 +319,7 @@ namespace ElbeBex.DmRcu
         private void UpdateStatus(Dm734Status dm734Status)
         {
             IntegralRating.Status = dm734Status;
-            IntegralRating.Value = Dm734StateHelper.GetDisplayName(dm734Status);
+            IntegralRating.Value = Dm734V4.GetDisplayName(dm734Status);
             
         }
 
@@ -334,7 +334,7 @@ namespace ElbeBex.DmRcu
             }
             // Any link state other than None counts as connected, so IsConnected stays true even
             // when the device is missing and the labels show Unknown.
-            IsConnected = objectArgs.Link != EDm73xLinkStateEnum.None;
+            IsConnected = objectArgs.Link != ELinkStateEnum.None;
             IsEnvironment = objectArgs.Env_valid;
             // When the device is missing or of the wrong type, every child label is forced to
             // Unknown and the incoming values are not applied. The integral rating is among the
@@ -359,7 +359,7 @@ namespace ElbeBex.DmRcu
             foreach (var o in items)
             {
                 o.Status = Net.Services.DmV4.Dm734Status.Unknown;
-                o.Value = Dm734StateHelper.GetDisplayName(Net.Services.DmV4.Dm734Status.Unknown);
+                o.Value = Dm734V4.GetDisplayName(Net.Services.DmV4.Dm734Status.Unknown);
             }
         }
 

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using Tormeno.Net.Desc;
-using DM.DMS.Nav;
 using Net.Services.DmV4;
 using CommonKit;
-using TELSAVEL.DM.DMS.Nav;
 using ElbeBex.View;
 
 namespace ElbeBex.DmRcu

@@ -11,10 +11,12 @@ namespace ElbeBex.DmRcu
     using DeviceBrowser;
     using Net.Services;
     using UrbNet;
+    using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 
     /// <summary>
     /// Device-browser entry that opens the older control-centre window (DmRcuBaseWindowViewModel).
     /// </summary>
+    [Export(typeof(IDeviceAppLink))]
     public class DmRcuDeviceLink : IDeviceAppLink
     {
         private readonly IWindowManager _windowManager;

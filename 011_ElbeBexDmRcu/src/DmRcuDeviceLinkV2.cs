@@ -9,6 +9,7 @@ using ElbeBex.Core;
 using ElbeBex.DeviceBrowser;
 using Net.Services;
 using ElbeBex.UrbNet;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 
 namespace ElbeBex.DmRcu
 {

@@ -9,6 +9,7 @@ using ElbeBex.View;
 
 namespace ElbeBex.DmRcu
 {
+    [Export(typeof(IToolLink))]
     public class DmRcuToolLink : BaseToolLinkViewModel, IDisposable
     {
         #region Private fields

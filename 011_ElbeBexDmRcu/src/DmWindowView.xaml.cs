@@ -3,6 +3,7 @@ namespace ElbeBex.DmRcu
   using MahApps.Metro.Controls;
 
   using System;
+  using System.Windows;
   using System.Windows.Input;
 
   public partial class DmWindowView : MetroWindow

@@ -7,13 +7,11 @@ namespace ElbeBex.DmRcu
   using System.Threading.Tasks;
   using System.Windows;
 
-  using DradeRen.View734.DeviceBrowser;
+  using ElbeBex.DeviceBrowser;
 
   using Caliburn.Micro;
 
   using CommonKit;
-  using CommonKit.Model;
-  using CommonKit.Models;
 
   using Net;
   using Net.Services;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using Net.Services.DmV4;
 using ElbeBex.Core;
-using ElbeBex.UI;
 
 namespace ElbeBex.DmRcu
 {

@@ -9,7 +9,6 @@ using System.Windows.Data;
 using NLog;
 using Caliburn.Micro;
 using CommonKit.DataVirtualization;
-using Net.Services.DMS;
 using Net.Services.DmV4;
 using ElbeBex.Core;
 using ElbeBex.Core.Extentions;

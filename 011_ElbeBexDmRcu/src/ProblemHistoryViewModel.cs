@@ -10,7 +10,6 @@ namespace ElbeBex.DmRcu
     using System.Windows.Data;
     using Caliburn.Micro;
     using CommonKit.DataVirtualization;
-    using Net.Services.DMS;
     using Net.Services.DmV4;
     using ElbeBex.Core;
     using ElbeBex.View;

@@ -46,5 +46,41 @@ namespace ElbeBex.DmRcu {
                 resourceCulture = value;
             }
         }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, аналогичную Управление комплектами.
+        /// </summary>
+        internal static string ControlPanelViewModel_On1_Caption {
+            get {
+                return ResourceManager.GetString("ControlPanelViewModel_On1_Caption", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, аналогичную Не удалось включить комплект 1.
+        /// </summary>
+        internal static string ControlPanelViewModel_On1_Error {
+            get {
+                return ResourceManager.GetString("ControlPanelViewModel_On1_Error", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, аналогичную Не удалось включить комплект 2.
+        /// </summary>
+        internal static string ControlPanelViewModel_On2_Error {
+            get {
+                return ResourceManager.GetString("ControlPanelViewModel_On2_Error", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, аналогичную Не удалось выключить маяк.
+        /// </summary>
+        internal static string ControlPanelViewModel_Off_Error {
+            get {
+                return ResourceManager.GetString("ControlPanelViewModel_Off_Error", resourceCulture);
+            }
+        }
     }
 }

@@ -3,7 +3,6 @@ namespace ElbeBex.DmRcu
     using System.Windows.Data;
     using System;
     using Caliburn.Micro;
-    using DeviceBrowser.Converters;
     using ElbeBex.View;
 
     public class StateToStringConverter : IValueConverter

@@ -5,7 +5,7 @@ namespace ElbeBex.DmRcu
     using System.Collections.Specialized;
     using System.Linq;
     using Caliburn.Micro;
-    using Tormeno.View;
+    using ElbeBex.View;
     using ElbeBex.Core;
 
     /// <summary>

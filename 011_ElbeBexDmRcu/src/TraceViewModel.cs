@@ -10,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Data;
 using Caliburn.Micro;
-using Net.Services.DMS;
 using Net.Services.DmV4;
 using TELSAVEL.DM.DMS;
 using ElbeBex.Core;

@@ -51,7 +51,7 @@ namespace Net.Services.DmV4
   /// <summary>Link state (030 LinkState.eLinkState: Offline, Online, Degradation).</summary>
   public enum ELinkStateEnum
   {
-    Offline = 0, NoConnect = Offline, NotConnected = Offline,
+    Offline = 0, NoConnect = Offline, NotConnected = Offline, None = Offline,
     Online_OK = 1, NormalLinkQuality = Online_OK,
     Online_Error = 2, BadLinkQuality = Online_Error
   }
