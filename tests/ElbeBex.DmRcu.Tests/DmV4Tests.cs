@@ -15,8 +15,8 @@ namespace ElbeBex.DmRcu.Tests
         var dm = DmsNet.Wait(DmV4Helper.GetDmV4(net, DmsNet.cDmsPath, CancellationToken.None, null));
         var group = dm.DefaultCluster.Groups.Single();
         Assert.Equal("A", group.Name);
-        var obj = group.Items.Single();
-        Assert.Equal("A1", obj.Name);
+        Assert.Equal(new[] { "A1", "A2" }, group.Items.Select(o => o.Name));
+        var obj = group.Items.First();
         Assert.True(net.WaitFor(() => obj.State.Value.State == EComplexStateEnum.On && obj.State.Value.Kit1_state == EKitStateEnum.On));
 
         net.Invoke(() => { net.Object.Status.state = Tormeno.Net.Driver.RCU.ComplexStatus.eComplexState.Off; return 0; });

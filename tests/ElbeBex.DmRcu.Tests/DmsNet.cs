@@ -27,7 +27,7 @@ namespace ElbeBex.DmRcu.Tests
   /// <summary>
   /// A DMS server built by DmsServer's DmsHost on a fresh data folder, with the shipped
   /// descriptions plus one monitored object (DmsTestObject: URB, INFRA, RCU_C, TRACE, answered by the
-  /// device stand-in) at the DMS net's direction 3, configured as object A1 of group A; and a
+  /// device stand-in) at the DMS net's directions 3 and 4, configured as objects A1 and A2 of group A; and a
   /// client net linked to it over UDP on 127.0.0.1:16300+. One thread owns both nets: it runs the
   /// work handed to <see cref="Factory"/> and ticks the network.
   /// </summary>
@@ -67,14 +67,9 @@ namespace ElbeBex.DmRcu.Tests
         Ports = { new DmsSettings.Port { Direction = 1, Type = ePortType.Udp, Option = $"local(127.0.0.1:{dms_port}) remote(127.0.0.1:{client_port})" } },
       });
       Host.start();
-      var dev = StandIn.create(cObjectName);
-      Assert.Equal(eVirtualNetResult.Ok, Host.Net.bind(new NetPath(3), dev, 0));
-      dev.installURBDriver();
-      Object = StandIn.of(dev);
       Host.DM.Conf.getConfByName("groupA").Value.display_name = "Группа A";
-      dynamic obj = Host.DM.Conf.getConfByName("objA1").Value;
-      obj.enabled = 1;
-      obj.path = "3";
+      Object = addObject(3, "objA1");
+      Object2 = addObject(4, "objA2");
       Host.DM.Conf.save();
       Host.restart();
 
@@ -92,7 +87,22 @@ namespace ElbeBex.DmRcu.Tests
 
     public DmsHost Host { get; }
 
+    /// <summary>Object A1 at direction 3.</summary>
     public StandIn Object { get; }
+
+    /// <summary>Object A2 at direction 4.</summary>
+    public StandIn Object2 { get; }
+
+    private StandIn addObject(int dir, string record)
+    {
+      var dev = StandIn.create(cObjectName);
+      Assert.Equal(eVirtualNetResult.Ok, Host.Net.bind(new NetPath((byte)dir), dev, 0));
+      dev.installURBDriver();
+      dynamic obj = Host.DM.Conf.getConfByName(record).Value;
+      obj.enabled = 1;
+      obj.path = dir.ToString();
+      return StandIn.of(dev);
+    }
 
     public iVirtualDevice Client { get; }
 
