@@ -151,7 +151,10 @@ namespace ElbeBex.DmRcu
         }
         public void Dispose()
         {
-            // Only children that implement IWidget are disposed.
+            // Both sources are cancelled: the map was given Cancel's token, the driver and the rest
+            // _cancel's. Only children that implement IWidget are disposed.
+            _cancel.Cancel();
+            Cancel?.Cancel();
             Cancel?.Dispose();
             foreach (var child in Items)
             {

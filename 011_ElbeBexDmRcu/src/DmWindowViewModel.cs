@@ -428,8 +428,8 @@ namespace ElbeBex.DmRcu
 
       this.BottomTabPanel?.Dispose();
 
-      // The close source is disposed without being cancelled, so subscriptions tied to its token
-      // are not cancelled here.
+      // Cancelling the close source ends the subscriptions tied to its token.
+      this._closeCancel?.Cancel();
       this._closeCancel?.Dispose();
 
       this._dm?.Dispose();
