@@ -1,0 +1,13 @@
+namespace Net.Services.Errors
+{
+  /// <summary>
+  /// Codes of the drivers' failures.
+  /// </summary>
+  public enum ErrorCode
+  {
+    None,
+    Error,
+    Timeout,
+    DeviceError
+  }
+}
