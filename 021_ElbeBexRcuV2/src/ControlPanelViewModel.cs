@@ -106,16 +106,16 @@ namespace ElbeBex.RcuV2
                 case ComplexStateEnum.On:
                     // When on, set 1 is shown active only if its state is Run1; anything else
                     // counts as set 2.
-                    if (value.Value.Kit1.State == KitStateEnum.Run1) SetKit1Active();
+                    if (value.Value.Kit1.State == KitStateEnum.On) SetKit1Active();
                     else SetKit2Active();
                     break;
-                case ComplexStateEnum.On1ToOn2:
+                case ComplexStateEnum.On1Action:
                     SetKit1Activating();
                     break;
-                case ComplexStateEnum.On2ToOn1:
+                case ComplexStateEnum.On2Action:
                     SetKit2Activating();
                     break;
-                case ComplexStateEnum.OnOrOff:
+                case ComplexStateEnum.OffAction:
                     SetOffActivating();
                     break;
                 default:

@@ -12,6 +12,7 @@ namespace ElbeBex.RcuV2
     using Net.Services.Beacons;
     using Net.Services.CDMEv21;
     using Net.Services.Rcu;
+    using RatingEnum = Net.Services.CDMEv21.RatingEnum;
 
     using ElbeBex.Core.Config;
     using ElbeBex.RcuV2.Annotations;

@@ -19,6 +19,7 @@ namespace ElbeBex.RcuV2
     using ElbeBex.Core.Profiles;
     using ElbeBex.RcuV2.Annotations;
     using ElbeBex.UrbNet;
+    using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
     using ElbeBex.View;
 
     /// <summary>

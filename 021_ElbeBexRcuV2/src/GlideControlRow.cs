@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
+using Net.Services;
 using Net.Services.Beacons;
 using Net.Services.Drivers.CfgGlideV2;
 using Net.Services.Drivers.MonDevILSv3;

@@ -7,7 +7,6 @@ using Net.Services.Beacons;
 using Net.Services.Drivers;
 using Net.Services.Drivers.CfgGlideV2;
 using ElbeBex.Core;
-using RS = ElbeBex.RcuV2.Properties.Resources;
 
 namespace ElbeBex.RcuV2
 {

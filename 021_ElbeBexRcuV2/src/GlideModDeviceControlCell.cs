@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using CommonKit;
+using Net.Services;
 using Net.Services.Beacons;
 using Net.Services.Drivers.CfgGlideV2;
 using Net.Services.Drivers.GlideModRev3;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using Net.Services;
 using Net.Services.Beacons;
 using Net.Services.Drivers.CfgGlideV2;
 using Net.Services.Drivers.GlideModRev3;

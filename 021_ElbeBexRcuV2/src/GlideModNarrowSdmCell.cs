@@ -6,6 +6,7 @@ using ElbeBex.Core;
 using Net.Services.Beacons;
 using ElbeBex.RcuV2.Annotations;
 using Net.Services;
+using CommonKit;
 using Net.Services.Drivers.CfgGlideV2;
 
 namespace ElbeBex.RcuV2

@@ -14,10 +14,10 @@ using Net.Services.Trace;
 using NLog;
 using ElbeBex.Core;
 using ElbeBex.Core.Profiles;
-using ElbeBex.Localizer;
 using ElbeBex.RcuV2.Annotations;
 using ElbeBex.RcuV2.FreqControl;
 using ElbeBex.UrbNet;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 using ElbeBex.View;
 using ErrorCode = Net.Services.Errors.ErrorCode;
 

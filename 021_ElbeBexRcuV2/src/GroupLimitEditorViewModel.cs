@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using CommonKit.Extensions;
 using ElbeBex.View;
 
 namespace ElbeBex.RcuV2

@@ -12,6 +12,7 @@ using Net.Services.Trace;
 using ElbeBex.RcuV2.Annotations;
 using ElbeBex.RcuV2.FreqControl;
 using ElbeBex.UrbNet;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 using ElbeBex.View;
 using Net.Services.Drivers;
 using CommonKit;

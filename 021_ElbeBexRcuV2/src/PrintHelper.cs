@@ -52,7 +52,7 @@ namespace ElbeBex.RcuV2
             // name.
             var fileName = $"{reportDisplayName} {device.DisplayName} ({DateTime.Now:yy-MM-dd}).docx";
 
-            var path = IoC.Get<IWindowManager>().ShowSaveFileDialog(reportDisplayName, "*.docx", Resources.Strings.PrintHelpe_WordDoc___docx____docx, printSettings.SaveFolder, fileName);
+            var path = IoC.Get<IWindowManager>().ShowSaveFileDialog(reportDisplayName, "*.docx", RS.PrintHelpe_WordDoc___docx____docx, printSettings.SaveFolder, fileName);
 
             if (path == null)
                 return false;
@@ -83,11 +83,11 @@ namespace ElbeBex.RcuV2
             }
             catch(ObjectDisposedException x)
             {
-                IoC.Get<IWindowManager>().ShowError(Resources.Strings.PrintHelper_PrintError, string.Format(Resources.Strings.PrintHelper_PrintError_ObjectDisposedEx, reportDisplayName), x);
+                IoC.Get<IWindowManager>().ShowError(RS.PrintHelper_PrintError, string.Format(RS.PrintHelper_PrintError_ObjectDisposedEx, reportDisplayName), x);
             }
             catch (Exception ex)
             {
-                IoC.Get<IWindowManager>().ShowError(Resources.Strings.PrintHelper_PrintError, string.Format(Resources.Strings.PrintHelper_PrintError_Ex, reportDisplayName), ex);
+                IoC.Get<IWindowManager>().ShowError(RS.PrintHelper_PrintError, string.Format(RS.PrintHelper_PrintError_Ex, reportDisplayName), ex);
             }
 
             return false;
@@ -102,7 +102,7 @@ namespace ElbeBex.RcuV2
             var loc = new LocReportGenerator(host);
             try
             {
-                return await PrintBase(loc, settings, host, devicePath, Resources.Strings.RcuV2_Control_Modes_Map, (path, config, gen) => gen.GenerateControlModesMap(path, config));
+                return await PrintBase(loc, settings, host, devicePath, RS.RcuV2_Control_Modes_Map, (path, config, gen) => gen.GenerateControlModesMap(path, config));
             }
             finally
             {
@@ -114,7 +114,7 @@ namespace ElbeBex.RcuV2
                 }
                 catch (Exception ex)
                 {
-                    IoC.Get<IWindowManager>().ShowError(Resources.Strings.PrintHelper_SaveError, string.Format(Resources.Strings.PrintHelpe_Doc_Save_Error___0__, Resources.Strings.RcuV2_Control_Modes_Map), ex);
+                    IoC.Get<IWindowManager>().ShowError(RS.PrintHelper_SaveError, string.Format(RS.PrintHelpe_Doc_Save_Error___0__, RS.RcuV2_Control_Modes_Map), ex);
                 }
             }
         }
@@ -124,7 +124,7 @@ namespace ElbeBex.RcuV2
             var loc = new LocReportGenerator(host);
             try
             {
-                return await PrintBase(loc, settings, host, devicePath, Resources.Strings.RcuV2_Current_Values_Map, (path, config, gen) => gen.GenerateTelemetryReport(path, config));
+                return await PrintBase(loc, settings, host, devicePath, RS.RcuV2_Current_Values_Map, (path, config, gen) => gen.GenerateTelemetryReport(path, config));
             }
             finally
             {
@@ -134,7 +134,7 @@ namespace ElbeBex.RcuV2
                 }
                 catch (Exception ex)
                 {
-                    IoC.Get<IWindowManager>().ShowError(Resources.Strings.PrintHelper_SaveError, string.Format(Resources.Strings.PrintHelpe_Doc_Save_Error___0__, Resources.Strings.RcuV2_Current_Values_Map), ex);
+                    IoC.Get<IWindowManager>().ShowError(RS.PrintHelper_SaveError, string.Format(RS.PrintHelpe_Doc_Save_Error___0__, RS.RcuV2_Current_Values_Map), ex);
                 }
             }
         }
@@ -144,7 +144,7 @@ namespace ElbeBex.RcuV2
             var loc = new GlideReportGenerator(host);
             try
             {
-                return await PrintBase(loc, settings, host, devicePath, Resources.Strings.RcuV2_Control_Modes_Map, (path, config, gen) => gen.GenerateControlModesMap(path, config));
+                return await PrintBase(loc, settings, host, devicePath, RS.RcuV2_Control_Modes_Map, (path, config, gen) => gen.GenerateControlModesMap(path, config));
             }
             finally
             {
@@ -154,7 +154,7 @@ namespace ElbeBex.RcuV2
                 }
                 catch (Exception ex)
                 {
-                    IoC.Get<IWindowManager>().ShowError(Resources.Strings.PrintHelper_SaveError, string.Format(Resources.Strings.PrintHelpe_Doc_Save_Error___0__, Resources.Strings.RcuV2_Control_Modes_Map), ex);
+                    IoC.Get<IWindowManager>().ShowError(RS.PrintHelper_SaveError, string.Format(RS.PrintHelpe_Doc_Save_Error___0__, RS.RcuV2_Control_Modes_Map), ex);
                 }
             }
         }
@@ -164,7 +164,7 @@ namespace ElbeBex.RcuV2
             var loc = new GlideReportGenerator(host);
             try
             {
-                return await PrintBase(loc, settings, host, devicePath, Resources.Strings.RcuV2_Current_Values_Map, (path, config, gen) => gen.GenerateTelemetryReport(path, config));
+                return await PrintBase(loc, settings, host, devicePath, RS.RcuV2_Current_Values_Map, (path, config, gen) => gen.GenerateTelemetryReport(path, config));
             }
             finally
             {
@@ -174,7 +174,7 @@ namespace ElbeBex.RcuV2
                 }
                 catch (Exception ex)
                 {
-                    IoC.Get<IWindowManager>().ShowError(Resources.Strings.PrintHelper_SaveError, string.Format(Resources.Strings.PrintHelpe_Doc_Save_Error___0__, Resources.Strings.RcuV2_Current_Values_Map), ex);
+                    IoC.Get<IWindowManager>().ShowError(RS.PrintHelper_SaveError, string.Format(RS.PrintHelpe_Doc_Save_Error___0__, RS.RcuV2_Current_Values_Map), ex);
                 }
             }
         }
@@ -184,7 +184,7 @@ namespace ElbeBex.RcuV2
             var loc = new DmeReportGenerator(host);
             try
             {
-                return await PrintBase(loc, settings, host, devicePath, Resources.Strings.RcuV2_Control_Modes_Map, (path, config, gen) => gen.GenerateControlModesMap(path, config));
+                return await PrintBase(loc, settings, host, devicePath, RS.RcuV2_Control_Modes_Map, (path, config, gen) => gen.GenerateControlModesMap(path, config));
             }
             finally
             {
@@ -194,7 +194,7 @@ namespace ElbeBex.RcuV2
                 }
                 catch (Exception ex)
                 {
-                    IoC.Get<IWindowManager>().ShowError(Resources.Strings.PrintHelper_SaveError, string.Format(Resources.Strings.PrintHelpe_Doc_Save_Error___0__, Resources.Strings.RcuV2_Control_Modes_Map), ex);
+                    IoC.Get<IWindowManager>().ShowError(RS.PrintHelper_SaveError, string.Format(RS.PrintHelpe_Doc_Save_Error___0__, RS.RcuV2_Control_Modes_Map), ex);
                 }
             }
         }
@@ -204,7 +204,7 @@ namespace ElbeBex.RcuV2
             var loc = new DmeReportGenerator(host);
             try
             {
-                return await PrintBase(loc, settings, host, devicePath, Resources.Strings.RcuV2_Current_Values_Map, (path, config, gen) => gen.GenerateTelemetryReport(path, config));
+                return await PrintBase(loc, settings, host, devicePath, RS.RcuV2_Current_Values_Map, (path, config, gen) => gen.GenerateTelemetryReport(path, config));
             }
             finally
             {
@@ -214,7 +214,7 @@ namespace ElbeBex.RcuV2
                 }
                 catch (Exception ex)
                 {
-                    IoC.Get<IWindowManager>().ShowError(Resources.Strings.PrintHelper_SaveError, string.Format(Resources.Strings.PrintHelpe_Doc_Save_Error___0__, Resources.Strings.RcuV2_Current_Values_Map), ex);
+                    IoC.Get<IWindowManager>().ShowError(RS.PrintHelper_SaveError, string.Format(RS.PrintHelpe_Doc_Save_Error___0__, RS.RcuV2_Current_Values_Map), ex);
                 }
             }
         }
@@ -224,7 +224,7 @@ namespace ElbeBex.RcuV2
             var loc = new FfmReportGenerator(host);
             try
             {
-                return await PrintBase(loc, settings, host, devicePath, Resources.Strings.RcuV2_Control_Modes_Map, (path, config, gen) => gen.GenerateControlModesMap(path, config));
+                return await PrintBase(loc, settings, host, devicePath, RS.RcuV2_Control_Modes_Map, (path, config, gen) => gen.GenerateControlModesMap(path, config));
             }
             finally
             {
@@ -234,7 +234,7 @@ namespace ElbeBex.RcuV2
                 }
                 catch (Exception ex)
                 {
-                    IoC.Get<IWindowManager>().ShowError(Resources.Strings.PrintHelper_SaveError, string.Format(Resources.Strings.PrintHelpe_Doc_Save_Error___0__, Resources.Strings.RcuV2_Control_Modes_Map), ex);
+                    IoC.Get<IWindowManager>().ShowError(RS.PrintHelper_SaveError, string.Format(RS.PrintHelpe_Doc_Save_Error___0__, RS.RcuV2_Control_Modes_Map), ex);
                 }
             }
         }
@@ -244,7 +244,7 @@ namespace ElbeBex.RcuV2
             var loc = new FfmReportGenerator(host);
             try
             {
-                return await PrintBase(loc, settings, host, devicePath, Resources.Strings.RcuV2_Current_Values_Map, (path, config, gen) => gen.GenerateTelemetryReport(path, config));
+                return await PrintBase(loc, settings, host, devicePath, RS.RcuV2_Current_Values_Map, (path, config, gen) => gen.GenerateTelemetryReport(path, config));
             }
             finally
             {
@@ -254,7 +254,7 @@ namespace ElbeBex.RcuV2
                 }
                 catch (Exception ex)
                 {
-                    IoC.Get<IWindowManager>().ShowError(Resources.Strings.PrintHelper_SaveError, string.Format(Resources.Strings.PrintHelpe_Doc_Save_Error___0__, Resources.Strings.RcuV2_Current_Values_Map), ex);
+                    IoC.Get<IWindowManager>().ShowError(RS.PrintHelper_SaveError, string.Format(RS.PrintHelpe_Doc_Save_Error___0__, RS.RcuV2_Current_Values_Map), ex);
                 }
             }
         }

@@ -22,7 +22,7 @@ namespace ElbeBex.RcuV2
         /// </summary>
         public void LoadFrom(PrintParamConfig config)
         {
-            DisplayName = Resources.Strings.PrintParamViewModel_DisplayName;
+            DisplayName = RS.PrintParamViewModel_DisplayName;
             Airfield = config.Airfield;
             Mlc = config.Mlc;
             Sn = config.Sn;

@@ -13,8 +13,8 @@ using Net.Services.Trace;
 using NLog;
 using ElbeBex.Core;
 using ElbeBex.Core.Profiles;
-using ElbeBex.RcuV2.Properties;
 using ElbeBex.UrbNet;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 using ElbeBex.View;
 
 namespace ElbeBex.RcuV2
@@ -331,6 +331,11 @@ namespace ElbeBex.RcuV2
         public ProfilesCollection Profiles { get; private set; }
 
         public abstract string ProfileType { get; }
+
+        /// <summary>
+        /// Opens the driver of the window's beacon at the path.
+        /// </summary>
+        protected abstract Task<IBeacon> CreateDriver(string devicePath, CancellationToken cancelToken);
 
         public void LoadProfile(ProfileViewModel profile)
         {

@@ -11,6 +11,7 @@ using ElbeBex.Core.Config;
 using ElbeBex.Core.Profiles;
 using ElbeBex.DeviceBrowser;
 using ElbeBex.UrbNet;
+using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 using Caliburn.Micro;
 using Net.Services;
 using Net.Services.Beacons;

@@ -60,3 +60,16 @@ namespace Net.Services.Beacons
     }
   }
 }
+
+namespace Net.Services.Beacons
+{
+  /// <summary>
+  /// Texts of the beacon drivers' enum values (<see cref="BeaconTexts"/>).
+  /// </summary>
+  public static class BeaconEnumExtensions
+  {
+    public static string GetDisplayName(this Enum value) => BeaconTexts.Name(value);
+    public static string GetDisplayUnits(this Enum value) => BeaconTexts.Units(value);
+    public static string GetFormatString(this Enum value) => BeaconTexts.Format(value);
+  }
+}

@@ -6,6 +6,7 @@ using Net.Services.Drivers.GlideModRev3;
 using Net.Services.Drivers.MonDevILSv3;
 using Tormeno.Net.Desc;
 using LocStats = Net.Services.Drivers.LocModRev4.SBasicStats;
+using LocModDeviceEnum = Net.Services.Drivers.LocModRev4.LocModDeviceEnum;
 
 namespace Net.Services.Beacons
 {

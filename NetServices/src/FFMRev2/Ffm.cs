@@ -236,3 +236,16 @@ namespace Net.Services.Beacons
     public static string GetDisplayName(Enum value) => BeaconTexts.Name(value);
   }
 }
+
+namespace Net.Services.FFMRev2
+{
+  /// <summary>
+  /// Statistics of one monitor channel's parameters (items per FfmChannelsParamEnum: min, max, avg).
+  /// </summary>
+  public class SBasicStats : UrbStruct
+  {
+    public SBasicStats(Instance instance) : base(instance) { }
+
+    public MiniStat GetStatistic(FfmChannelsParamEnum param) => new MiniStat(Item(param.ToString()));
+  }
+}

@@ -3,6 +3,15 @@ using Tormeno.Net.Desc;
 
 namespace Net.Services.Drivers.MonDevILSv3
 {
+  /// <summary>
+  /// Full statistics of a localizer monitor channel: the power statistics per gain parameter.
+  /// </summary>
+  public class SNarrPlusWideFullStat : Net.Services.Drivers.CfgGlideV2.SNarrPlusWideSimpleStat
+  {
+    public SNarrPlusWideFullStat(Instance instance) : base(instance) { }
+
+    public MiniStat GetPowerStatistic<TParam>(TParam param) where TParam : struct, Enum => GetStatistic(param);
+  }
   public enum MonDevILSv3AlarmEnabledEnum
   {
     Disabled = 0,
@@ -105,6 +114,29 @@ namespace Net.Services.Drivers.GlideModRev3
   }
 
   /// <summary>
+  /// Statistics of the modulator kit's own parameters (items per parameter).
+  /// </summary>
+  public class SBasicStats : UrbStruct
+  {
+    public SBasicStats(Instance instance) : base(instance) { }
+
+    public GlideModMiniStat GetStatistic<TParam>(TParam param) where TParam : struct, Enum => new GlideModMiniStat(Item(param.ToString()));
+  }
+
+  public class GlideModMiniStat : MiniStat
+  {
+    public GlideModMiniStat(Instance instance) : base(instance) { }
+  }
+}
+
+namespace Net.Services.Drivers.CfgGlideV2
+{
+  public class GlideV2GlideModBounds : LimitBounds<Net.Services.Drivers.GlideModRev3.GlideModRev3AlarmEnabledEnum>
+  {
+    public GlideV2GlideModBounds(Instance instance) : base(instance) { }
+  }
+
+  /// <summary>
   /// Levels of one output of the modulator: DDM and SDM (items ddm, sdm).
   /// </summary>
   public class GlideModRev3Level : UrbStruct
@@ -130,42 +162,11 @@ namespace Net.Services.Drivers.GlideModRev3
     public void Set(string param, double value) => SetDouble(param, value);
   }
 
-  /// <summary>
-  /// Statistics of the modulator kit's own parameters (items per parameter).
-  /// </summary>
-  public class SBasicStats : UrbStruct
-  {
-    public SBasicStats(Instance instance) : base(instance) { }
-
-    public GlideModMiniStat GetStatistic<TParam>(TParam param) where TParam : struct, Enum => new GlideModMiniStat(Item(param.ToString()));
-  }
-
-  public class GlideModMiniStat : MiniStat
-  {
-    public GlideModMiniStat(Instance instance) : base(instance) { }
-  }
-}
-
-namespace Net.Services.Drivers.CfgGlideV2
-{
   public class SNarrPlusWideSimpleStat : Net.Services.Drivers.MonDevILSv3.SSimpleStats
   {
     public SNarrPlusWideSimpleStat(Instance instance) : base(instance) { }
   }
 
-  /// <summary>
-  /// Full statistics of a localizer monitor channel: the power statistics per gain parameter.
-  /// </summary>
-  public class SNarrPlusWideFullStat : SNarrPlusWideSimpleStat
-  {
-    public SNarrPlusWideFullStat(Instance instance) : base(instance) { }
-
-    public MiniStat GetPowerStatistic<TParam>(TParam param) where TParam : struct, Enum => GetStatistic(param);
-  }
-  public class GlideV2GlideModBounds : LimitBounds<Net.Services.Drivers.GlideModRev3.GlideModRev3AlarmEnabledEnum>
-  {
-    public GlideV2GlideModBounds(Instance instance) : base(instance) { }
-  }
 
   public class MaxPowerClass
   {
@@ -220,6 +221,8 @@ namespace Net.Services.Drivers.CfgGlideV2
 
 namespace Net.Services.Drivers.LocModRev4
 {
+  public enum LocModDeviceEnum { Modulator, Suppressor, Puncher, PlcHead }
+
   public enum LocModRev4AlarmEnabledEnum
   {
     Disabled = 0,
@@ -260,8 +263,6 @@ namespace Net.Services.Drivers.CfgLocV2
     public double Get(string param) => GetDouble(param);
     public void Set(string param, double value) => SetDouble(param, value);
   }
-
-  public enum LocModDeviceEnum { Modulator, Suppressor, Puncher, PlcHead }
 
   public enum LocModParamEnum { Ddm, Sdm, Power, Frequency }
 
