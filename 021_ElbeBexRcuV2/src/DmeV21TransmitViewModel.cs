@@ -48,13 +48,13 @@ namespace ElbeBex.RcuV2
 
             Execute.OnUIThread(() =>
             {
-                Columns.AddRange(
+                Columns.AddRange(new ExtendedGridColumn[] {
                     new RefreshIndicatorColumn { DisplayName = RS.ExtendedGridColumn_RefreshIndicator },
                    new DisplayNameColumn
                    {
                        DisplayName = RS.DmeV21TransmitViewModel_DmeV21TransmitViewModel_Kit
                    },
-                   new CheckBoxColumn(0) { DisplayName = RS.ExtendedGridColumn_Control });
+                   new CheckBoxColumn(0) { DisplayName = RS.ExtendedGridColumn_Control } });
                 // Parameter columns take grid indexes i + 1 because index 0 is the control
                 // checkbox column. A parameter's position in the enum is its column index, and
                 // UpdateColumnsDisplayNamesAndVisibility depends on that when it indexes

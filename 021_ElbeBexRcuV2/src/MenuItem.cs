@@ -25,6 +25,10 @@ namespace ElbeBex.RcuV2
         private bool _isCheckable = false;
         private bool _isChecked = false;
 
+        public MenuItem(string displayName, params MenuItem[] subItems) : this(displayName, (IEnumerable<MenuItem>)subItems)
+        {
+        }
+
         public MenuItem(IEnumerable<MenuItem> subItems)
         {
             Items.AddRange(subItems);

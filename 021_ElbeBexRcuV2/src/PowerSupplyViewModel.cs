@@ -40,12 +40,12 @@ namespace ElbeBex.RcuV2
             // An invalid supply hides the group, yet its indicators are still updated from the
             // same sample.
             IsVisible = v.SsValid;
-            // Each alarm flag maps true to On and false to Off; Unknown comes only from errors or
-            // the initial state.
-            this[RS.PowerSupplyViewModel_SsACFail].Set(v.SsACFail ? StateEnum.On : StateEnum.Off);
-            this[RS.PowerSupplyViewModel_SsBatteryLow].Set(v.SsBatteryLow ? StateEnum.On : StateEnum.Off);
-            this[RS.PowerSupplyViewModel_SsDCLow].Set(v.SsDCLow ? StateEnum.On : StateEnum.Off);
-            this[RS.PowerSupplyViewModel_Ss24V].Set(v.Ss24V ? StateEnum.On : StateEnum.Off);
+            // Each alarm flag maps true to Error and false to Normal; Unknown comes only from errors
+            // or the initial state.
+            this[RS.PowerSupplyViewModel_SsACFail].Set(v.SsACFail ? StateEnum.Error : StateEnum.Normal);
+            this[RS.PowerSupplyViewModel_SsBatteryLow].Set(v.SsBatteryLow ? StateEnum.Error : StateEnum.Normal);
+            this[RS.PowerSupplyViewModel_SsDCLow].Set(v.SsDCLow ? StateEnum.Error : StateEnum.Normal);
+            this[RS.PowerSupplyViewModel_Ss24V].Set(v.Ss24V ? StateEnum.Error : StateEnum.Normal);
         }
 
         public void OnError(Exception error)

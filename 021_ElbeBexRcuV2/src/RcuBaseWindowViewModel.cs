@@ -13,6 +13,7 @@ using Net.Services.Trace;
 using NLog;
 using ElbeBex.Core;
 using ElbeBex.Core.Profiles;
+using JsonFileStorage = ElbeBex.Core.Profiles.JsonFileStorage;
 using ElbeBex.UrbNet;
 using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 using ElbeBex.View;

@@ -22,12 +22,15 @@ namespace Net.Services.Beacons
       { "Modulator", "Модулятор" }, { "Suppressor", "Подавитель" }, { "Puncher", "Манипулятор" }, { "PlcHead", "Головка ПЛК" },
       { "Width", "Длительность" }, { "Rise", "Фронт" }, { "Fall", "Спад" }, { "Span", "Интервал" },
       { "Delay", "Задержка" }, { "Efficiency", "Эффективность" },
+      { "DdmNarrow", "РГМ УК" }, { "SdmNarrow", "СГМ УК" }, { "PowerNarrow", "Мощность УК" },
+      { "DdmWide", "РГМ ШК" }, { "SdmWide", "СГМ ШК" }, { "PowerWide", "Мощность ШК" }, { "PhaseDiff", "Разность фаз" },
       { "CHANNEL1", "Канал 1" }, { "CHANNEL2", "Канал 2" }, { "CHANNEL3", "Канал 3" }
     };
 
     private static readonly Dictionary<string, string> Unit = new Dictionary<string, string>
     {
-      { "Ddm", "%" }, { "Sdm", "%" }, { "Power", "Вт" }, { "Frequency", "кГц" }, { "Phase", "°" },
+      { "Ddm", "%" }, { "Sdm", "%" }, { "Power", "Вт" }, { "DdmNarrow", "%" }, { "SdmNarrow", "%" }, { "PowerNarrow", "Вт" },
+      { "DdmWide", "%" }, { "SdmWide", "%" }, { "PowerWide", "Вт" }, { "PhaseDiff", "°" }, { "Frequency", "кГц" }, { "Phase", "°" },
       { "Temperature", "°C" }, { "Voltage", "В" }, { "Current", "А" }, { "DevCur", "А" },
       { "Width", "мкс" }, { "Rise", "мкс" }, { "Fall", "мкс" }, { "Span", "мкс" }, { "Delay", "мкс" }, { "Efficiency", "%" }
     };

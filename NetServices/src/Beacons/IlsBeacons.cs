@@ -219,8 +219,11 @@ namespace Net.Services.Beacons
     public static Task SetConfiguration(IGlideV2 glide, GlideModConfigChannelEnum channel, GlideModRev3ChannelLevel data) => D(glide).SetRecord("modCfg", channel, data);
     public static Task SetConfiguration(IGlideV2 glide, GlideKitEnum kit, GlideModRev3SBasicLimits data) => glide.SetConfiguration(kit, data);
 
-    public static GlideV2GlideModBounds GetConfiguration(GlideModRev3SBasicLimits limits, GlideModParamEnum param) => limits.GetConfiguration(param);
-    public static GlideV2GlideModBounds GetConfiguration(GlideModRev3SBasicLimits limits, GlideModDeviceParamEnum param) => limits.GetConfiguration(param);
+    public static LimitBounds<GlideModRev3AlarmEnabledEnum> GetConfiguration(GlideModRev3SBasicLimits limits, GlideModParamEnum param) => limits.GetConfiguration(param);
+    public static GlideV2GlideModBounds GetConfiguration(GlideModRev3SBasicLimits limits, GlideModDeviceParamEnum param) => limits.GetBounds(param);
+
+    public static Task<MonDevILSv3SChannelConfigurationBasicNarrAndWideGlide> GetConfiguration(IGlideV2 glide, GlideTransmitChannelEnum channel) => glide.GetConfiguration(channel);
+    public static Task SetConfiguration(IGlideV2 glide, GlideTransmitChannelEnum channel, MonDevILSv3SChannelConfigurationBasicNarrAndWideGlide data) => glide.SetConfiguration(channel, data);
 
     public static double GetConfiguration(GlideModRev3ChannelLevel level, GlideModConfigParamEnum param) => level.Get(param.ToString());
     public static void SetConfiguration(GlideModRev3ChannelLevel level, GlideModConfigParamEnum param, double value) => level.Set(param.ToString(), value);

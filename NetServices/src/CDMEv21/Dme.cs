@@ -65,6 +65,15 @@ namespace Net.Services.CDMEv21
 
     public double Cur => GetDouble("cur");
     public RatingEnum Rank => GetEnum<RatingEnum>("rank");
+
+    /// <summary>
+    /// The measurement as statistics of one value: current, lowest and highest are the same; it
+    /// is shown unless the kit has no such measurement.
+    /// </summary>
+    public decimal Current => (decimal)Cur;
+    public decimal Min => Current;
+    public decimal Max => Current;
+    public bool IsEnabled => Rank != RatingEnum.NotPresent;
   }
 
   /// <summary>
@@ -197,7 +206,7 @@ namespace Net.Services.Beacons
     public Task SetRecord(string kind, DmeV21KitEnum kit, Instance value) => Cfg.Write(kind + kit.KitNumber(), value);
     public Task<T> GetTelemetry<T>(string kind, DmeV21KitEnum kit, Func<Instance, T> wrap) => Read(kind + kit.KitNumber(), wrap);
 
-    internal static IReadOnlyList<T> Items<T>(Instance array, Func<Instance, T> wrap)
+    public static IReadOnlyList<T> Items<T>(Instance array, Func<Instance, T> wrap)
     {
       return Enumerable.Range(0, array.ItemsCount).Select(i => wrap(array.getItem(i))).ToList();
     }
@@ -248,6 +257,11 @@ namespace Net.Services.Beacons
     public static Task<ImpulseStat> GetImpulseRtt(IDmeV2M1 dme, DmeV21KitEnum kit) => D(dme).GetTelemetry("pulseStat", kit, i => new ImpulseStat(i));
     public static Task<IReadOnlyList<ReceiverSensStat>> GetRecieverRtt(IDmeV2M1 dme, DmeV21KitEnum kit) => dme.GetRecieverRtt(kit);
 
+    /// <summary>
+    /// The sampled envelope of the kit's reply pulse pair (record "pulseShape" + kit: its points).
+    /// </summary>
+    public static Task<IReadOnlyList<double>> GetShapeRtt(IDmeV2M1 dme, DmeV21KitEnum kit) => D(dme).GetTelemetry("pulseShape", kit, a => DmeV2M1Driver.Items(a, i => i.AsDouble()));
+
     public static DmeBounds GetConfiguration(CDMEv21TransmitterBound cfg, DmeV21TransmitParam p) => cfg.Get(p);
     public static DmeBounds GetConfiguration(CDMEv21ModulatorBound cfg, DmeV21ImpulseParam p) => cfg.Get(p);
     public static DmeBounds GetConfiguration(IReadOnlyList<CDMEv21ReceiverSens> cfg, DmeV21RecieverDelayParam p) => cfg[(int)p].Delay;
@@ -255,6 +269,16 @@ namespace Net.Services.Beacons
 
     public static DmeStat GetStatistic(TransmitterStat rtt, DmeV21TransmitParam p) => rtt.Get(p);
     public static DmeStat GetStatistic(TransmitterStat rtt, int p) => rtt.Get((DmeV21TransmitParam)p);
+    public static ImpulseValue GetStatistic(ImpulseStat rtt, DmeV21ImpulseParam p)
+    {
+      switch (p)
+      {
+        case DmeV21ImpulseParam.Width: return rtt.Width;
+        case DmeV21ImpulseParam.Rise: return rtt.Rise;
+        case DmeV21ImpulseParam.Fall: return rtt.Fall;
+        default: return rtt.Span;
+      }
+    }
     public static DmeStat GetStatistic(IReadOnlyList<ReceiverSensStat> rtt, DmeV21RecieverDelayParam p) => rtt[(int)p].Delay;
     public static DmeStat GetStatistic(IReadOnlyList<ReceiverSensStat> rtt, DmeV21RecieverEfficiencyParam p) => rtt[(int)p].Efficiency;
 

@@ -30,7 +30,7 @@ namespace Net.Services.FFMRev2
   {
     public ChannelRole(Instance instance) : base(instance) { }
 
-    public int Carr_freq { get => (int)GetLong("carr_freq"); set => SetLong("carr_freq", value); }
+    public long Carr_freq { get => GetLong("carr_freq"); set => SetLong("carr_freq", value); }
     public DeviceRoleEnum Dev_role { get => GetEnum<DeviceRoleEnum>("dev_role"); set => SetEnum("dev_role", value); }
   }
 
@@ -189,6 +189,8 @@ namespace Net.Services.Beacons
     }
 
     public IFfmRev2 Ffm => this;
+
+    public Task<Instance> ReadRecord(string name) => Read(name);
     public string VirtualPath => DevicePath;
 
     private async Task<T> Get<T>(string name, Func<Instance, T> wrap) => wrap(await Read(name).ConfigureAwait(false));
@@ -233,6 +235,14 @@ namespace Net.Services.Beacons
     public static Task<SChannelConfigurationBasicSingle> GetConfiguration(IFfmBeacon ffm, EChannelEnum channel) => ffm.Ffm.GetChannelLimits(channel);
     public static Task SetConfiguration(IFfmBeacon ffm, EChannelEnum channel, SChannelConfigurationBasicSingle value) => ffm.Ffm.SetChannelLimits(channel, value);
     public static LimitBounds<AlarmEnabledEnum> GetConfiguration(SChannelConfigurationBasicSingle cfg, FfmChannelsParamEnum param) => cfg.GetConfiguration(param);
+
+    /// <summary>
+    /// Statistics of the channel's measured parameters (record "channelStat" + channel).
+    /// </summary>
+    public static async Task<SBasicStats> GetStatistic(IFfmBeacon ffm, EChannelEnum channel)
+    {
+      return new SBasicStats(await ((FfmBeaconDriver)ffm).ReadRecord("channelStat" + channel).ConfigureAwait(false));
+    }
     public static string GetDisplayName(Enum value) => BeaconTexts.Name(value);
   }
 }

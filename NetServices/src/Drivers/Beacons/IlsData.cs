@@ -38,6 +38,11 @@ namespace Net.Services.Drivers.MonDevILSv3
 
     public MonDevILSv3EAntUsageTypeEnum UsageType => GetEnum<MonDevILSv3EAntUsageTypeEnum>("usageType");
 
+    /// <summary>
+    /// Gain of the channel's receiver.
+    /// </summary>
+    public long Gain { get => GetLong("gain"); set => SetLong("gain", value); }
+
     public LimitBounds<MonDevILSv3AlarmEnabledEnum> GetConfiguration<TParam>(TParam param) where TParam : struct, Enum
     {
       return new LimitBounds<MonDevILSv3AlarmEnabledEnum>(Item(param.ToString()));
@@ -99,7 +104,15 @@ namespace Net.Services.Drivers.GlideModRev3
   {
     public GlideModRev3SBasicLimits(Instance instance) : base(instance) { }
 
-    public Net.Services.Drivers.CfgGlideV2.GlideV2GlideModBounds GetConfiguration<TParam>(TParam param) where TParam : struct, Enum
+    public LimitBounds<GlideModRev3AlarmEnabledEnum> GetConfiguration<TParam>(TParam param) where TParam : struct, Enum
+    {
+      return new LimitBounds<GlideModRev3AlarmEnabledEnum>(Item(param.ToString()));
+    }
+
+    /// <summary>
+    /// The bounds of one of the kit's own parameters, in the decimal form the kit editors use.
+    /// </summary>
+    public Net.Services.Drivers.CfgGlideV2.GlideV2GlideModBounds GetBounds<TParam>(TParam param) where TParam : struct, Enum
     {
       return new Net.Services.Drivers.CfgGlideV2.GlideV2GlideModBounds(Item(param.ToString()));
     }
@@ -131,9 +144,19 @@ namespace Net.Services.Drivers.GlideModRev3
 
 namespace Net.Services.Drivers.CfgGlideV2
 {
-  public class GlideV2GlideModBounds : LimitBounds<Net.Services.Drivers.GlideModRev3.GlideModRev3AlarmEnabledEnum>
+  /// <summary>
+  /// Limits of one of a glide path modulator kit's own parameters (items up, down, mid,
+  /// warningPercent, alarmEnable).
+  /// </summary>
+  public class GlideV2GlideModBounds : UrbStruct
   {
     public GlideV2GlideModBounds(Instance instance) : base(instance) { }
+
+    public decimal Up { get => (decimal)GetDouble("up"); set => SetDouble("up", (double)value); }
+    public decimal Down { get => (decimal)GetDouble("down"); set => SetDouble("down", (double)value); }
+    public decimal Mid { get => (decimal)GetDouble("mid"); set => SetDouble("mid", (double)value); }
+    public int WarningPercent { get => (int)GetLong("warningPercent"); set => SetLong("warningPercent", value); }
+    public Net.Services.Drivers.GlideModRev3.GlideModRev3AlarmEnabledEnum AlarmEnable { get => GetEnum<Net.Services.Drivers.GlideModRev3.GlideModRev3AlarmEnabledEnum>("alarmEnable"); set => SetEnum("alarmEnable", value); }
   }
 
   /// <summary>
@@ -212,16 +235,18 @@ namespace Net.Services.Drivers.CfgGlideV2
 
   public enum GlideTransmitGainParam { GainNarrow, GainWide }
 
-  public enum GlideTransmitLimitParamEnum { Ddm, Sdm, Power }
+  public enum GlideTransmitLimitParamEnum { DdmNarrow, SdmNarrow, PowerNarrow, DdmWide, SdmWide, PowerWide }
 
   public enum GlideControlChannelEnum { Near, Far }
 
-  public enum GlideControlChannelLimitParam { DevCur, Power, SWR }
+  public enum GlideControlChannelLimitParam { SWR, Power, DevCur }
 }
 
 namespace Net.Services.Drivers.LocModRev4
 {
   public enum LocModDeviceEnum { Modulator, Suppressor, Puncher, PlcHead }
+
+  public enum LocModParamEnum { Ddm, Sdm, Power, Frequency }
 
   public enum LocModRev4AlarmEnabledEnum
   {
@@ -264,13 +289,11 @@ namespace Net.Services.Drivers.CfgLocV2
     public void Set(string param, double value) => SetDouble(param, value);
   }
 
-  public enum LocModParamEnum { Ddm, Sdm, Power, Frequency }
-
   public enum LocModConfigParamEnum { Ddm, Sdm, Power, Phase }
 
   public enum LocModConfigDeviceEnum { Kit1Course, Kit1Clearance, Kit2Course, Kit2Clearance }
 
-  public enum LocTransmitChannelLimitParam { Ddm, Sdm, Power }
+  public enum LocTransmitChannelLimitParam { DdmNarrow, SdmNarrow, PowerNarrow, DdmWide, SdmWide, PowerWide, PhaseDiff }
 
   public enum LocTransmitChannelParamGain { GainNarrow, GainWide }
 

@@ -1,0 +1,97 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Net.Services.Beacons;
+using Net.Services.Drivers.CfgGlideV2;
+using Net.Services.Drivers.MonDevILSv3;
+using Net.Services.Trace;
+using ElbeBex.Core;
+using ElbeBex.RcuV2.Annotations;
+
+namespace ElbeBex.RcuV2
+{
+    /// <summary>
+    /// Таблица управления каналами
+    /// </summary>
+    public class GlideControlGridViewModel : ExtendedGridWithLimitedValuesViewModel<SSimpleStats, MonDevILSv3SChannelConfigurationBasicSingle>
+    {
+        private readonly IGlideV2 _glide;
+        private readonly IAuthService _authService;
+        private readonly Net.Services.IMapService _map;
+        private readonly TormenoTracer _tormenoTracer;
+
+        /// <summary>
+        /// Receive channel grid for the glide path: control checkbox, limit columns and one gain
+        /// column.
+        /// </summary>
+        public GlideControlGridViewModel([NotNull] IGlideV2 glide, [NotNull] IAuthService authService, [NotNull] Net.Services.IMapService map, TormenoTracer tormenoTracer) : base("GlideControlGridViewModel")
+        {
+            if (glide == null) throw new ArgumentNullException(nameof(glide));
+            if (authService == null) throw new ArgumentNullException(nameof(authService));
+            if (map == null) throw new ArgumentNullException(nameof(map));
+            _glide = glide;
+            _authService = authService;
+            _map = map;
+            _tormenoTracer = tormenoTracer;
+            DisplayName = RS.ControlChannelsViewModel_DisplayName;
+            Execute.OnUIThread(() =>
+            {
+                Columns.AddRange(new ExtendedGridColumn[]
+                {
+                    new RefreshIndicatorColumn{DisplayName =RS.ExtendedGridColumn_RefreshIndicator},
+                    new DisplayNameColumn{DisplayName = RS.ExtendedGridColumn_ChannelDisplayName},
+                    new CheckBoxColumn(0){DisplayName = RS.ExtendedGridColumn_Control}
+                });
+                Columns.AddRange(((GlideControlChannelLimitParam[]) Enum.GetValues(typeof(GlideControlChannelLimitParam))).Select((v,i)=> new LimitedValueColumn(i+1)
+                {
+                    DisplayName = v.GetDisplayName() + ", " + v.GetDisplayUnits(),
+                    FormatString = v.GetFormatString()
+                }));
+                // The gain column index 4 follows the limit columns at 1 upward, so it assumes
+                // three limit parameters; it must match the position of the gain cell in each row.
+                Columns.Add(new TextBoxWithTextColumn(4){DisplayName = RS.LocControlGridViewModel_LocControlGridViewModel_Gain, EditedValueFormatString = "0", ViewedValueFormatString = "0.00"});
+            });
+        }
+
+        /// <summary>
+        /// Unit updates are switched to manual for the length of the auto gain dialog and restored
+        /// in AfterExecuteAutoGainDialog, so both overrides must stay paired.
+        /// </summary>
+        protected override void BeforeExecuteAutoGainDialog()
+        {
+            _glide.ManualUpdateUnitsMode = true;
+            base.BeforeExecuteAutoGainDialog();
+        }
+
+        protected override async Task RollbackSettings()
+        {
+            await _glide.Cfg.Rollback();
+        }
+
+        protected override async Task ApplySettings()
+        {
+            await _glide.Cfg.Apply();
+        }
+
+        protected override void AfterExecuteAutoGainDialog()
+        {
+            _glide.ManualUpdateUnitsMode = false;
+            base.AfterExecuteAutoGainDialog();
+        }
+
+        protected override async Task InternalInit()
+        {
+            // Only channels whose configuration marks them for signal receive become rows; the
+            // reads are awaited one after another.
+            foreach (var ch in ((GlideControlChannelEnum[]) Enum.GetValues(typeof(GlideControlChannelEnum))))
+            {                
+                var cfg = await _glide.GetConfiguration(ch);
+                if (cfg.UsageType == MonDevILSv3EAntUsageTypeEnum.SignalReceive)
+                {
+                    Items.Add(new GlideControlRow(ch, _glide, _map, _authService, _tormenoTracer));
+                }
+            }
+        }
+    }
+}
