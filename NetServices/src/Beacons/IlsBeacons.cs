@@ -136,7 +136,7 @@ namespace Net.Services.Beacons
     Task SetConfiguration(EAdditionalyAntEnum ant, MonDevILSv3SChannelConfigurationBasicSingle data);
     Task SetConfiguration(LocModDeviceEnum device, LocModRev4SBasicLimits data);
     Task<LocStats> GetStatistic(LocModDeviceEnum device);
-    Task<int> GetCountAvg(ChannelNumberEnum channel, int kit);
+    Task<int> GetCountAvg(ChannelNumberEnum channel, int monitorDirection);
   }
 
   public class GlideV2Driver : IlsBeaconBase, IGlideV2
@@ -174,7 +174,12 @@ namespace Net.Services.Beacons
     public Task SetConfiguration(EAdditionalyAntEnum ant, MonDevILSv3SChannelConfigurationBasicSingle data) => SetRecord("monCfg", ant, data);
     public Task SetConfiguration(LocModDeviceEnum device, LocModRev4SBasicLimits data) => SetRecord("modLimits", device, data);
     public Task<LocStats> GetStatistic(LocModDeviceEnum device) => GetTelemetry("modStat", device, i => new LocStats(i));
-    public Task<int> GetCountAvg(ChannelNumberEnum channel, int kit) => base.GetCountAvg(channel, kit);
+    /// <summary>
+    /// How many measurements the channel's averages hold now in the monitor at the complex's
+    /// direction <paramref name="monitorDirection"/>: the kits' monitors stand at directions 3
+    /// (kit 1) and 4 (kit 2).
+    /// </summary>
+    public Task<int> GetCountAvg(ChannelNumberEnum channel, int monitorDirection) => base.GetCountAvg(channel, monitorDirection - 2);
   }
 
   public static class LocalizerV2Helper
