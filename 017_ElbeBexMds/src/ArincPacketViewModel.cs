@@ -2,7 +2,6 @@ using System;
 using Net;
 using Net.Services;
 using Net.Services.Mds;
-using Net.Desc;
 
 namespace ElbeBex.Mds
 {

@@ -1,3 +1,4 @@
+using CommonKit;
 using System;
 using System.Collections.Generic;
 using System.Linq;

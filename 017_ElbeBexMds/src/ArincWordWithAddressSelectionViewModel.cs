@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using CommonKit;
 using Tormeno.Net.Desc;
-using Tormeno.Net.Desc.Shortcut;
 using Net.Services;
 using Net.Services.Mds;
 using ElbeBex.View;

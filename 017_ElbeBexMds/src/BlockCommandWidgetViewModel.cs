@@ -1,3 +1,4 @@
+using CommonKit;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

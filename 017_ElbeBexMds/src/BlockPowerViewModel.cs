@@ -60,7 +60,7 @@ namespace ElbeBex.Mds
                 SecondIndicator = {DisplayName = "115 В"},
             };
 
-            _powerDirection = EPowerDirectionEnum.Not;
+            _powerDirection = EPowerDirectionEnum.Off;
             
             _powerButton = new ToggleSwitchButtonViewModel
             {
@@ -94,14 +94,14 @@ namespace ElbeBex.Mds
             {
                 // With no power present the click turns power on. To115 and From115 both fall
                 // through to Off.
-                if (_powerDirection == EPowerDirectionEnum.Not)
+                if (_powerDirection == EPowerDirectionEnum.Off)
                 {
                     await _driver.Power(ESwitchEnum.On).ConfigureAwait(false);
                     return;
                 }
 
 
-                if (_powerDirection == EPowerDirectionEnum.Timeout)
+                if (_powerDirection == EPowerDirectionEnum.Error)
                 {
                     Caliburn.Micro.IoC.Get<IWindowManager>()
                         .ShowError("Ошибка", "В данный момент питание подавать нельзя");
@@ -131,12 +131,12 @@ namespace ElbeBex.Mds
         {
             // While hidden the driver is not queried, and Not is reported instead, so the
             // indicators show Unknown.
-            return IsVisible ? _driver.ConnectedBlocks() : Task.FromResult(EConnectedBlocksEnum.Not);
+            return IsVisible ? _driver.ConnectedBlocks() : Task.FromResult(EConnectedBlocksEnum.None);
         }
 
         private Task<EPowerDirectionEnum> UpdatePowerBlock()
         {
-            return IsVisible ? _driver.GetPowerDirection() : Task.FromResult(EPowerDirectionEnum.Not);
+            return IsVisible ? _driver.GetPowerDirection() : Task.FromResult(EPowerDirectionEnum.Off);
         }
 
 
@@ -158,15 +158,15 @@ namespace ElbeBex.Mds
 
             switch (sample.Value)
             {
-                case EConnectedBlocksEnum.Not:
+                case EConnectedBlocksEnum.None:
                     _chassisState.FirstIndicator.State = StateEnum.Unknown;
                     _chassisState.SecondIndicator.State = StateEnum.Unknown;
                     break;
-                case EConnectedBlocksEnum.Ils85:
+                case EConnectedBlocksEnum.Ils:
                     _chassisState.FirstIndicator.State = StateEnum.Normal;
                     _chassisState.SecondIndicator.State = StateEnum.None;
                     break;
-                case EConnectedBlocksEnum.Vor85:
+                case EConnectedBlocksEnum.Vor:
                     _chassisState.FirstIndicator.State = StateEnum.None;
                     _chassisState.SecondIndicator.State = StateEnum.Normal;
                     break;
@@ -175,7 +175,7 @@ namespace ElbeBex.Mds
                     _chassisState.FirstIndicator.State = StateEnum.Error;
                     _chassisState.SecondIndicator.State = StateEnum.Error;
                     break;
-                case EConnectedBlocksEnum.NotChassis:
+                case EConnectedBlocksEnum.Unknown:
                     _chassisState.FirstIndicator.State = StateEnum.None;
                     _chassisState.SecondIndicator.State = StateEnum.None;
                     break;
@@ -207,28 +207,28 @@ namespace ElbeBex.Mds
 
             switch (_powerDirection)
             {
-                case EPowerDirectionEnum.Not:
+                case EPowerDirectionEnum.Off:
                     _powerState.FirstIndicator.State = StateEnum.None;
                     _powerState.SecondIndicator.State = StateEnum.None;
                     _powerButton.Button.IsPressed = false;
                     _powerButton.IsEnabled = true;
                     _powerButton.Button.DisplayName = "Включить сеть 115 В";
                     break;
-                case EPowerDirectionEnum.To115:
+                case EPowerDirectionEnum.A:
                     _powerState.FirstIndicator.State = StateEnum.Normal;
                     _powerState.SecondIndicator.State = StateEnum.None;
                     _powerButton.Button.IsPressed = true;
                     _powerButton.IsEnabled = true;
                     _powerButton.Button.DisplayName = "Отключить";
                     break;
-                case EPowerDirectionEnum.From115:
+                case EPowerDirectionEnum.B:
                     _powerState.FirstIndicator.State = StateEnum.None;
                     _powerState.SecondIndicator.State = StateEnum.Normal;
                     _powerButton.Button.IsPressed = true;
                     _powerButton.IsEnabled = true;
                     _powerButton.Button.DisplayName = "Отключить";
                     break;
-                case EPowerDirectionEnum.Timeout:
+                case EPowerDirectionEnum.Error:
                     _powerState.FirstIndicator.State = StateEnum.Error;
                     _powerState.SecondIndicator.State = StateEnum.Error;
                     _powerButton.IsEnabled = false;

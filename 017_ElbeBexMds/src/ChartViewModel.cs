@@ -13,7 +13,6 @@ using LiveCharts.Wpf;
 using ElbeBex.Mds;
 using ElbeBex.Mds.Drivers;
 using ElbeBex.View;
-using ElbeBex.View.Interfaces;
 
 namespace ElbeBex.Mds;
 

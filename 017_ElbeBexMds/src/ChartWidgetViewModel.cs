@@ -3,7 +3,6 @@ using Caliburn.Micro;
 using Tormeno.Net.Desc;
 using ElbeBex.Mds.Drivers;
 using ElbeBex.View;
-using ElbeBex.View.Interfaces;
 
 namespace ElbeBex.Mds;
 

@@ -150,7 +150,7 @@ namespace ElbeBex.Mds
             KeyValuePair<EVorCommutationEnum, string[]> commutation, ProgressCallback progress)
         {
             progress.Invoke(
-                $"Коммутируем источник питания {MdsHelper.GetDisplayName(commutation.Key)}");
+                $"Коммутируем источник питания {Net.Services.Mds.MdsHelper.GetDisplayName(commutation.Key)}");
             await Ascd.Driver.SetVorCommutation(commutation.Key);
             // At 5 V per division, the mean reading covers the 12.5..15.5 V grading window.
             await Oscilloscope.Driver.SetPositionParameters(ch, 0.01, 0, 5, 0);
@@ -162,7 +162,7 @@ namespace ElbeBex.Mds
             ResultCollection.Add(IsVoltageWithinAcceptableLimits(mean, commutation.Key));
 
             progress.Invoke(
-                $"Напряжение источника питания {MdsHelper.GetDisplayName(commutation.Key)}:" +
+                $"Напряжение источника питания {Net.Services.Mds.MdsHelper.GetDisplayName(commutation.Key)}:" +
                 $" {Math.Round(mean, 3).ToString("F3", CultureInfo.InvariantCulture)} В" +
                 $" ({ResultCollection.Last().GetDisplayName()})");
 
@@ -182,7 +182,7 @@ namespace ElbeBex.Mds
         private async Task PulseLevelTest(ChannelEnum ch,
             KeyValuePair<EVorCommutationEnum, string[]> commutation, ProgressCallback progress)
         {
-            progress.Invoke($"Коммутируем источник питания {MdsHelper.GetDisplayName(commutation.Key)}");
+            progress.Invoke($"Коммутируем источник питания {Net.Services.Mds.MdsHelper.GetDisplayName(commutation.Key)}");
             await Ascd.Driver.SetVorCommutation(commutation.Key);
             // The vertical scales are tried from the finest to the coarsest, in volts per
             // division.
@@ -211,7 +211,7 @@ namespace ElbeBex.Mds
 
             // pkpk is in volts and is shown in millivolts, so 0.075 V appears as 75.0 mV.
             progress.Invoke(
-                $"Уровень пульсаций напряжения {MdsHelper.GetDisplayName(commutation.Key)}:" +
+                $"Уровень пульсаций напряжения {Net.Services.Mds.MdsHelper.GetDisplayName(commutation.Key)}:" +
                 $" {Math.Round(pkpk * 1000, 1).ToString("F1", CultureInfo.InvariantCulture)} мВ" +
                 $" ({ResultCollection.Last().GetDisplayName()})");
 

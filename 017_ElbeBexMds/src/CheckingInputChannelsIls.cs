@@ -1,12 +1,9 @@
-using ElbeBex.Core.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using Tormeno.Core;
 using ElbeBex.Mds.Drivers;
-using Net.Services.Gspn;
 using Net.Services.Gspn1;
 using Net.Services.Gspn1.Cuba;
 using NLog;

@@ -1,11 +1,8 @@
-using ElbeBex.Core.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Tormeno.Core;
 using ElbeBex.Core;
 using ElbeBex.Mds.Drivers;
-using Net.Services.Gspn;
 using Net.Services.Gspn1;
 using Net.Services.Gspn1.Cuba;
 using NLog;

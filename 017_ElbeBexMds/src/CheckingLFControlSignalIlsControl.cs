@@ -69,18 +69,18 @@ namespace ElbeBex.Mds
         /// </summary>
         protected override void MakeDefautlScriptResult()
         {
-            this.ScriptResultsKeyValue.Add(ResultKey, new[] { this.Dash });
-            this.ScriptResultsKeyValue.Add(LFCNResultKey, new[] { this.Dash, this.Dash });
-            this.ScriptResultsKeyValue.Add(LFCNMResultKey, new[] { this.Dash, this.Dash });
+            this.ScriptResultsKeyValue.Add(ResultKey, new[] { Dash });
+            this.ScriptResultsKeyValue.Add(LFCNResultKey, new[] { Dash, Dash });
+            this.ScriptResultsKeyValue.Add(LFCNMResultKey, new[] { Dash, Dash });
 
-            this.ScriptResultsKeyValue.Add(LFCSResultKey, new[] { this.Dash, this.Dash });
-            this.ScriptResultsKeyValue.Add(LFCSMResultKey, new[] { this.Dash, this.Dash });
+            this.ScriptResultsKeyValue.Add(LFCSResultKey, new[] { Dash, Dash });
+            this.ScriptResultsKeyValue.Add(LFCSMResultKey, new[] { Dash, Dash });
 
-            this.ScriptResultsKeyValue.Add(LFCFMResultKey, new[] { this.Dash, this.Dash });
-            this.ScriptResultsKeyValue.Add(ControlOff, new[] { this.Dash });
-            this.ScriptResultsKeyValue.Add(ControlOffAvg, new[] { this.Dash });
-            this.ScriptResultsKeyValue.Add(ControlOn, new[] { this.Dash });
-            this.ScriptResultsKeyValue.Add(ControlOnAvg, new[] { this.Dash });
+            this.ScriptResultsKeyValue.Add(LFCFMResultKey, new[] { Dash, Dash });
+            this.ScriptResultsKeyValue.Add(ControlOff, new[] { Dash });
+            this.ScriptResultsKeyValue.Add(ControlOffAvg, new[] { Dash });
+            this.ScriptResultsKeyValue.Add(ControlOn, new[] { Dash });
+            this.ScriptResultsKeyValue.Add(ControlOnAvg, new[] { Dash });
         }
 
         protected override async Task<ScriptResult> ScriptBody(CancellationToken cancel, ProgressCallback progress)

@@ -59,16 +59,16 @@ namespace ElbeBex.Mds
 
         protected override void MakeDefautlScriptResult()
         {
-            this.ScriptResultsKeyValue.Add(LFMNResultKey, new[] { this.Dash, this.Dash });
-            this.ScriptResultsKeyValue.Add(LFMNPResultKey, new[] { this.Dash, this.Dash });
+            this.ScriptResultsKeyValue.Add(LFMNResultKey, new[] { Dash, Dash });
+            this.ScriptResultsKeyValue.Add(LFMNPResultKey, new[] { Dash, Dash });
 
-            this.ScriptResultsKeyValue.Add(LFMXResultKey, new[] { this.Dash, this.Dash });
-            this.ScriptResultsKeyValue.Add(LFMXPResultKey, new[] { this.Dash, this.Dash });
+            this.ScriptResultsKeyValue.Add(LFMXResultKey, new[] { Dash, Dash });
+            this.ScriptResultsKeyValue.Add(LFMXPResultKey, new[] { Dash, Dash });
 
-            this.ScriptResultsKeyValue.Add(TestGPNOff, new[] { this.Dash });
-            this.ScriptResultsKeyValue.Add(TestGPNOffPuls, new[] { this.Dash });
-            this.ScriptResultsKeyValue.Add(TestGPNOn, new[] { this.Dash });
-            this.ScriptResultsKeyValue.Add(TestGPNOnPuls, new[] { this.Dash });
+            this.ScriptResultsKeyValue.Add(TestGPNOff, new[] { Dash });
+            this.ScriptResultsKeyValue.Add(TestGPNOffPuls, new[] { Dash });
+            this.ScriptResultsKeyValue.Add(TestGPNOn, new[] { Dash });
+            this.ScriptResultsKeyValue.Add(TestGPNOnPuls, new[] { Dash });
         }
 
         protected override async Task<ScriptResult> ScriptBody(CancellationToken cancel, ProgressCallback progress)
@@ -81,7 +81,7 @@ namespace ElbeBex.Mds
 
             // Unlike the control script, the result of the mode switch is not checked here, so
             // measurements go ahead even if it failed.
-            await this.SetStandbyMode(progress, CurrDevTypeEnum.GP);
+            await this.SetStandbyMode(progress, CurrDevTypeEnum.Glide);
 
             await this.Wait(2, progress);
             double mean_min = await this.Oscilloscope.Driver.GetMean(ChannelEnum.Ch1);
@@ -106,7 +106,7 @@ namespace ElbeBex.Mds
             // mean would be taken under AC coupling.
             await this.Oscilloscope.Driver.SetCoupling(ChannelEnum.Ch1, CouplingEnum.Dc);
             await this.Oscilloscope.Driver.SetVerticalScale(ChannelEnum.Ch1, 5);
-            await this.SetSelfTestMode(progress, CurrDevTypeEnum.GP);
+            await this.SetSelfTestMode(progress, CurrDevTypeEnum.Glide);
 
             // Longer 5 s settle after entering self-test than the 2 s used in standby.
             await this.Wait(5, progress);
@@ -135,7 +135,7 @@ namespace ElbeBex.Mds
             this.ScriptResultsKeyValue[LFMXPResultKey] = new[] { GetStringValue(pkpk_max, 2) };
 
             // Returns the GP channel to standby before the Passed result is reported.
-            await this.SetStandbyMode(progress, CurrDevTypeEnum.GP);
+            await this.SetStandbyMode(progress, CurrDevTypeEnum.Glide);
 
             return ScriptResult.Passed;
         }

@@ -8,13 +8,7 @@ using System.Threading.Tasks;
 using Tormeno.Net.Desc;
 using CommonKit;
 using System.Globalization;
-using ElbeBex.Core.Model.InjectedScripts;
 using ElbeBex.Mds.Drivers;
-using ElbeBex.Mds.Properties;
-using ElbeBex.Mds.ViewModels;
-using ElbeBex.Mds.TelsavelSpecification;
-using ElbeBex.Mds.Correction;
-using ElbeBex.Mds.Drivers3462.Parameters;
 
 namespace ElbeBex.Mds
 {

@@ -94,7 +94,7 @@ namespace ElbeBex.Mds
         {
             // Standby has to succeed before the oscilloscope is set up; otherwise the run stops
             // with Error and only the overall key is written.
-            var setStandBy = await SetStandbyMode(progress, CurrDevTypeEnum.Ascd);
+            var setStandBy = await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
             
             if (!setStandBy)
             {
@@ -188,7 +188,7 @@ namespace ElbeBex.Mds
             #region Для режима включенной передачи
 
             // 11 + 12
-            var setSelfTest = await SetSelfTestMode(progress, CurrDevTypeEnum.Ascd);
+            var setSelfTest = await SetSelfTestMode(progress, CurrDevTypeEnum.Loc);
             
             if (!setSelfTest)
             {
@@ -261,7 +261,7 @@ namespace ElbeBex.Mds
 
             // Returns the unit to standby before reporting; its outcome is not checked, so a
             // failed switch here does not change the result.
-            await SetStandbyMode(progress, CurrDevTypeEnum.Ascd);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
             return GetMinResult();
         }
         #endregion

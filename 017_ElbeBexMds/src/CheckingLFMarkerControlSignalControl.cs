@@ -141,7 +141,7 @@ namespace ElbeBex.Mds
 
             await MdsHelper.SetOscilloscopeVor(
                Ascd.Driver,
-               EVorCommutationEnum.VorContainer,
+               EVorCommutationEnum.LfMarkerControl,
                progress);
 
             await SetStandbyMode(progress);
@@ -152,7 +152,7 @@ namespace ElbeBex.Mds
             // In standby, AC coupling must show under 1 V peak-to-peak, meaning no tone is
             // present.
             ResultCollection.Add(
-                offValue < 1 ? ScriptResult.Good : ScriptResult.Bad);
+                offValue < 1 ? ScriptResult.Passed : ScriptResult.Failed);
 
             ScriptResultsKeyValue[AOffResultKey] =
                 new[] { GetStringValue(offValue), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
@@ -176,7 +176,7 @@ namespace ElbeBex.Mds
                                             .GetMean(channel, true);
 
             ResultCollection.Add(
-                offMean < 0.25 ? ScriptResult.Good : ScriptResult.Bad);
+                offMean < 0.25 ? ScriptResult.Passed : ScriptResult.Failed);
 
             ScriptResultsKeyValue[LOffResultKey] =
                 new[] { GetStringValue(offMean), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
@@ -297,8 +297,8 @@ namespace ElbeBex.Mds
             ResultCollection.Add(
                 measOn[MeasType.PK2PK] <= 3.5
                 && measOn[MeasType.PK2PK] >= 1.0
-                    ? ScriptResult.Good
-                    : ScriptResult.Bad);
+                    ? ScriptResult.Passed
+                    : ScriptResult.Failed);
 
             ScriptResultsKeyValue[A30ResultKey] =
                 new[] { GetStringValue(measOn[MeasType.PK2PK]), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
@@ -309,8 +309,8 @@ namespace ElbeBex.Mds
             ResultCollection.Add(
                 measOn[MeasType.FREQUENCY] >= 2.85 * 1000
                 && measOn[MeasType.FREQUENCY] <= 3.15 * 1000
-                    ? ScriptResult.Good
-                    : ScriptResult.Bad);
+                    ? ScriptResult.Passed
+                    : ScriptResult.Failed);
 
             ScriptResultsKeyValue[F30ResultKey] =
                 new[]
@@ -378,8 +378,8 @@ namespace ElbeBex.Mds
             ResultCollection.Add(
                 measOn[MeasType.PK2PK] <= 3.5
                 && measOn[MeasType.PK2PK] >= 1.0
-                    ? ScriptResult.Good
-                    : ScriptResult.Bad);
+                    ? ScriptResult.Passed
+                    : ScriptResult.Failed);
 
             ScriptResultsKeyValue[A13ResultKey] =
                 new[] { GetStringValue(measOn[MeasType.PK2PK]), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
@@ -390,8 +390,8 @@ namespace ElbeBex.Mds
             ResultCollection.Add(
                 measOn[MeasType.FREQUENCY] >= 1.20 * 1000
                 && measOn[MeasType.FREQUENCY] <= 1.40 * 1000
-                    ? ScriptResult.Good
-                    : ScriptResult.Bad);
+                    ? ScriptResult.Passed
+                    : ScriptResult.Failed);
 
             ScriptResultsKeyValue[F13ResultKey] =
                 new[]
@@ -457,8 +457,8 @@ namespace ElbeBex.Mds
             ResultCollection.Add(
                 measOn[MeasType.PK2PK] <= 3.5
                 && measOn[MeasType.PK2PK] >= 1.0
-                    ? ScriptResult.Good
-                    : ScriptResult.Bad);
+                    ? ScriptResult.Passed
+                    : ScriptResult.Failed);
 
             ScriptResultsKeyValue[A04ResultKey] =
                 new[] { GetStringValue(measOn[MeasType.PK2PK]), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
@@ -469,8 +469,8 @@ namespace ElbeBex.Mds
             ResultCollection.Add(
                 measOn[MeasType.FREQUENCY] >= 350
                 && measOn[MeasType.FREQUENCY] <= 450
-                    ? ScriptResult.Good
-                    : ScriptResult.Bad);
+                    ? ScriptResult.Passed
+                    : ScriptResult.Failed);
 
             ScriptResultsKeyValue[F04ResultKey] =
                 new[]

@@ -9,7 +9,6 @@ using Net;
 using Net.Services.ASCD;
 using Net.Services.Gspn1.Cuba;
 using ElbeBex.Mds.Drivers;
-using ElbeBex.Mds.Properties;
 
 namespace ElbeBex.Mds
 {
@@ -80,13 +79,13 @@ namespace ElbeBex.Mds
 
 			await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, channel, CouplingEnum.Dc, TriggerMode.Auto, 0);
 			await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 0.01, 0, 1, 0);
-			await Ascd.Driver.SetOscilloscopeVor(EVorCommutationEnum.Dme, progress);
+			await Ascd.Driver.SetOscilloscopeVor(EVorCommutationEnum.MarkerTelephone, progress);
 			await SetStandbyMode(progress);
 
 			var lOff = await Oscilloscope.Driver.GetMean(channel);
 			// With DC coupling and the generator off, the mean level must lie strictly inside ±0.1
 			// V; exactly 0.1 V fails.
-			ResultCollection.Add((lOff < 0.1) && (lOff > -0.1) ? ScriptResult.Success : ScriptResult.Failed);
+			ResultCollection.Add((lOff < 0.1) && (lOff > -0.1) ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[LOffResultKey] = new[] { GetStringValue(lOff, 2), ResultCollection.Last().GetDisplayName()};
 			progress(string.Format("'Телефон РПМ'. Уровень, КГ отключен: {0} В ({1})", GetStringValue(lOff, 2), ResultCollection.Last().GetDisplayName()));
 			var dataArgsLoff = await Oscilloscope.Driver.GetWaveFormData();
@@ -97,7 +96,7 @@ namespace ElbeBex.Mds
 			// it must come after the mean measurement, which needs DC coupling.
 			await Oscilloscope.Driver.SetCoupling(channel, CouplingEnum.Ac);
 			var aOff = await Oscilloscope.Driver.GetPkPk(channel);
-			ResultCollection.Add(aOff < 4.5 ? ScriptResult.Success : ScriptResult.Failed);
+			ResultCollection.Add(aOff < 4.5 ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[AOffResultKey] = new[] { GetStringValue(aOff, 2), ResultCollection.Last().GetDisplayName()};
 			progress(string.Format("'Телефон РПМ'. Амплитуда, КГ отключен: {0} В ({1})", GetStringValue(aOff, 2), ResultCollection.Last().GetDisplayName()));
 			var dataArgsAoff = await Oscilloscope.Driver.GetWaveFormData();
@@ -166,11 +165,11 @@ namespace ElbeBex.Mds
 			// The loop keeps the last measurement even when no trigger level passed, so these
 			// grades use the final attempt's values; if every level failed, the reading at -0.3 V
 			// is what gets graded.
-			ResultCollection.Add(((measOn[MeasType.PK2PK] <= 17) && (measOn[MeasType.PK2PK] >= 6)) ? ScriptResult.Success : ScriptResult.Failed);
+			ResultCollection.Add(((measOn[MeasType.PK2PK] <= 17) && (measOn[MeasType.PK2PK] >= 6)) ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[A30ResultKey] = new[] { GetStringValue(measOn[MeasType.PK2PK], 2), ResultCollection.Last().GetDisplayName() };
 			progress(string.Format("'Телефон РПМ'. Амплитуда 3000 Гц: {0} В ({1})", GetStringValue(measOn[MeasType.PK2PK], 2), ResultCollection.Last().GetDisplayName()));
 
-			ResultCollection.Add((measOn[MeasType.FREQUENCY] >= (3000 - 150)) && (measOn[MeasType.FREQUENCY] <= (3000 + 150)) ? ScriptResult.Success : ScriptResult.Failed);
+			ResultCollection.Add((measOn[MeasType.FREQUENCY] >= (3000 - 150)) && (measOn[MeasType.FREQUENCY] <= (3000 + 150)) ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[F30ResultKey] = new[] { GetStringValue(measOn[MeasType.FREQUENCY], 2), ResultCollection.Last().GetDisplayName() };
 			progress(string.Format("'Телефон РПМ'. Частота 3000 Гц: {0} Гц ({1})", GetStringValue(measOn[MeasType.FREQUENCY], 2), ResultCollection.Last().GetDisplayName()));
 
@@ -202,11 +201,11 @@ namespace ElbeBex.Mds
 				++attempt;
 			}
 
-			ResultCollection.Add(((measOn[MeasType.PK2PK] <= 17) && (measOn[MeasType.PK2PK] >= 6)) ? ScriptResult.Success : ScriptResult.Failed);
+			ResultCollection.Add(((measOn[MeasType.PK2PK] <= 17) && (measOn[MeasType.PK2PK] >= 6)) ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[A13ResultKey] = new[] { GetStringValue(measOn[MeasType.PK2PK], 2), ResultCollection.Last().GetDisplayName() };
 			progress(string.Format("'Телефон РПМ'. Амплитуда 1300 Гц: {0} В ({1})", GetStringValue(measOn[MeasType.PK2PK], 2), ResultCollection.Last().GetDisplayName()));
 
-			ResultCollection.Add((measOn[MeasType.FREQUENCY] >= (1300 - 100)) && (measOn[MeasType.FREQUENCY] <= (1300 + 100)) ? ScriptResult.Success : ScriptResult.Failed);
+			ResultCollection.Add((measOn[MeasType.FREQUENCY] >= (1300 - 100)) && (measOn[MeasType.FREQUENCY] <= (1300 + 100)) ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[F13ResultKey] = new[] { GetStringValue(measOn[MeasType.FREQUENCY], 2), ResultCollection.Last().GetDisplayName() };
 			progress(string.Format("'Телефон РПМ'. Частота 1300 Гц: {0} Гц ({1})", GetStringValue(measOn[MeasType.FREQUENCY], 2), ResultCollection.Last().GetDisplayName()));
 			
@@ -237,11 +236,11 @@ namespace ElbeBex.Mds
 				++attempt;
 			}
 
-			ResultCollection.Add(((measOn[MeasType.PK2PK] <= 17) && (measOn[MeasType.PK2PK] >= 6)) ? ScriptResult.Success : ScriptResult.Failed);
+			ResultCollection.Add(((measOn[MeasType.PK2PK] <= 17) && (measOn[MeasType.PK2PK] >= 6)) ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[A04ResultKey] = new[] { GetStringValue(measOn[MeasType.PK2PK], 2), ResultCollection.Last().GetDisplayName() };
 			progress(string.Format("'Телефон РПМ'. Амплитуда 400 Гц: {0} В ({1})", GetStringValue(measOn[MeasType.PK2PK], 2), ResultCollection.Last().GetDisplayName()));
 
-			ResultCollection.Add((measOn[MeasType.FREQUENCY] >= (400 - 50)) && (measOn[MeasType.FREQUENCY] <= (400 + 50)) ? ScriptResult.Success : ScriptResult.Failed);
+			ResultCollection.Add((measOn[MeasType.FREQUENCY] >= (400 - 50)) && (measOn[MeasType.FREQUENCY] <= (400 + 50)) ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[F04ResultKey] = new[] { GetStringValue(measOn[MeasType.FREQUENCY], 2), ResultCollection.Last().GetDisplayName() };
 			progress(string.Format("'Телефон РПМ'. Частота 400 Гц: {0} Гц ({1})", GetStringValue(measOn[MeasType.FREQUENCY], 2), ResultCollection.Last().GetDisplayName()));
 			

@@ -7,13 +7,9 @@ using CommonKit;
 using Microsoft.Win32;
 using Net.Services.ASCD;
 using Net.Services.Gspn1.Cuba;
-using ElbeBex.Core.ExternalEquipment.E3631;
 using ElbeBex.DeviceBrowser;
 using ElbeBex.View;
 using ElbeBex.Mds.Drivers;
-using Tormeno.Net.Services;
-using Tormeno.Net.Services.Cuba;
-using Tormeno.UrbNet;
 using NLog;
 using Tormeno.Net.Desc;
 

@@ -57,7 +57,7 @@ namespace ElbeBex.Mds
             // Horizontal scale is 500 microseconds, written as 500 * 0.000001 seconds.
             await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 500 * 0.000001, 0, 0.1, 0);
 
-            await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.EN_CONTROL, progress);
+            await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.Telephone, progress);
             await SetStandbyMode(progress);
 
             // The receiver needs time to settle in standby before the "off" amplitude is read.
@@ -67,7 +67,7 @@ namespace ElbeBex.Mds
             progress($@"Телефон. Амплитуда, КГ отключен.: {GetStringValue(pkpkOff)}");
             // With the test generator off, the telephone output must stay below 0.3 V peak-to-peak
             // to count as silent.
-            ResultCollection.Add(pkpkOff < 0.3 ? ScriptResult.Success : ScriptResult.Failed);
+            ResultCollection.Add(pkpkOff < 0.3 ? ScriptResult.Passed : ScriptResult.Failed);
             ScriptResultsKeyValue[TLFOffResultKey] = new[] { GetStringValue(pkpkOff), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 
             var d = await Oscilloscope.Driver.GetWaveFormData();
@@ -92,12 +92,12 @@ namespace ElbeBex.Mds
             progress($@"Телефон. Частота: {GetStringValue(e[MeasType.FREQUENCY])}");
 
             // The test tone passes when it is 7 to 10 V peak-to-peak inclusive.
-            ResultCollection.Add(e[MeasType.PK2PK] <= 10 && e[MeasType.PK2PK] >= 7 ? ScriptResult.Success : ScriptResult.Failed);
+            ResultCollection.Add(e[MeasType.PK2PK] <= 10 && e[MeasType.PK2PK] >= 7 ? ScriptResult.Passed : ScriptResult.Failed);
             ScriptResultsKeyValue[TLFAmpResultKey] = new[] { GetStringValue(e[MeasType.PK2PK]), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 
             // The frequency passes when it is 1000 to 1040 Hz inclusive.
             ResultCollection.Add(e[MeasType.FREQUENCY] <= 1040 && e[MeasType.FREQUENCY] >= 1000
-                ? ScriptResult.Success
+                ? ScriptResult.Passed
                 : ScriptResult.Failed);
             ScriptResultsKeyValue[TLFFreqResultKey] = new[] { GetStringValue(e[MeasType.FREQUENCY]), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 

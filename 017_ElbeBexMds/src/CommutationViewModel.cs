@@ -71,7 +71,7 @@ namespace ElbeBex.Mds
                 where a != EGeneratorCommutationEnum.raars_answer
                 select new ComboBoxItemViewModel
                 {
-                    DisplayName = MdsHelper.GetDisplayName(a),
+                    DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),
                     Tag         = a
                 };
 
@@ -90,7 +90,7 @@ namespace ElbeBex.Mds
                 where a != EIlsCommutationEnum.ldbz_answer
                 select new ComboBoxItemViewModel
                 {
-                    DisplayName = MdsHelper.GetDisplayName(a),
+                    DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),
                     Tag         = a
                 };
 
@@ -103,10 +103,10 @@ namespace ElbeBex.Mds
             #region Vor
 
             var allowedVorValues = from a in ((EVorCommutationEnum[])Enum.GetValues(typeof(EVorCommutationEnum))).Cast<EVorCommutationEnum>()
-                where a != EVorCommutationEnum.ldbz_answer
+                where a != EVorCommutationEnum.Single_RF
                 select new ComboBoxItemViewModel
                 {
-                    DisplayName = MdsHelper.GetDisplayName(a),
+                    DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),
                     Tag         = a
                 };
 
@@ -119,7 +119,7 @@ namespace ElbeBex.Mds
             // Each combo box is activated and given the same value its sampler returns while the
             // widget is hidden, so hidden and initial states agree.
             ActivateItem(genViewModel);
-            genViewModel.Update(EGeneratorCommutationEnum.standby);
+            genViewModel.Update(EGeneratorCommutationEnum.Standby);
             _writeGenCommRequested.Subscribe(_ =>
             {
                 // The write runs on a long-running task so the selection handler returns at once;
@@ -176,14 +176,14 @@ namespace ElbeBex.Mds
 
                 switch (currState)
                 {
-                    case EPowerDirectionEnum.off:
-                        await _mds.Power(ESwitchEnum.on).ConfigureAwait(false);
+                    case EPowerDirectionEnum.Off:
+                        await _mds.Power(ESwitchEnum.On).ConfigureAwait(false);
                         break;
-                    case EPowerDirectionEnum.notReady:
+                    case EPowerDirectionEnum.Error:
                         IoC.Get<IWindowManager>().ShowError("Ошибка", "В данный момент питание подавать нельзя");
                         break;
                     default:
-                        await _mds.Power(ESwitchEnum.off).ConfigureAwait(false);
+                        await _mds.Power(ESwitchEnum.Off).ConfigureAwait(false);
                         break;
                 }
             }
@@ -212,26 +212,26 @@ namespace ElbeBex.Mds
                 return;
             }
 
-            _powerIndicator.Value = MdsHelper.GetDisplayName(sample.Value);
+            _powerIndicator.Value = Net.Services.Mds.MdsHelper.GetDisplayName(sample.Value);
 
             switch (sample.Value)
             {
-                case EPowerDirectionEnum.off:
+                case EPowerDirectionEnum.Off:
                     _powerIndicator.Icon.IconName      = "numeric_0_box_outline";
                     _powerIndicator.Icon.IconBrush     = System.Windows.Media.Brushes.Gray;
                     _powerButton.Button.IsPressed      = false;
                     _powerButton.IsEnabled             = true;
                     _powerButton.Button.DisplayName    = "Включить";
                     break;
-                case EPowerDirectionEnum.on:
-                case EPowerDirectionEnum.backupPower:
+                case EPowerDirectionEnum.A:
+                case EPowerDirectionEnum.B:
                     _powerIndicator.Icon.IconName      = "numeric_1_box";
                     _powerIndicator.Icon.IconBrush     = System.Windows.Media.Brushes.Green;
                     _powerButton.Button.IsPressed      = true;
                     _powerButton.IsEnabled             = true;
                     _powerButton.Button.DisplayName    = "Отключить";
                     break;
-                case EPowerDirectionEnum.notReady:
+                case EPowerDirectionEnum.Error:
                     _powerIndicator.Icon.IconName      = "power_plug_off";
                     _powerIndicator.Icon.IconBrush     = System.Windows.Media.Brushes.Red;
                     _powerButton.IsEnabled             = false;
@@ -253,7 +253,7 @@ namespace ElbeBex.Mds
             {
                 return _mds.GetPowerDirection();
             }
-            return Task.FromResult(EPowerDirectionEnum.off);
+            return Task.FromResult(EPowerDirectionEnum.Off);
         }
         
         #endregion
@@ -398,7 +398,7 @@ namespace ElbeBex.Mds
             {
                 return _mds.GetGeneratorCommutation();
             }
-            return Task.FromResult(EGeneratorCommutationEnum.standby);
+            return Task.FromResult(EGeneratorCommutationEnum.Standby);
         }
 
         private Task<EIlsCommutationEnum> UpdateIlsComm()

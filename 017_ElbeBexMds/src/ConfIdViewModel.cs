@@ -1,6 +1,5 @@
 namespace ElbeBex.Mds
 {
-    using Net.Desc;
     using Net.Services.Gspn1.Cuba;
     using System;
     using System.Linq;
@@ -72,7 +71,7 @@ namespace ElbeBex.Mds
         /// </summary>
         private void SetItemsEnabled(ConfID_Loc_Vor_Sp50Loc value)
         {
-            if (value.ID == ETurnOnOffEnum.Выключить)
+            if (value.ID == ETurnOnOffEnum.Off)
             {
                 _mode.IsEnabled = false;
                 _fId.IsEnabled = false;
@@ -84,7 +83,7 @@ namespace ElbeBex.Mds
                 _mode.IsEnabled = true;
                 _fId.IsEnabled = true;
                 _camId.IsEnabled = true;
-                _morse.IsEnabled = CurrentValue.Mode == EModeEnum.Морзе;
+                _morse.IsEnabled = CurrentValue.Mode == EModeEnum.Morse;
             }
         }
 

@@ -1,6 +1,5 @@
 namespace ElbeBex.Mds
 {
-    using Net.Desc;
     using Net.Services.Gspn1.Cuba;
     using System;
     using System.Linq;
@@ -58,7 +57,7 @@ namespace ElbeBex.Mds
         /// </summary>
         private void SetItemsEnabled(ConfID_Loc_Vor_Sp50Loc value)
         {
-            if (value.ID == ETurnOnOffEnum.Выключить)
+            if (value.ID == ETurnOnOffEnum.Off)
             {
                 _mode.IsEnabled = false;
                 _fId.IsEnabled = false;
@@ -72,7 +71,7 @@ namespace ElbeBex.Mds
                 _camId.IsEnabled = true;
                 // This reads CurrentValue.Mode, not value.Mode. Every caller passes CurrentValue,
                 // so the two are the same.
-                _morse.IsEnabled = CurrentValue.Mode == EModeEnum.Морзе;
+                _morse.IsEnabled = CurrentValue.Mode == EModeEnum.Morse;
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Net.Services.ASCD;
-using Telsavel.SharedOperations;
 using ProgressCallback = CommonKit.ProgressCallback;
 
 namespace ElbeBex.Mds

@@ -58,14 +58,14 @@ namespace ElbeBex.Mds
                 case EConnectedBlocksEnum.None:
                     StatusBarMessage = $"Device: No connected";
                     break;
-                case EConnectedBlocksEnum.First:
-                case EConnectedBlocksEnum.Second:
+                case EConnectedBlocksEnum.Vor:
+                case EConnectedBlocksEnum.Ils:
                     StatusBarMessage = $"Device: Connected";
                     break;
                 case EConnectedBlocksEnum.Both:
                     StatusBarMessage = $"Device: Connected. Both blocks are connected";
                     break;
-                case EConnectedBlocksEnum.Error:
+                case EConnectedBlocksEnum.Unknown:
                     StatusBarMessage = $"Device: Connected. No connected blocks";
                     break;
                 default:

@@ -49,7 +49,7 @@ namespace ElbeBex.Mds
 
             _writeValue = new BIlsOutputSelector(svc);
             var inputSelection = InstanceAdapter.GetBitfieldKeyValue(_writeValue.InputSelectionGetInstance())
-                .Select(a => new ComboBoxViewModel<BIlsOutputSelector>.ComboBoxItemViewModel
+                .Select(a => new ComboBoxItemViewModel
                 {
                     DisplayName = a.Value,
                     Tag = a.Key
@@ -62,7 +62,7 @@ namespace ElbeBex.Mds
             ActivateItem(input);
 
             var kitOutput = InstanceAdapter.GetBitfieldKeyValue(_writeValue.KitGetInstance())
-                .Select(a => new ComboBoxViewModel<BIlsOutputSelector>.ComboBoxItemViewModel
+                .Select(a => new ComboBoxItemViewModel
                 {
                     DisplayName = a.Value,
                     Tag = a.Key
@@ -85,7 +85,7 @@ namespace ElbeBex.Mds
 
             var pcBan = new SliderViewModel<BIlsOutputSelector>(a => a.PcBanItemProxyType().Title,
                 a => a.PcBan == EPkBanEnum.Ban,
-                (val, a) => a.PcBan = val ? EPkBanEnum.Ban : EPkBanEnum.Skip);
+                (val, a) => a.PcBan = val ? EPkBanEnum.Ban : EPkBanEnum.PkBanDisabled);
             pcBan.OnSwitchChanged.Select(_ => Unit.Default).Subscribe(_writeRequested, Cancel);
             ActivateItem(pcBan);
 
@@ -165,7 +165,7 @@ namespace ElbeBex.Mds
 
         protected override void IsForThisBlock(EConnectedBlocksEnum value)
         {
-            IsVisible = value == EConnectedBlocksEnum.ILS;
+            IsVisible = value == EConnectedBlocksEnum.Ils;
         }
     }
 }

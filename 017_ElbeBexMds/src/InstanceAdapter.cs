@@ -7,19 +7,19 @@ namespace ElbeBex.Mds
 	public static class InstanceAdapter
 	{
 		#region Methods
-		public static string GetDisplayName(Instance instance)
+		public static string GetDisplayName(this Instance instance)
 		{
 			return instance.Title;
 		}
 
 		/// <summary>
-		/// Returns null unless the instance is a bitfield with an associated enum, or when no
+		/// Returns null unless the instance is a bitfield item (an integer) with an associated enum, or when no
 		/// element matches its value.
 		/// </summary>
-		public static string GetBitfieldStringValue(Instance instance)
+		public static string GetBitfieldStringValue(this Instance instance)
 		{
 			string ret = null;
-			if (instance.Class.MetaType == eMetaType.BITFIELD)
+			if (instance.Class.MetaType == eMetaType.Integer)
 			{
 				var bitfieldTypeItem = instance.Class as BitfieldTypeItem;
 
@@ -35,10 +35,10 @@ namespace ElbeBex.Mds
 		/// <summary>
 		/// Returns null for a non-enum instance or an unmatched value.
 		/// </summary>
-		public static string GetEnumStringValue(Instance instance)
+		public static string GetEnumStringValue(this Instance instance)
 		{
 			string ret = null;
-			if (instance.Class.MetaType == eMetaType.ENUM)
+			if (instance.Class.MetaType == eMetaType.Enum)
 			{
 				var et = instance.Class as EnumType;
 				var enumInst = (EnumInstance) instance;
@@ -61,9 +61,9 @@ namespace ElbeBex.Mds
 		/// Returns null for a non-bitfield instance or one without an enum; duplicate enum values
 		/// make ToDictionary throw.
 		/// </summary>
-		public static IDictionary<int, string> GetBitfieldKeyValue(Instance instance)
+		public static IDictionary<int, string> GetBitfieldKeyValue(this Instance instance)
 		{
-			if (instance.Class.MetaType != eMetaType.BITFIELD)
+			if (instance.Class.MetaType != eMetaType.Integer)
 				return null;
 			var bti = instance.Class as BitfieldTypeItem;
 			var et = bti?.AssocEnum;
@@ -75,9 +75,9 @@ namespace ElbeBex.Mds
 		/// <summary>
 		/// Returns null for a non-enum instance; duplicate element values make ToDictionary throw.
 		/// </summary>
-		public static IDictionary<int, string> GetEnumKeyValue(Instance instance)
+		public static IDictionary<int, string> GetEnumKeyValue(this Instance instance)
 		{
-			if (instance.Class.MetaType != eMetaType.ENUM)
+			if (instance.Class.MetaType != eMetaType.Enum)
 				return null;
 			var et = instance.Class as EnumType;
 			if (et == null)

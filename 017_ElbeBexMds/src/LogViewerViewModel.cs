@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
-using Tormeno.Net.NavLink;
 using ElbeBex.View;
 
 namespace ElbeBex.Mds

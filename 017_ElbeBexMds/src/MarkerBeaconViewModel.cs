@@ -1,4 +1,3 @@
-using Tormeno.Net.Extensions;
 using Net.Services;
 using Net.Services.Gspn1.Cuba;
 using ElbeBex.View;

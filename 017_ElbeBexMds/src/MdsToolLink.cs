@@ -10,6 +10,7 @@ using ElbeBex.Core;
 
 namespace ElbeBex.Mds
 {
+	[Export(typeof(IToolLink))]
 	public class MdsToolLink : BaseToolLinkViewModel
 	{
 		#region Readonly

@@ -98,7 +98,7 @@ namespace ElbeBex.Mds
             word033.DecrementFrequency();
 
             ////выключаем ЗапПерестр_ДН
-            selector.PcBan = EPkBanEnum.OpenArcPcBan;
+            selector.PcBan = EPkBanEnum.Ban;
             await Ascd.Driver.SetIlsOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             await Wait(1);
 

@@ -7,7 +7,6 @@ using CommonKit;
 using Net.Services.ASCD;
 using Net.Services.Gspn1.Cuba;
 using Net.Services.Mds;
-using Net.Services.UrbUtils;
 using NLog;
 using ElbeBex.Mds.Drivers;
 using ElbeBex.Mds.Wizard;
@@ -101,11 +100,11 @@ namespace ElbeBex.Mds
                 return ScriptResult.Error;
             }
 
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.gp, progress,
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Glide, progress,
                 PublishGeneratorData);
 
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
-            await SetStandbyMode(progress, CurrDevTypeEnum.gp);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Glide);
 
             var word = new ArincWord033(Lib) {SourceId = Param.SourceID.Value};
             await Presettings.AscdStartCyclicSending(Ascd.Driver, Lib, word, Param.AscdOutputSelection.Value, progress);
@@ -148,7 +147,7 @@ namespace ElbeBex.Mds
                     (await Generator.Driver.GetConfig()).TurnPower == ETurnOnOffEnum.On));
                 await Wait(3, progress);
 
-                var rtuuState = await CheckRruState((RruOutputChannel) Param.RruOutputChannel, 3, progress, CurrDevTypeEnum.gp);
+                var rtuuState = await CheckRruState((RruOutputChannel) Param.RruOutputChannel, 3, progress, CurrDevTypeEnum.Glide);
                 // A step whose output state is not Triggered is recorded as Failed, and its table
                 // cells stay as placeholders.
                 if (rtuuState != RruState.Triggered)

@@ -59,7 +59,7 @@ namespace ElbeBex.Mds
         protected override async Task<ScriptResult> ScriptBody(System.Threading.CancellationToken cancel,
             ProgressCallback progress)
         {
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Gp, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Glide, progress, PublishGeneratorData);
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Standby, progress);
             await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, Drivers.ChannelEnum.Ch1, CouplingEnum.Dc,
                 TriggerMode.Auto, 0);
@@ -69,7 +69,7 @@ namespace ElbeBex.Mds
 
             // Standby mode with the generator on the standby commutation gives the "min" baseline
             // level.
-            await SetStandbyMode(progress, CurrDevTypeEnum.Gp);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Glide);
             await Wait(2, progress);
             var mean_min = await Oscilloscope.Driver.GetMean(Drivers.ChannelEnum.Ch1, true);
             progress(string.Format("НЧ нормирующий Глиссадный. Уровень, мин.: {0}", GetStringValue(mean_min, 2)), null);

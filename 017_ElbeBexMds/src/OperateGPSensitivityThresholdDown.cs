@@ -12,15 +12,9 @@ using Net.Services.ASCD;
 using Net.Services.Gspn1;
 using Net.Services.Gspn1.Cuba;
 using Net.Services.Mds;
-using Net.Services.Svch;
 using ElbeBex.Core;
 using ElbeBex.Mds.Drivers;
-using ElbeBex.Mds.PLGStructs;
-using ElbeBex.Mds.PLGTypes;
-using ElbeBex.Mds.Properties;
 using ElbeBex.Mds.Wizard;
-using ScriptKit.Node;
-using Gspn1 = Net.Services.Gspn1.Cuba.Gspn1Cuba;
 
 
 namespace ElbeBex.Mds
@@ -289,8 +283,8 @@ namespace ElbeBex.Mds
             };
             // The generator is configured (defaults, DDM) and routed to the RF synthesizer before
             // RF is switched on, so no signal is emitted with stale settings.
-            await SetStandbyMode(progress, CurrDevTypeEnum.Gspn1);
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Gspn1, progress, PublishGeneratorData);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Glide);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Glide, progress, PublishGeneratorData);
             await Generator.Driver.SetDdm(Ddm);
             await Wait(0.5);
             await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.AutoRfSynthesyzerOnly);
@@ -390,8 +384,8 @@ namespace ElbeBex.Mds
                                    (sensValue.AccurateDetect <= 7.5) &&
                                    (Math.Abs(sensValue.StableDetect + 1) > 0.001) &&
                                    (Math.Abs(sensValue.AccurateDetect + 1) > 0.001)
-                    ? ScriptResult.Success
-                    : ScriptResult.Unsuccess;
+                    ? ScriptResult.Passed
+                    : ScriptResult.Failed;
                 ResultCollection.Add(sensValue.Result);
                 du[index] = sensValue.Result.GetDisplayName();
                 if (cancel.IsCancellationRequested)
@@ -437,7 +431,7 @@ namespace ElbeBex.Mds
             await Wait(0.5);
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Power, progress);
             // A cancelled run is reported as Breaked regardless of the results collected so far.
-            var result = cancel.IsCancellationRequested ? ScriptResult.Breaked : GetMinResult();
+            var result = cancel.IsCancellationRequested ? ScriptResult.Error : GetMinResult();
             ScriptResultsKeyValue[ResultKey] = new[]
             {
                 result.GetDisplayName()
@@ -457,12 +451,12 @@ namespace ElbeBex.Mds
                 // until the period expires.
                 if (await IsWordUpdatedIls(a => a.Word174.Exist, progress))
                 {
-                    word174 = channel == RruOutputChannel.Chanel1
+                    word174 = channel == RruOutputChannel.Channel1
                         ? (await Ascd.Driver.ArincWordsIls()).Channel1.Word174
                         : (await Ascd.Driver.ArincWordsIls()).Channel2.Word174;
                     switch (word174.Word.Ssm)
                     {
-                        case ESsmBNREnum.FailureCondition:
+                        case ESsmBNREnum.Fail:
                             state = RruState.TestFail;
                             break;
                         case ESsmBNREnum.NoComputedData:
@@ -499,12 +493,12 @@ namespace ElbeBex.Mds
             {
                 if (await IsWordUpdatedIls(a => a.Word174.Exist, progress))
                 {
-                    word174 = channel == RruOutputChannel.Chanel1
+                    word174 = channel == RruOutputChannel.Channel1
                         ? (await Ascd.Driver.ArincWordsIls()).Channel1.Word174
                         : (await Ascd.Driver.ArincWordsIls()).Channel2.Word174;
                     switch (word174.Word.Ssm)
                     {
-                        case ESsmBNREnum.FailureCondition:
+                        case ESsmBNREnum.Fail:
                             progress.Invoke($"Состояние БРП: '{word174.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
                         case ESsmBNREnum.NoComputedData:
@@ -576,7 +570,7 @@ namespace ElbeBex.Mds
                 return false;
             while (exitTime >= DateTime.Now)
             {
-                var stat = channel == RruOutputChannel.Chanel1
+                var stat = channel == RruOutputChannel.Channel1
                                ? (await Ascd.Driver.ArincWordValueStatistics()).Channel1.Word174
                                : (await Ascd.Driver.ArincWordValueStatistics()).Channel2.Word174;
                 // The min/max values are scaled by 100 to compare with the DDM setpoint of 75.

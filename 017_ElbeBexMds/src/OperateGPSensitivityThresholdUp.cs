@@ -345,11 +345,11 @@ namespace ElbeBex.Mds
 			{
 				SourceId = Param.SourceID.Value
 			};
-			await SetStandbyMode(progress, CurrDevTypeEnum.RPN_P);
+			await SetStandbyMode(progress, CurrDevTypeEnum.Glide);
 			//  Настраиваем ГСПН по умолчанию
 			
 
-			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.RPN_P, progress, PublishGeneratorData);
+			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Glide, progress, PublishGeneratorData);
 			await Generator.Driver.SetDdm(Ddm);
 			await Wait(LevelStart);
 			await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.ILS180);
@@ -487,8 +487,8 @@ namespace ElbeBex.Mds
 					sensValue.StableDetectUp <= 3.0 && sensValue.AccurateDetectUp <= 7.5
 					                && Math.Abs(sensValue.StableDetectUp + 1) > 0.001
 					                && Math.Abs(sensValue.AccurateDetectUp + 1) > 0.001
-						? ScriptResult.Ok
-						: ScriptResult.Fail;
+						? ScriptResult.Passed
+						: ScriptResult.Failed;
 
 				
 
@@ -551,16 +551,16 @@ namespace ElbeBex.Mds
 				if (statistics)
 				{
 
-					word174 = channel == RruOutputChannel.Chanel1
+					word174 = channel == RruOutputChannel.Channel1
 						? (await Ascd.Driver.ArincWordsIls()).Channel1.Word174
 						: (await Ascd.Driver.ArincWordsIls()).Channel2.Word174;
 
 					switch (word174.Word.Ssm)
 					{
-						case ESsmBNREnum.Failure:
+						case ESsmBNREnum.Fail:
 							state = RruState.TestFail;
 							break;
-						case ESsmBNREnum.Nd:
+						case ESsmBNREnum.NoComputedData:
 							state = RruState.Standby;
 							break;
 						case ESsmBNREnum.NoComputedData:
@@ -607,16 +607,16 @@ namespace ElbeBex.Mds
 				var statistics = await IsWordUpdatedIls(a => a.Word174.Exist, progress);
 				if (statistics)
 				{
-					word174 = channel == RruOutputChannel.Chanel1
+					word174 = channel == RruOutputChannel.Channel1
 						? (await Ascd.Driver.ArincWordsIls()).Channel1.Word174
 						: (await Ascd.Driver.ArincWordsIls()).Channel2.Word174;
 
 					switch (word174.Word.Ssm)
 					{
-						case ESsmBNREnum.Failure:
+						case ESsmBNREnum.Fail:
 							progress($"Состояние БРП: '{word174.Word.SsmGetInstance().GetBitfieldStringValue()}'");
 							return true;
-						case ESsmBNREnum.Nd:
+						case ESsmBNREnum.NoComputedData:
 							progress($"Состояние БРП: '{word174.Word.SsmGetInstance().GetBitfieldStringValue()}'");
 							return true;
 
@@ -708,7 +708,7 @@ namespace ElbeBex.Mds
 			}
 			while (exitTime >= DateTime.Now)
 			{
-				var values = channel == RruOutputChannel.Chanel1
+				var values = channel == RruOutputChannel.Channel1
 					? (await Ascd.Driver.ArincWordValueStatistics()).Channel1.Word174
 
 					: (await Ascd.Driver.ArincWordValueStatistics()).Channel2.Word174;

@@ -10,11 +10,8 @@ namespace ElbeBex.Mds
 	using Drivers;
 	using Net.Services;
 	using Net.Services.ASCD;
-	using Net.Services.Elm;
-	using Net.Services.Gspn0.InvFi;
 	using Net.Services.Gspn1.Cuba;
 	using Net.Services.Mds;
-	using Net.Services.UrbNetService;
 	using Wizard;
 
 	/// <summary> Перестроение курсового и глиссадного синтезаторов в сетке частот. </summary>

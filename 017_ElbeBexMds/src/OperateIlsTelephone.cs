@@ -7,7 +7,6 @@ using CommonKit;
 using Tormeno.Net.Desc;
 using NLog;
 using ElbeBex.Mds.Drivers;
-using ElbeBex.Mds.Interfaces;
 using Net.Services.ASCD;
 using Net.Services.Gspn1.Cuba;
 using Net.Services.Mds;
@@ -60,7 +59,7 @@ namespace ElbeBex.Mds
 			await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, channel, CouplingEnum.Ac, TriggerMode.Auto, 0);
 			await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 0.5e-3, 0, 0.1, 0);
 			await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.Bit55, progress);
-			await SetStandbyMode(progress, CurrDevTypeEnum.Ils);
+			await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
 			// With no arguments, ArincWord033 gives its default frequency, so the generator is
 			// tuned to the channel the receiver is already on.
 			await Gspn1AscdHelper.SetFrequency(Generator.Driver, new ArincWord033(Lib).Frequence, progress, PublishGeneratorData);
@@ -75,7 +74,7 @@ namespace ElbeBex.Mds
 			progress(String.Format("Телефон. Генерация кода СО отключена. Амплитуда, В: {0}", GetStringValue(res)));
 			// With the identification code off, the phone output has to stay under 3 V
 			// peak-to-peak.
-			ResultCollection.Add(res < 3 ? ScriptResult.Success : ScriptResult.Error);
+			ResultCollection.Add(res < 3 ? ScriptResult.Passed : ScriptResult.Error);
 			ScriptResultsKeyValue[TLFOffResultKey] = new[] { GetStringValue(res), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 			var waveFormDataArgs = await Oscilloscope.Driver.GetWaveFormData();
 			PublishWaveData(waveFormDataArgs, OperateTelOff);
@@ -104,9 +103,9 @@ namespace ElbeBex.Mds
 			progress(String.Format("Телефон. Частота: {0}", GetStringValue(measres[MeasType.FREQUENCY])));
 			// With the identification code on, the amplitude passes only from 10 to 25 and the
 			// tone frequency only from 1000 to 1040, both ends included.
-			ResultCollection.Add(measres[MeasType.PK2PK] <= 25 && measres[MeasType.PK2PK] >= 10 ? ScriptResult.Success : ScriptResult.Error);
+			ResultCollection.Add(measres[MeasType.PK2PK] <= 25 && measres[MeasType.PK2PK] >= 10 ? ScriptResult.Passed : ScriptResult.Error);
 			ScriptResultsKeyValue[TLFAmpResultKey] = new[] { GetStringValue(measres[MeasType.PK2PK]), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
-			ResultCollection.Add(measres[MeasType.FREQUENCY] <= 1040 && measres[MeasType.FREQUENCY] >= 1000 ? ScriptResult.Success : ScriptResult.Error);
+			ResultCollection.Add(measres[MeasType.FREQUENCY] <= 1040 && measres[MeasType.FREQUENCY] >= 1000 ? ScriptResult.Passed : ScriptResult.Error);
 			ScriptResultsKeyValue[TLFFreqResultKey] = new[] { GetStringValue(measres[MeasType.FREQUENCY]), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 			var waveFormDataArgsOn = await Oscilloscope.Driver.GetWaveFormData();
 			PublishWaveData(waveFormDataArgsOn, OperateTelOn);

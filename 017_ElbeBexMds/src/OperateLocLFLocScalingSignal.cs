@@ -5,12 +5,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Tormeno.Net.Desc;
 using CommonKit;
-using CommonKit.Extensions;
 using Net.Services.ASCD;
 using Net.Services.Gspn1.Cuba;
 using Net.Services.Mds;
-using Net.Services.Pdfd;
-using ElbeBex.Core.BusinessLogic;
 using ElbeBex.Mds.Drivers;
 using ElbeBex.Mds.Wizard;
 
@@ -80,7 +77,7 @@ namespace ElbeBex.Mds
         {
             //Генератор: сброс типа модуляции и несущей, установка минимального уровня и включение манипуляции
             await Gspn1AscdHelper.SetDefaults(Generator.Driver,
-                CurrDevTypeEnum.Mds, progress, PublishGeneratorData);
+                CurrDevTypeEnum.Loc, progress, PublishGeneratorData);
             //Коммутация сигнала от ASCD на Генератор (Алиса или Генератор)
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver,
                 EGeneratorCommutationEnum.None, progress);
@@ -95,7 +92,7 @@ namespace ElbeBex.Mds
             await MdsHelper.SetOscilloscopeIls(Ascd.Driver,
                 EIlsCommutationEnum.Wskz, progress);
             //Установка в ASCD и Авионике МДС соответствующих режимов
-            await SetStandbyMode(progress, CurrDevTypeEnum.Mds);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
 
             //Проверка ЗО режим ожидания
             //Сбор данных от осциллографа уровень ->Loc+

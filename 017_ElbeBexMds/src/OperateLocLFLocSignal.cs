@@ -3,9 +3,6 @@ using CommonKit;
 using Net.Services.ASCD;
 using Net.Services.Gspn1.Cuba;
 using Net.Services.Mds;
-using Net.Services.Sam;
-using ElbeBex.Core.BusinessLogic;
-using ElbeBex.Mds.Configuration;
 using ElbeBex.Mds.Drivers;
 using ElbeBex.Mds.Wizard;
 using System;
@@ -80,7 +77,7 @@ namespace ElbeBex.Mds
                 return ScriptResult.Error;
             }
             //Установка в ASCD и Авионике МДС соответствующих режимов
-            var result = await SetStandbyMode(progress, CurrDevTypeEnum.Mds);
+            var result = await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
             if (!result)
             {
                 ScriptResultsKeyValue[ResultKey] =
@@ -98,7 +95,7 @@ namespace ElbeBex.Mds
 
             //Генератор: сброс типа модуляции и несущей, установка минимального уровня и включение манипуляции
             await Gspn1AscdHelper.SetDefaults(Generator.Driver,
-                CurrDevTypeEnum.Mds, progress, PublishGeneratorData);
+                CurrDevTypeEnum.Loc, progress, PublishGeneratorData);
 
             //Коммутация сигнала от ASCD на Генератор (Алиса или Генератор)
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver,
@@ -237,7 +234,7 @@ namespace ElbeBex.Mds
                 new[] { ScriptResultHalper.GetDisplayName(GetMinResult()) };
             // Временно, чтобы дать возможномть 
             // Определить положение курсового (в 3 канале)
-            await SetStandbyMode(progress, CurrDevTypeEnum.VorIls);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
             return GetMinResult();
         }
     }

@@ -7,7 +7,6 @@ using CommonKit;
 using Tormeno.Net.Desc;
 using NLog;
 using ElbeBex.Mds.Drivers;
-using ElbeBex.Mds.Interfaces;
 using Net.Services.ASCD;
 using Net.Services.Gspn1.Cuba;
 using Net.Services.Mds;
@@ -94,7 +93,7 @@ namespace ElbeBex.Mds
 						var sigres = await CheckRruState(Param.RruOutputChannel.Value, 3,
 						null, CurrDevTypeEnum.Loc);
 						// Only the Triggered state counts as a pass. Any other state is an error.
-						ResultCollection.Add(sigres != RruState.Triggered ? ScriptResult.Error : ScriptResult.Success);						
+						ResultCollection.Add(sigres != RruState.Triggered ? ScriptResult.Error : ScriptResult.Passed);						
 						ScriptResultsKeyValue[(KeysLocHelper.GetKey(freq, lvl).GetStringValue())] = new[] { ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 						progress(String.Format("Признак готовности вычислительных данных: {0}.",
 							sigres != RruState.Triggered ? "отсутствует" : "присутствует"));

@@ -10,7 +10,6 @@ using CommonKit;
 using Tormeno.Net.Desc;
 using NLog;
 using ElbeBex.Core;
-using ElbeBex.Device.RadioData;
 using ElbeBex.Mds.Drivers;
 using ElbeBex.Mds.Wizard;
 using ElbeBex.UrbNet;
@@ -370,9 +369,9 @@ namespace ElbeBex.Mds
             var sensGrid = new List<SensData>();
             var word033 = new ArincWord033(Lib) {SourceId = Param.SourceID.Value};
 
-            await SetStandbyMode(progress, CurrDevTypeEnum.Ils);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
 
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Ils, progress,
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Loc, progress,
                 PublishGeneratorData);
             // Every accuracy check measures the deviation from this 35 % DDM setpoint, so the
             // generator and the Ddm constant must agree.
@@ -501,8 +500,8 @@ namespace ElbeBex.Mds
                 sensValue.Result = sensValue.StableDetect <= 3 && sensValue.AccurateDetect <= 7.5 &&
                                    Math.Abs(sensValue.StableDetect + 1) > 0.001 &&
                                    Math.Abs(sensValue.AccurateDetect + 1) > 0.001
-                    ? ScriptResult.Success
-                    : ScriptResult.Fail;
+                    ? ScriptResult.Passed
+                    : ScriptResult.Failed;
 
                 // The verdict is set before the first-detect loop, so that loop does not affect
                 // pass/fail.
@@ -574,7 +573,7 @@ namespace ElbeBex.Mds
 
             // Cancellation takes priority over the collected verdicts.
             var result = cancel.IsCancellationRequested
-                ? ScriptResult.Cancelled
+                ? ScriptResult.Error
                 : GetMinResult();
 
             ScriptResultsKeyValue[ResultKey] = new[] {ScriptResultHalper.GetDisplayName(result)};
@@ -602,16 +601,16 @@ namespace ElbeBex.Mds
                     // unexpected SSM value throws instead of being treated as not triggered.
                     switch (word173.Word.Ssm)
                     {
-                        case ESsmBNREnum.TestFail:
+                        case ESsmBNREnum.Fail:
                             state = RruState.TestFail;
                             break;
-                        case ESsmBNREnum.Standby:
+                        case ESsmBNREnum.NoComputedData:
                             state = RruState.Standby;
                             break;
-                        case ESsmBNREnum.TestOk:
+                        case ESsmBNREnum.FunctionalTest:
                             state = RruState.TestOk;
                             break;
-                        case ESsmBNREnum.Triggered:
+                        case ESsmBNREnum.NormalOperation:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
                         default:
@@ -661,16 +660,16 @@ namespace ElbeBex.Mds
                     // last sample.
                     switch (word173.Word.Ssm)
                     {
-                        case ESsmBNREnum.TestFail:
+                        case ESsmBNREnum.Fail:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.Standby:
+                        case ESsmBNREnum.NoComputedData:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.TestOk:
+                        case ESsmBNREnum.FunctionalTest:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.Triggered:
+                        case ESsmBNREnum.NormalOperation:
                             state = RruState.Triggered;
                             break;
                         default:

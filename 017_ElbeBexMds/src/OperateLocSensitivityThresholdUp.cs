@@ -150,7 +150,7 @@ namespace ElbeBex.Mds
                 IsEnabled = true
             };
 
-            var avFreq = ArincWord033.GetAvailableFrequencies(EIlsWorkModeEnum.Работа);
+            var avFreq = ArincWord033.GetAvailableFrequencies(EIlsWorkModeEnum.Ils);
             // Changing the checkbox persists the choice at once and rewrites the reported bounds.
             // In full-range mode the reported bounds become the first and last available
             // frequencies.
@@ -319,7 +319,7 @@ namespace ElbeBex.Mds
             ScriptResultsKeyValue.Add(FreqFromKey, new[] { Dash });
             ScriptResultsKeyValue.Add(FreqToKey, new[] { Dash });
 
-            var avFreqCount = new ArincWord033(Lib).GetAvailableFreqCount(EIlsWorkModeEnum.Работа);
+            var avFreqCount = new ArincWord033(Lib).GetAvailableFreqCount(EIlsWorkModeEnum.Ils);
             var dp = new string[avFreqCount];
             var rp = new string[avFreqCount];
             var pp = new string[avFreqCount];
@@ -373,9 +373,9 @@ namespace ElbeBex.Mds
             var word033 = new ArincWord033(Lib) {SourceId = Param.SourceID.Value};
 
 
-            await SetStandbyMode(progress, CurrDevTypeEnum.IlsLocGlideModulation);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
 
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.IlsLocGlideModulation, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Loc, progress, PublishGeneratorData);
             // The fixed DDM must be applied before RF is switched on, because accuracy is judged
             // against this value.
             await Generator.Driver.SetDdm(Ddm);
@@ -390,7 +390,7 @@ namespace ElbeBex.Mds
             var adu = ScriptResultsKeyValue[ADURes].ToArray();
             var du = ScriptResultsKeyValue[DURes].ToArray();
 
-            var avFreq = ArincWord033.GetAvailableFrequencies(EIlsWorkModeEnum.Работа)
+            var avFreq = ArincWord033.GetAvailableFrequencies(EIlsWorkModeEnum.Ils)
                 .Select(a => a.Value/1e6)
                 .ToArray();
 
@@ -515,7 +515,7 @@ namespace ElbeBex.Mds
                 // 7.5 µV, and both actually found. The -1 checks are needed because -1 would
                 // otherwise satisfy the "≤" limits.
                 sensValue.Result = sensValue.StableDetectUp <= 3 && sensValue.AccurateDetectUp <= 7.5 && 
-                                   Math.Abs(sensValue.StableDetectUp + 1) > 0.001 && Math.Abs(sensValue.AccurateDetectUp + 1) > 0.001 ? ScriptResult.Success : ScriptResult.Fail;
+                                   Math.Abs(sensValue.StableDetectUp + 1) > 0.001 && Math.Abs(sensValue.AccurateDetectUp + 1) > 0.001 ? ScriptResult.Passed : ScriptResult.Failed;
 
 
                 // A threshold that was not found is reported as ">" the last level reached, which
@@ -610,7 +610,7 @@ namespace ElbeBex.Mds
                 if (await IsWordUpdatedIls(a => a.Word173.Exist, progress))
                 {
                     word173 =
-                        channel == RruOutputChannel.FirstChannel
+                        channel == RruOutputChannel.Channel1
                             ? (await Ascd.Driver.ArincWordsIls()).Channel1.Word173
                             : (await Ascd.Driver.ArincWordsIls()).Channel2.Word173;
 
@@ -619,13 +619,13 @@ namespace ElbeBex.Mds
                         case ESsmBNREnum.Fail:
                             state = RruState.TestFail;
                             break;
-                        case ESsmBNREnum.Standby:
+                        case ESsmBNREnum.NoComputedData:
                             state = RruState.Standby;
                             break;
-                        case ESsmBNREnum.Standard:
+                        case ESsmBNREnum.NormalOperation:
                             state = RruState.TestOk;
                             break;
-                        case ESsmBNREnum.NoComputeData:
+                        case ESsmBNREnum.NoComputedData:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
                         default:
@@ -667,7 +667,7 @@ namespace ElbeBex.Mds
                 if (await IsWordUpdatedIls(a => a.Word173.Exist, progress))
                 {
                     word173 =
-                        channel == RruOutputChannel.FirstChannel
+                        channel == RruOutputChannel.Channel1
                             ? (await Ascd.Driver.ArincWordsIls()).Channel1.Word173
                             : (await Ascd.Driver.ArincWordsIls()).Channel2.Word173;
 
@@ -676,13 +676,13 @@ namespace ElbeBex.Mds
                         case ESsmBNREnum.Fail:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.Standby:
+                        case ESsmBNREnum.NoComputedData:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.Standard:
+                        case ESsmBNREnum.NormalOperation:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.NoComputeData:
+                        case ESsmBNREnum.NoComputedData:
                             state = RruState.Triggered;
                             break;
                         default:
@@ -726,7 +726,7 @@ namespace ElbeBex.Mds
 
             while (exitTime >= DateTime.Now)
             {
-                SValueStatistics st = channel == RruOutputChannel.FirstChannel ? (await Ascd.Driver.ArincWordValueStatistics()).Channel1.Word173 : (await Ascd.Driver.ArincWordValueStatistics()).Channel2.Word173;
+                SValueStatistics st = channel == RruOutputChannel.Channel1 ? (await Ascd.Driver.ArincWordValueStatistics()).Channel1.Word173 : (await Ascd.Driver.ArincWordValueStatistics()).Channel2.Word173;
                 result = new Stats
                 {
                     Ddm = Ddm,

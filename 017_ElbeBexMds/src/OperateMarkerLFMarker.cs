@@ -112,22 +112,22 @@ namespace ElbeBex.Mds
 		protected override async Task<ScriptResult> ScriptBody(CancellationToken cancel, ProgressCallback progress)
 		{
 			var channel = ChannelEnum.Ch1;
-			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.NAV, progress, e => PublishGeneratorData(e));
+			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, e => PublishGeneratorData(e));
 
 			var selector = await Ascd.Driver.GetVorOutputSelector();
 			// The RPM sensitivity is set on a copy that was read back from the device, so the
 			// other selector fields keep their current values.
-			selector.RpmSensitivity = ERpmSensitivityEnum.R05;
+			selector.RpmSensitivity = ERpmSensitivityEnum.Weak;
 			await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
 
 			await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, channel, CouplingEnum.Dc, TriggerMode.Auto, 0);
 			await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 0.001, 0, 0.1, 0);
-			await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.VOR, progress);
+			await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.LfMarker, progress);
 
 			// With the generator still off, the mean of the DC-coupled channel must stay below
 			// 0.25 V to pass.
 			var Low_Result = await Oscilloscope.Driver.GetMean(channel, true);
-			ResultCollection.Add(Low_Result < 0.25 ? ScriptResult.Ok : ScriptResult.Fail);
+			ResultCollection.Add(Low_Result < 0.25 ? ScriptResult.Passed : ScriptResult.Failed);
 			// Each result key holds a pair of the formatted value and the verdict of the check
 			// added just before, so the order of the add and the write matters.
 			ScriptResultsKeyValue[LOffResultKey] = new[] { GetStringValue(Low_Result, 2), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
@@ -141,7 +141,7 @@ namespace ElbeBex.Mds
 			// only the noise; it must stay below 0.5 V.
 			await Oscilloscope.Driver.SetCoupling(channel, CouplingEnum.Ac);
 			var Low_Amp = await Oscilloscope.Driver.GetPkPk(channel, true);
-			ResultCollection.Add(Low_Amp < 0.5 ? ScriptResult.Ok : ScriptResult.Fail);
+			ResultCollection.Add(Low_Amp < 0.5 ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[AOffResultKey] = new[] { GetStringValue(Low_Amp, 2), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 			progress($"'НЧ Маркерный'. Амплитуда, генератор отключен: {GetStringValue(Low_Amp, 2)} В ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
 			var wfAOff = await Oscilloscope.Driver.GetWaveFormData();
@@ -181,12 +181,12 @@ namespace ElbeBex.Mds
 			await Wait(3, null);
 			var breakingMeasresult = await Oscilloscope.Driver.GetMeasurment(channel, new[] { MeasType.PK2PK, MeasType.FREQUENCY }, true);
 			// At every tone the amplitude passes inside 1.0 to 1.5 V, bounds included.
-			ResultCollection.Add(breakingMeasresult[MeasType.PK2PK] <= 1.5 && breakingMeasresult[MeasType.PK2PK] >= 1.0 ? ScriptResult.Ok : ScriptResult.Fail);
+			ResultCollection.Add(breakingMeasresult[MeasType.PK2PK] <= 1.5 && breakingMeasresult[MeasType.PK2PK] >= 1.0 ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[A30ResultKey] = new[] { GetStringValue(breakingMeasresult[MeasType.PK2PK], 2), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 			progress($"'НЧ Маркерный'. Амплитуда 3000 Гц: {GetStringValue(breakingMeasresult[MeasType.PK2PK], 2)} В ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
 			// The frequency window is 2850 to 3150 Hz, i.e. 3000 Hz ± 5%; at 1300 Hz it is ±100 Hz
 			// and at 400 Hz ±50 Hz.
-			ResultCollection.Add(breakingMeasresult[MeasType.FREQUENCY] >= 2850 && breakingMeasresult[MeasType.FREQUENCY] <= 3150 ? ScriptResult.Ok : ScriptResult.Fail);
+			ResultCollection.Add(breakingMeasresult[MeasType.FREQUENCY] >= 2850 && breakingMeasresult[MeasType.FREQUENCY] <= 3150 ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[F30ResultKey] = new[] { GetStringValue(breakingMeasresult[MeasType.FREQUENCY], 2), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 			progress($"'НЧ Маркерный'. Частота 3000 Гц: {GetStringValue(breakingMeasresult[MeasType.FREQUENCY], 2)} Гц ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
 			var wfDepr3 = await Oscilloscope.Driver.GetWaveFormData();
@@ -201,10 +201,10 @@ namespace ElbeBex.Mds
 			await Oscilloscope.Driver.SetHorizontalScale(0.0005);
 			await Wait(3, null);
 			var modulatMeasresult = await Oscilloscope.Driver.GetMeasurment(channel, new[] { MeasType.PK2PK, MeasType.FREQUENCY }, true);
-			ResultCollection.Add(modulatMeasresult[MeasType.PK2PK] <= 1.5 && modulatMeasresult[MeasType.PK2PK] >= 1.0 ? ScriptResult.Ok : ScriptResult.Fail);
+			ResultCollection.Add(modulatMeasresult[MeasType.PK2PK] <= 1.5 && modulatMeasresult[MeasType.PK2PK] >= 1.0 ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[A13ResultKey] = new[] { GetStringValue(modulatMeasresult[MeasType.PK2PK], 2), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 			progress($"'НЧ Маркерный'. Амплитуда 1300 Гц: {GetStringValue(modulatMeasresult[MeasType.PK2PK], 2)} В ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
-			ResultCollection.Add(modulatMeasresult[MeasType.FREQUENCY] >= 1200 && modulatMeasresult[MeasType.FREQUENCY] <= 1400 ? ScriptResult.Ok : ScriptResult.Fail);
+			ResultCollection.Add(modulatMeasresult[MeasType.FREQUENCY] >= 1200 && modulatMeasresult[MeasType.FREQUENCY] <= 1400 ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[F13ResultKey] = new[] { GetStringValue(modulatMeasresult[MeasType.FREQUENCY], 2), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 			progress($"'НЧ Маркерный'. Частота 1300 Гц: {GetStringValue(modulatMeasresult[MeasType.FREQUENCY], 2)} Гц ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
 			var wfDepr13 = await Oscilloscope.Driver.GetWaveFormData();
@@ -220,10 +220,10 @@ namespace ElbeBex.Mds
 			await Wait(3, null);
 
 			var voiceMeasresult = await Oscilloscope.Driver.GetMeasurment(channel, new[] { MeasType.PK2PK, MeasType.FREQUENCY }, true);
-			ResultCollection.Add(voiceMeasresult[MeasType.PK2PK] <= 1.5 && voiceMeasresult[MeasType.PK2PK] >= 1.0 ? ScriptResult.Ok : ScriptResult.Fail);
+			ResultCollection.Add(voiceMeasresult[MeasType.PK2PK] <= 1.5 && voiceMeasresult[MeasType.PK2PK] >= 1.0 ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[A04ResultKey] = new[] { GetStringValue(voiceMeasresult[MeasType.PK2PK], 2), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 			progress($"'НЧ Маркерный'. Амплитуда 400 Гц: {GetStringValue(voiceMeasresult[MeasType.PK2PK], 2)} В ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
-			ResultCollection.Add(voiceMeasresult[MeasType.FREQUENCY] >= 350 && voiceMeasresult[MeasType.FREQUENCY] <= 450 ? ScriptResult.Ok : ScriptResult.Fail);
+			ResultCollection.Add(voiceMeasresult[MeasType.FREQUENCY] >= 350 && voiceMeasresult[MeasType.FREQUENCY] <= 450 ? ScriptResult.Passed : ScriptResult.Failed);
 			ScriptResultsKeyValue[F04ResultKey] = new[] { GetStringValue(voiceMeasresult[MeasType.FREQUENCY], 2), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 			progress($"'НЧ Маркерный'. Частота 400 Гц: {GetStringValue(voiceMeasresult[MeasType.FREQUENCY], 2)} Гц ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
 			var wfModul = await Oscilloscope.Driver.GetWaveFormData();

@@ -8,9 +8,7 @@ using CommonKit;
 using Net.Services;
 using Net.Services.Gspn1.Cuba;
 using ElbeBex.Mds.Drivers;
-using ElbeBex.Mds.ViewModels;
 using ElbeBex.Mds.Wizard;
-using Channel = Net.Services.ASCD.Channel;
 using Tormeno.Net.Desc;
 using Net.Services.ASCD;
 
@@ -115,7 +113,7 @@ namespace ElbeBex.Mds
 			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
 
 			BVorOutputSelector selector = await Ascd.Driver.GetVorOutputSelector();
-			selector.RpmSensitivity = ERpmSensitivityEnum.t4mkV;
+			selector.RpmSensitivity = ERpmSensitivityEnum.Weak;
 			await Ascd.Driver.SetVorOutputSelector(target => target.GetInstance().copyFrom(selector.GetInstance()));
 
 			ChannelEnum channel = ChannelEnum.Ch1;
@@ -132,7 +130,7 @@ namespace ElbeBex.Mds
 				1,
 				0);
 
-			await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.Dvor90, progress);
+			await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.MarkerTelephone, progress);
 
 			
 			// DC coupling is set above, so this mean is the standing offset of the output with the

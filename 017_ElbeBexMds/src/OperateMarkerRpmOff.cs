@@ -1,16 +1,9 @@
 using Caliburn.Micro;
 using CommonKit;
 using Tormeno.Net.Desc;
-using Tormeno.Net.Dev;
-using Tormeno.Net.Device.Specific;
-using Tormeno.Net.Interfaces;
 using Net.Services;
 using Net.Services.ASCD;
 using Net.Services.Gspn1.Cuba;
-using ElbeBex.Core.Helpers;
-using ElbeBex.Core.RutExportInterfaces;
-using ElbeBex.Core.Scripts;
-using ElbeBex.Core.ViewModels;
 using ElbeBex.DeviceBrowser;
 using ElbeBex.Mds.Drivers;
 using ElbeBex.Mds.Wizard;
@@ -123,18 +116,18 @@ namespace ElbeBex.Mds
             // The generator is reset to defaults and left in menu mode while the switching unit
             // and selector are set up, so no marker is emitted until the generator is switched to
             // mode R below.
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.CUBA_M_400, progress, PublishGeneratorData);
-            await Generator.Driver.SetModeMarker(EModeMarkerEnum.Menu);
-            await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.V9v13_R, progress);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
+            await Generator.Driver.SetModeMarker(EModeMarkerEnum.Internal);
+            await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.Rpm, progress);
             BVorOutputSelector selector = await Ascd.Driver.GetVorOutputSelector();
             selector.RpmBan = ERpmBanEnum.Off;
-            selector.RpmSensitivity = ERpmSensitivityEnum.Dependent_per_incident;
+            selector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             progress(string.Format("{0}: {1}", selector.RpmBanItemProxyType().Title, InstanceAdapter.GetBitfieldStringValue(selector.RpmBanGetInstance())));
             await Wait(1);
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vra_1, progress);
             await Generator.Driver.SetFmod(3000);
-            await Generator.Driver.SetModeMarker(EModeMarkerEnum.R);
+            await Generator.Driver.SetModeMarker(EModeMarkerEnum.Normal);
             await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, _config.RouteLevel, progress, PublishGeneratorData);
             await Wait(0.5);
             // RF is switched on only after the power level has been set and a 0.5 s pause, so the
@@ -152,9 +145,9 @@ namespace ElbeBex.Mds
             // producing the expected route marker, so the ban test would be meaningless.
             var indicator = await Ascd.Driver.VorInputIndicator();
             PrintVorModulationIndicators(indicator, progress);
-            if (indicator.Modulation.Modulation400Hz != (EModulationTypeEnum) ALS.unused ||
-                indicator.Modulation.Modulation1300Hz != (EModulationTypeEnum) ALS.unused ||
-                indicator.Modulation.Modulation3000Hz == (EModulationTypeEnum) ALS.unused)
+            if (indicator.Modulation.Modulation400Hz != EModulationTypeEnum.No ||
+                indicator.Modulation.Modulation1300Hz != EModulationTypeEnum.No ||
+                indicator.Modulation.Modulation3000Hz == EModulationTypeEnum.No)
             {
                 // The error path sets only the overall key; the other result keys keep the dashes
                 // written by MakeDefautlScriptResult.
@@ -162,7 +155,7 @@ namespace ElbeBex.Mds
                 await GeneratorOff(progress);
                 // On this path the selector still has RpmBan Off from the setup above, so writing
                 // it back leaves the ban input off before returning.
-                selector.RpmSensitivity = ERpmSensitivityEnum.Dependent_per_incident;
+                selector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
                 await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
                 return ScriptResult.Error;
             }
@@ -200,16 +193,16 @@ namespace ElbeBex.Mds
             progress(string.Format("'Запрет РПМ'. Амплитуда, генератор включен: {0} В ({1})", GetStringValue(pkpk), ScriptResultHalper.GetDisplayName(ResultCollection.Last())));
             // The generator is already in mode R since setup; the call is repeated so the
             // indicator check below runs with the route marker output present while the ban is on.
-            await Generator.Driver.SetModeMarker(EModeMarkerEnum.R); //1.2 выдать соответствующий cоставу проектной конфигурации меток маршрутный маркер (маркер повышенного уровня, р);             
+            await Generator.Driver.SetModeMarker(EModeMarkerEnum.Normal); //1.2 выдать соответствующий cоставу проектной конфигурации меток маршрутный маркер (маркер повышенного уровня, р);             
             await Wait(3);
             var ind = await Ascd.Driver.VorInputIndicator();
             PrintVorModulationIndicators(ind, progress);
 
             // With the ban on, all three modulation indicators must read unused, which is the
             // inverse of the baseline check.
-            if (ind.Modulation.Modulation400Hz == (EModulationTypeEnum) ALS.unused &&
-                ind.Modulation.Modulation1300Hz == (EModulationTypeEnum) ALS.unused &&
-                ind.Modulation.Modulation3000Hz == (EModulationTypeEnum) ALS.unused)
+            if (ind.Modulation.Modulation400Hz == EModulationTypeEnum.No &&
+                ind.Modulation.Modulation1300Hz == EModulationTypeEnum.No &&
+                ind.Modulation.Modulation3000Hz == EModulationTypeEnum.No)
             {
                 ResultCollection.Add(ScriptResult.Passed);
             }
@@ -231,7 +224,7 @@ namespace ElbeBex.Mds
                         : (await Ascd.Driver.ArincWordsVor()).Channel2.Word222.Word;
                     // Any value other than Reverse passes, so only a Reverse span marker counts as
                     // the ban failing to act.
-                    ResultCollection.Add(rcw.SpanMarker != ESpanMarkerEnum.Reverse ? ScriptResult.Passed : ScriptResult.Failed);
+                    ResultCollection.Add(rcw.SpanMarker != ESpanMarkerEnum.Out ? ScriptResult.Passed : ScriptResult.Failed);
                     ScriptResultsKeyValue[SpanMarkerResultKey] = new[] { ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
                     progress(string.Format("'Запрет РПМ'. {0}: {1}", rcw.SpanMarkerItemProxyType().Title, InstanceAdapter.GetBitfieldStringValue(rcw.SpanMarkerGetInstance())));
                 }
@@ -252,7 +245,7 @@ namespace ElbeBex.Mds
             // Restore runs on every path that reaches here. RpmSensitivity is rewritten with the
             // same value set at the start, so the written selector matches the initial state.
             selector.RpmBan = ERpmBanEnum.Off;
-            selector.RpmSensitivity = ERpmSensitivityEnum.Dependent_per_incident;
+            selector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             progress(string.Format("{0}: {1}", selector.RpmBanItemProxyType().Title, InstanceAdapter.GetBitfieldStringValue(selector.RpmBanGetInstance())));
             await GeneratorOff(progress);

@@ -7,10 +7,8 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using CommonKit;
 using Net.Services.ASCD;
-using Net.Services.UrbKit;
 using ElbeBex.Core;
 using ElbeBex.Mds.Drivers;
-using ElbeBex.Mds.Semicondactor;
 using ElbeBex.Mds.Wizard;
 
 namespace ElbeBex.Mds
@@ -218,9 +216,9 @@ namespace ElbeBex.Mds
 
             PrintVorModulationIndicators(state, progress);
 
-            if (state.Modulation.Modulation400Hz != EModulationTypeEnum.Нет
-                || state.Modulation.Modulation1300Hz != EModulationTypeEnum.Нет
-                || state.Modulation.Modulation3000Hz != EModulationTypeEnum.Нет)
+            if (state.Modulation.Modulation400Hz != EModulationTypeEnum.No
+                || state.Modulation.Modulation1300Hz != EModulationTypeEnum.No
+                || state.Modulation.Modulation3000Hz != EModulationTypeEnum.No)
             {
                 ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(ScriptResult.Error) };
                 await GeneratorOff(progress);
@@ -267,8 +265,8 @@ namespace ElbeBex.Mds
 
             var selector = await Ascd.Driver.GetVorOutputSelector();
 
-            selector.RpmBan = ERpmBanEnum.Да;
-            selector.RpmSensitivity = ERpmSensitivityEnum.Слабый;
+            selector.RpmBan = ERpmBanEnum.On;
+            selector.RpmSensitivity = ERpmSensitivityEnum.Weak;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             progress($"{selector.RpmBanItemProxyType().Title}: {selector.RpmBanGetInstance().GetBitfieldStringValue()}");
 
@@ -290,7 +288,7 @@ namespace ElbeBex.Mds
 
             // The bisection result is only a coarse start. This steps up from it until the tone is
             // first seen within a 1 s window.
-            double firstDetectR = await CheckStatrDetect(firstDetect, _config.RouteLevelTo, 1, ERpmSensitivityEnum.Слабый, cancel, progress);
+            double firstDetectR = await CheckStatrDetect(firstDetect, _config.RouteLevelTo, 1, ERpmSensitivityEnum.Weak, cancel, progress);
 
             double firstDetectRdBm = double.NaN;
             double stableDetectRdBm = double.NaN;
@@ -309,7 +307,7 @@ namespace ElbeBex.Mds
 
                 // The steady check starts from the first-catch level and needs a 5 s window with
                 // no dropout.
-                stableDetectR = await CheckStableDetect(firstDetectR, _config.RouteLevelTo, 5, ERpmSensitivityEnum.Слабый, cancel, progress);
+                stableDetectR = await CheckStableDetect(firstDetectR, _config.RouteLevelTo, 5, ERpmSensitivityEnum.Weak, cancel, progress);
 
                 if (!double.IsNaN(stableDetectR))
                 {
@@ -350,7 +348,7 @@ namespace ElbeBex.Mds
             {
                 // The same selector object is reused with only the sensitivity changed, so RpmBan
                 // stays as set above.
-                selector.RpmSensitivity = ERpmSensitivityEnum.Чувствительный;
+                selector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
                 await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
                 progress($"{selector.RpmBanItemProxyType().Title}: {selector.RpmBanGetInstance().GetBitfieldStringValue()}");
 
@@ -366,7 +364,7 @@ namespace ElbeBex.Mds
 
                 firstDetect = await FindStartLevelUp(_config.LandingLevelFrom, _config.LandingLevelTo, progress);
 
-                double firstDetectL = await CheckStatrDetect(firstDetect, _config.LandingLevelTo, 1, ERpmSensitivityEnum.Чувствительный, cancel, progress);
+                double firstDetectL = await CheckStatrDetect(firstDetect, _config.LandingLevelTo, 1, ERpmSensitivityEnum.Sensitive, cancel, progress);
 
                 ScriptResultsKeyValue[LandingFirstRKUp] = new[] { !double.IsNaN(firstDetectL)
                     ? GetStringValue(firstDetectL, 2)
@@ -377,7 +375,7 @@ namespace ElbeBex.Mds
                 {
                     firstDetectLdBm = await Generator.Driver.GetPower();
 
-                    stableDetectL = await CheckStableDetect(firstDetectL, _config.LandingLevelTo, 5, ERpmSensitivityEnum.Чувствительный, cancel, progress);
+                    stableDetectL = await CheckStableDetect(firstDetectL, _config.LandingLevelTo, 5, ERpmSensitivityEnum.Sensitive, cancel, progress);
 
                     if (!double.IsNaN(stableDetectL))
                     {
@@ -405,11 +403,11 @@ namespace ElbeBex.Mds
             // Pass limits on the steady level: route at most 300 µV, landing at most 1500 µV. A
             // missing value counts as Failed.
             if (!double.IsNaN(stableDetectR))
-                ResultCollection.Add(stableDetectR <= 300d ? ScriptResult.Success : ScriptResult.Failed);
+                ResultCollection.Add(stableDetectR <= 300d ? ScriptResult.Passed : ScriptResult.Failed);
             else
                 ResultCollection.Add(ScriptResult.Failed);
             if (!double.IsNaN(stableDetectL))
-                ResultCollection.Add(stableDetectL <= 1500d ? ScriptResult.Success : ScriptResult.Failed);
+                ResultCollection.Add(stableDetectL <= 1500d ? ScriptResult.Passed : ScriptResult.Failed);
             else
                 ResultCollection.Add(ScriptResult.Failed);
 
@@ -432,7 +430,7 @@ namespace ElbeBex.Mds
                 // The steady-hold attenuation must lie within 14 to 23 dB, both ends inclusive.
                 // For example, route −100 dBm and landing −82 dBm give 18 dB, which passes.
                 ResultCollection.Add(stableDetectLdBm - stableDetectRdBm <= 23 && stableDetectLdBm - stableDetectRdBm >= 14
-                    ? ScriptResult.Success
+                    ? ScriptResult.Passed
                     : ScriptResult.Failed);
 
                 progress($"Ослабление (при стабильном детектировании): {GetStringValue(stableDetectLdBm - stableDetectRdBm, 2)} дБм");
@@ -464,8 +462,8 @@ namespace ElbeBex.Mds
 
             var selector = await Ascd.Driver.GetVorOutputSelector();
 
-            selector.RpmBan = ERpmBanEnum.Да;
-            selector.RpmSensitivity = ERpmSensitivityEnum.Слабый;
+            selector.RpmBan = ERpmBanEnum.On;
+            selector.RpmSensitivity = ERpmSensitivityEnum.Weak;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             progress($"{selector.RpmBanItemProxyType().Title}: {selector.RpmBanGetInstance().GetBitfieldStringValue()}");
 
@@ -488,7 +486,7 @@ namespace ElbeBex.Mds
 
             // Despite the name of the result variable, this is the level at which the tone is
             // first lost while the level is lowered.
-            double firstDetectR = await CheckStatrUnDetect(firstUnDetect, _config.RouteLevelFrom, 1, ERpmSensitivityEnum.Слабый, cancel, progress);
+            double firstDetectR = await CheckStatrUnDetect(firstUnDetect, _config.RouteLevelFrom, 1, ERpmSensitivityEnum.Weak, cancel, progress);
 
             double firstDetectRdBm = double.NaN;
             double stableDetectRdBm = double.NaN;
@@ -506,7 +504,7 @@ namespace ElbeBex.Mds
                 await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, firstDetectR);
                 firstDetectRdBm = await Generator.Driver.GetPower();
 
-                stableDetectR = await CheckUnStableDetect(firstDetectR, _config.RouteLevelFrom, 5, ERpmSensitivityEnum.Слабый, cancel, progress);
+                stableDetectR = await CheckUnStableDetect(firstDetectR, _config.RouteLevelFrom, 5, ERpmSensitivityEnum.Weak, cancel, progress);
 
                 if (!double.IsNaN(stableDetectR))
                 {
@@ -544,7 +542,7 @@ namespace ElbeBex.Mds
             }
             else
             {
-                selector.RpmSensitivity = ERpmSensitivityEnum.Чувствительный;
+                selector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
                 await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
                 progress($"{selector.RpmBanItemProxyType().Title}: {selector.RpmBanGetInstance().GetBitfieldStringValue()}");
 
@@ -559,7 +557,7 @@ namespace ElbeBex.Mds
 
                 firstUnDetect = await FindStartLevelDown(_config.LandingLevelFrom, _config.LandingLevelTo, _config.LandingLevelTo, progress);
 
-                double firstDetectL = await CheckStatrUnDetect(firstUnDetect, _config.LandingLevelFrom, 1, ERpmSensitivityEnum.Чувствительный, cancel, progress);
+                double firstDetectL = await CheckStatrUnDetect(firstUnDetect, _config.LandingLevelFrom, 1, ERpmSensitivityEnum.Sensitive, cancel, progress);
 
                 ScriptResultsKeyValue[LandingFirstRKDn] = new[] { !double.IsNaN(firstDetectL)
                     ? GetStringValue(firstDetectL, 2)
@@ -571,7 +569,7 @@ namespace ElbeBex.Mds
                     await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, firstDetectL);
                     firstDetectLdBm = await Generator.Driver.GetPower();
 
-                    stableDetectL = await CheckUnStableDetect(firstDetectL, _config.LandingLevelFrom, 5, ERpmSensitivityEnum.Чувствительный, cancel, progress);
+                    stableDetectL = await CheckUnStableDetect(firstDetectL, _config.LandingLevelFrom, 5, ERpmSensitivityEnum.Sensitive, cancel, progress);
 
                     if (!double.IsNaN(stableDetectL))
                     {
@@ -598,11 +596,11 @@ namespace ElbeBex.Mds
             await Wait(1, null);
 
             if (!double.IsNaN(stableDetectR))
-                ResultCollection.Add(stableDetectR <= 300d ? ScriptResult.Success : ScriptResult.Failed);
+                ResultCollection.Add(stableDetectR <= 300d ? ScriptResult.Passed : ScriptResult.Failed);
             else
                 ResultCollection.Add(ScriptResult.Failed);
             if (!double.IsNaN(stableDetectL))
-                ResultCollection.Add(stableDetectL <= 1500d ? ScriptResult.Success : ScriptResult.Failed);
+                ResultCollection.Add(stableDetectL <= 1500d ? ScriptResult.Passed : ScriptResult.Failed);
             else
                 ResultCollection.Add(ScriptResult.Failed);
 
@@ -621,7 +619,7 @@ namespace ElbeBex.Mds
                 ScriptResultsKeyValue[AttSRKDn] = new[] { GetStringValue(stableDetectLdBm - stableDetectRdBm, 2) };
 
                 ResultCollection.Add(stableDetectLdBm - stableDetectRdBm <= 23 && stableDetectLdBm - stableDetectRdBm >= 14
-                    ? ScriptResult.Success
+                    ? ScriptResult.Passed
                     : ScriptResult.Failed);
 
                 progress($"Ослабление (при стабильном детектировании): {GetStringValue(stableDetectLdBm - stableDetectRdBm, 2)} дБм");
@@ -669,7 +667,7 @@ namespace ElbeBex.Mds
                 {
                     var state = await Ascd.Driver.VorInputIndicator();
 
-                    if (state.Modulation.Modulation3000Hz == EModulationTypeEnum.Нет)
+                    if (state.Modulation.Modulation3000Hz == EModulationTypeEnum.No)
                     {
                         exist = true;
                         break;
@@ -718,7 +716,7 @@ namespace ElbeBex.Mds
                 {
                     var state = await Ascd.Driver.VorInputIndicator();
 
-                    if (state.Modulation.Modulation3000Hz != EModulationTypeEnum.Нет)
+                    if (state.Modulation.Modulation3000Hz != EModulationTypeEnum.No)
                     {
                         DecrementLevel(ref level, sens);
                         exist = true;
@@ -761,7 +759,7 @@ namespace ElbeBex.Mds
                 {
                     var state = await Ascd.Driver.VorInputIndicator();
 
-                    if (state.Modulation.Modulation3000Hz == EModulationTypeEnum.Модуляция_3000_Гц)
+                    if (state.Modulation.Modulation3000Hz == EModulationTypeEnum.Modulated)
                     {
                         exist = true;
                         break;
@@ -806,7 +804,7 @@ namespace ElbeBex.Mds
                 {
                     var state = await Ascd.Driver.VorInputIndicator();
 
-                    if (state.Modulation.Modulation3000Hz != EModulationTypeEnum.Модуляция_3000_Гц)
+                    if (state.Modulation.Modulation3000Hz != EModulationTypeEnum.Modulated)
                     {
                         IncrementLevel(ref level, sens);
                         exist = true;
@@ -829,19 +827,19 @@ namespace ElbeBex.Mds
         /// </summary>
         private void IncrementLevel(ref double level, ERpmSensitivityEnum sens)
         {
-            if (sens == ERpmSensitivityEnum.Слабый)
+            if (sens == ERpmSensitivityEnum.Weak)
                 level *= 1.025;
 
-            if (sens == ERpmSensitivityEnum.Чувствительный)
+            if (sens == ERpmSensitivityEnum.Sensitive)
                 level *= 1.008;
         }
 
         private void DecrementLevel(ref double level, ERpmSensitivityEnum sens)
         {
-            if (sens == ERpmSensitivityEnum.Слабый)
+            if (sens == ERpmSensitivityEnum.Weak)
                 level /= 1.025;
 
-            if (sens == ERpmSensitivityEnum.Чувствительный)
+            if (sens == ERpmSensitivityEnum.Sensitive)
                 level /= 1.008;
         }
 
@@ -948,7 +946,7 @@ namespace ElbeBex.Mds
                     return DetectSignalEnum.UnStableDetect;
             }
 
-            return mod != EModulationTypeEnum.Нет ? DetectSignalEnum.Detect : DetectSignalEnum.Unknown;
+            return mod != EModulationTypeEnum.No ? DetectSignalEnum.Detect : DetectSignalEnum.Unknown;
         }
 
         #endregion

@@ -7,9 +7,6 @@ using CommonKit;
 using Net.Services.ASCD;
 using Net.Services.Gspn1.Cuba;
 using ElbeBex.Mds.Drivers;
-using ElbeBex.Mds.Utilities;
-using ElbeBex.Mds.ViewModels;
-using ElbeBex.Mds.Widgets.Marker;
 using ElbeBex.Mds.Wizard;
 
 namespace ElbeBex.Mds
@@ -109,16 +106,16 @@ namespace ElbeBex.Mds
         {
             //--- Подготовка
 
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.MarkR, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
 
-            await Generator.Driver.SetModeMarker(EModeMarkerEnum.Return);
+            await Generator.Driver.SetModeMarker(EModeMarkerEnum.Normal);
 
             var inipSelector = await Ascd.Driver.GetVorOutputSelector();
             // Before any tone is applied, the marker ban is set to GdAndZpm and sensitivity to
             // Minimum. The selector is read, edited and written back whole, so other selector
             // fields keep their current values.
-            inipSelector.RpmBan = ERpmBanEnum.GdAndZpm;
-            inipSelector.RpmSensitivity = ERpmSensitivityEnum.Minimum;
+            inipSelector.RpmBan = ERpmBanEnum.On;
+            inipSelector.RpmSensitivity = ERpmSensitivityEnum.Weak;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(inipSelector.GetInstance()));
 
             progress($"{inipSelector.RpmBanItemProxyType().Title}: {inipSelector.RpmBanGetInstance().GetBitfieldStringValue()}");
@@ -197,7 +194,7 @@ namespace ElbeBex.Mds
                 // Each tone expects its own marker state: 3000 Hz must read In, 1300 Hz Out, and
                 // 400 Hz Near. Step order and these pairings must stay matched.
                 ResultCollection.Add((word222.SpanMarker == ESpanMarkerEnum.In)
-                    ? ScriptResult.Success : ScriptResult.Error);
+                    ? ScriptResult.Passed : ScriptResult.Error);
                 progress($"{word222.SpanMarkerItemProxyType().Title}: {word222.SpanMarkerGetInstance().GetBitfieldStringValue()}");
             }
             else
@@ -233,7 +230,7 @@ namespace ElbeBex.Mds
                 // The 1300 Hz tone is checked against Out. The generator keeps its power and RF
                 // state; only the modulation frequency changed.
                 ResultCollection.Add((word222.SpanMarker == ESpanMarkerEnum.Out)
-                    ? ScriptResult.Success : ScriptResult.Error);
+                    ? ScriptResult.Passed : ScriptResult.Error);
                 progress($"{word222.SpanMarkerItemProxyType().Title}: {word222.SpanMarkerGetInstance().GetBitfieldStringValue()}");
             }
             else
@@ -266,7 +263,7 @@ namespace ElbeBex.Mds
                 var word222 = words.Word222.Word;
                 // The 400 Hz tone is checked against Near.
                 ResultCollection.Add((word222.SpanMarker == (ESpanMarkerEnum.Near))
-                    ? ScriptResult.Success : ScriptResult.Error);
+                    ? ScriptResult.Passed : ScriptResult.Error);
                 progress($"{word222.SpanMarkerItemProxyType().Title}: {word222.SpanMarkerGetInstance().GetBitfieldStringValue()}");
             }
             else
@@ -281,7 +278,7 @@ namespace ElbeBex.Mds
 
             // After the tones, sensitivity is set to its maximum value and written the same way,
             // before the generator is returned to Normal mode and switched off.
-            inipSelector.RpmSensitivity = ERpmSensitivityEnum.МаксимальнаяРПМ;
+            inipSelector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(inipSelector.GetInstance()));
             progress($"{inipSelector.RpmSensitivityItemProxyType().Title}: {inipSelector.RpmSensitivityGetInstance().GetBitfieldStringValue()}");
 

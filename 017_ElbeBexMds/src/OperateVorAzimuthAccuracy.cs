@@ -80,7 +80,7 @@ namespace ElbeBex.Mds
                 progress("Нет исправных выходных каналов ARINC-429. Невозможно считать состояние БРП");
                 return ScriptResult.Error;
             }
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.VOR, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Vor, progress, PublishGeneratorData);
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Navigation, progress);
             await SetStandbyMode(progress);
             // Word 034 is sent cyclically so the receiver is tuned to 108, matching the generator
@@ -120,11 +120,11 @@ namespace ElbeBex.Mds
                 await Generator.Driver.SetAzimuth(i);
                 progress(string.Format("Генератор. Азимут: {0} град.", i));
                 var beaconType = Generator.Driver.BeaconType;
-                var generatorPack = new GeneratorPack(beaconType, await Generator.Driver.GetModulation(), (await Generator.Driver.GetConfig()).TurnPower == ETurnOnOffEnum.Enable);
+                var generatorPack = new GeneratorPack(beaconType, await Generator.Driver.GetModulation(), (await Generator.Driver.GetConfig()).TurnPower == ETurnOnOffEnum.On);
                 PublishGeneratorData(generatorPack);
 
                 await Wait(3, progress);
-                var rruState = await CheckRruState(Param.RruOutputChannel.Value, 3, progress, CurrDevTypeEnum.RRU);
+                var rruState = await CheckRruState(Param.RruOutputChannel.Value, 3, progress, CurrDevTypeEnum.Vor);
 
                 // Only a triggered receiver produces a measurement. Any other state adds nothing
                 // to ResultCollection and leaves that step's slots unchanged.
@@ -146,7 +146,7 @@ namespace ElbeBex.Mds
                         azMaxErr[i / AzStep] = GetStringValue(stat.MaxErr);
                         // A step passes when the magnitude of its largest signed error is at most
                         // 0.8°.
-                        ResultCollection.Add(Math.Abs(stat.MaxErr) <= 0.8 ? ScriptResult.Success : ScriptResult.Fail);
+                        ResultCollection.Add(Math.Abs(stat.MaxErr) <= 0.8 ? ScriptResult.Passed : ScriptResult.Failed);
                         // The step's displayed result is taken from the entry just added to
                         // ResultCollection.
                         azResult[i / AzStep] = ResultCollection.Last().GetDisplayName();
@@ -209,10 +209,10 @@ namespace ElbeBex.Mds
             // expected one are counted as misses and are not sampled.
             while (exitTime >= DateTime.Now)
             {
-                var word = (channel == RruOutputChannel.First
+                var word = (channel == RruOutputChannel.Channel1
                     ? (await Ascd.Driver.ArincWordsVor()).Channel1.Word222
                     : (await Ascd.Driver.ArincWordsVor()).Channel2.Word222);
-                if (word.Validity == 0 || word.Word.Ssm != ESsmBNREnum.PlusminusSign)
+                if (word.Validity == 0 || word.Word.Ssm != ESsmBNREnum.NormalOperation)
                     proebanoConunter++;
                 else
                 {

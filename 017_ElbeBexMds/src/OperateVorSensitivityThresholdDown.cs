@@ -10,8 +10,6 @@ using Tormeno.Net.Desc;
 using Net.Services.ASCD;
 using Net.Services.Gspn1.Cuba;
 using ElbeBex.Core;
-using ElbeBex.DeviceBrowser.Client;
-using ElbeBex.DeviceBrowser.Client.Modules;
 using ElbeBex.Mds.Drivers;
 using ElbeBex.Mds.Wizard;
 using Net.Services.Mds;
@@ -405,7 +403,7 @@ namespace ElbeBex.Mds
             // Order matters here. The generator is set to defaults and to a fixed azimuth,
             // commutation is switched to VOR control, and only then is RF enabled.
             await SetStandbyMode(progress);
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.VOR, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Vor, progress, PublishGeneratorData);
 
             await Generator.Driver.SetAzimuth(Azimuth);
             await Wait(0.5);
@@ -519,8 +517,8 @@ namespace ElbeBex.Mds
                 // detection is at or below 8. The units are the same as the progress messages.
                 sensValue.Result = sensValue.StableDetect <= 3 && sensValue.AccurateDetect <= 8 &&
                                    Math.Abs(sensValue.StableDetect + 1) > 0.001 && Math.Abs(sensValue.AccurateDetect + 1) > 0.001
-                    ? ScriptResult.Success
-                    : ScriptResult.Fail;
+                    ? ScriptResult.Passed
+                    : ScriptResult.Failed;
                 ResultCollection.Add(sensValue.Result);
                 dd[index] = ScriptResultHalper.GetDisplayName(sensValue.Result);
 
@@ -585,11 +583,11 @@ namespace ElbeBex.Mds
             // between.
             await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
             await Wait(0.5);
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Off, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
 
             // A cancelled run reports an interrupt result instead of the aggregate of the
             // per-frequency results.
-            var retVal = cancel.IsCancellationRequested ? ScriptResult.Interrapt : GetMinResult();
+            var retVal = cancel.IsCancellationRequested ? ScriptResult.Error : GetMinResult();
             ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(retVal) };
             return retVal;
         }
@@ -626,16 +624,16 @@ namespace ElbeBex.Mds
 
                     switch (word222.Word.Ssm)
                     {
-                        case ESsmBNREnum.Removal:
+                        case ESsmBNREnum.Fail:
                             state = RruState.TestFail;
                             break;
-                        case ESsmBNREnum.StandBy:
+                        case ESsmBNREnum.NoComputedData:
                             state = RruState.Standby;
                             break;
-                        case ESsmBNREnum.TestOk:
+                        case ESsmBNREnum.FunctionalTest:
                             state = RruState.TestOk;
                             break;
-                        case ESsmBNREnum.TriggerVOR:
+                        case ESsmBNREnum.NormalOperation:
                             progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                             return true;
                         default:
@@ -686,16 +684,16 @@ namespace ElbeBex.Mds
 
                     switch (word222.Word.Ssm)
                     {
-                        case ESsmBNREnum.Removal:
+                        case ESsmBNREnum.Fail:
                             progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                             return true;
-                        case ESsmBNREnum.StandBy:
+                        case ESsmBNREnum.NoComputedData:
                             progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                             return true;
-                        case ESsmBNREnum.TestOk:
+                        case ESsmBNREnum.FunctionalTest:
                             progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                             return true;
-                        case ESsmBNREnum.TriggerVOR:
+                        case ESsmBNREnum.NormalOperation:
                             state = RruState.Triggered;
                             break;
                         default:
@@ -747,7 +745,7 @@ namespace ElbeBex.Mds
 
                 // Words that are invalid or not in the VOR-triggered state are counted and
                 // skipped. They never enter the statistics.
-                if (word222.Validity == 0 || word222.Word.Ssm != ESsmBNREnum.TriggerVOR)
+                if (word222.Validity == 0 || word222.Word.Ssm != ESsmBNREnum.NormalOperation)
                 {
                     proebanoConunter++;
                     continue;

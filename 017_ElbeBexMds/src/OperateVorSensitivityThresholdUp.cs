@@ -536,7 +536,7 @@ namespace ElbeBex.Mds
                 // bearing accuracy is at or below 8 µV, and both levels were actually found. The
                 // -1 checks exclude the "not reached" sentinel, which would otherwise satisfy the
                 // ≤ comparisons.
-                sensValue.Result = sensValue.StableDetectUp <= 3 && sensValue.AccurateDetectUp <= 8 && Math.Abs(sensValue.StableDetectUp + 1) > 0.001 && Math.Abs(sensValue.AccurateDetectUp + 1) > 0.001 ? ScriptResult.Success : ScriptResult.Fail;
+                sensValue.Result = sensValue.StableDetectUp <= 3 && sensValue.AccurateDetectUp <= 8 && Math.Abs(sensValue.StableDetectUp + 1) > 0.001 && Math.Abs(sensValue.AccurateDetectUp + 1) > 0.001 ? ScriptResult.Passed : ScriptResult.Failed;
 
 
                 if (Math.Abs(sensValue.FirstDetectUp + 1) < 0.001)
@@ -581,10 +581,10 @@ namespace ElbeBex.Mds
 
             await Wait(0.5);
 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.gcOff, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
 
             // A cancelled run reports Cancel whatever the per-frequency results were.
-            var res = cancel.IsCancellationRequested ? ScriptResult.Cancel : GetMinResult();
+            var res = cancel.IsCancellationRequested ? ScriptResult.Error : GetMinResult();
 
             ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(res) };
 
@@ -655,23 +655,23 @@ namespace ElbeBex.Mds
             {
                 if (await IsWordUpdatedVor(a => a.Word222.Exist, progress))
                 {
-                    word222 = channel == RruOutputChannel.Main ? (await Ascd.Driver.ArincWordsVor()).Channel1.Word222 : (await Ascd.Driver.ArincWordsVor()).Channel2.Word222;
+                    word222 = channel == RruOutputChannel.Channel1 ? (await Ascd.Driver.ArincWordsVor()).Channel1.Word222 : (await Ascd.Driver.ArincWordsVor()).Channel2.Word222;
 
                     switch (word222.Word.Ssm)
                     {
-                        case ESsmBNREnum.Ssm00_FT_TestFail:
+                        case ESsmBNREnum.Fail:
                             state = RruState.TestFail;
                             break;
 
-                        case ESsmBNREnum.Ssm01_NCD_Standby:
+                        case ESsmBNREnum.NoComputedData:
                             state = RruState.Standby;
                             break;
 
-                        case ESsmBNREnum.Ssm10_NO:
+                        case ESsmBNREnum.FunctionalTest:
                             state = RruState.TestOk;
                             break;
 
-                        case ESsmBNREnum.Ssm11_Normal:
+                        case ESsmBNREnum.NormalOperation:
                             progress(string.Format("Состояние БРП: '{0}'", InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())), null);
                             return true;
 
@@ -715,23 +715,23 @@ namespace ElbeBex.Mds
             {
                 if (await IsWordUpdatedVor(a => a.Word222.Exist, progress))
                 {
-                    word222 = channel == RruOutputChannel.Main ? (await Ascd.Driver.ArincWordsVor()).Channel1.Word222 : (await Ascd.Driver.ArincWordsVor()).Channel2.Word222;
+                    word222 = channel == RruOutputChannel.Channel1 ? (await Ascd.Driver.ArincWordsVor()).Channel1.Word222 : (await Ascd.Driver.ArincWordsVor()).Channel2.Word222;
 
                     switch (word222.Word.Ssm)
                     {
-                        case ESsmBNREnum.Ssm00_FT_TestFail:
+                        case ESsmBNREnum.Fail:
                             progress(string.Format("Состояние БРП: '{0}'", InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())), null);
                             return true;
 
-                        case ESsmBNREnum.Ssm01_NCD_Standby:
+                        case ESsmBNREnum.NoComputedData:
                             progress(string.Format("Состояние БРП: '{0}'", InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())), null);
                             return true;
 
-                        case ESsmBNREnum.Ssm10_NO:
+                        case ESsmBNREnum.FunctionalTest:
                             progress(string.Format("Состояние БРП: '{0}'", InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())), null);
                             return true;
 
-                        case ESsmBNREnum.Ssm11_Normal:
+                        case ESsmBNREnum.NormalOperation:
                             state = RruState.Triggered;
                             break;
 
@@ -774,11 +774,11 @@ namespace ElbeBex.Mds
 
             while (exitTime >= DateTime.Now)
             {
-                var word222 = channel == RruOutputChannel.Main ? (await Ascd.Driver.ArincWordsVor()).Channel1.Word222 : (await Ascd.Driver.ArincWordsVor()).Channel2.Word222;
+                var word222 = channel == RruOutputChannel.Channel1 ? (await Ascd.Driver.ArincWordsVor()).Channel1.Word222 : (await Ascd.Driver.ArincWordsVor()).Channel2.Word222;
 
                 // Words that are invalid or not Normal are counted but never enter the bearing
                 // statistics.
-                if (word222.Validity == 0 || word222.Word.Ssm != ESsmBNREnum.Ssm11_Normal)
+                if (word222.Validity == 0 || word222.Word.Ssm != ESsmBNREnum.NormalOperation)
                 {
                     proebanoConunter++;
 

@@ -57,7 +57,7 @@ namespace ElbeBex.Mds
                 return ScriptResult.Error;
             }
 
-            await SetStandbyMode(progress, CurrDevTypeEnum.VorLocStandart);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Vor);
 
 
             var word34 = new ArincWord034(Lib)
@@ -104,7 +104,7 @@ namespace ElbeBex.Mds
                 progress($"Канал {GetStringValue(word34.Frequence, 2)} МГц. " +
                          $"{schk.Other.SchkReadyItemProxyType().Title}: " +
                          $"{(schk.Other.SchkReady ? "Готов" : "Не готов")}");
-                ResultCollection.Add(schk.Other.SchkReady ? ScriptResult.Ok : ScriptResult.Fail);
+                ResultCollection.Add(schk.Other.SchkReady ? ScriptResult.Passed : ScriptResult.Failed);
                 schkVal[i] = schk.Other.SchkReady ? "Готов" : "Не готов";
                 // The frequency is incremented after the result is stored, so entry i belongs to
                 // the channel the word carried before the increment.

@@ -51,7 +51,7 @@ namespace ElbeBex.Mds
 
             await Gspn1AscdHelper.SetDefaults(
                 Generator.Driver,
-                CurrDevTypeEnum.VorLocMain,
+                CurrDevTypeEnum.Vor,
                 progress, PublishGeneratorData);
 
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
@@ -61,13 +61,13 @@ namespace ElbeBex.Mds
                 0);
 
             await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.Off, progress);
-            await SetStandbyMode(progress, CurrDevTypeEnum.VorLocStandart);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Vor);
             await Wait(2, progress);
             // With the generator not switched in, the telephone output should be near silent;
             // under 0.3 peak-to-peak counts as pass.
             double pkpkOff = await Oscilloscope.Driver.GetPkPk(channel, true);
             progress($"Телефон. Амплитуда, генератор отключен.: {GetStringValue(pkpkOff, 2)}");
-            ResultCollection.Add(pkpkOff < 0.3 ? ScriptResult.Ok : ScriptResult.Fail);
+            ResultCollection.Add(pkpkOff < 0.3 ? ScriptResult.Passed : ScriptResult.Failed);
             ScriptResultsKeyValue[TLFOffResultKey] = new[]
                 {GetStringValue(pkpkOff, 2), ResultCollection.Last().GetDisplayName()};
             DeviceWaveFormDataArgs waveFormOff = await Oscilloscope.Driver.GetWaveFormData();
@@ -96,7 +96,7 @@ namespace ElbeBex.Mds
             // so the other settings are kept; the same object is reused later to turn the flag
             // off.
             ConfID_Loc_Vor_Sp50Loc id = await Generator.Driver.GetId();
-            id.ID = ETurnOnOffEnum.ON;
+            id.ID = ETurnOnOffEnum.On;
             await Generator.Driver.SetId(id);
 
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress, PublishGeneratorData);
@@ -113,14 +113,14 @@ namespace ElbeBex.Mds
             // each check adds its own entry, so the display column reads the latest one through
             // Last().
             ResultCollection.Add(meaz[MeasType.PK2PK] <= 25 && meaz[MeasType.PK2PK] >= 10
-                ? ScriptResult.Ok
-                : ScriptResult.Fail);
+                ? ScriptResult.Passed
+                : ScriptResult.Failed);
             ScriptResultsKeyValue[TLFAmpResultKey] = new[]
                 {GetStringValue(meaz[MeasType.PK2PK], 2), ResultCollection.Last().GetDisplayName()};
 
             ResultCollection.Add(meaz[MeasType.FREQUENCY] <= 1040 && meaz[MeasType.FREQUENCY] >= 1000
-                ? ScriptResult.Ok
-                : ScriptResult.Fail);
+                ? ScriptResult.Passed
+                : ScriptResult.Failed);
             ScriptResultsKeyValue[TLFFreqResultKey] = new[]
                 {GetStringValue(meaz[MeasType.FREQUENCY], 2), ResultCollection.Last().GetDisplayName()};
 
@@ -133,7 +133,7 @@ namespace ElbeBex.Mds
             // step above throws.
             await Gspn1Helper.SetPowerInuV(Generator.Driver, 0.5);
             // Отключение генератора
-            id.ID = ETurnOnOffEnum.OFF;
+            id.ID = ETurnOnOffEnum.Off;
             await Generator.Driver.SetId(id);
             await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
             await Wait(1, progress);

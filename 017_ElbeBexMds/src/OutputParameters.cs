@@ -16,15 +16,15 @@ namespace ElbeBex.Mds
             Mds.RruOutputChannel.Channel1;
 
         public EKitOutputEnum? OutputKit { get; set; } =
-            EKitOutputEnum.OutputKitOne;
+            EKitOutputEnum.Kit1;
 
-        public ESourceIDEnum? SourceID { get; set; } = ESourceIDEnum.Ils;
+        public ESourceIDEnum? SourceID { get; set; } = ESourceIDEnum.Kit1;
 
         public EArincChannelEnum? AscdOutputSelection { get; set; } =
             EArincChannelEnum.NoSend;
 
         public EInputSelectionEnum? RruInputSelection { get; set; } =
-            EInputSelectionEnum.RruIls;
+            EInputSelectionEnum.Channel1ILS;
 
         public bool IsRruSsmOk { get; set; } = true;
     }

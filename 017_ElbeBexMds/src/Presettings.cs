@@ -3,12 +3,12 @@ using System.Threading.Tasks;
 using CommonKit;
 using Tormeno.Net;
 using Tormeno.Net.Desc;
-using Tormeno.Urb;
 using Net;
 using Net.Services.ASCD;
 using Net.Services.Gspn1.Cuba;
 using Net.Services.Mds;
 using ElbeBex.Mds.Drivers;
+using ElbeBex.UrbNet;
 
 namespace ElbeBex.Mds
 {
@@ -97,14 +97,14 @@ namespace ElbeBex.Mds
             try
             {
                 progress("Отключение питание на блоке...", 0.3);
-                await ascd.Power(ESwitchEnum.Disconnected);
+                await ascd.Power(ESwitchEnum.Off);
 
                 progress("Перевод аналоговой коммутации в состояние «Отключено» ...", 0.5);
                 await ascd.SetIlsCommutation(EIlsCommutationEnum.Disable);
 
                 // This step reports 0.8, and no final call at 1 is made on success.
                 progress(string.Empty, 0.8);
-                await ascd.SetVorCommutation(EVorCommutationEnum.Disable);
+                await ascd.SetVorCommutation(EVorCommutationEnum.Off);
 
             }
             catch (Exception exception)
@@ -141,7 +141,7 @@ namespace ElbeBex.Mds
                 a.Kit = kit;
                 a.Control = EControlEnum.Off;
                 a.RpmBan = ERpmBanEnum.Off;
-                a.RpmSensitivity = ERpmSensitivityEnum.Approach;
+                a.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
             });
         }
 
@@ -169,10 +169,10 @@ namespace ElbeBex.Mds
                     case EConnectedBlocksEnum.Vor:
                         progress("Подключен блок VOR", 1);
                         break;
-                    case EConnectedBlocksEnum.IlsAndVor:
+                    case EConnectedBlocksEnum.Both:
                         progress("Подключены блоки ILS и VOR", 1);
                         break;
-                    case EConnectedBlocksEnum.Disconnected:
+                    case EConnectedBlocksEnum.None:
                         progress("Нет подключенных блоков", 1);
                         break;
                     // An enum value not listed above throws, and the catch below logs and rethrows

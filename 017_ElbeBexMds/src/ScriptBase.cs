@@ -9,7 +9,6 @@ using CommonKit;
 using Net.Services;
 using Net.Services.ASCD;
 using Net.Services.Gspn1.Cuba;
-using Net.Services.Log;
 using Net.Services.Mds;
 using NLog;
 using ElbeBex.Mds.Drivers;
@@ -360,16 +359,16 @@ namespace ElbeBex.Mds
                 await GeneratorOff();
 
             await Ascd.Driver.SetIlsCommutation(EIlsCommutationEnum.NAcdIls);
-            await Ascd.Driver.SetVorCommutation(EVorCommutationEnum.NonCommutation);
+            await Ascd.Driver.SetVorCommutation(EVorCommutationEnum.Off);
             // Only one block type is configured; if neither ILS nor VOR is reported, only
             // commutation is reset.
-            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.IlsSelected)
+            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Ils)
             {
                 var selector = await Ascd.Driver.GetIlsOutputSelector();
                 selector.Control = EControlEnum.Work;
                 selector.ManagementDataG = true;
                 selector.ManagementDataK = true;
-                selector.PcBan = EPkBanEnum.Disable;
+                selector.PcBan = EPkBanEnum.PkBanDisabled;
                 if (Param.OutputKit.HasValue)
                 {
                     selector.Kit = Param.OutputKit.Value;
@@ -385,14 +384,14 @@ namespace ElbeBex.Mds
                 await Ascd.Driver.SetIlsOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             }
 
-            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.VorSelected)
+            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Vor)
             {
                 var selector = await Ascd.Driver.GetVorOutputSelector();
 
                 selector.Control = EControlEnum.Work;
-                selector.RpmBan = ERpmBanEnum.Disable;
-                selector.AfumCorrect = EAfumStateEnum.Enable;
-                selector.RpmSensitivity = ERpmSensitivityEnum.Normal;
+                selector.RpmBan = ERpmBanEnum.Off;
+                selector.AfumCorrect = EAfumStateEnum.Correct;
+                selector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
                 
                 await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             }
@@ -470,7 +469,7 @@ namespace ElbeBex.Mds
         /// <param name="beacon"></param>
         /// <returns></returns>
         protected async Task<bool> SetSelfTestMode(ProgressCallback progress, 
-            CurrDevTypeEnum beacon = CurrDevTypeEnum.Gs)
+            CurrDevTypeEnum beacon = CurrDevTypeEnum.Glide)
         {
             // The output channel comes from dependency results; without it the receiver state
             // cannot be read.
@@ -533,9 +532,9 @@ namespace ElbeBex.Mds
             progress = progress ?? ((m, d) => { });
             switch (Ascd.BlocksConnected.Value)
             {
-                case EConnectedBlocksEnum.IlsSelected:
+                case EConnectedBlocksEnum.Ils:
                     return SetSelfTestModeSsmIls(mode, Lib, progress);
-                case EConnectedBlocksEnum.VorSelected:
+                case EConnectedBlocksEnum.Vor:
                     return SetSelfTestModeSsmVor(mode, Lib, progress);
                 default:
                     return Task.FromResult(false);
@@ -558,7 +557,7 @@ namespace ElbeBex.Mds
             var word = new ArincWord034(lib);
             word.CopyFrom(packet.Word);
             // SSM selects the mode: SsmOk requests self-test and ClockTics requests work mode.
-            word.Word.Ssm = mode ? ESsmBCDEnum.SsmOk : ESsmBCDEnum.ClockTics;
+            word.Word.Ssm = mode ? ESsmBCDEnum.FunctionalTest : ESsmBCDEnum.Plus;
             word.SourceId = Param.SourceID.Value;
             packet.Word.GetInstance().copyFrom(word.GetCustomWord().GetInstance());
             packet.Param.Channel = Param.AscdOutputSelection.Value;
@@ -567,7 +566,7 @@ namespace ElbeBex.Mds
             if (mode)
             {
                 packet.Param.Send = ESendEnum.Start;
-                packet.TypeSend = EArincTypeSendEnum.Icao;
+                packet.TypeSend = EArincTypeSendEnum.Single;
                 await Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
             }
             else
@@ -575,15 +574,15 @@ namespace ElbeBex.Mds
                 // When the word is in Dis send mode, it is sent once in ICAO start mode, held for
                 // 3 s, and then restored to Dis normal mode so the receiver sees the return to
                 // work.
-                if (packet.TypeSend == EArincTypeSendEnum.Dis)
+                if (packet.TypeSend == EArincTypeSendEnum.Cyclic)
                 {
-                    packet.TypeSend = EArincTypeSendEnum.Icao;
+                    packet.TypeSend = EArincTypeSendEnum.Single;
                     packet.Param.Send = ESendEnum.Start;
                     await Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
 
                     await Wait(3, progress);
 
-                    packet.TypeSend = EArincTypeSendEnum.Dis;
+                    packet.TypeSend = EArincTypeSendEnum.Cyclic;
                     packet.Param.Send = ESendEnum.Normal;
                     await Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
                 }
@@ -608,7 +607,7 @@ namespace ElbeBex.Mds
 
             var word = new ArincWord033(lib);
             word.CopyFrom(packet.Word);
-            word.Word.Ssm = mode ? ESsmBCDEnum.SsmOk : ESsmBCDEnum.ClockTics;
+            word.Word.Ssm = mode ? ESsmBCDEnum.FunctionalTest : ESsmBCDEnum.Plus;
             word.SourceId = Param.SourceID.Value;
             packet.Word.GetInstance().copyFrom(word.GetCustomWord().GetInstance());
             packet.Param.Channel = Param.AscdOutputSelection.Value;
@@ -617,20 +616,20 @@ namespace ElbeBex.Mds
             if (mode)
             {
                 packet.Param.Send = ESendEnum.Start;
-                packet.TypeSend = EArincTypeSendEnum.Icao;
+                packet.TypeSend = EArincTypeSendEnum.Single;
                 await Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
             }
             else
             {
-                if (packet.TypeSend == EArincTypeSendEnum.Dis)
+                if (packet.TypeSend == EArincTypeSendEnum.Cyclic)
                 {
-                    packet.TypeSend = EArincTypeSendEnum.Icao;
+                    packet.TypeSend = EArincTypeSendEnum.Single;
                     packet.Param.Send = ESendEnum.Start;
                     await Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
 
                     await Wait(3);
 
-                    packet.TypeSend = EArincTypeSendEnum.Dis;
+                    packet.TypeSend = EArincTypeSendEnum.Cyclic;
                     packet.Param.Send = ESendEnum.Normal;
                     await Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
                 }
@@ -704,7 +703,7 @@ namespace ElbeBex.Mds
         /// <param name="beacon"></param>
         /// <returns></returns>
         protected async Task<bool> SetStandbyMode(ProgressCallback progress,
-            CurrDevTypeEnum beacon = CurrDevTypeEnum.Gs)
+            CurrDevTypeEnum beacon = CurrDevTypeEnum.Glide)
         {
             if (!Param.RruOutputChannel.HasValue)
             {
@@ -755,10 +754,10 @@ namespace ElbeBex.Mds
         /// <param name="beacon"></param>
         /// <returns></returns>
         protected Task<RruState> CheckRruState(RruOutputChannel channel, double period = 3, ProgressCallback progress = null,
-            CurrDevTypeEnum beacon = CurrDevTypeEnum.Gs)
+            CurrDevTypeEnum beacon = CurrDevTypeEnum.Glide)
         {
             progress = progress ?? ((m, d) => { });
-            return Ascd.BlocksConnected.Value == EConnectedBlocksEnum.IlsSelected
+            return Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Ils
                 ? CheckRruStateIls(channel, period, progress, beacon)
                 : CheckRruStateVor(channel, period, progress);
         }
@@ -783,19 +782,19 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
 
             switch (word222.Word.Ssm)
             {
-                case ESsmBNREnum.NotWorking:
+                case ESsmBNREnum.Fail:
                     progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                     return RruState.TestFail;
 
-                case ESsmBNREnum.Standby:
+                case ESsmBNREnum.NoComputedData:
                     state = RruState.Standby;
                     break;
 
-                case ESsmBNREnum.SsmOk:
+                case ESsmBNREnum.FunctionalTest:
                     progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                     return RruState.TestOk;
 
-                case ESsmBNREnum.ClockTics:
+                case ESsmBNREnum.NormalOperation:
                     progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                     return RruState.Triggered;
 
@@ -821,7 +820,7 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
 }
 
         protected async Task<RruState> CheckRruStateIls(RruOutputChannel channel, double period = 3, ProgressCallback progress = null, 
-            CurrDevTypeEnum beacon = CurrDevTypeEnum.Gs)
+            CurrDevTypeEnum beacon = CurrDevTypeEnum.Glide)
         {
             progress = progress ?? ((m, d) => { });
             Func<SArincWordIntervalStatisticsILS, long> exist173Getter = a => a.Word173.Exist;
@@ -842,7 +841,7 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
 
             switch (beacon)
             {
-                case CurrDevTypeEnum.Gs:
+                case CurrDevTypeEnum.Glide:
                     //проверяем что не отказали после теста бпм
                     var stateLoc = await CheckRruStateIlsCommon(exist173Getter, ssm173Getter,
                         state173Getter, period, progress);
@@ -852,14 +851,14 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
                     // Enum order is relied on: the larger numeric value of the two states wins, so
                     // the worse of words 173 and 174 is reported when both beacons are checked.
                     return (RruState) Math.Max((int) stateLoc, (int) state);
-                case CurrDevTypeEnum.Gsn:
+                case CurrDevTypeEnum.Glide:
                     return await CheckRruStateIlsCommon(exist173Getter, ssm173Getter,
                         state173Getter, period, progress);
-                case CurrDevTypeEnum.Bpm:
+                case CurrDevTypeEnum.Marker:
                     return await CheckRruStateIlsCommon(exist174Getter, ssm174Getter,
                         state174Getter, period, progress);
                 // Word-based state is not defined for these beacon types.
-                case CurrDevTypeEnum.ILS:
+                case CurrDevTypeEnum.Loc:
                 case CurrDevTypeEnum.Vor:
                     return RruState.Unknown;
                 default:
@@ -888,19 +887,19 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
                     var word = ssmGetter(channelsIls);
                     switch (word)
                     {
-                        case ESsmBNREnum.NotWorking:
+                        case ESsmBNREnum.Fail:
                             progress($"Состояние БРП: '{stateGetter(channelsIls)}'");
                             return RruState.TestFail;
 
-                        case ESsmBNREnum.Standby:
+                        case ESsmBNREnum.NoComputedData:
                             state = RruState.Standby;
                             break;
 
-                        case ESsmBNREnum.SsmOk:
+                        case ESsmBNREnum.FunctionalTest:
                             progress($"Состояние БРП: '{stateGetter(channelsIls)}'");
                             return RruState.TestOk;
 
-                        case ESsmBNREnum.ClockTics:
+                        case ESsmBNREnum.NormalOperation:
                             progress($"Состояние БРП: '{stateGetter(channelsIls)}'");
                             return RruState.Triggered;
 
@@ -937,7 +936,7 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
             {
                 // For beacon types other than Gs, the power is first set to 0.5 µV before RF is
                 // switched off.
-                if (Generator.Driver.BeaconType != CurrDevTypeEnum.Gs)
+                if (Generator.Driver.BeaconType != CurrDevTypeEnum.Glide)
                 {
                     await Gspn1Helper.SetPowerInuV(Generator.Driver, 0.5);
                 }
@@ -980,10 +979,10 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
             EVorCommutationEnum vorCommutation = await Ascd.Driver.GetVorCommutation();
             EIlsCommutationEnum ilsCommutation = await Ascd.Driver.GetIlsCommutation();
 
-            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.IlsSelected)
+            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Ils)
                 await Ascd.Driver.SetIlsCommutation(EIlsCommutationEnum.CurrentCounter);
-            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.VorSelected)
-                await Ascd.Driver.SetVorCommutation(EVorCommutationEnum.OscPulses);
+            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Vor)
+                await Ascd.Driver.SetVorCommutation(EVorCommutationEnum.Pulses);
 
             // Gives the commutation relays time to settle before the capture is armed.
             await Task.Delay(1000);
@@ -1014,9 +1013,9 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
             }
 
 
-            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.IlsSelected)
+            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Ils)
                 await Ascd.Driver.SetIlsCommutation(ilsCommutation);
-            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.VorSelected)
+            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Vor)
                 await Ascd.Driver.SetVorCommutation(vorCommutation);
 
             await Oscilloscope.Driver.SetCoupling(channel, coupling);

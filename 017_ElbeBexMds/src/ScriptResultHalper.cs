@@ -1,4 +1,3 @@
-using Net.Services.Scaner;
 
 namespace ElbeBex.Mds
 {

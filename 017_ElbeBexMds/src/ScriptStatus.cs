@@ -1,4 +1,3 @@
-using Net.Common;
 
 namespace ElbeBex.Mds
 {

@@ -3,7 +3,6 @@ using Net.Services.ASCD;
 using System.Windows.Media;
 using System.Linq;
 using CommonKit;
-using Net.Desc;
 using ElbeBex.View;
 
 namespace ElbeBex.Mds

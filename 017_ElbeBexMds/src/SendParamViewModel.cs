@@ -76,11 +76,11 @@ namespace ElbeBex.Mds
         {
             switch (message.SendType)
             {
-                case EArincTypeSendEnum.Once:
+                case EArincTypeSendEnum.Single:
                     _paramSend.IsEnabled = false;
                     _paramPeriod.IsEnabled = false;
                     break;
-                case EArincTypeSendEnum.Period:
+                case EArincTypeSendEnum.Cyclic:
                     _paramSend.IsEnabled = true;
                     _paramPeriod.IsEnabled = true;
                     break;

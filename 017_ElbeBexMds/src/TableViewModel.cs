@@ -1,4 +1,5 @@
 using System;
+using JetBrains.Annotations;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -8,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Caliburn.Micro;
 using CommonKit;
-using NationalInstruments.Restricted;
 using ElbeBex.View;
 using Execute = Caliburn.Micro.Execute;
 using IChild = Caliburn.Micro.IChild;

@@ -104,7 +104,7 @@ namespace ElbeBex.Mds
             // Direction choices come from the enum instance itself, so the list follows the enum's
             // own key and display pairs.
             var direction = InstanceAdapter.GetEnumKeyValue(Mode.DirectionGetInstance())
-                .Select(a => new ComboBoxViewModel<VorMode>.ComboBoxItemViewModel
+                .Select(a => new ComboBoxItemViewModel
                 {
                     DisplayName = a.Value,
                     Tag = a.Key

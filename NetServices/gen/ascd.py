@@ -67,7 +67,7 @@ T += [
     ('SArincWordIntervalStatisticsILS', False, [('S', 'Word' + w, 'SIntervalStatistics') for w in words_ils]),
     ('SArincChannelsWordIntervalStatisticsVOR', False, [('S', 'Channel1', 'SArincWordIntervalStatisticsVOR'), ('S', 'Channel2', 'SArincWordIntervalStatisticsVOR')]),
     ('SArincChannelsWordIntervalStatisticsILS', False, [('S', 'Channel1', 'SArincWordIntervalStatisticsILS'), ('S', 'Channel2', 'SArincWordIntervalStatisticsILS')]),
-    ('SValueStatistics', False, [('I', 'MinValue'), ('I', 'MaxValue')]),
+    ('SValueStatistics', False, [('R', 'MinValue'), ('R', 'MaxValue')]),
     ('SArincWordValueStatistics', False, [('S', 'Word' + w, 'SValueStatistics') for w in ['005', '173', '174', '222']]),
     ('SArincChannelsWordValueStatistics', False, [('S', 'Channel1', 'SArincWordValueStatistics'), ('S', 'Channel2', 'SArincWordValueStatistics')]),
     ('SArincNumberWordStats', False, [('I', 'NumberInput'), ('I', 'NumberOutput')]),

@@ -19,7 +19,7 @@ namespace ElbeBex.Mds.Drivers {
         private readonly IDisposable _deviceSubscribe;
         private readonly IUrbHost _host;
         private readonly IDeviceMapService _mapService;
-        private DeviceInfo _gspnInfo;
+        private ElbeBex.UrbNet.DeviceInfo _gspnInfo;
         private IGspn1 _driver;
         private readonly ProgressCallback _progress;
         private readonly int _vid;
@@ -32,7 +32,7 @@ namespace ElbeBex.Mds.Drivers {
             _mapService = UrbNetService.Instance.CreateService<IDeviceMapService>();
             _vid = Gspn1Helper.GetGspn1DeviceVid(uddbNet);
             _cid = Gspn1Helper.GetGspn1DeviceCid(uddbNet);
-            State = ConnectionState.Off;
+            State = ConnectionState.None;
             // Subscribes before the initial scan so devices that appear during the scan still
             // raise events.
             _deviceSubscribe = _mapService.OnDeviceMapChanged.Subscribe(OnEvent);
@@ -46,7 +46,7 @@ namespace ElbeBex.Mds.Drivers {
             await _mapService.RefeshDevices();//ищем новые устройства
         }
 
-        private bool IsGspn(DeviceInfo dev) {
+        private bool IsGspn(ElbeBex.UrbNet.DeviceInfo dev) {
             if (dev == null) {
                 return false;
             }
@@ -68,8 +68,8 @@ namespace ElbeBex.Mds.Drivers {
                 // set.
                 Task.Factory.StartNew(async () => {
                     await CreateGspn(deviceMapEvent.NewInfo);
-                    State = ConnectionState.On;
-                    _deviceOnState.OnNext(ConnectionState.On);
+                    State = ConnectionState.Connected;
+                    _deviceOnState.OnNext(ConnectionState.Connected);
                 });
                 return;
             }
@@ -83,8 +83,8 @@ namespace ElbeBex.Mds.Drivers {
             switch (deviceMapEvent.Type) {
                 case DeviceMapEventType.Delete:
                     DeleteGspn();
-                    State = ConnectionState.Off;
-                    _deviceOnState.OnNext(ConnectionState.Off);
+                    State = ConnectionState.None;
+                    _deviceOnState.OnNext(ConnectionState.None);
                     break;
                 case DeviceMapEventType.Update:
                     _gspnInfo = deviceMapEvent.NewInfo;
@@ -102,16 +102,16 @@ namespace ElbeBex.Mds.Drivers {
                     return;
                 }
                 await CreateGspn(generators.First());
-                State = ConnectionState.On;
-                _deviceOnState.OnNext(ConnectionState.On);
+                State = ConnectionState.Connected;
+                _deviceOnState.OnNext(ConnectionState.Connected);
             }
             else {
-                State = ConnectionState.Off;
-                _deviceOnState.OnNext(ConnectionState.Off);
+                State = ConnectionState.None;
+                _deviceOnState.OnNext(ConnectionState.None);
             }
         }
 
-        private async Task CreateGspn(DeviceInfo info) {
+        private async Task CreateGspn(ElbeBex.UrbNet.DeviceInfo info) {
             _progress($"Подключаемся к {info.DisplayName} (путь: {info.VirtualPath})", 0);
             _gspnInfo = info;
             _driver = await Gspn1Helper.GetGspn1(_host, _gspnInfo.VirtualPath);

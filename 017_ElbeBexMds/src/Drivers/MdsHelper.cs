@@ -55,7 +55,7 @@ namespace ElbeBex.Mds.Drivers
                         return false;
                     // Any other state is treated as unpowered, and a power-on is requested.
                     default:
-                        EPowerDirectionEnum dir = await driver.Power(ESwitchEnum.Enabled);
+                        EPowerDirectionEnum dir = await driver.Power(ESwitchEnum.On);
                         if (dir == EPowerDirectionEnum.B || dir == EPowerDirectionEnum.A)
                         {
                             progress($"АСКД. Включено питание 115 В. шасси {dir.GetDisplayName()}");                           
@@ -89,15 +89,15 @@ namespace ElbeBex.Mds.Drivers
                 var direction = await driver.GetPowerDirection();
                 // Error (both or no blocks) is counted as already off, so nothing is sent and the
                 // result is true.
-                if (direction == EPowerDirectionEnum.Disabled || direction == EPowerDirectionEnum.Error)
+                if (direction == EPowerDirectionEnum.Off || direction == EPowerDirectionEnum.Error)
                 {
                     return true;
                 }
 
-                EPowerDirectionEnum dir = await driver.Power(ESwitchEnum.Disabled);
+                EPowerDirectionEnum dir = await driver.Power(ESwitchEnum.Off);
                 switch (dir)
                 {
-                    case EPowerDirectionEnum.Disabled:
+                    case EPowerDirectionEnum.Off:
                         // Uses the direction read before switching, so the message names the block
                         // that was powered.
                         progress($"АСКД. Отключено питание 115 В шасси {direction.GetDisplayName()}");
@@ -112,7 +112,7 @@ namespace ElbeBex.Mds.Drivers
                         break;
                 }
                 // An Error reply after the request also counts as switched off.
-                return dir == EPowerDirectionEnum.Disabled || dir == EPowerDirectionEnum.Error;
+                return dir == EPowerDirectionEnum.Off || dir == EPowerDirectionEnum.Error;
             }
             catch (Exception ex)
             {

@@ -11,7 +11,7 @@ namespace ElbeBex.Mds.Drivers
                                                      ChannelEnum    channel,
                                                      CouplingEnum   coupling,
                                                      TriggerMode    trigger,
-                                                     double         triggerLevel)
+                                                     double         triggerLevel = 0)
         {
             await driver.SetCoupling(channel, coupling);
             await driver.SetChannelUnit(channel, ChannelUnitEnum.Volts);
@@ -34,7 +34,7 @@ namespace ElbeBex.Mds.Drivers
                                                        double         horScale, 
                                                        double         horPos,
                                                        double         vertScale,
-                                                       double         vertPos)
+                                                       double         vertPos = 0)
         {
             // Horizontal settings go first, then vertical ones, and acquisition is restarted last
             // so the new scales are already in effect.

@@ -8,7 +8,6 @@ using CommonKit;
 using Net.Services.ASCD;
 using Net.Services.Mds;
 using Net.Services;
-using Net.Services.Block;
 
 namespace ElbeBex.Mds.Expert
 {
@@ -84,7 +83,7 @@ namespace ElbeBex.Mds.Expert
         protected override void IsForThisBlock(EConnectedBlocksEnum value)
         {
             // Any block other than Block70 hides the widget, which also stops the device queries.
-            IsVisible = value == EConnectedBlocksEnum.Block70;
+            IsVisible = value == EConnectedBlocksEnum.Ils;
         }
     }
 }

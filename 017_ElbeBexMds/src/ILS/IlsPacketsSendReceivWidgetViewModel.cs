@@ -3,7 +3,6 @@ using CommonKit;
 using Tormeno.Net.Desc;
 using Net.Services.ASCD;
 using Net.Services.Mds;
-using ElbeBex.Core.Event;
 using System;
 using System.Linq;
 using System.Reactive;
@@ -131,7 +130,7 @@ namespace ElbeBex.Mds.ILS
         {
             // Driven by the connected-block type; hiding also pauses polling through the check in
             // Update.
-            IsVisible = value == EConnectedBlocksEnum.ILS;
+            IsVisible = value == EConnectedBlocksEnum.Ils;
         }
     }
 }

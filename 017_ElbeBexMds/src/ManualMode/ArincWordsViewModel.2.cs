@@ -132,19 +132,19 @@ namespace ElbeBex.Mds.ManualMode
     {
       switch (value)
       {
-        case EConnectedBlocksEnum.UrbA:
-        case EConnectedBlocksEnum.UrbArinc:
+        case EConnectedBlocksEnum.None:
+        case EConnectedBlocksEnum.Both:
           // Blocks with no word set here get null, so source ID, channel and sending type events
           // are dropped for them.
           _wordsSet = null;
           break;
-        case EConnectedBlocksEnum.AscdDpmvvvd:
+        case EConnectedBlocksEnum.Ils:
           _wordsSet = IlsWordsSet;
           break;
         case EConnectedBlocksEnum.Vor:
           _wordsSet = VorWordsSet;
           break;
-        case EConnectedBlocksEnum.AscdDmi:
+        case EConnectedBlocksEnum.Unknown:
           _wordsSet = null;
           break;
         default:

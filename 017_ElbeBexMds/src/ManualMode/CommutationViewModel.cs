@@ -37,7 +37,7 @@ namespace ElbeBex.Mds.ManualMode {
                 .Where(a => a != EGeneratorCommutationEnum.Single_RF)
                 .Select(a => new ComboBoxItemViewModel
                 {
-                    DisplayName = MdsHelper.GetDisplayName(a),
+                    DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),
                     Tag = a
                 }).ToArray();
             _gen = new ComboBoxViewModel<EGeneratorCommutationEnum>(_ => "Генератор", a => (int)a, null)
@@ -89,7 +89,7 @@ namespace ElbeBex.Mds.ManualMode {
                 .Where(a => a != EIlsCommutationEnum.Single_RF)
                 .Select(a => new ComboBoxItemViewModel
                 {
-                    DisplayName = MdsHelper.GetDisplayName(a),
+                    DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),
                     Tag = a
                 });
 
@@ -110,7 +110,7 @@ namespace ElbeBex.Mds.ManualMode {
                 .Where(a => a != EVorCommutationEnum.Single_RF)
                 .Select(a => new ComboBoxItemViewModel
                 {
-                    DisplayName = MdsHelper.GetDisplayName(a),
+                    DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),
                     Tag = a
                 });
             _vor = new ComboBoxViewModel<EVorCommutationEnum>(
@@ -326,9 +326,9 @@ namespace ElbeBex.Mds.ManualMode {
             // "Осциллограф ILS".
             _connectedBlock = value;
             switch (_connectedBlock) {
-                case EConnectedBlocksEnum.Rtpa:
-                case EConnectedBlocksEnum.IlsSC:
-                case EConnectedBlocksEnum.MarkerSC:
+                case EConnectedBlocksEnum.None:
+                case EConnectedBlocksEnum.Both:
+                case EConnectedBlocksEnum.Unknown:
                     _ils.IsVisible = true;
                     _vor.IsVisible = true;
                     _gen.IsVisible = true;

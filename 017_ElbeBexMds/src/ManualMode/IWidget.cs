@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using CommonKit;
-using ElbeBex.Mds.ViewModels;
 
 namespace ElbeBex.Mds.ManualMode
 {

@@ -100,12 +100,12 @@ namespace ElbeBex.Mds.ManualMode
             switch (value)
             {
                 case EConnectedBlocksEnum.Vor:
-                case EConnectedBlocksEnum.VorAndIls:
-                case EConnectedBlocksEnum.Disconnected:
+                case EConnectedBlocksEnum.Unknown:
+                case EConnectedBlocksEnum.None:
                 case EConnectedBlocksEnum.Ils:
                     IsVisible = false;
                     break;
-                case EConnectedBlocksEnum.VorAndIlsConnected:
+                case EConnectedBlocksEnum.Both:
                     IsVisible = true;
                     break;
                 default:

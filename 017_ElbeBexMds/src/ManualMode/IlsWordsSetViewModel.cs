@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Call;
 using CommonKit;
 using Tormeno.Net.Desc;
 using Net.Services.ASCD;

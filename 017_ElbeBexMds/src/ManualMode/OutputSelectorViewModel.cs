@@ -92,15 +92,15 @@ namespace ElbeBex.Mds.ManualMode
         {
             switch (value)
             {
-                case EConnectedBlocksEnum.OnlyMrm:
-                case EConnectedBlocksEnum.OnlyRprm:
+                case EConnectedBlocksEnum.Vor:
+                case EConnectedBlocksEnum.Unknown:
                 case EConnectedBlocksEnum.None:
                     IsVisible = false;
                     break;
-                case EConnectedBlocksEnum.OnlyRpm:
+                case EConnectedBlocksEnum.Ils:
                     IsVisible = true;
                     break;
-                case EConnectedBlocksEnum.AllBlocks:
+                case EConnectedBlocksEnum.Both:
                     IsVisible = true;
                     break;
                 default:

@@ -154,22 +154,22 @@ namespace ElbeBex.Mds.ManualMode
         public EConnectedBlocksEnum ConnectedBlock { get; private set; }
 
         /// <summary>
-        /// Silence marks the panel unavailable in red; Avalable restores it; Link leaves the
+        /// None (no link) marks the panel unavailable in red; Connected restores it; Connecting leaves the
         /// current look untouched; any other state shows its enum name as the reason.
         /// </summary>
         public void UpdateConnectionState(ConnectionState value)
         {
             LinkState = value;
-            IsUnavalabale = value == ConnectionState.Silence;
+            IsUnavalabale = value == ConnectionState.None;
             switch (LinkState)
             {
-                case ConnectionState.Silence:
+                case ConnectionState.None:
                     SetUnavalable("Нет подключения", "lan_disconnect", null, Brushes.Red);
                     break;
-                case ConnectionState.Avalable:
+                case ConnectionState.Connected:
                     SetAvalable();
                     break;
-                case ConnectionState.Link:
+                case ConnectionState.Connecting:
                     break;
                 default:
                     SetUnavalable(LinkState.ToString("G"), "lan_disconnect", null, Brushes.Red);

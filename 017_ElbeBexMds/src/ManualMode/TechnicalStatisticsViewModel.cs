@@ -1,5 +1,4 @@
 using System;
-using Call;
 using Caliburn.Micro;
 using CommonKit;
 using Tormeno.Net.Desc;

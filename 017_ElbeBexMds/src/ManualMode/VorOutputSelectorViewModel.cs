@@ -118,10 +118,10 @@ namespace ElbeBex.Mds.ManualMode
     {
       switch (value)
       {
-        case EConnectedBlocksEnum.UrbA:
-        case EConnectedBlocksEnum.UrbArinc:
-        case EConnectedBlocksEnum.AscdDpmvvvd:
-        case EConnectedBlocksEnum.AscdDmi:
+        case EConnectedBlocksEnum.None:
+        case EConnectedBlocksEnum.Both:
+        case EConnectedBlocksEnum.Ils:
+        case EConnectedBlocksEnum.Unknown:
           IsVisible = false;
           break;
         case EConnectedBlocksEnum.Vor:

@@ -6,14 +6,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using CommonKit;
-using Tormeno.implement.desc.gen;
 using Tormeno.Net.Desc;
 using NLog;
 using ElbeBex.Core;
-using ElbeBex.Core.Logger;
 using Net.Services.ASCD;
 using Net.Services.Mds;
-using Net.Services.Rss;
 
 namespace ElbeBex.Mds.ManualMode
 {
@@ -93,13 +90,13 @@ namespace ElbeBex.Mds.ManualMode
         {
             switch (value)
             {
-                case EConnectedBlocksEnum.Bkpc30Bpr1Pzk1:
-                case EConnectedBlocksEnum.Bkpc30Bpr1OneIrsRdrNoRef:
-                case EConnectedBlocksEnum.Bkpc30Bpr1TwoIrsRdrNoRef:
-                case EConnectedBlocksEnum.Bkpc30Bpr1Pzk3:
+                case EConnectedBlocksEnum.None:
+                case EConnectedBlocksEnum.Ils:
+                case EConnectedBlocksEnum.Both:
+                case EConnectedBlocksEnum.Unknown:
                     IsVisible = false;
                     break;
-                case EConnectedBlocksEnum.Bkpc30Bpr2:
+                case EConnectedBlocksEnum.Vor:
                     IsVisible = true;
                     break;
                 default:

@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using CommonKit;
 using Net.Services.Mds;
-using ElbeBex.Core.Services.Mds;
 using Tormeno.Net.Desc;
 
 namespace ElbeBex.Mds.ManualMode

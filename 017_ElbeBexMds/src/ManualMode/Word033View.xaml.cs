@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using Tormeno.Net.Desc;
 using Net.Services.Mds;
-using ElbeBex.Core.Services.Mds;
 
 namespace ElbeBex.Mds.ManualMode
 {

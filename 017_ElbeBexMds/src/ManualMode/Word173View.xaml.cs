@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using ElbeBex.Core.Services.Mds;
 
 namespace ElbeBex.Mds.ManualMode
 {

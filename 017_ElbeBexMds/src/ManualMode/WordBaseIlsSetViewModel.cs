@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Controls;
 using CommonKit;
-using ElbeBex.Core.Services.Mds;
 using ElbeBex.Mds.ILS;
 
 namespace ElbeBex.Mds.ManualMode

@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Reactive.Subjects;
 using System.Windows;
 using Caliburn.Micro;
-using Net.Services.Generator;
 
 namespace ElbeBex.Mds.Wizard
 {

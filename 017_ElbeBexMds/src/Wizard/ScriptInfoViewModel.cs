@@ -10,10 +10,6 @@ using CommonKit;
 using System.Collections.Generic;
 using IScreen = Caliburn.Micro.IScreen;
 using Net.Services;
-using Tormeno.Net.Block;
-using Tormeno.Net.Conf;
-using Tormeno.Net.Exchange;
-using Tormeno.Net.Exchange.DbInterop;
 
 namespace ElbeBex.Mds.Wizard
 {

@@ -16,7 +16,6 @@ using Net.Services.ASCD;
 using Net.Services.Mds;
 using Net.Services.Utils;
 using ElbeBex.Core;
-using ElbeBex.Core.ViewModels;
 using ElbeBex.Mds.Drivers;
 using ElbeBex.Mds.Wizard.Settings;
 using ElbeBex.View;
@@ -82,7 +81,7 @@ namespace ElbeBex.Mds.Wizard
             switch (block)
             {
                 case EConnectedBlocksEnum.None:
-                case EConnectedBlocksEnum.Multiple:
+                case EConnectedBlocksEnum.Both:
                     LastMessage = new StatusBarMessage
                     {
                         Type = MessageType.Error,
@@ -98,7 +97,7 @@ namespace ElbeBex.Mds.Wizard
                         Type = MessageType.Info
                     };
                     break;
-                case EConnectedBlocksEnum.Dme:
+                case EConnectedBlocksEnum.Unknown:
                     LastMessage = new StatusBarMessage
                     {
                         Type = MessageType.Info,
@@ -534,8 +533,8 @@ namespace ElbeBex.Mds.Wizard
                 case EConnectedBlocksEnum.Vor: return ScriptSetType.Vor;
                 case EConnectedBlocksEnum.Ils: return ScriptSetType.Ils;
                 case EConnectedBlocksEnum.None:
-                case EConnectedBlocksEnum.Multiple:
-                case EConnectedBlocksEnum.Dme:
+                case EConnectedBlocksEnum.Both:
+                case EConnectedBlocksEnum.Unknown:
                     return null;
                 default: throw new ArgumentOutOfRangeException(nameof(block), block, null);
             }

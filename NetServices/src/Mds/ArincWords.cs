@@ -24,7 +24,7 @@ namespace Net.Services.Mds
     SArincWord GetCustomWord(iDeviceLibrary lib = null);
   }
 
-  public interface IArincWord<T> where T : DescType
+  public interface IArincWord<T>
   {
     T Word { get; }
     int Address { get; }
@@ -441,9 +441,7 @@ namespace Net.Services.Mds
 
     protected override IList<double> Grid => VorGrid;
 
-    public static Dictionary<string, int> GetAvailableFreq()
-    {
-      return VorGrid.ToDictionary(Key, a => (int)Math.Round(a * 1e6));
-    }
+    /// <summary>The VOR channels, MHz.</summary>
+    public IEnumerable<double> GetAvailableFreq => VorGrid;
   }
 }

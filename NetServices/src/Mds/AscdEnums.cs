@@ -13,9 +13,10 @@ namespace Net.Services.ASCD
   public enum EVorCommutationEnum
   {
     Off = 0, Select = 1, feeder = 2, lf_afu = 3,
-    u5vl = 4, u15vl = 5, u20vl = 6, u_15vl = 7,
-    u5vh = 8, u15vh = 9, u20vh = 10, u_15vh = 11,
-    standby = 12, ILS = 13
+    u5v = 4, u15v = 5, u20v = 6, u_15v = 7,
+    standby = 8, ILS = 9, Single_RF = 10, Pulses = 11,
+    Telephone = 12, LfControl = 13, LfLoc = 14, LfLocScaling = 15,
+    LfMarker = 16, LfMarkerControl = 17, MarkerTelephone = 18, Rpm = 19
   }
 
   /// <summary>The ILS unit's test point switched to the oscilloscope (or its input).</summary>
@@ -28,7 +29,7 @@ namespace Net.Services.ASCD
   /// <summary>ARINC-429 source/destination identifier (SDI, bits 9-10).</summary>
   public enum ESourceIDEnum { Kit1 = 0, Kit2 = 1, UPA = 2, Pu = 3 }
 
-  public enum EArincChannelEnum { Channel1 = 0, Channel2 = 1 }
+  public enum EArincChannelEnum { Channel1 = 0, Channel2 = 1, NoSend = 2 }
 
   public enum EArincTypeSendEnum { Cyclic = 0, Single = 1, Normal = 2 }
 
@@ -36,13 +37,13 @@ namespace Net.Services.ASCD
 
   public enum EControlEnum { Work = 0, Local = 1, ForStation = 2, SelfTest = 3 }
 
-  public enum EPowerDirectionEnum { None = 0, A = 1, B = 2, Reserve = 3, Off = 4, Not = 5, Error = 6, Disabled = 7 }
+  public enum EPowerDirectionEnum { Off = 0, A = 1, B = 2, Error = 3 }
 
   public enum ESwitchEnum { Off = 0, On = 1 }
 
   public enum ERpmBanEnum { Off = 0, On = 1 }
 
-  public enum ERpmSensitivityEnum { Off = 0, Dependent_per_incident = 1 }
+  public enum ERpmSensitivityEnum { Weak = 0, Sensitive = 1 }
 
   public enum EPkBanEnum { Ban = 0, PkBanDisabled = 1 }
 

@@ -962,10 +962,10 @@ namespace Net.Services.ASCD
     public SValueStatistics(Instance instance) : base(instance) { }
     public SValueStatistics(iDeviceLibrary lib) : base(lib, AscdDescription.Vid, TypeName) { }
     public SValueStatistics(IUddbNetService net) : this(net.DeviceLibrary) { }
-    public long MinValue { get { return GetInt("MinValue"); } set { SetInt("MinValue", value); } }
+    public double MinValue { get { return GetReal("MinValue"); } set { SetReal("MinValue", value); } }
     public Instance MinValueGetInstance() { return Item("MinValue"); }
     public iTypeProxy MinValueItemProxyType() { return Proxy("MinValue"); }
-    public long MaxValue { get { return GetInt("MaxValue"); } set { SetInt("MaxValue", value); } }
+    public double MaxValue { get { return GetReal("MaxValue"); } set { SetReal("MaxValue", value); } }
     public Instance MaxValueGetInstance() { return Item("MaxValue"); }
     public iTypeProxy MaxValueItemProxyType() { return Proxy("MaxValue"); }
   }

@@ -225,7 +225,8 @@ namespace Net.Services.Mds
 
   /// <summary>
   /// Opens the ASCD at a path (or the first ASCD of the net when none is given) and polls it once
-  /// a second: <see cref="Connection"/> is Connected while it answers, and
+  /// a second: <see cref="Connection"/> is None while no ASCD is open, Connected while it answers
+  /// and Connecting while it does not (the state the tool's screens tell apart), and
   /// <see cref="BlocksConnected"/> follows the receiver units it reports.
   /// </summary>
   public class Ascd : IAscd
@@ -233,7 +234,7 @@ namespace Net.Services.Mds
     public static readonly TimeSpan PollPeriod = TimeSpan.FromSeconds(1);
 
     private readonly IUrbHost _host;
-    private readonly ObservableValue<ConnectionState> _connection = new ObservableValue<ConnectionState>(ConnectionState.Disconnected);
+    private readonly ObservableValue<ConnectionState> _connection = new ObservableValue<ConnectionState>(ConnectionState.None);
     private readonly ObservableValue<EConnectedBlocksEnum> _blocks = new ObservableValue<EConnectedBlocksEnum>(EConnectedBlocksEnum.None);
     private readonly CancellationTokenSource _stop = new CancellationTokenSource();
     private MdsDriver _driver;
@@ -258,7 +259,7 @@ namespace Net.Services.Mds
           .Select(a => new DeviceInfo(a)).FirstOrDefault(a => a.Vid == AscdDescription.Vid)?.VirtualPath);
       if (devicePath == null)
       {
-        _connection.OnNext(ConnectionState.Disconnected);
+        _connection.OnNext(ConnectionState.None);
         throw new DeviceCallException("АСКД не найден в сети");
       }
       _driver = await NetThread.RunAsync(net, () => new MdsDriver(net, devicePath));
@@ -286,8 +287,8 @@ namespace Net.Services.Mds
       }
       catch (Exception)
       {
-        if (_connection.Value != ConnectionState.Disconnected)
-          _connection.OnNext(ConnectionState.Disconnected);
+        if (_connection.Value != ConnectionState.Connecting)
+          _connection.OnNext(ConnectionState.Connecting);
         if (_blocks.Value != EConnectedBlocksEnum.None)
           _blocks.OnNext(EConnectedBlocksEnum.None);
       }

@@ -6,7 +6,6 @@ using CommonKit;
 using Tormeno.Net.Desc;
 using Net.Services.ASCD;
 using Net.Services.Mds;
-using ElbeBex.Mds.Core;
 
 namespace ElbeBex.Mds.ILS.ReceivWords
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Caliburn.Micro;
-using Tormeno.Core;
 using Tormeno.Net.Desc;
 using Net.Services.ASCD;
 using Net.Services.Mds;
-using ElbeBex.Mds.Core;
 using ElbeBex.Mds.VOR.SendWords;
 
 namespace ElbeBex.Mds.ILS.SendWords

@@ -6,6 +6,7 @@ using ElbeBex.Mds;
 using ElbeBex.Mds.VOR.SendWords;
 using System;
 using System.Reactive;
+using System.Linq;
 
 namespace ElbeBex.Mds.ILS.SendWords
 {
@@ -20,5 +21,32 @@ namespace ElbeBex.Mds.ILS.SendWords
             => (int)Math.Round(valueInMHz * 100) * 10000;
         private static double ToMHerz(int valueInHz)
             => valueInHz / 1000000.0;
+
+        public WordFreqComboBoxViewModel()
+            : base(_ => "Частота, МГц", a => ToHerz(((ArincWord033)a).Frequence), (hz, a) => ((ArincWord033)a).Frequence = ToMHerz(hz))
+        {
+            FillFrequencies();
+        }
+
+        /// <summary>
+        /// The work mode of word 033 decides its frequency grid: the list is filled anew when it
+        /// changes.
+        /// </summary>
+        public void UpdateWordMode(EIlsWorkModeEnum mode)
+        {
+            if (mode == _mode) return;
+            _mode = mode;
+            FillFrequencies();
+        }
+
+        private void FillFrequencies()
+        {
+            Items.Clear();
+            Items.AddRange(ArincWord033.GetAvailableFrequencies(_mode).Select(a => new ComboBoxItemViewModel
+            {
+                DisplayName = a.Key,
+                Tag = a.Value
+            }));
+        }
     }
 }

@@ -1,11 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using MahApps.Metro.Controls;
-using ElbeBex.Core.Service;
 using ElbeBex.View;
 using Net.Services.ASCD;
 using Net.Services.Mds;
-using ElbeBex.UrbNet.Mds;
 
 namespace ElbeBex.Mds.VOR.ReceivWords
 {

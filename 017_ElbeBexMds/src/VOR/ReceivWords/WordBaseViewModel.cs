@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using Caliburn.Micro;
 using CommonKit;
-using MathGraph;
 using Net.Services.Mds;
-using ElbeBex.Mds.Utils.Icon;
 using System.Windows.Media;
 
 namespace ElbeBex.Mds.VOR.ReceivWords

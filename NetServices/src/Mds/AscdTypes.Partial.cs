@@ -1,0 +1,19 @@
+using Tormeno.Net.Desc;
+
+namespace Net.Services.ASCD
+{
+  public partial class SArincBlockCommand
+  {
+    /// <summary>The words of the block command, in the order they are sent.</summary>
+    public SArincSingleWordWithDelay[] NextWords => new[] { Word0, Word1, Word2, Word3 };
+  }
+
+  public partial class BArincWordCustom
+  {
+    /// <summary>The word as the 32-bit bitfield it is.</summary>
+    public new BitfieldInstance GetInstance()
+    {
+      return (BitfieldInstance)_instance;
+    }
+  }
+}
