@@ -77,7 +77,7 @@ namespace ElbeBex.Mds
             // switching to AC with 0.2 V.
             await TektronixDriverHelper.SetCommonParameters(this.Oscilloscope.Driver, ChannelEnum.Ch1, CouplingEnum.Dc, TriggerMode.Auto, 0);
             await TektronixDriverHelper.SetPositionParameters(this.Oscilloscope.Driver, ChannelEnum.Ch1, 0.01, 0, 5, 0);
-            await MdsHelper.SetOscilloscopeIls(this.Ascd.Driver, EIlsCommutationEnum.ON_3, progress);
+            await MdsHelper.SetOscilloscopeIls(this.Ascd.Driver, EIlsCommutationEnum.LfGpScaling, progress);
 
             // Unlike the control script, the result of the mode switch is not checked here, so
             // measurements go ahead even if it failed.

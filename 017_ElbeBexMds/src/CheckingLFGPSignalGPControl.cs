@@ -67,7 +67,7 @@ namespace ElbeBex.Mds
         protected override async Task<ScriptResult> ScriptBody(CancellationToken cancel, ProgressCallback progress)
         {
             // If standby cannot be set nothing is measured, and the overall key records Error.
-            if (!await SetStandbyMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.GP))
+            if (!await SetStandbyMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Glide))
             {
                 ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(ScriptResult.Error) };
                 return ScriptResult.Error;
@@ -125,7 +125,7 @@ namespace ElbeBex.Mds
             ResultCollection.Add(pkpk < (1 + 0.5)? ScriptResult.Passed: ScriptResult.Failed);
             ScriptResultsKeyValue[LFLNResultKey] = new[] { Math.Round(pkpk, 2).ToString("F2", CultureInfo.InvariantCulture), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 
-            if (!await SetSelfTestMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.GP))
+            if (!await SetSelfTestMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Glide))
             {
                 ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(ScriptResult.Error) };
                 return ScriptResult.Error;
@@ -172,7 +172,7 @@ namespace ElbeBex.Mds
             // The overall verdict is the least favourable of every verdict collected in both
             // modes.
             ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(GetMinResult()) };
-            await SetStandbyMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.GP);
+            await SetStandbyMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Glide);
             return GetMinResult();
         }
     }

@@ -117,7 +117,7 @@ namespace ElbeBex.Mds
                 0.2,
                 0);
             // 3
-            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.Ils2_GPRMK, progress);
+            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.LfLoc, progress);
 
             // 4
             await Wait(1, progress);

@@ -68,7 +68,7 @@ namespace ElbeBex.Mds
             // The answer value is left out of the list, so the operator cannot select it; a polled
             // value outside the list has no matching item.
             var allowedGenValues = from a in ((EGeneratorCommutationEnum[])Enum.GetValues(typeof(EGeneratorCommutationEnum))).Cast<EGeneratorCommutationEnum>()
-                where a != EGeneratorCommutationEnum.raars_answer
+                where a != EGeneratorCommutationEnum.Single_RF
                 select new ComboBoxItemViewModel
                 {
                     DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),
@@ -87,7 +87,7 @@ namespace ElbeBex.Mds
             #region Ils
 
             var allowedIlsValues = from a in ((EIlsCommutationEnum[])Enum.GetValues(typeof(EIlsCommutationEnum))).Cast<EIlsCommutationEnum>()
-                where a != EIlsCommutationEnum.ldbz_answer
+                where a != EIlsCommutationEnum.Single_RF
                 select new ComboBoxItemViewModel
                 {
                     DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),

@@ -162,7 +162,7 @@ namespace ElbeBex.Mds
 
         #region Constructors
 
-        public ControlsGroupViewModel(System.Func<T1, string> title, System.Func<T1, T2> getter, System.Action<T2, T1> setter)
+        public ControlsGroupViewModel(System.Func<T1, string> title, System.Func<T1, T2> getter, System.Action<T2, T1> setter = null)
         {
             Title = title;
             Getter = getter;

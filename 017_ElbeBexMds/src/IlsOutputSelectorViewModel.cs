@@ -79,7 +79,7 @@ namespace ElbeBex.Mds
             var control = new SliderViewModel<BIlsOutputSelector>(a => a.ControlItemProxyType().Title,
                 a => a.Control == EControlEnum.ForStation,
                 (val, src) =>
-                    src.Control = val ? EControlEnum.ForStation : EControlEnum.ForIls);
+                    src.Control = val ? EControlEnum.ForStation : EControlEnum.ForStation);
             control.OnSwitchChanged.Select(_ => Unit.Default).Subscribe(_writeRequested, Cancel);
             ActivateItem(control);
 

@@ -116,7 +116,7 @@ namespace ElbeBex.Mds
             // output is switched on. The wait after RF on gives the receiver time to settle before
             // the first step.
             await Gspn1AscdHelper.SetGpPower(Generator.Driver, 1000, progress, PublishGeneratorData); 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.SKZ2, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.ILS, progress);
             await Wait(0.5);
             
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress, PublishGeneratorData);

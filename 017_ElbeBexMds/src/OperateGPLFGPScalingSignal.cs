@@ -65,7 +65,7 @@ namespace ElbeBex.Mds
                 TriggerMode.Auto, 0);
             await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, Drivers.ChannelEnum.Ch1, 0.01,
                 0, 5, 0);
-            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.GPOnStb, progress);
+            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.LfGpScaling, progress);
 
             // Standby mode with the generator on the standby commutation gives the "min" baseline
             // level.
@@ -94,7 +94,7 @@ namespace ElbeBex.Mds
             // The GP carrier frequency comes from the library word, so the generator is tuned to
             // the device under test rather than a fixed value.
             var gpWord = new ArincWord033(Lib);
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.GP, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.ILS, progress);
             await Wait(1, progress);
             await Gspn1AscdHelper.SetFrequency(Generator.Driver, gpWord.GPFrequence, progress, PublishGeneratorData);
             await Gspn1AscdHelper.SetGpPower(Generator.Driver, 1000, progress, PublishGeneratorData);

@@ -111,7 +111,7 @@ namespace ElbeBex.Mds
 
             await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, channel, CouplingEnum.Ac, TriggerMode.Auto, 0);
             await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 0.01, 0, 0.2, 0);
-            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.OControl, progress);
+            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.LfGp, progress);
             await Wait(1);
 
 

@@ -287,7 +287,7 @@ namespace ElbeBex.Mds
             await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Glide, progress, PublishGeneratorData);
             await Generator.Driver.SetDdm(Ddm);
             await Wait(0.5);
-            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.AutoRfSynthesyzerOnly);
+            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.ILS);
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress);
             // Working copies are taken so that the partial results of a cancelled run are still
             // written back after the loop.
@@ -429,7 +429,7 @@ namespace ElbeBex.Mds
             // RF is switched off before commutation returns to power.
             await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
             await Wait(0.5);
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Power, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.ILS, progress);
             // A cancelled run is reported as Breaked regardless of the results collected so far.
             var result = cancel.IsCancellationRequested ? ScriptResult.Error : GetMinResult();
             ScriptResultsKeyValue[ResultKey] = new[]

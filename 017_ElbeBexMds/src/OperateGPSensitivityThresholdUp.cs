@@ -352,7 +352,7 @@ namespace ElbeBex.Mds
 			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Glide, progress, PublishGeneratorData);
 			await Generator.Driver.SetDdm(Ddm);
 			await Wait(LevelStart);
-			await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.ILS180);
+			await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.ILS);
 			await Gspn1AscdHelper.RfOn(Generator.Driver, progress);
 
 
@@ -522,7 +522,7 @@ namespace ElbeBex.Mds
 
             await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
 			await Wait(0.5);
-			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Auto, progress);
+			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.ILS, progress);
 
 			// A cancelled run is reported as Error whatever the partial results. Otherwise the
 			// overall result is the minimum over the results for each frequency.

@@ -141,7 +141,7 @@ namespace ElbeBex.Mds
 			// frequency word is sent.
 			await Gspn1AscdHelper.SetDefaults(
 				Generator.Driver, CurrDevTypeEnum.Loc, progress, PublishGeneratorData);
-			await MdsHelper.SetGeneratorCommutation(
+			await ElbeBex.Mds.Drivers.MdsHelper.SetGeneratorCommutation(
 				Ascd.Driver, EGeneratorCommutationEnum.None, progress);
 			await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
 
@@ -161,7 +161,7 @@ namespace ElbeBex.Mds
 			await Gspn1AscdHelper.SetLocPower(Generator.Driver, 1000, progress, PublishGeneratorData);
 			// The generator is connected only after frequency and power are set, and RF is
 			// switched on after that.
-			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.EGenerator1, progress);
+			await ElbeBex.Mds.Drivers.MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.ILS, progress);
 
 			// время помекнять источника сигнала
 			await Wait(0.5);
@@ -261,7 +261,7 @@ namespace ElbeBex.Mds
 			// the two.
 			await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
 			await Wait(0.5);
-			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
+			await ElbeBex.Mds.Drivers.MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
 
 			// With no collected steps both extremes become 0. Otherwise the signed value with the
 			// larger magnitude is kept; for example, 0.5 and -0.6 give -0.6.

@@ -90,7 +90,7 @@ namespace ElbeBex.Mds
                 ChannelEnum.Ch1, 0.01, 0, 5, 0);
             //Осциллограф
             await MdsHelper.SetOscilloscopeIls(Ascd.Driver,
-                EIlsCommutationEnum.Wskz, progress);
+                EIlsCommutationEnum.LfLocScaling, progress);
             //Установка в ASCD и Авионике МДС соответствующих режимов
             await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
 

@@ -110,7 +110,7 @@ namespace ElbeBex.Mds
                 Oscilloscope.Driver, channel, 0.01, 0, 0.2, 0);
             //Осциллограф
             await MdsHelper.SetOscilloscopeIls(Ascd.Driver,
-                EIlsCommutationEnum.ScalingInput, progress);
+                EIlsCommutationEnum.LfLoc, progress);
 
             //Проверка ЗО режим ожидания
             //Сбор данных от осциллографа. Аналоговый выход "НЧ Курсовой"

@@ -378,7 +378,7 @@ namespace ElbeBex.Mds
             await Generator.Driver.SetDdm(Ddm);
             await Wait(.5);
 
-            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.Ils);
+            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.ILS);
 
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress);
 

@@ -380,7 +380,7 @@ namespace ElbeBex.Mds
             // against this value.
             await Generator.Driver.SetDdm(Ddm);
             await Wait(0.5);
-            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.Etalon);
+            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.ILS);
 
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress);
 
@@ -544,7 +544,7 @@ namespace ElbeBex.Mds
 
             await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
             await Wait(0.5);
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Отключен, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
 
             // Cancellation reports Error even though partial columns are still saved.
             var result = cancel.IsCancellationRequested ? ScriptResult.Error : GetMinResult();

@@ -135,7 +135,7 @@ namespace ElbeBex.Mds
             // The generator is routed to the marker input only after the precheck, so that check
             // reads the outputs with no marker signal applied.
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver,
-                EGeneratorCommutationEnum.SpiresMeasurerMarker, progress);
+                EGeneratorCommutationEnum.Vor, progress);
 
             // The level comes from the configured value, which the configuration widget fills
             // through its setter.

@@ -155,7 +155,7 @@ namespace ElbeBex.Mds
 			await Oscilloscope.Driver.SetHorizontalPosition(0);
 			await Wait(1, progress);
 
-			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Izm3, progress);
+			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
 			// The marker level comes from the configured route level, which the user may have
 			// edited in the configuration widget before the run.
 			await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, _config.RouteLevel, progress, e => PublishGeneratorData(e));

@@ -175,7 +175,7 @@ namespace ElbeBex.Mds
 			// periods across a ten-division screen. That is enough for a stable frequency reading.
 			await Oscilloscope.Driver.SetHorizontalScale(250.0E-6);
 			await Wait(1, progress);
-			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.DpmOff, progress);
+			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
 			// The carrier level comes from the operator's "Route level" setting, held in _config
 			// by the configuration widget.
 			await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, _config.RouteLevel, progress, PublishGeneratorData);

@@ -125,7 +125,7 @@ namespace ElbeBex.Mds
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             progress(string.Format("{0}: {1}", selector.RpmBanItemProxyType().Title, InstanceAdapter.GetBitfieldStringValue(selector.RpmBanGetInstance())));
             await Wait(1);
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vra_1, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
             await Generator.Driver.SetFmod(3000);
             await Generator.Driver.SetModeMarker(EModeMarkerEnum.Normal);
             await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, _config.RouteLevel, progress, PublishGeneratorData);

@@ -225,7 +225,7 @@ namespace ElbeBex.Mds
                 return ScriptResult.Error;
             }
 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.DUT, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
 
             // 3000 Hz is the only tone the searches below watch. The 0.5 µV level is the low idle
             // level that every stage also returns to when it finishes.

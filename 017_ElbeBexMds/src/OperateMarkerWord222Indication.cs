@@ -165,7 +165,7 @@ namespace ElbeBex.Mds
 
             //--- Настраиваем генератор и коммутацию
 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Маркер, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
 
             // The RF level comes from the configured route level, so the operator's setting in the
             // configuration widget drives all three tone checks.

@@ -98,7 +98,7 @@ namespace ElbeBex.Mds
             // receiver time to settle before the first step.
             await Gspn1AscdHelper.SetFrequency(Generator.Driver, 108, progress, PublishGeneratorData);
             await Gspn1AscdHelper.SetVorPower(Generator.Driver, 1000, progress, PublishGeneratorData);
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Fidelity, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
             await Wait(0.5);
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress, PublishGeneratorData);
             await Wait(5);

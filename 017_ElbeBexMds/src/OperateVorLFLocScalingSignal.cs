@@ -118,7 +118,7 @@ namespace ElbeBex.Mds
 
 			//Подключаем аналоговый сигнал 'НЧ нормирующий (Курсовой)' к источнику сигналов ГСПН1 
 			//равным напряжению +4В
-			await MdsHelper.SetGeneratorCommutation(this.Ascd.Driver, EGeneratorCommutationEnum.ANALOG, progress);
+			await MdsHelper.SetGeneratorCommutation(this.Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
 			// Commutation switches the output to the analog source, and a one-second pause follows
 			// before the generator is configured.
 			await this.Wait(1, progress);

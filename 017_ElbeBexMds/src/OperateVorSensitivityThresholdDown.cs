@@ -407,7 +407,7 @@ namespace ElbeBex.Mds
 
             await Generator.Driver.SetAzimuth(Azimuth);
             await Wait(0.5);
-            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.ControlVOR);
+            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.Vor);
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress);
 
             // Working copies of the result arrays are filled and then written back once after the

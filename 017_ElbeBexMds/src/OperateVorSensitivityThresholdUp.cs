@@ -370,7 +370,7 @@ namespace ElbeBex.Mds
 
             await Wait(LevelStart);
 
-            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.gcVor);
+            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.Vor);
 
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress);
 

@@ -86,7 +86,7 @@ namespace ElbeBex.Mds
 
             // The generator is switched onto the receiver input and given a second to settle
             // before it is tuned to 108 and powered.
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.LocCuba, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
             await Wait(1, progress);
             await Gspn1AscdHelper.SetFrequency(Generator.Driver, 108, progress, PublishGeneratorData);
 

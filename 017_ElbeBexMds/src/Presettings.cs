@@ -50,7 +50,7 @@ namespace ElbeBex.Mds
                 }
 
                 progress("Перевод коммутации генератора в состояние «Отключено» ...", 0.75);
-                await generator.SetBeaconType(CurrDevTypeEnum.Откл);
+                await generator.SetBeaconType(CurrDevTypeEnum.None);
 
                 // The empty message at 1 marks the end of the steps; on failure the exception text
                 // is reported at 1 instead and the exception is rethrown.
@@ -100,7 +100,7 @@ namespace ElbeBex.Mds
                 await ascd.Power(ESwitchEnum.Off);
 
                 progress("Перевод аналоговой коммутации в состояние «Отключено» ...", 0.5);
-                await ascd.SetIlsCommutation(EIlsCommutationEnum.Disable);
+                await ascd.SetIlsCommutation(EIlsCommutationEnum.Off);
 
                 // This step reports 0.8, and no final call at 1 is made on success.
                 progress(string.Empty, 0.8);

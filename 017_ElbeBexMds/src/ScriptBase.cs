@@ -358,7 +358,7 @@ namespace ElbeBex.Mds
             if (IsNeedGenerator)
                 await GeneratorOff();
 
-            await Ascd.Driver.SetIlsCommutation(EIlsCommutationEnum.NAcdIls);
+            await Ascd.Driver.SetIlsCommutation(EIlsCommutationEnum.Off);
             await Ascd.Driver.SetVorCommutation(EVorCommutationEnum.Off);
             // Only one block type is configured; if neither ILS nor VOR is reported, only
             // commutation is reset.
@@ -945,7 +945,7 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
                 await Wait();
             }
 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.NonCommutation, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
         }
 
         #endregion
@@ -980,7 +980,7 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
             EIlsCommutationEnum ilsCommutation = await Ascd.Driver.GetIlsCommutation();
 
             if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Ils)
-                await Ascd.Driver.SetIlsCommutation(EIlsCommutationEnum.CurrentCounter);
+                await Ascd.Driver.SetIlsCommutation(EIlsCommutationEnum.Pulses);
             if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Vor)
                 await Ascd.Driver.SetVorCommutation(EVorCommutationEnum.Pulses);
 

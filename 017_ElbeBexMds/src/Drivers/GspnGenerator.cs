@@ -81,12 +81,12 @@ namespace ElbeBex.Mds.Drivers {
                 return;
             }
             switch (deviceMapEvent.Type) {
-                case DeviceMapEventType.Delete:
+                case DeviceMapEventType.RemoveDevice:
                     DeleteGspn();
                     State = ConnectionState.None;
                     _deviceOnState.OnNext(ConnectionState.None);
                     break;
-                case DeviceMapEventType.Update:
+                case DeviceMapEventType.InfoUpdated:
                     _gspnInfo = deviceMapEvent.NewInfo;
                     break;
             }

@@ -62,8 +62,8 @@ namespace ElbeBex.Mds.ManualMode {
                 .Where(
                     a =>
                         (int) a.Tag == (int) EGeneratorCommutationEnum.ILS ||
-                        (int) a.Tag == (int) EGeneratorCommutationEnum.ILS_UHF ||
-                        (int) a.Tag == (int) EGeneratorCommutationEnum.ILS_VHF));
+                        (int) a.Tag == (int) EGeneratorCommutationEnum.ILS ||
+                        (int) a.Tag == (int) EGeneratorCommutationEnum.ILS));
             _ilsGen.SelectedItem =
                 _ilsGen.Items.FirstOrDefault(a => (EGeneratorCommutationEnum)a.Tag == EGeneratorCommutationEnum.ILS);
             _ilsGen.IsVisible = false;
@@ -79,8 +79,8 @@ namespace ElbeBex.Mds.ManualMode {
                 .Where(
                     a =>
                         (int) a.Tag == (int) EGeneratorCommutationEnum.ILS ||
-                        (int) a.Tag == (int) EGeneratorCommutationEnum.VOR_AM ||
-                        (int) a.Tag == (int) EGeneratorCommutationEnum.VOR_FM));
+                        (int) a.Tag == (int) EGeneratorCommutationEnum.Vor ||
+                        (int) a.Tag == (int) EGeneratorCommutationEnum.Vor));
             _vorGen.SelectedItem =
                 _vorGen.Items.FirstOrDefault(a => (EGeneratorCommutationEnum)a.Tag == EGeneratorCommutationEnum.ILS);
             _vorGen.IsVisible = false;

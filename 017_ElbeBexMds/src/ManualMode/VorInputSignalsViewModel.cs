@@ -27,15 +27,15 @@ namespace ElbeBex.Mds.ManualMode
         a => a.Other.SchkReady, a => a.Other.SchkReady ? "Готов" : "Не готов"));
 
       ActivateItem(new ValueWithStateViewModel<SVorInputIndicator>(a => a.Modulation.Modulation400HzItemProxyType().Title,
-        a => a.Modulation.Modulation400Hz != EModulationStateEnum.Disactive,
+        a => a.Modulation.Modulation400Hz != EModulationTypeEnum.No,
         a => a.Modulation.Modulation400Hz.GetDisplayName()));
 
       ActivateItem(new ValueWithStateViewModel<SVorInputIndicator>(a => a.Modulation.Modulation1300HzItemProxyType().Title,
-        a => a.Modulation.Modulation1300Hz != EModulationStateEnum.Disactive,
+        a => a.Modulation.Modulation1300Hz != EModulationTypeEnum.No,
         a => a.Modulation.Modulation1300Hz.GetDisplayName()));
 
       ActivateItem(new ValueWithStateViewModel<SVorInputIndicator>(a => a.Modulation.Modulation3000HzItemProxyType().Title,
-        a => a.Modulation.Modulation3000Hz != EModulationStateEnum.Disactive,
+        a => a.Modulation.Modulation3000Hz != EModulationTypeEnum.No,
         a => a.Modulation.Modulation3000Hz.GetDisplayName()));
 
       IsVisible = false;

@@ -60,7 +60,7 @@ namespace ElbeBex.Mds.ManualMode
 
       _control = new SliderViewModel<BVorOutputSelector>(a => a.ControlItemProxyType().Title,
         a => a.Control == EControlEnum.Local,
-        (val, src) => { src.Control = val ? EControlEnum.Local : EControlEnum.Remote; })
+        (val, src) => { src.Control = val ? EControlEnum.Local : EControlEnum.Work; })
       {
         LeftColumnGridWidth = new GridLength(1, GridUnitType.Star),
         RightColumnGridWidth = new GridLength(160)

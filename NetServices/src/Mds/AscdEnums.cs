@@ -7,7 +7,7 @@ namespace Net.Services.ASCD
   public enum EConnectedBlocksEnum { None = 0, Vor = 1, Ils = 2, Both = 3, Unknown = 4 }
 
   /// <summary>Where the generator's RF output is switched to.</summary>
-  public enum EGeneratorCommutationEnum { None = 0, Standby = 1, ILS = 2, Loc = 3, Local = 4, MainLine = 5, Lines = 6, Navigation = 7 }
+  public enum EGeneratorCommutationEnum { None = 0, Standby = 1, ILS = 2, Loc = 3, Local = 4, MainLine = 5, Lines = 6, Navigation = 7, Vor = 8, Single_RF = 9 }
 
   /// <summary>The VOR unit's test point switched to the oscilloscope (or its input).</summary>
   public enum EVorCommutationEnum
@@ -20,7 +20,7 @@ namespace Net.Services.ASCD
   }
 
   /// <summary>The ILS unit's test point switched to the oscilloscope (or its input).</summary>
-  public enum EIlsCommutationEnum { Off = 0, ILS = 1, radiosphere_loc = 2 }
+  public enum EIlsCommutationEnum { Off = 0, ILS = 1, radiosphere_loc = 2, Single_RF = 3, Pulses = 4, Telephone = 5, LfControl = 6, LfLoc = 7, LfLocScaling = 8, LfGp = 9, LfGpScaling = 10 }
 
   public enum EInputSelectionEnum { Channel1ILS = 0, Channel2ILS = 1, Input1 = 2, Input2 = 3, OutputKit = 4, RruKit = 5 }
 
@@ -35,7 +35,7 @@ namespace Net.Services.ASCD
 
   public enum ESendEnum { Stop = 0, Start = 1, Normal = 2, Single = 3 }
 
-  public enum EControlEnum { Work = 0, Local = 1, ForStation = 2, SelfTest = 3 }
+  public enum EControlEnum { Work = 0, Local = 1, ForStation = 2, SelfTest = 3, Off = 4 }
 
   public enum EPowerDirectionEnum { Off = 0, A = 1, B = 2, Error = 3 }
 
