@@ -5,6 +5,7 @@ using CommonKit;
 using Tormeno.Net.Desc;
 using Net.Services;
 using Net.Services.Mds;
+using Net.Services.ASCD;
 using ElbeBex.View;
 
 namespace ElbeBex.Mds
@@ -15,6 +16,19 @@ namespace ElbeBex.Mds
     /// </summary>
     public class ArincWordWithAddressSelectionViewModel<T> : ArincWordViewModel<T>
     {
+        /// <summary>
+        /// Starts from the custom word at address 0; the word read through the getter replaces it
+        /// on the first update.
+        /// </summary>
+        public ArincWordWithAddressSelectionViewModel(iDeviceLibrary lib, System.Func<T, BArincWordCustom> getter,
+            System.Action<BArincWordCustom, T> setter)
+            : base(0, lib, getter, setter)
+        {
+        }
+
+        /// <summary>The label of the word being edited.</summary>
+        public long Address => CurrentValue?.Address ?? 0;
+
         private bool IsSelectedAddress(ComboBoxItemViewModel a)
         {
             return (long)a.Tag == this.Address;

@@ -75,7 +75,7 @@ namespace ElbeBex.Mds
 
             await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, ChannelEnum.Ch1, CouplingEnum.Ac, TriggerMode.Auto);
             await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, ChannelEnum.Ch1, 0.01, 0, 0.2);            
-            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, Net.Services.ASCD.EIlsCommutationEnum.nchGp, progress);
+            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, Net.Services.ASCD.EIlsCommutationEnum.LfGp, progress);
             await Wait(1, progress);
             var pkpk = await Oscilloscope.Driver.GetPkPk(ChannelEnum.Ch1, true);
             var wave = await Oscilloscope.Driver.GetWaveFormData();

@@ -206,12 +206,12 @@ namespace ElbeBex.Mds
         /// </summary>
         protected override async Task<ScriptResult> ScriptBody(CancellationToken cancel, ProgressCallback progress)
         {
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Рпм_3000, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
 
             // With marker modulation switched off, the receiver must show no 400, 1300 or 3000 Hz
             // tone. Any indication here ends the script as Error before any level search, and the
             // generator is switched off.
-            await Generator.Driver.SetModeMarker(Net.Services.Gspn1.Cuba.EModeMarkerEnum.Нет);
+            await Generator.Driver.SetModeMarker(Net.Services.Gspn1.Cuba.EModeMarkerEnum.Internal);
             SVorInputIndicator state = await Ascd.Driver.VorInputIndicator();
 
             PrintVorModulationIndicators(state, progress);

@@ -21,7 +21,7 @@ namespace Net.Services.Mds
     long Ssm { get; set; }
     long Parity { get; set; }
     long Word { get; }
-    SArincWord GetCustomWord(iDeviceLibrary lib = null);
+    BArincWordCustom GetCustomWord(iDeviceLibrary lib = null);
   }
 
   public interface IArincWord<T>
@@ -161,15 +161,15 @@ namespace Net.Services.Mds
     /// <summary>
     /// Takes the word from a custom word (label and bits 9-32).
     /// </summary>
-    public void CopyFrom(SArincWord word)
+    public void CopyFrom(BArincWordCustom word)
     {
       Bits.BitfieldValue = (word.Data << 8) | (long)Label;
       Changed();
     }
 
-    public SArincWord GetCustomWord(iDeviceLibrary lib = null)
+    public BArincWordCustom GetCustomWord(iDeviceLibrary lib = null)
     {
-      var ret = new SArincWord(lib ?? Lib);
+      var ret = new BArincWordCustom(lib ?? Lib);
       ret.Address = Address;
       ret.Data = Data;
       return ret;

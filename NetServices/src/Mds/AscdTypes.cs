@@ -1186,7 +1186,7 @@ namespace Net.Services.ASCD
     public EArincTypeSendEnum TypeSend { get { return GetEnum<EArincTypeSendEnum>("TypeSend"); } set { SetEnum("TypeSend", value); } }
     public Instance TypeSendGetInstance() { return Item("TypeSend"); }
     public iTypeProxy TypeSendItemProxyType() { return Proxy("TypeSend"); }
-    public SArincWord Word { get { return new SArincWord(Item("Word")); } }
+    public BArincWordCustom Word { get { return new BArincWordCustom(Item("Word")); } }
     public Instance WordGetInstance() { return Item("Word"); }
     public iTypeProxy WordItemProxyType() { return Proxy("Word"); }
   }
@@ -1200,7 +1200,7 @@ namespace Net.Services.ASCD
     public long Delay { get { return GetInt("Delay"); } set { SetInt("Delay", value); } }
     public Instance DelayGetInstance() { return Item("Delay"); }
     public iTypeProxy DelayItemProxyType() { return Proxy("Delay"); }
-    public SArincWord Word { get { return new SArincWord(Item("Word")); } }
+    public BArincWordCustom Word { get { return new BArincWordCustom(Item("Word")); } }
     public Instance WordGetInstance() { return Item("Word"); }
     public iTypeProxy WordItemProxyType() { return Proxy("Word"); }
   }
@@ -1214,6 +1214,9 @@ namespace Net.Services.ASCD
     public EArincChannelEnum Channel { get { return GetEnum<EArincChannelEnum>("Channel"); } set { SetEnum("Channel", value); } }
     public Instance ChannelGetInstance() { return Item("Channel"); }
     public iTypeProxy ChannelItemProxyType() { return Proxy("Channel"); }
+    public BArincWordCustom FirstWord { get { return new BArincWordCustom(Item("FirstWord")); } }
+    public Instance FirstWordGetInstance() { return Item("FirstWord"); }
+    public iTypeProxy FirstWordItemProxyType() { return Proxy("FirstWord"); }
     public SArincSingleWordWithDelay Word0 { get { return new SArincSingleWordWithDelay(Item("Word0")); } }
     public Instance Word0GetInstance() { return Item("Word0"); }
     public iTypeProxy Word0ItemProxyType() { return Proxy("Word0"); }
