@@ -55,7 +55,7 @@ T = [
 ]
 for w in words_vor + words_ils:
     f = [('S', 'Word', 'BArincWord' + w)]
-    if w == '222': f.append(('B', 'Validity'))
+    if w == '222': f.append(('I', 'Validity'))
     T.append(('SArincWord' + w, False, f))
 T += [
     ('SArincWordsVOR', False, [('S', 'Word' + w, 'SArincWord' + w) for w in words_vor]),

@@ -158,7 +158,7 @@ namespace Net.Services.Gspn1.Cuba
     public double Cam { get { return GetReal("Cam"); } set { SetReal("Cam", value); } }
     public Instance CamGetInstance() { return Item("Cam"); }
     public iTypeProxy CamItemProxyType() { return Proxy("Cam"); }
-    public long Fmod { get { return GetInt("Fmod"); } set { SetInt("Fmod", value); } }
+    public double Fmod { get { return GetReal("Fmod"); } set { SetReal("Fmod", value); } }
     public Instance FmodGetInstance() { return Item("Fmod"); }
     public iTypeProxy FmodItemProxyType() { return Proxy("Fmod"); }
     public long DotsRate { get { return GetInt("DotsRate"); } set { SetInt("DotsRate", value); } }

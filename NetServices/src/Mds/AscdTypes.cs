@@ -716,7 +716,7 @@ namespace Net.Services.ASCD
     public BArincWord222 Word { get { return new BArincWord222(Item("Word")); } }
     public Instance WordGetInstance() { return Item("Word"); }
     public iTypeProxy WordItemProxyType() { return Proxy("Word"); }
-    public bool Validity { get { return GetBool("Validity"); } set { SetBool("Validity", value); } }
+    public long Validity { get { return GetInt("Validity"); } set { SetInt("Validity", value); } }
     public Instance ValidityGetInstance() { return Item("Validity"); }
     public iTypeProxy ValidityItemProxyType() { return Proxy("Validity"); }
   }
