@@ -1,11 +1,8 @@
-using ElbeBex.Core.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Tormeno.Core;
 using ElbeBex.Core;
 using ElbeBex.Mds.Drivers;
-using Net.Services.Gspn;
 using Net.Services.Gspn1;
 using Net.Services.Gspn1.Cuba;
 using NLog;
@@ -45,13 +42,13 @@ namespace ElbeBex.Mds
                 return ScriptResult.Unknown;
             }
 
-            await Drivers.MdsHelper.SetRruControlDiscreteIls(Ascd.Driver, EControlEnum.Breakdown, progress);
+            await Drivers.MdsHelper.SetRruControlDiscreteIls(Ascd.Driver, EControlEnum.Off, progress);
             // The wait gives the unit time to react to the discrete before its state is sampled.
             await Wait(0.75);
             var state = await CheckRruStateIls(Param.RruOutputChannel.Value, 3.0, progress);
             // The control discrete is restored before the result is evaluated, so the unit is left
             // in normal mode on every return path.
-            await Drivers.MdsHelper.SetRruControlDiscreteIls(Ascd.Driver, EControlEnum.Normal, progress);
+            await Drivers.MdsHelper.SetRruControlDiscreteIls(Ascd.Driver, EControlEnum.Work, progress);
             switch (state)
             {
                 case RruState.Standby:

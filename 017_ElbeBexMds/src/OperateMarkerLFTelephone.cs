@@ -8,9 +8,7 @@ using CommonKit;
 using Net.Services;
 using Net.Services.Gspn1.Cuba;
 using ElbeBex.Mds.Drivers;
-using ElbeBex.Mds.ViewModels;
 using ElbeBex.Mds.Wizard;
-using Channel = Net.Services.ASCD.Channel;
 using Tormeno.Net.Desc;
 using Net.Services.ASCD;
 
@@ -115,7 +113,7 @@ namespace ElbeBex.Mds
 			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
 
 			BVorOutputSelector selector = await Ascd.Driver.GetVorOutputSelector();
-			selector.RpmSensitivity = ERpmSensitivityEnum.t4mkV;
+			selector.RpmSensitivity = ERpmSensitivityEnum.Weak;
 			await Ascd.Driver.SetVorOutputSelector(target => target.GetInstance().copyFrom(selector.GetInstance()));
 
 			ChannelEnum channel = ChannelEnum.Ch1;
@@ -132,7 +130,7 @@ namespace ElbeBex.Mds
 				1,
 				0);
 
-			await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.Dvor90, progress);
+			await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.MarkerTelephone, progress);
 
 			
 			// DC coupling is set above, so this mean is the standing offset of the output with the
@@ -177,7 +175,7 @@ namespace ElbeBex.Mds
 			// periods across a ten-division screen. That is enough for a stable frequency reading.
 			await Oscilloscope.Driver.SetHorizontalScale(250.0E-6);
 			await Wait(1, progress);
-			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.DpmOff, progress);
+			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
 			// The carrier level comes from the operator's "Route level" setting, held in _config
 			// by the configuration widget.
 			await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, _config.RouteLevel, progress, PublishGeneratorData);

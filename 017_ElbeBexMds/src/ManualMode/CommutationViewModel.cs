@@ -37,7 +37,7 @@ namespace ElbeBex.Mds.ManualMode {
                 .Where(a => a != EGeneratorCommutationEnum.Single_RF)
                 .Select(a => new ComboBoxItemViewModel
                 {
-                    DisplayName = MdsHelper.GetDisplayName(a),
+                    DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),
                     Tag = a
                 }).ToArray();
             _gen = new ComboBoxViewModel<EGeneratorCommutationEnum>(_ => "Генератор", a => (int)a, null)
@@ -62,8 +62,8 @@ namespace ElbeBex.Mds.ManualMode {
                 .Where(
                     a =>
                         (int) a.Tag == (int) EGeneratorCommutationEnum.ILS ||
-                        (int) a.Tag == (int) EGeneratorCommutationEnum.ILS_UHF ||
-                        (int) a.Tag == (int) EGeneratorCommutationEnum.ILS_VHF));
+                        (int) a.Tag == (int) EGeneratorCommutationEnum.ILS ||
+                        (int) a.Tag == (int) EGeneratorCommutationEnum.ILS));
             _ilsGen.SelectedItem =
                 _ilsGen.Items.FirstOrDefault(a => (EGeneratorCommutationEnum)a.Tag == EGeneratorCommutationEnum.ILS);
             _ilsGen.IsVisible = false;
@@ -79,8 +79,8 @@ namespace ElbeBex.Mds.ManualMode {
                 .Where(
                     a =>
                         (int) a.Tag == (int) EGeneratorCommutationEnum.ILS ||
-                        (int) a.Tag == (int) EGeneratorCommutationEnum.VOR_AM ||
-                        (int) a.Tag == (int) EGeneratorCommutationEnum.VOR_FM));
+                        (int) a.Tag == (int) EGeneratorCommutationEnum.Vor ||
+                        (int) a.Tag == (int) EGeneratorCommutationEnum.Vor));
             _vorGen.SelectedItem =
                 _vorGen.Items.FirstOrDefault(a => (EGeneratorCommutationEnum)a.Tag == EGeneratorCommutationEnum.ILS);
             _vorGen.IsVisible = false;
@@ -89,7 +89,7 @@ namespace ElbeBex.Mds.ManualMode {
                 .Where(a => a != EIlsCommutationEnum.Single_RF)
                 .Select(a => new ComboBoxItemViewModel
                 {
-                    DisplayName = MdsHelper.GetDisplayName(a),
+                    DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),
                     Tag = a
                 });
 
@@ -110,7 +110,7 @@ namespace ElbeBex.Mds.ManualMode {
                 .Where(a => a != EVorCommutationEnum.Single_RF)
                 .Select(a => new ComboBoxItemViewModel
                 {
-                    DisplayName = MdsHelper.GetDisplayName(a),
+                    DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),
                     Tag = a
                 });
             _vor = new ComboBoxViewModel<EVorCommutationEnum>(
@@ -326,9 +326,9 @@ namespace ElbeBex.Mds.ManualMode {
             // "Осциллограф ILS".
             _connectedBlock = value;
             switch (_connectedBlock) {
-                case EConnectedBlocksEnum.Rtpa:
-                case EConnectedBlocksEnum.IlsSC:
-                case EConnectedBlocksEnum.MarkerSC:
+                case EConnectedBlocksEnum.None:
+                case EConnectedBlocksEnum.Both:
+                case EConnectedBlocksEnum.Unknown:
                     _ils.IsVisible = true;
                     _vor.IsVisible = true;
                     _gen.IsVisible = true;
