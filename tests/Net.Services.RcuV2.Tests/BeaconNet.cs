@@ -94,7 +94,9 @@ namespace Net.Services.RcuV2.Tests
       for (int t = 0; t < ms && !task.IsCompleted; t += 20)
       {
         Factory.StartNew(() => Ticker.step(20)).Wait();
-        Thread.Sleep(1);
+        // Net time runs no faster than real time, so replies that the thread pool delivers late
+        // are not taken for timeouts.
+        Thread.Sleep(20);
       }
       Assert.True(task.IsCompleted, "the request did not end");
       task.GetAwaiter().GetResult();
