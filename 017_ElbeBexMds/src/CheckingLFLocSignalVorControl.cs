@@ -92,8 +92,8 @@ namespace ElbeBex.Mds
                 this.ResultCollection.Add(ScriptResult.Failed);
             }
             
-            progress($"'НЧ Курсовой': амплитуда {Math.Round(pkpk,decimals: 2).ToString("F2", System.Globalization.CultureInfo.InvariantCulture)} В");
-            progress($"'НЧ Курсовой': амплитуда (усреднение) {Math.Round(pkpkAver,decimals: 2).ToString("F2", System.Globalization.CultureInfo.InvariantCulture)} В");
+            progress($"'НЧ Курсовой': амплитуда {Math.Round(pkpk,digits: 2).ToString("F2", System.Globalization.CultureInfo.InvariantCulture)} В");
+            progress($"'НЧ Курсовой': амплитуда (усреднение) {Math.Round(pkpkAver,digits: 2).ToString("F2", System.Globalization.CultureInfo.InvariantCulture)} В");
 
             this.ScriptResultsKeyValue[LFLNMResultKey] = new[] { Math.Round(pkpkAver, 2).ToString("F2", System.Globalization.CultureInfo.InvariantCulture), ScriptResultHalper.GetDisplayName( this.ResultCollection.Last()) };
             this.ResultCollection.Add(pkpk < 1.7 ? ScriptResult.Passed : ScriptResult.Failed);

@@ -98,11 +98,11 @@ namespace ElbeBex.Mds
             // These return the raw status field so progress messages can show its bit text. The
             // getters above return the decoded status used for timing.
             Func<SArincChannelsILS, IntegerInstance> ssm173InstGetter = a => Param.RruOutputChannel.Value != RruOutputChannel.Channel1
-                ? a.Channel2.Word173.Word.SsmGetInstance()
-                : a.Channel1.Word173.Word.SsmGetInstance();
+                ? (IntegerInstance)a.Channel2.Word173.Word.SsmGetInstance()
+                : (IntegerInstance)a.Channel1.Word173.Word.SsmGetInstance();
             Func<SArincChannelsILS, IntegerInstance> ssm174InstGetter = a => Param.RruOutputChannel.Value != RruOutputChannel.Channel1
-                ? a.Channel2.Word174.Word.SsmGetInstance()
-                : a.Channel1.Word174.Word.SsmGetInstance();
+                ? (IntegerInstance)a.Channel2.Word174.Word.SsmGetInstance()
+                : (IntegerInstance)a.Channel1.Word174.Word.SsmGetInstance();
 
             #endregion
 

@@ -66,7 +66,7 @@ namespace ElbeBex.Mds
             }
             {
                 var model = new TextBoxViewModel<MarkerMode>(a => a.DotsRateItemProxyType().Title, a => ToString(a.DotsRate),
-                                (dotsRate, a) => { a.DotsRate = GetDoubleValue(dotsRate, m => m.DotsRate); });
+                                (dotsRate, a) => { a.DotsRate = (long)GetDoubleValue(dotsRate, m => m.DotsRate); });
                 model.OnChanged.Subscribe(_ => { WriteChange(); });
                 this.ActivateItem(model);
             }

@@ -37,7 +37,7 @@ namespace ElbeBex.Mds
 
 		public OperateMarkerDiscreteSensetivity(
 			Drivers.IAscdComplexService service, global::Tormeno.Net.Desc.iDeviceLibrary lib, int sequenceNumber)
-			: base(service, lib, sequenceNumber, allowOff: true, allowGenerateSignalOn: false)
+			: base(service, lib, sequenceNumber, needGenerator: true, needOscilloscope: false)
 		{
 			Name = "Режим 'Работа'. Marker. Проверка дискретного входа 'Чувствительность РПМ'";
 			Description = "Проверка дискретного входа 'Чувствительность РПМ' в режиме 'Работа'.";

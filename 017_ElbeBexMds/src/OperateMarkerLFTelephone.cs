@@ -264,7 +264,7 @@ namespace ElbeBex.Mds
 
 
 
-			await Generator.Driver.SetFmod(400.0);
+			await Generator.Driver.SetFmod(400);
 			var belw4 = Generator.Driver.BeaconType;
 			var belwv4 = await Generator.Driver.GetModulation();
 			var belrfon4 = await Generator.Driver.GetConfig();

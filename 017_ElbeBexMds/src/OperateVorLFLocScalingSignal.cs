@@ -26,7 +26,7 @@ namespace ElbeBex.Mds
 		private const string OperateLocNOnPuls = "Operate_LocN_ON_PULS";
 
 		public OperateVorLFLocScalingSignal(IAscdComplexService service, iDeviceLibrary lib, int sequenceNumber, IEnumerable<IScript> myDependencies)
-			: base(service, lib, sequenceNumber, myDependencies, hasGenerator: true, hasOscilloscope: true)
+			: base(service, lib, sequenceNumber, myDependencies, needGenerator: true, needOscilloscope: true)
 		{
 			this.Name = "Режим 'Работа'. VOR. Аналоговый выход 'НЧ нормирующий Курсовой'";
 			this.Description = "Проверка наличия сигнала 'НЧ нормирующий Курсовой' в режиме 'Работа'";

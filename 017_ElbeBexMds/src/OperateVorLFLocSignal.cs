@@ -81,14 +81,14 @@ namespace ElbeBex.Mds
 			//Запускаем цикл 034 слова
 			var value = new ArincWord034(Lib) { Frequence = 108.0 };
 
-			value.SourceId = (uint)Param.SourceID;
+			value.SourceId = Param.SourceID.Value;
 			var arinc034 = value;
 			// The receiver is tuned through cyclic 034 words at 108.0, the same frequency the
 			// generator is set to later.
 			await Presettings.AscdStartCyclicSending(Ascd.Driver, Lib, arinc034,
-				(int)Param.AscdOutputSelection, progress);
+				Param.AscdOutputSelection.Value, progress);
 
-			await Gspn1AscdHelper.SetDefaults(Generator.Driver, Param.GeneratorType,
+			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Vor,
 				progress, PublishGeneratorData);
 
 			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, 

@@ -92,7 +92,7 @@ namespace ElbeBex.Mds
 				return ScriptResult.Error;
 			}
 
-			await Gspn1AscdHelper.SetDefaults(Generator.Driver, Param.GeneratorType, progress, PublishGeneratorData);
+			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Vor, progress, PublishGeneratorData);
 			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Local, progress);
 			// The generator is set to local before standby and only then switched to the lines.
 			await SetStandbyMode(progress, CurrDevTypeEnum.Vor);
@@ -107,8 +107,8 @@ namespace ElbeBex.Mds
 
 				// The 034 word is restarted per channel so the receiver tunes to the generator
 				// frequency.
-				var arinc034 = new ArincWord034(Lib) { SourceId = (uint)Param.SourceID, Frequence = freq };
-				await Presettings.AscdStartCyclicSending(Ascd.Driver, Lib, arinc034, (int)Param.AscdOutputSelection, progress);
+				var arinc034 = new ArincWord034(Lib) { SourceId = Param.SourceID.Value, Frequence = freq };
+				await Presettings.AscdStartCyclicSending(Ascd.Driver, Lib, arinc034, Param.AscdOutputSelection.Value, progress);
 
 				await Wait(2, progress);
 				foreach (var lvl in lvls)
@@ -118,7 +118,7 @@ namespace ElbeBex.Mds
 
 					// The flag must be absent before RF is applied; otherwise this pair is an
 					// Error and RF is not turned on.
-					var checkstateBefore = await CheckRruState((int)Param.RruOutputChannel, 3, null, CurrDevTypeEnum.Vor);
+					var checkstateBefore = await CheckRruState(Param.RruOutputChannel.Value, 3, null, CurrDevTypeEnum.Vor);
 					if (checkstateBefore != RruState.Standby)
 					{
 						ResultCollection.Add(ScriptResult.Error);
@@ -135,7 +135,7 @@ namespace ElbeBex.Mds
 						await Gspn1AscdHelper.RfOn(Generator.Driver, progress, PublishGeneratorData);
 						await Wait(3, progress);
 
-						var checkstateAfter = await CheckRruState((int) Param.RruOutputChannel, 3, null, CurrDevTypeEnum.Vor);
+						var checkstateAfter = await CheckRruState(Param.RruOutputChannel.Value, 3, null, CurrDevTypeEnum.Vor);
 
 						// Anything other than Triggered, including a read failure state, counts as
 						// Failed.

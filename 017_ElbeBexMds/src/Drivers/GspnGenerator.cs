@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using CommonKit;
 using Net.Services;
 using Net.Services.Gspn1.Cuba;
+using ElbeBex.Guid;
 using ElbeBex.UrbNet;
 
 namespace ElbeBex.Mds.Drivers {

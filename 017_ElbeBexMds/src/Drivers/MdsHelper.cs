@@ -7,6 +7,7 @@ using Net.Services;
 using Net.Services.ASCD;
 using Net.Services.Mds;
 using NLog;
+using ElbeBex.Guid;
 using ElbeBex.UrbNet;
 
 namespace ElbeBex.Mds.Drivers
