@@ -60,12 +60,12 @@ namespace ElbeBex.Mds
 
         private void PrintVorModulationIndicators(SVorInputIndicator indicator, ProgressCallback progress)
         {
-            progress(string.Format("{0}: {1}", indicator.Modulation.Modulation400Hz.ItemProxyType().Title,
-                indicator.Modulation.Modulation400Hz.GetInstance().GetBitfieldStringValue()));
-            progress(string.Format("{0}: {1}", indicator.Modulation.Modulation1300Hz.ItemProxyType().Title,
-                indicator.Modulation.Modulation1300Hz.GetInstance().GetBitfieldStringValue()));
-            progress(string.Format("{0}: {1}", indicator.Modulation.Modulation3000Hz.ItemProxyType().Title,
-                indicator.Modulation.Modulation3000Hz.GetInstance().GetBitfieldStringValue()));
+            progress(string.Format("{0}: {1}", indicator.Modulation.Modulation400HzItemProxyType().Title,
+                indicator.Modulation.Modulation400HzGetInstance().GetBitfieldStringValue()));
+            progress(string.Format("{0}: {1}", indicator.Modulation.Modulation1300HzItemProxyType().Title,
+                indicator.Modulation.Modulation1300HzGetInstance().GetBitfieldStringValue()));
+            progress(string.Format("{0}: {1}", indicator.Modulation.Modulation3000HzItemProxyType().Title,
+                indicator.Modulation.Modulation3000HzGetInstance().GetBitfieldStringValue()));
         }
 
         protected override async Task<ScriptResult> ScriptBody(CancellationToken cancel, ProgressCallback progress)
@@ -83,8 +83,8 @@ namespace ElbeBex.Mds
             selector.RpmBan = ERpmBanEnum.On;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             //Индикция на панели
-            progress(string.Format("{0}: {1}", selector.RpmBan.ItemProxyType().Title,
-                selector.RpmBan.GetInstance().GetBitfieldStringValue()));
+            progress(string.Format("{0}: {1}", selector.RpmBanItemProxyType().Title,
+                selector.RpmBanGetInstance().GetBitfieldStringValue()));
 
             // Short pause so the ban input takes effect before the oscilloscope is configured and
             // armed.
@@ -170,8 +170,8 @@ namespace ElbeBex.Mds
                         // cell holding the verdict only.
                         ScriptResultsKeyValue[SpanMarkerResultKey] = new[]
                             {ScriptResultHalper.GetDisplayName(ResultCollection.Last())};
-                        progress(string.Format("'Запрет РПМ'. {0}: {1}", word.SpanMarker.ItemProxyType().Title,
-                            word.SpanMarker.GetInstance().GetBitfieldStringValue()));
+                        progress(string.Format("'Запрет РПМ'. {0}: {1}", word.SpanMarkerItemProxyType().Title,
+                            word.SpanMarkerGetInstance().GetBitfieldStringValue()));
                         break;
                     default:
                         var word2 = (await Ascd.Driver.ArincWordsVor()).Channel2.Word222.Word;
@@ -180,8 +180,8 @@ namespace ElbeBex.Mds
                             : ScriptResult.Failed);
                         ScriptResultsKeyValue[SpanMarkerResultKey] = new[]
                             {ScriptResultHalper.GetDisplayName(ResultCollection.Last())};
-                        progress(string.Format("'Запрет РПМ'. {0}: {1}", word2.SpanMarker.ItemProxyType().Title,
-                            word2.SpanMarker.GetInstance().GetBitfieldStringValue()));
+                        progress(string.Format("'Запрет РПМ'. {0}: {1}", word2.SpanMarkerItemProxyType().Title,
+                            word2.SpanMarkerGetInstance().GetBitfieldStringValue()));
                         break;
                 }
             }
@@ -230,8 +230,8 @@ namespace ElbeBex.Mds
             selector.RpmBan = ERpmBanEnum.Off;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             //Индикция на панели
-            progress(string.Format("{0}: {1}", selector.RpmBan.ItemProxyType().Title,
-                selector.RpmBan.GetInstance().GetBitfieldStringValue()));
+            progress(string.Format("{0}: {1}", selector.RpmBanItemProxyType().Title,
+                selector.RpmBanGetInstance().GetBitfieldStringValue()));
 
             // The overall result is the minimum over all recorded checks, so a single Failed or
             // Error outweighs the passes.

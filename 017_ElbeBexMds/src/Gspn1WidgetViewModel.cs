@@ -35,8 +35,8 @@ namespace ElbeBex.Mds
                            switch (a)
                            {
                                case CurrDevTypeEnum.None:
-                               case CurrDevTypeEnum.Marker:
-                               case CurrDevTypeEnum.None:
+                               case CurrDevTypeEnum.Rdm:
+                               case CurrDevTypeEnum.Count:
                                    return false;
                            }
                            return true;
@@ -178,8 +178,8 @@ namespace ElbeBex.Mds
                     // These types keep the current group; if none exists, Update throws a
                     // NullReferenceException, which is shown as an error.
                     case CurrDevTypeEnum.None:
-                    case CurrDevTypeEnum.None:
-                    case CurrDevTypeEnum.Marker:
+                    case CurrDevTypeEnum.Count:
+                    case CurrDevTypeEnum.Rdm:
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(type), type, null);

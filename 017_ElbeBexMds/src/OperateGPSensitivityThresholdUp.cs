@@ -563,7 +563,7 @@ namespace ElbeBex.Mds
 						case ESsmBNREnum.NoComputedData:
 							state = RruState.Standby;
 							break;
-						case ESsmBNREnum.NoComputedData:
+						case ESsmBNREnum.NormalOperation:
 							state = RruState.TestOk;
 							break;
 						case ESsmBNREnum.FunctionalTest:
@@ -620,7 +620,7 @@ namespace ElbeBex.Mds
 							progress($"Состояние БРП: '{word174.Word.SsmGetInstance().GetBitfieldStringValue()}'");
 							return true;
 
-						case ESsmBNREnum.NoComputedData:
+						case ESsmBNREnum.NormalOperation:
 							progress($"Состояние БРП: '{word174.Word.SsmGetInstance().GetBitfieldStringValue()}'");
 							return true;
 						case ESsmBNREnum.FunctionalTest:

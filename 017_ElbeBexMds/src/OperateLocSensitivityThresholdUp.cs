@@ -625,7 +625,7 @@ namespace ElbeBex.Mds
                         case ESsmBNREnum.NormalOperation:
                             state = RruState.TestOk;
                             break;
-                        case ESsmBNREnum.NoComputedData:
+                        case ESsmBNREnum.FunctionalTest:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
                         default:
@@ -682,7 +682,7 @@ namespace ElbeBex.Mds
                         case ESsmBNREnum.NormalOperation:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.NoComputedData:
+                        case ESsmBNREnum.FunctionalTest:
                             state = RruState.Triggered;
                             break;
                         default:

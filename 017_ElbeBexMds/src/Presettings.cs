@@ -37,7 +37,7 @@ namespace ElbeBex.Mds
                 await generator.SetDefaultSettings();
 
                 progress("Отключение ВЧ-выход ГСПН-1", 0.5);
-                // A PowerOff failure whose result code type is Не_определен is swallowed so
+                // A PowerOff failure whose result code is Unknown is swallowed so
                 // presetting can go on; any other result code is rethrown.
                 try
                 {
@@ -45,7 +45,7 @@ namespace ElbeBex.Mds
                 }
                 catch (FailException ex)
                 {
-                    if (ex.ResultCode.Type != ResultCode.eType.Не_определен)
+                    if (!ex.ResultCode.Unknown)
                         throw;
                 }
 

@@ -851,14 +851,13 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
                     // Enum order is relied on: the larger numeric value of the two states wins, so
                     // the worse of words 173 and 174 is reported when both beacons are checked.
                     return (RruState) Math.Max((int) stateLoc, (int) state);
-                case CurrDevTypeEnum.Glide:
+                case CurrDevTypeEnum.Loc:
                     return await CheckRruStateIlsCommon(exist173Getter, ssm173Getter,
                         state173Getter, period, progress);
                 case CurrDevTypeEnum.Marker:
                     return await CheckRruStateIlsCommon(exist174Getter, ssm174Getter,
                         state174Getter, period, progress);
                 // Word-based state is not defined for these beacon types.
-                case CurrDevTypeEnum.Loc:
                 case CurrDevTypeEnum.Vor:
                     return RruState.Unknown;
                 default:

@@ -72,9 +72,9 @@ namespace ElbeBex.Mds.ManualMode
             _connectedBlock = value;
             switch (value)
             {
-                // The default enum value is ignored without a message, while any value outside the
+                // An Unknown state is ignored without a message, while any value outside the
                 // listed cases throws.
-                case default(EConnectedBlocksEnum):
+                case EConnectedBlocksEnum.Unknown:
                     break;
                 case EConnectedBlocksEnum.Ils:
                     LastMessage = new StatusBarMessage { Type = MessageType.Info, Message = "Подключен блок ILS-85" };

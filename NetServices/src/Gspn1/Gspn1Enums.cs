@@ -3,7 +3,7 @@ namespace Net.Services.Gspn1.Cuba
   // The enums of the GSPN-1 generator's interface (uddb/GSPN1.dev), value for value.
 
   /// <summary>The beacon whose signal the generator makes.</summary>
-  public enum CurrDevTypeEnum { None = 0, Loc = 1, Glide = 2, Vor = 3, Marker = 4 }
+  public enum CurrDevTypeEnum { None = 0, Loc = 1, Glide = 2, Vor = 3, Marker = 4, Rdm = 5, Count = 6 }
 
   public enum ETurnOnOffEnum { Off = 0, On = 1 }
 

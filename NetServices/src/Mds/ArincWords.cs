@@ -28,9 +28,10 @@ namespace Net.Services.Mds
   {
     T Word { get; }
     int Address { get; }
-    long Data { get; }
+    long Data { get; set; }
     ESourceIDEnum SourceId { get; set; }
     void CopyFrom(T word);
+    void CopyFrom(BArincWordCustom word);
     IObservable<T> OnWordChanged { get; }
   }
 
@@ -131,7 +132,11 @@ namespace Net.Services.Mds
 
     long IArincWord.Word => Bits.BitfieldValue;
 
-    public long Data => Arinc429.DataOf(Bits.BitfieldValue);
+    public long Data
+    {
+      get { return Arinc429.DataOf(Bits.BitfieldValue); }
+      set { Bits.BitfieldValue = (value << 8) | (long)Label; Changed(); }
+    }
 
     public ESourceIDEnum SourceId
     {
