@@ -42,22 +42,16 @@ namespace ElbeBex.Mds
         private void CreateWords(ESourceIDEnum kit, int azimuth1, int azimuth2, double freq)
         {
             var source = kit;
-            _words[0] = new ArincWord034(Lib){Frequence = freq};
-            _words[0].Word.SourceID = source;
-            _words[0].Word.Direction = EDirectionEnum.Forward;
-            _words[0].Word.Ssm = ESsmBCDEnum.Plus;
-            _words[1] = new ArincWord024(Lib) { Azimuth = azimuth1 };
-            _words[1].Word.SourceID = source;
-            _words[1].Word.Ssm = ESsmBCDEnum.Plus;
-            _words[2] = new ArincWord027(Lib) { Azimuth = azimuth2 };
-            _words[2].Word.SourceID = source;
-            _words[2].Word.Ssm = ESsmBCDEnum.Plus;
-            _words[3] = new ArincWord100(Lib) { Azimuth = azimuth1 };
-            _words[3].Word.SourceID = source;
-            _words[3].Word.Ssm = ESsmBNREnum.NormalOperation;
-            _words[4] = new ArincWord110(Lib) { Azimuth = azimuth2 };
-            _words[4].Word.SourceID = source;
-            _words[4].Word.Ssm = ESsmBNREnum.NormalOperation;
+            _words[0] = new ArincWord034(Lib){Frequence = freq,
+                Word = {SourceID = source, Direction = EDirectionEnum.Forward, Ssm = ESsmBCDEnum.Plus}};
+            _words[1] = new ArincWord024(Lib) { Azimuth = azimuth1,
+                Word = {SourceID = source, Ssm = ESsmBCDEnum.Plus}};
+            _words[2] = new ArincWord027(Lib) { Azimuth = azimuth2,
+                Word = {SourceID = source, Ssm = ESsmBCDEnum.Plus}};
+            _words[3] = new ArincWord100(Lib) { Azimuth = azimuth1,
+                Word = {SourceID = source, Ssm = ESsmBNREnum.NormalOperation}};
+            _words[4] = new ArincWord110(Lib) { Azimuth = azimuth2,
+                Word = {SourceID = source, Ssm = ESsmBNREnum.NormalOperation}};
 
         }
 

@@ -59,6 +59,9 @@ namespace Net.Services.ASCD
 
   public enum EAfuVorStateEnum { eAfuVorStateOk = 0, eAfuVorStateFail = 1 }
 
+  /// <summary>Direction flag of the frequency word 034.</summary>
+  public enum EDirectionEnum { Backward = 0, Forward = 1 }
+
   public enum ETestResultEnum { SF = 0, Correct = 1 }
 
   /// <summary>Marker beacon passed (word 222).</summary>

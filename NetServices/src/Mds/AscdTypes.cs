@@ -472,6 +472,9 @@ namespace Net.Services.ASCD
     public EAfuVorStateEnum AfuVORfailure { get { return GetEnum<EAfuVorStateEnum>("AfuVORfailure"); } set { SetEnum("AfuVORfailure", value); } }
     public Instance AfuVORfailureGetInstance() { return Item("AfuVORfailure"); }
     public iTypeProxy AfuVORfailureItemProxyType() { return Proxy("AfuVORfailure"); }
+    public EDirectionEnum Direction { get { return GetEnum<EDirectionEnum>("Direction"); } set { SetEnum("Direction", value); } }
+    public Instance DirectionGetInstance() { return Item("Direction"); }
+    public iTypeProxy DirectionItemProxyType() { return Proxy("Direction"); }
     public long Spare { get { return GetInt("Spare"); } set { SetInt("Spare", value); } }
     public Instance SpareGetInstance() { return Item("Spare"); }
     public iTypeProxy SpareItemProxyType() { return Proxy("Spare"); }
