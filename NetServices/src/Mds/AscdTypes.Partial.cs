@@ -5,7 +5,10 @@ namespace Net.Services.ASCD
   public partial class SArincBlockCommand
   {
     /// <summary>The words of the block command, in the order they are sent.</summary>
-    public SArincSingleWordWithDelay[] NextWords => new[] { Word0, Word1, Word2, Word3 };
+    public DescArray<SArincSingleWordWithDelay> NextWords
+    {
+      get { return new DescArray<SArincSingleWordWithDelay>((ArrayInstance)Item("NextWords"), a => new SArincSingleWordWithDelay(a)); }
+    }
   }
 
   public partial class BArincWordCustom

@@ -1220,18 +1220,6 @@ namespace Net.Services.ASCD
     public BArincWordCustom FirstWord { get { return new BArincWordCustom(Item("FirstWord")); } }
     public Instance FirstWordGetInstance() { return Item("FirstWord"); }
     public iTypeProxy FirstWordItemProxyType() { return Proxy("FirstWord"); }
-    public SArincSingleWordWithDelay Word0 { get { return new SArincSingleWordWithDelay(Item("Word0")); } }
-    public Instance Word0GetInstance() { return Item("Word0"); }
-    public iTypeProxy Word0ItemProxyType() { return Proxy("Word0"); }
-    public SArincSingleWordWithDelay Word1 { get { return new SArincSingleWordWithDelay(Item("Word1")); } }
-    public Instance Word1GetInstance() { return Item("Word1"); }
-    public iTypeProxy Word1ItemProxyType() { return Proxy("Word1"); }
-    public SArincSingleWordWithDelay Word2 { get { return new SArincSingleWordWithDelay(Item("Word2")); } }
-    public Instance Word2GetInstance() { return Item("Word2"); }
-    public iTypeProxy Word2ItemProxyType() { return Proxy("Word2"); }
-    public SArincSingleWordWithDelay Word3 { get { return new SArincSingleWordWithDelay(Item("Word3")); } }
-    public Instance Word3GetInstance() { return Item("Word3"); }
-    public iTypeProxy Word3ItemProxyType() { return Proxy("Word3"); }
   }
 
   public partial class SArincPacket : DescType
