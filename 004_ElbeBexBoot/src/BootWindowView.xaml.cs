@@ -15,6 +15,7 @@ namespace ElbeBex.Boot
         /// </summary>
         public BootWindowView()
         {
+            InitializeComponent();
         }
     }
 }
