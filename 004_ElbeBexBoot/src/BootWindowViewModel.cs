@@ -242,7 +242,7 @@ namespace ElbeBex.Boot
             Directory.CreateDirectory(tempPath);
             var fileExtractor = new FastZip();
             // Only entries matching *.img are extracted, and the first one found is used.
-            fileExtractor.ExtractZip(file, tempPath, ImgFileExtention);
+            fileExtractor.ExtractZip(file, tempPath, @"\.img$");
             var imgFile = Directory.EnumerateFiles(tempPath, ImgFileExtention).FirstOrDefault();
             if (imgFile == null)
                 throw new FileFormatException(new Uri(file), string.Format(RS.BootWindowViewModel_ExtracError, ImgFileExtention));
