@@ -271,6 +271,9 @@ namespace Tormeno.Net
                 }
                 Cons.writeLine("Net:" + Net.Name );
                 netWalker(Cons, Net.MasterHub, null, 0, 1, true );
+                // The devices the net learns through its ports live in its topology: it is
+                // refreshed, and its devices are printed once the refresh completes.
+                Net.Map.refresh(map => mapWalker(Cons, map));
                 onComplete(0, null, null);
                 return true;
             }
@@ -766,6 +769,22 @@ namespace Tormeno.Net
         }
 
 
+        /// <summary>
+        /// Prints the devices of the topology (local ones and those behind the ports), one line
+        /// per device: name, VID and path.
+        /// </summary>
+        public static void mapWalker(iTextStream st, iNetTopology map)
+        {
+            st.writeLine("Map:" + map.Net.Name);
+            var sb = new StringBuilder(256);
+            foreach (var dev in map.AllDevice)
+            {
+                tabs(1, sb);
+                if (dev.Description != null) sb.Append(dev.Description.Name + " ");
+                sb.Append("VID:").Append(dev.Card.VID);
+                generateLine(st, sb, dev.VirtualPath, true);
+            }
+        }
 
         /// <summary>
         /// Clears the shared builder before indenting, so every line built after it starts fresh.
