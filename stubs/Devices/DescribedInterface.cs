@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Tormeno.Net;
 using Tormeno.Net.Desc;
 using Tormeno.Net.FrontEnd;
+using Tuple = Tormeno.Net.Desc.Tuple;
 
 namespace Devices
 {
@@ -12,7 +13,8 @@ namespace Devices
     /// Answers every property and method of one server interface from the description: a property
     /// read gives the last value written (at first the default instance of its type), a write stores
     /// the value, a method replies with the value set for it (at first a default instance of its
-    /// reply type). A driver installed afterwards takes over the elements it serves.
+    /// reply type); each call is reported with its arguments (Called). A driver installed afterwards
+    /// takes over the elements it serves.
     /// </summary>
     public class DescribedInterface
     {
@@ -43,6 +45,7 @@ namespace Devices
                 var name = m.Description.Name;
                 m.Call = h =>
                 {
+                    Called?.Invoke(name, h.Args);
                     Instance v;
                     if (values.TryGetValue(name, out v))
                         h.RetValue.copyFrom(v);
@@ -57,6 +60,9 @@ namespace Devices
 
         /// <summary>Raised on each write: a remote set or a script's set.</summary>
         public event Action<string, Instance> Written;
+
+        /// <summary>Raised on each method call with its arguments, before the reply.</summary>
+        public event Action<string, Tuple> Called;
 
         /// <summary>
         /// Sets a property's value or a method's reply from its text (the type's text form, e.g.

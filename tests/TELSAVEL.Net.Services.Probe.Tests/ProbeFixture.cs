@@ -11,7 +11,8 @@ namespace TELSAVEL.Net.Services.Probe.Tests
 {
     /// <summary>
     /// Compiles the shipped descriptions (uddb/, with the sample probe gateway ProbeGate, VID 1200)
-    /// once and starts 030's NetManager over them with a ticker the tests step by hand.
+    /// once and starts 030's NetManager over them with a ticker the tests step by hand; the UDP
+    /// ports open on the port manager's next refresh.
     /// </summary>
     public class ProbeFixture : IDisposable
     {
@@ -76,6 +77,7 @@ namespace TELSAVEL.Net.Services.Probe.Tests
             db.load(bin, "ru");
             Ticker = new StepTicker();
             NetManager.Instance.init(db, Ticker);
+            NetManager.Instance.PortManager.RefreshTime = 100;
             Library = NetManager.Instance.DeviceLibrary;
         }
 
@@ -122,7 +124,8 @@ namespace TELSAVEL.Net.Services.Probe.Tests
         }
 
         /// <summary>
-        /// Steps until the condition holds or ms of net time pass; returns the condition.
+        /// Steps until the condition holds or ms of net time pass; returns the condition. Each step
+        /// leaves the UDP sockets a moment to deliver.
         /// </summary>
         public bool run(Func<bool> done, int ms = 5000, int dt = 20)
         {
@@ -130,6 +133,7 @@ namespace TELSAVEL.Net.Services.Probe.Tests
             {
                 if (done()) return true;
                 step(dt);
+                System.Threading.Thread.Sleep(1);
             }
             return done();
         }
