@@ -1,3 +1,4 @@
+using Devices;
 using Xunit;
 
 namespace Net.Services.Tests
@@ -16,17 +17,18 @@ namespace Net.Services.Tests
     public void A_device_bound_into_the_net_is_listed_with_its_display_name()
     {
       var map = new UrbHost(net.Service).GetMap();
+      StandIn.of(net.TestDevice).getInterface("INFRA").set("identity", "{name: \"Runway 1\"}");
 
       var refresh = map.RefreshDevice(NetFixture.cTestPath);
       Assert.True(net.Ticker.run(() => refresh.IsCompleted));
 
       var device = map.GetDevice(NetFixture.cTestPath);
       Assert.NotNull(device);
-      Assert.Equal("Net.Services test device", device.DisplayName);
+      Assert.Equal("Runway 1", device.DisplayName);
       Assert.Equal(NetFixture.cTestVid, device.Vid);
-      Assert.Equal("7", device.SerialNumber);
+      Assert.Equal(net.TestDevice.Card.SN.ToString(), device.SerialNumber);
       Assert.Contains("URB", device.ImplementIfc);
-      Assert.Equal("Net.Services test device[2]", map.GetDeviceId(NetFixture.cTestPath));
+      Assert.Equal("Runway 1[2]", map.GetDeviceId(NetFixture.cTestPath));
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Devices;
 using Net.Services;
 using TELSAVEL.Net.Services.Probe.Model;
 using Tormeno.Net;
@@ -20,8 +21,8 @@ namespace Net.Services.Tests
   /// Compiles the descriptions (uddb/: the shipped ones and the test device NsTestDevice, VID
   /// 1300) once, starts 030's NetManager over them with a ticker the tests step by hand, and
   /// builds two nets joined over UDP on 127.0.0.1, as a workstation and the DMS are: "NET" with
-  /// the client device (VID 13) at "1", as the ElbeBex start does, the test device at "2" and the
-  /// UDP port at "3"; "DMS" with its UDP port at "1".
+  /// the client device (VID 13) at "1", as the ElbeBex start does, the test device (put up by the
+  /// device stand-in) at "2" and the UDP port at "3"; "DMS" with its UDP port at "1".
   /// </summary>
   public class NetFixture : IDisposable
   {
@@ -47,11 +48,10 @@ namespace Net.Services.Tests
       client.installNODEDriver();
       Bind("1", client);
 
-      var device = DeviceFactory.createVirtualDevice(NetManager.Instance, new DeviceCard(cTestVid) { SN = 7 });
-      device.installURBDriver();
-      device.installINFRADriver();
-      device.installNODEDriver();
-      Bind(cTestPath, device);
+      TestDevice = StandIn.create("NsTestDevice");
+      TestDevice.installURBDriver();
+      TestDevice.installNODEDriver();
+      Bind(cTestPath, TestDevice);
 
       Service = new TestNetService(Net);
 
@@ -78,6 +78,8 @@ namespace Net.Services.Tests
     }
 
     public iVirtualNet Net { get; }
+
+    public iVirtualDevice TestDevice { get; }
 
     public iVirtualNet Dms { get; }
 
