@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading;
+using Devices;
 using Tormeno.Net;
 using Tormeno.Net.Driver.EVENT;
 using Tormeno.Net.FrontEnd;
@@ -15,7 +16,8 @@ namespace ElbeBex.Events.Tests
   /// <summary>
   /// The journal's source: 027's EventService subscribes each listened device with 030's
   /// EventPreprocessor and turns each Message into an EventMessage (class and text). Here a device
-  /// on another net, over UDP on 127.0.0.1, raises its event to the echo channel it names.
+  /// on another net (put up by the device stand-in), over UDP on 127.0.0.1, raises its event to the
+  /// echo channel it names.
   /// </summary>
   public class EventTests : IDisposable
   {
@@ -45,16 +47,12 @@ namespace ElbeBex.Events.Tests
     {
       var net = NetManager.Instance.createNet("NET");
       var dev = NetManager.Instance.createNet("DEV");
-      var device = DeviceFactory.createVirtualDevice(NetManager.Instance, new DeviceCard(cVid) { SN = 1 });
+      var device = StandIn.create("EventTestDevice");
       device.installURBDriver();
       device.installNODEDriver();
       Assert.Equal(eVirtualNetResult.Ok, dev.bind(new NetPath("1"), device, 1));
-      var server = ((iLocalDevice)device).getServerInterface(WellKnownStuff.getInterfaceID(WellKnownInterface.Event));
-      server.Properties.getItem("TranslationEchoID").Get = h =>
-      {
-        h.Value.Value = cEcho;
-        h.Property.reply(h);
-      };
+      var server = StandIn.of(device).getInterface("EVENT");
+      Assert.True(server.set("TranslationEchoID", cEcho.ToString()));
       Assert.Equal(eVirtualNetResult.Ok, net.bindUDPPort(new NetPath("3"), "local(127.0.0.1:15241) remote(127.0.0.1:15242)"));
       Assert.Equal(eVirtualNetResult.Ok, dev.bindUDPPort(new NetPath("2"), "local(127.0.0.1:15242) remote(127.0.0.1:15241)"));
       Assert.True(run(() => net.MasterHub.Hub.getDirectionState(3) == Tormeno.Net.Pipeline.eState.Online));
@@ -66,13 +64,7 @@ namespace ElbeBex.Events.Tests
       subscription.EnableTranslation = true;
       Assert.True(run(() => (device.Echo.getAllEchoMap() & (1 << cEcho)) != 0));
 
-      var raised = server.Events.getItem("EchoEvent").createRequest(SystemUser.Instance, new EchoAddress(cEcho), cVid);
-      var args = raised.Args.getItem("args");
-      args.getItem("sender_vid").Value = cVid;
-      args.getItem("class_id").Value = "Warning";
-      args.getItem("event_id").Value = "DoorOpen";
-      args.getItem("text").Value = "3";
-      raised.send();
+      Assert.True(server.raise("EchoEvent", "(args: {sender_vid: " + cVid + ", class_id: Warning, event_id: DoorOpen, text: \"3\"})", new EchoAddress(cEcho)));
       Assert.True(run(() => received.Count > 0));
 
       Assert.Equal(eMessageClass.Warning, received[0].msg_class);
