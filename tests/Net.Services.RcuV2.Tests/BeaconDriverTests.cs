@@ -61,14 +61,13 @@ namespace Net.Services.RcuV2.Tests
     [Fact]
     public void A_dme_kit_statistics_reset_reaches_the_device()
     {
-      var server = net.Dme.getInterface("DmeV2M1").Server;
       string unit = null;
       long kit = -1;
-      server.Methods.getItem("resetStat").Call = h =>
+      net.Dme.getInterface("DmeV2M1").Called += (name, args) =>
       {
-        unit = (string)h.Args["unit"].Value;
-        kit = h.Args["kit"].AsLong();
-        h.Method.reply(h);
+        if (name != "resetStat") return;
+        unit = (string)args["unit"].Value;
+        kit = args["kit"].AsLong();
       };
       var dme = net.Pump(DmeV2M1Helper.GetDmeV2M1(net.Host, BeaconNet.DmePath));
       try
