@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Devices;
 using Net.Services;
 using TELSAVEL.Net.Services.Probe.Model;
 using Tormeno.Net;
@@ -13,15 +14,13 @@ using Tormeno.Net.Desc.Profile;
 using Tormeno.Net.FrontEnd;
 using Tormeno.Net.Libs;
 using Tormeno.UDDB;
-using IntegerInstance = Tormeno.Net.Desc.IntegerInstance;
-using StringInstance = Tormeno.Net.Desc.StringInstance;
 
 namespace ElbeBex.Caps.Tests
 {
   /// <summary>
   /// Two nets joined over UDP on 127.0.0.1: the workstation's "NET" (its UDP port at direction 3)
-  /// and "DEV" (its port at 2) with the CAPS test device (VID 1310) at 1, served by
-  /// <see cref="CapsTestServer"/>; from NET the device is at "31". The tests step the ticker.
+  /// and "DEV" (its port at 2) with the CAPS test device (VID 1310) at 1, put up by the device
+  /// stand-in; from NET the device is at "31". The tests step the ticker.
   /// </summary>
   public class CapsNet : IDisposable
   {
@@ -43,11 +42,11 @@ namespace ElbeBex.Caps.Tests
 
       Net = NetManager.Instance.createNet("NET");
       var dev = NetManager.Instance.createNet("DEV");
-      var device = DeviceFactory.createVirtualDevice(NetManager.Instance, new DeviceCard(cVid) { SN = 1 });
+      var device = StandIn.create("CapsTestDevice");
       device.installURBDriver();
       device.installNODEDriver();
       Check(dev.bind(new NetPath("1"), device, 1));
-      Server = new CapsTestServer(((iLocalDevice)device).getServerInterface(WellKnownStuff.getInterfaceID(WellKnownInterface.Caps)));
+      Device = StandIn.of(device).getInterface("CAPS");
       Check(Net.bindUDPPort(new NetPath("3"), "local(127.0.0.1:15231) remote(127.0.0.1:15232)"));
       Check(dev.bindUDPPort(new NetPath("2"), "local(127.0.0.1:15232) remote(127.0.0.1:15231)"));
       if (!Ticker.run(() => Net.MasterHub.Hub.getDirectionState(3) == Tormeno.Net.Pipeline.eState.Online
@@ -64,7 +63,8 @@ namespace ElbeBex.Caps.Tests
 
     public iVirtualNet Net { get; }
     public IUddbNetService Service { get; }
-    public CapsTestServer Server { get; }
+    /// <summary>The device's CAPS interface: the tests script its replies and see its calls.</summary>
+    public DescribedInterface Device { get; }
     public StepTicker Ticker { get; }
 
     /// <summary>Steps the net until the task ends; returns its result or throws its exception.</summary>
@@ -86,48 +86,6 @@ namespace ElbeBex.Caps.Tests
     }
 
     readonly string bin;
-  }
-
-  /// <summary>
-  /// The device side of CAPS for the tests, as 001's CapsServer answers "get", plus "set": a
-  /// read-only key is refused, a secure key is written only with the password.
-  /// </summary>
-  public class CapsTestServer
-  {
-    public const string Password = "1234";
-    public readonly Dictionary<int, string> Values = new Dictionary<int, string> { { 1, "SN-0042" }, { 2, "X-1" }, { 3, "2020-01-01" }, { 4, "ok" } };
-    readonly HashSet<int> readOnly = new HashSet<int> { 1 };
-    readonly HashSet<int> secure = new HashSet<int> { 3 };
-
-    public CapsTestServer(iServerInterface server)
-    {
-      server.Methods.getItem("get").Call = h =>
-      {
-        var key = (int)((IntegerInstance)h.Args.getItem("key")).IntegerValue;
-        string value;
-        var ok = Values.TryGetValue(key, out value);
-        h.RetValue.getItem("rc").Value = ok ? 0 : 2;
-        if (ok)
-          h.RetValue.getItem("value").Value = value;
-        h.Method.reply(h);
-      };
-      server.Methods.getItem("set").Call = h =>
-      {
-        var key = (int)((IntegerInstance)h.Args.getItem("key")).IntegerValue;
-        var password = ((StringInstance)h.Args.getItem("password")).StringValue;
-        int rc;
-        if (!Values.ContainsKey(key)) rc = 2;
-        else if (readOnly.Contains(key)) rc = 5;
-        else if (secure.Contains(key) && password != Password) rc = 6;
-        else
-        {
-          Values[key] = ((StringInstance)h.Args.getItem("value")).StringValue;
-          rc = 0;
-        }
-        h.RetValue.getItem("rc").Value = rc;
-        h.Method.reply(h);
-      };
-    }
   }
 
   /// <summary>The loaded net as the ElbeBex start hands it over, without a net thread.</summary>

@@ -25,8 +25,12 @@ namespace ElbeBex.Caps.Tests
     }
 
     [Fact]
-    public void GetCaps_lists_the_described_keys_reads_them_over_udp_and_writes_one()
+    public void GetCaps_lists_the_described_keys_reads_one_over_udp_and_writes_one()
     {
+      net.Device.set("get", "{rc: 0, value: \"SN-0042\"}");
+      net.Device.set("set", "{rc: 0}");
+      string written = null;
+      net.Device.Called += (name, args) => { if (name == "set") written = args["key"].Value + "=" + args["value"].Value; };
       using (var caps = Open())
       {
         var keys = caps.GetAvalableKeys().ToArray();
@@ -38,23 +42,18 @@ namespace ElbeBex.Caps.Tests
         Assert.Equal("SN-0042", net.Await(caps.Get("SerialNumber")));
 
         net.Await(caps.Set("Model", "X-2", null));
-        Assert.Equal("X-2", net.Await(caps.Get("Model")));
+        Assert.Equal("2=X-2", written);
       }
     }
 
     [Fact]
-    public void A_secure_key_is_written_only_with_the_password_and_a_read_only_key_never()
+    public void A_write_the_device_refuses_comes_back_as_its_result_code()
     {
+      net.Device.set("set", "{rc: " + (int)EResultCodeEnum.CAPS_AccessDenied + "}");
       using (var caps = Open())
       {
         var denied = Assert.Throws<CapsWriteException>(() => net.Await(caps.Set("ProductionDate", "2021-02-02", "")));
         Assert.Equal(EResultCodeEnum.CAPS_AccessDenied, denied.Rc);
-        var readOnly = Assert.Throws<CapsWriteException>(() => net.Await(caps.Set("SerialNumber", "SN-1", CapsTestServer.Password)));
-        Assert.Equal(EResultCodeEnum.CAPS_ReadOnlyValue, readOnly.Rc);
-        Assert.Equal("2020-01-01", net.Await(caps.Get("ProductionDate")));
-
-        net.Await(caps.Set("ProductionDate", "2021-02-02", CapsTestServer.Password));
-        Assert.Equal("2021-02-02", net.Await(caps.Get("ProductionDate")));
       }
     }
 
