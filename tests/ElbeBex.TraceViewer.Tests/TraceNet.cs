@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Devices;
 using Net.Services;
 using TELSAVEL.Net.Services.Probe.Model;
 using Tormeno.Net;
@@ -17,7 +18,8 @@ namespace ElbeBex.TraceViewer.Tests
 {
   /// <summary>
   /// Two nets joined over UDP on 127.0.0.1, as a workstation and the DMS are: "NET" with the client
-  /// device (VID 13) at "1" and the test device (VID 1300) at "2"; the trace viewer listens on "DMS".
+  /// device (VID 13) at "1" and the test device (VID 1300, put up by the device stand-in) at "2"; the
+  /// trace viewer listens on "DMS".
   /// The tests step the net's ticker themselves.
   /// </summary>
   public class TraceNet : IDisposable
@@ -39,7 +41,10 @@ namespace ElbeBex.TraceViewer.Tests
 
       Net = NetManager.Instance.createNet("NET");
       Bind("1", 13);
-      Bind(cTestPath, 1300);
+      var device = StandIn.create("NsTestDevice");
+      device.installURBDriver();
+      device.installNODEDriver();
+      Check(Net.bind(new NetPath(cTestPath), device, 1));
       Dms = NetManager.Instance.createNet("DMS");
       Check(Net.bindUDPPort(new NetPath("3"), "local(127.0.0.1:15221) remote(127.0.0.1:15222)"));
       Check(Dms.bindUDPPort(new NetPath("1"), "local(127.0.0.1:15222) remote(127.0.0.1:15221)"));
