@@ -17,37 +17,33 @@ using Tormeno.Net.FrontEnd;
 using Tormeno.Net.Libs;
 using Tormeno.UDDB;
 using Xunit;
-using DriverMessage = TELSAVEL.Net.Services.Probe.Driver.Message;
 
 namespace ElbeBex.Probe.Tests
 {
   /// <summary>
-  /// The console's probe stream on an in-memory net: the net's master hub is the workstation, the
-  /// probe gateway (ProbeGate, answered by 031's test ProbeGateServer) is at socket 2.
+  /// The console's probe stream against a probe gateway (the device stand-in) over UDP on
+  /// 127.0.0.1 (031's ProbeLink): the client net's master hub is the workstation.
   /// </summary>
   [Collection("probe")]
   public class ProbeStreamTests : IDisposable
   {
+    static int next_port = 16520;
+    const string cGatePath = "21";
     readonly ProbeFixture f;
-    readonly iVirtualNet net;
-    readonly ProbeGateServer gate;
+    readonly ProbeLink link;
     readonly IUrbHost host;
 
     public ProbeStreamTests(ProbeFixture f)
     {
       this.f = f;
-      net = NetManager.Instance.createNet("probe-" + Guid.NewGuid().ToString("N"));
-      var dev = new VirtualDevice(new DeviceCard(ProbeFixture.cGateVid) { SN = 5 }, f.Library.getDevice(ProbeFixture.cGateVid));
-      Assert.Equal(eVirtualNetResult.Ok, net.bind(new NetPath("2"), dev, 1));
-      dev.installURBDriver();
-      dev.installNODEDriver();
-      gate = new ProbeGateServer(dev, ProbeFixture.cGateVid);
-      host = new Host(new NetService(net, new Library(f.Library)));
+      link = new ProbeLink(next_port);
+      next_port += 2;
+      host = new Host(new NetService(link.Net, new Library(f.Library)));
     }
 
     public void Dispose()
     {
-      NetManager.Instance.removeNet(net.Name);
+      link.Dispose();
     }
 
     T Await<T>(Task<T> task)
@@ -64,7 +60,16 @@ namespace ElbeBex.Probe.Tests
     [Fact]
     public void A_profile_opens_with_two_topics_passes_a_message_to_the_journal_and_closes()
     {
-      var stream = Await(ProbeStreamHelper.GetProbeStream(host, "2", ProbeFixture.cGateVid));
+      link.link();
+      link.Gate.set("openProfile", "{handle: 7}");
+      string opened = null;
+      long started_topics = 0;
+      link.Gate.Called += (name, args) =>
+      {
+        if (name == "openProfile") opened = args["name"].Value;
+        if (name == "start1Profile") started_topics = (long)args["pc"]["topics"].Value;
+      };
+      var stream = Await(ProbeStreamHelper.GetProbeStream(host, cGatePath, ProbeFixture.cGateVid));
       var messages = new List<ProbeMessage>();
       var states = new List<ProbeStreamProfileInfo>();
       stream.OnMessage.Subscribe(messages.Add);
@@ -74,17 +79,17 @@ namespace ElbeBex.Probe.Tests
 
       Await(stream.Open(Config(topics)).ContinueWith(t => { t.GetAwaiter().GetResult(); return true; }));
       Assert.Equal(ProfileKeeper.eState.Online, states.Last().ConnectionState);
-      var srv = gate.Profiles.Single();
-      Assert.Equal("console", srv.name);
-      Assert.Equal(srv.handle, states.Last().ProfileHandle);
+      Assert.Equal("console", opened);
+      Assert.Equal(topics.Sum(t => 1L << t), started_topics);
+      Assert.Equal(7, states.Last().ProfileHandle);
 
-      gate.send(srv.name, 1, Temperature(215));
+      link.sendTemperatures(7, 1, 215);
       Assert.True(f.Ticker.run(() => messages.Count == 1));
       var row = new ProbeEventViewModel(messages[0].Message);
       Assert.Equal("Temperature 215", row.DisplayText);
 
       Await(stream.Close().ContinueWith(t => { t.GetAwaiter().GetResult(); return true; }));
-      Assert.True(f.Ticker.run(() => gate.Profiles.Count == 0));
+      Assert.True(f.Ticker.run(() => link.Actions.Contains(TELSAVEL.Net.Services.Probe.Driver.eProfileAction.paKill)));
       Assert.Equal(ProfileKeeper.eState.Offline, states.Last().ConnectionState);
       stream.Dispose();
     }
@@ -92,33 +97,19 @@ namespace ElbeBex.Probe.Tests
     [Fact]
     public void A_device_that_does_not_answer_shows_as_disconnected()
     {
-      gate.Answer = false;
-      var stream = Await(ProbeStreamHelper.GetProbeStream(host, "2", ProbeFixture.cGateVid));
+      // The gateway's UDP port is not bound: nothing answers.
+      var stream = Await(ProbeStreamHelper.GetProbeStream(host, cGatePath, ProbeFixture.cGateVid));
       var states = new List<ProbeStreamProfileInfo>();
       stream.OnStateShanged.Subscribe(states.Add);
 
       var open = stream.Open(Config(0));
       f.Ticker.run(() => open.IsCompleted, 10000);
       Assert.False(open.IsCompleted);
-      Assert.Empty(gate.Profiles);
       Assert.Equal(ProfileKeeper.eState.Offline, states.Single().ConnectionState);
 
       Await(stream.Close().ContinueWith(t => true));
       Assert.True(open.IsCanceled);
       stream.Dispose();
-    }
-
-    DriverMessage Temperature(int value)
-    {
-      var args = new Library(f.Library).getDevice(ProbeFixture.cGateVid).getProbe("Temperature").Args.instantiate();
-      args["value"].Value = value;
-      var st = new SerialStream(64);
-      args.save(st);
-      var data = new byte[st.Length];
-      st.read(data, 0, data.Length);
-      var m = new DriverMessage();
-      m.init((ushort)ProbeFixture.cGateVid, 1, 0, 1, 0, 0, 1, data);
-      return m;
     }
 
     class Host : IUrbHost, IUrbIoC
