@@ -44,7 +44,7 @@ T = [
     bcd('BArincWord024', [('I', 'Direction', 19)]),
     bcd('BArincWord027', [('I', 'Direction', 19)]),
     bcd('BArincWord033', [('I', 'Frequency', 16), ('E', 'WorkMode', 'EIlsWorkModeEnum', 2), ('E', 'LandingGear', 'ELandingGearEnum', 1)]),
-    bcd('BArincWord034', [('I', 'Frequency', 16), ('E', 'AfuVORfailure', 'EAfuVorStateEnum', 1), ('I', 'Spare', 2)]),
+    bcd('BArincWord034', [('I', 'Frequency', 16), ('E', 'AfuVORfailure', 'EAfuVorStateEnum', 1), ('E', 'Direction', 'EDirectionEnum', 1), ('I', 'Spare', 1)]),
     bnr('BArincWord100', [('I', 'BinaryAngle', 19)]),
     bnr('BArincWord105', [('I', 'BinaryAngle', 18), ('E', 'Sign', 'ESignEnum', 1)]),
     bnr('BArincWord110', [('I', 'BinaryAngle', 19)]),
@@ -62,7 +62,9 @@ T += [
     ('SArincWordsILS', False, [('S', 'Word' + w, 'SArincWord' + w) for w in words_ils]),
     ('SArincChannelsVOR', False, [('S', 'Channel1', 'SArincWordsVOR'), ('S', 'Channel2', 'SArincWordsVOR')]),
     ('SArincChannelsILS', False, [('S', 'Channel1', 'SArincWordsILS'), ('S', 'Channel2', 'SArincWordsILS')]),
-    ('SIntervalStatistics', False, [('I', 'Exist'), ('I', 'LastValue'), ('I', 'MinValue'), ('I', 'MaxValue')]),
+    # Statistics counters are u32: a reply is one frame (256 bytes of data), which both channels'
+    # statistics of all words fill only so.
+    ('SIntervalStatistics', False, [('I', 'Exist', 'u32'), ('I', 'LastValue', 'u32'), ('I', 'MinValue', 'u32'), ('I', 'MaxValue', 'u32')]),
     ('SArincWordIntervalStatisticsVOR', False, [('S', 'Word' + w, 'SIntervalStatistics') for w in words_vor]),
     ('SArincWordIntervalStatisticsILS', False, [('S', 'Word' + w, 'SIntervalStatistics') for w in words_ils]),
     ('SArincChannelsWordIntervalStatisticsVOR', False, [('S', 'Channel1', 'SArincWordIntervalStatisticsVOR'), ('S', 'Channel2', 'SArincWordIntervalStatisticsVOR')]),
@@ -70,7 +72,7 @@ T += [
     ('SValueStatistics', False, [('R', 'MinValue'), ('R', 'MaxValue')]),
     ('SArincWordValueStatistics', False, [('S', 'Word' + w, 'SValueStatistics') for w in ['005', '173', '174', '222']]),
     ('SArincChannelsWordValueStatistics', False, [('S', 'Channel1', 'SArincWordValueStatistics'), ('S', 'Channel2', 'SArincWordValueStatistics')]),
-    ('SArincNumberWordStats', False, [('I', 'NumberInput'), ('I', 'NumberOutput')]),
+    ('SArincNumberWordStats', False, [('I', 'NumberInput', 'u32'), ('I', 'NumberOutput', 'u32')]),
     ('SArincChannelTransferStatsVor', False, [('S', 'Word' + w, 'SArincNumberWordStats') for w in words_vor]),
     ('SArincChannelTransferStatsLoc', False, [('S', 'Word' + w, 'SArincNumberWordStats') for w in words_ils]),
     ('SArincTransferStatisticVor', False, [('S', 'Channel1', 'SArincChannelTransferStatsVor'), ('S', 'Channel2', 'SArincChannelTransferStatsVor')]),
@@ -82,8 +84,9 @@ T += [
     ('SArincWord', False, [('I', 'Address'), ('I', 'Data')]),
     ('SArincWordCustomPacket', False, [('S', 'Param', 'SArincWordSendParam'), ('E', 'TypeSend', 'EArincTypeSendEnum'), ('S', 'Word', 'BArincWordCustom')]),
     ('SArincSingleWordWithDelay', False, [('I', 'Delay'), ('S', 'Word', 'BArincWordCustom')]),
-    ('SArincBlockCommand', False, [('E', 'Channel', 'EArincChannelEnum'), ('S', 'FirstWord', 'BArincWordCustom'), ('S', 'Word0', 'SArincSingleWordWithDelay'),
-        ('S', 'Word1', 'SArincSingleWordWithDelay'), ('S', 'Word2', 'SArincSingleWordWithDelay'), ('S', 'Word3', 'SArincSingleWordWithDelay')]),
+    # NextWords, a variable-length array of SArincWordsWithDelay, is added to the description below
+    # (its wrapper is in AscdTypes.Partial.cs).
+    ('SArincBlockCommand', False, [('E', 'Channel', 'EArincChannelEnum'), ('S', 'FirstWord', 'BArincWordCustom')]),
     ('SArincPacket', False, [('I', 'Address'), ('I', 'Channel'), ('I', 'Data'), ('I', 'Time')]),
     ('SSendCustomArincWords', False, [('S', 'Packet', 'SArincWordCustomPacket')]),
     ('SBlockCommandSend', False, [('S', 'BlockCommand', 'SArincBlockCommand')]),
@@ -99,5 +102,7 @@ cs.append('}')
 open(os.path.join(root, 'NetServices/src/Mds/AscdTypes.cs'), 'w', encoding='utf-8').write('\n'.join(cs) + '\n')
 
 body = ''.join(uddb_enum(n, items) for n, items in enums) + ''.join(uddb_type(n, f, bf, None) for n, bf, f in T)
+body = body.replace('    struct SArincBlockCommand\n', '    array SArincSingleWordWithDelay SArincWordsWithDelay[0]\n    struct SArincBlockCommand\n', 1)
+body = body.replace('        item BArincWordCustom FirstWord\n', '        item BArincWordCustom FirstWord\n        item SArincWordsWithDelay NextWords\n', 1)
 gen = os.path.dirname(__file__)
 open(os.path.join(root, 'uddb/ASCD.dev'), 'w', encoding='utf-8').write(open(os.path.join(gen, 'ASCD.head')).read() + body + open(os.path.join(gen, 'ASCD.tail')).read())

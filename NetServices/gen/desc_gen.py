@@ -66,7 +66,7 @@ def uddb_type(name, fields, bitfield, enum_sizes):
         out.append('    {')
         for f in fields:
             k = f[0]
-            t = {'I': 's64', 'R': 'fp44', 'B': 'u8', 'T': 'string'}.get(k) or f[2]
+            t = (f[2] if k == 'I' and len(f) > 2 else None) or {'I': 's64', 'R': 'fp44', 'B': 'u8', 'T': 'string'}.get(k) or f[2]
             out.append('        item %s %s' % (t, f[1]))
         out.append('    }')
     out.append('')

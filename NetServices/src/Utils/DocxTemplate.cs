@@ -80,8 +80,9 @@ namespace Net.Services.Utils
     }
 
     /// <summary>
-    /// Puts the picture file <paramref name="file"/> (at 96 dpi) into every control tagged
-    /// <paramref name="tag"/>.
+    /// Puts the picture file <paramref name="file"/> (at 96 dpi) in place of every control tagged
+    /// <paramref name="tag"/>: the tag is used up, so a later <see cref="Tag"/> of that name (017's
+    /// "n/a" for a picture not taken) leaves the picture.
     /// </summary>
     public void Image(string tag, string file)
     {
@@ -97,6 +98,7 @@ namespace Net.Services.Utils
         var run = new Run(CreateDrawing(main.GetIdOfPart(part), ++_drawingId, Path.GetFileName(file),
           width * EmuPerPixel, height * EmuPerPixel));
         SetContent(control, run);
+        Unwrap(control);
       }
     }
 
@@ -171,6 +173,18 @@ namespace Net.Services.Utils
         paragraph.ParagraphProperties = (ParagraphProperties)paragraphProperties.CloneNode(true);
       paragraph.AppendChild(run);
       container.AppendChild(paragraph);
+    }
+
+    /// <summary>The control's content takes the control's place.</summary>
+    private static void Unwrap(SdtElement control)
+    {
+      var content = control.Elements().First(a => a is SdtContentRun || a is SdtContentBlock || a is SdtContentCell);
+      foreach (var child in content.ChildElements.ToList())
+      {
+        child.Remove();
+        control.InsertBeforeSelf(child);
+      }
+      control.Remove();
     }
 
     private static PartTypeInfo ImageTypeOf(string file)
