@@ -28,6 +28,10 @@ namespace ElbeBex.Mds
             ActivateItem(new CommutationViewModel(ascd.Driver, urb));
             ActivateItem(new ILS.IlsPacketsSendReceivWidgetViewModel(ascd.Driver, urb));
             ActivateItem(new VOR.VorPacketsSendReceivWidgetViewModel(ascd.Driver, urb));
+            ActivateItem(new PacketSendWidgetViewModel(ascd.Driver, urb));
+            ActivateItem(new BlockCommandWidgetViewModel(ascd.Driver, urb));
+            ActivateItem(new SelfControlViewModel(ascd.Driver, urb));
+            ActivateItem(new PacketTraceWidgetViewModel(ascd.Driver));
             // The subscription is kept so it can be released when the panel closes; otherwise the
             // source keeps this panel alive and keeps updating it.
             _onBlockCn = ascd.BlocksConnected.Subscribe(a =>

@@ -105,8 +105,8 @@ namespace ElbeBex.Mds
         }
 
         /// <summary>
-        /// Opens the device first, then builds the wizard and manual-mode screens around it and
-        /// selects the first one.
+        /// Opens the device first, then builds the screens of the hamburger menu around it (wizard,
+        /// manual mode, expert panel, generator and oscilloscope panels) and selects the first one.
         /// </summary>
         private async Task<IAscd> CreateDriver(string devicePath, CancellationToken cancelToken)
         {
@@ -120,6 +120,9 @@ namespace ElbeBex.Mds
 				    , _windowManager
                     , _settings, _host.IoC.Resolve<IUddbNetService>().DeviceLibrary)
                     ,
+                new ExpertViewModel(driver, _host.IoC.Resolve<IUddbNetService>()),
+                new GeneratorWidgetPanelViewModel(_host, _host.IoC.Resolve<IUddbNetService>()),
+                new OscilloscopeWidgetPanelViewModel(),
             });
             // The wizard is selected by default because it is added first.
             SelectedScreen = Items.FirstOrDefault();

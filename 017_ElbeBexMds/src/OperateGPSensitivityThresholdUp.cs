@@ -563,10 +563,10 @@ namespace ElbeBex.Mds
 						case ESsmBNREnum.NoComputedData:
 							state = RruState.Standby;
 							break;
-						case ESsmBNREnum.NormalOperation:
+						case ESsmBNREnum.FunctionalTest:
 							state = RruState.TestOk;
 							break;
-						case ESsmBNREnum.FunctionalTest:
+						case ESsmBNREnum.NormalOperation:
 							//очень долгая процедура, не объявляем о результатах
 							progress(
 								$"Состояние БРП: '{word174.Word.SsmGetInstance().GetBitfieldStringValue()}'");
@@ -620,10 +620,10 @@ namespace ElbeBex.Mds
 							progress($"Состояние БРП: '{word174.Word.SsmGetInstance().GetBitfieldStringValue()}'");
 							return true;
 
-						case ESsmBNREnum.NormalOperation:
+						case ESsmBNREnum.FunctionalTest:
 							progress($"Состояние БРП: '{word174.Word.SsmGetInstance().GetBitfieldStringValue()}'");
 							return true;
-						case ESsmBNREnum.FunctionalTest:
+						case ESsmBNREnum.NormalOperation:
 							state = RruState.Triggered;
 							break;
 						default:

@@ -622,10 +622,10 @@ namespace ElbeBex.Mds
                         case ESsmBNREnum.NoComputedData:
                             state = RruState.Standby;
                             break;
-                        case ESsmBNREnum.NormalOperation:
+                        case ESsmBNREnum.FunctionalTest:
                             state = RruState.TestOk;
                             break;
-                        case ESsmBNREnum.FunctionalTest:
+                        case ESsmBNREnum.NormalOperation:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
                         default:
@@ -679,10 +679,10 @@ namespace ElbeBex.Mds
                         case ESsmBNREnum.NoComputedData:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.NormalOperation:
+                        case ESsmBNREnum.FunctionalTest:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.FunctionalTest:
+                        case ESsmBNREnum.NormalOperation:
                             state = RruState.Triggered;
                             break;
                         default:
