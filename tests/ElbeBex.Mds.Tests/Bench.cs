@@ -35,12 +35,9 @@ namespace ElbeBex.Mds.Tests
         }
       }) { IsBackground = true };
       _ticker.Start();
-      Caliburn.Micro.IoC.GetInstance = (type, key) => type == typeof(Caliburn.Micro.IWindowManager) ? WindowManager : null;
     }
 
     public MdsFixture Net { get; }
-
-    public Caliburn.Micro.IWindowManager WindowManager { get; } = new NoWindows();
 
     public SimulatedOscilloscope Scope => SimulatedOscilloscope.Instruments[0];
 
@@ -111,13 +108,6 @@ namespace ElbeBex.Mds.Tests
       public IGspn1 Driver { get; }
       public Task<string> GetSerialNumber() => Task.FromResult("2026001");
       public void Dispose() { }
-    }
-
-    /// <summary>No windows in tests: every dialog answers "Cancel" at once.</summary>
-    private class NoWindows : Caliburn.Micro.IWindowManager
-    {
-      public bool? ShowDialog(object rootModel, object context = null, System.Collections.Generic.IDictionary<string, object> settings = null) => false;
-      public void ShowWindow(object rootModel, object context = null, System.Collections.Generic.IDictionary<string, object> settings = null) { }
     }
   }
 
