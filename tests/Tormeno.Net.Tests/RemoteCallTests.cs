@@ -81,6 +81,21 @@ namespace Tormeno.Net.Tests
         }
 
         [Fact]
+        public void Udp_port_with_a_malformed_endpoint_fails_with_the_parse_error()
+        {
+            var net = NetManager.Instance.createNet("udpBad");
+            try
+            {
+                Assert.Equal(eVirtualNetResult.Ok, net.bindUDPPort(new NetPath("2"), "local(127.0.0.1:15111) remote(127.0.0.1:port)"));
+                var holder = System.Linq.Enumerable.Single(net.AllPorts);
+                Assert.True(NetFixture.run(() => holder.LastPortException != null || holder.Port?.LastException != null));
+                Assert.Contains("Remote address deserialization failed", (holder.LastPortException ?? holder.Port.LastException).ToString());
+                Assert.NotEqual(Pipeline.eState.Online, net.MasterHub.Hub.getDirectionState(2));
+            }
+            finally { NetManager.Instance.removeNet("udpBad"); }
+        }
+
+        [Fact]
         public void Request_to_a_missing_device_fails_with_its_result_code()
         {
             var net = NetManager.Instance.createNet("miss");
