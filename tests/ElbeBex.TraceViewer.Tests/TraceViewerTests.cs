@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using Net.Services;
 using Net.Services.Trace;
+using Tests.Shared;
 using Tormeno.Net;
 using Xunit;
 

@@ -1,17 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Devices;
-using TELSAVEL.Net.Services.Probe.Model;
+using Tests.Shared;
 using Tormeno.Net;
-using Tormeno.Net.Desc;
-using Tormeno.Net.Desc.DSL.Symbol;
-using Tormeno.Net.Desc.Profile;
-using Tormeno.Net.Libs;
-using Tormeno.UDDB;
 using Xunit;
 
 namespace Net.Services.RcuV2.Tests
@@ -29,45 +22,19 @@ namespace Net.Services.RcuV2.Tests
 
     public BeaconNet()
     {
-      Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-      bin = Path.Combine(Path.GetTempPath(), "rcuv2-tests-" + Guid.NewGuid().ToString("N"));
-      Directory.CreateDirectory(bin);
-      if (!new Compiler().compile(Path.Combine(AppContext.BaseDirectory, "uddb"), bin, new List<string> { "ru" }, new List<string>(), new List<string>()))
-        throw new InvalidOperationException("uddb/ does not compile");
-      var db = new UDDB();
-      db.load(bin, "ru");
       Ticker = new StepTicker();
-      NetManager.Instance.init(db, Ticker);
+      bin = TestNet.start("rcuv2-tests", Ticker);
       Net = NetManager.Instance.createNet("NET");
 
-      var client = DeviceFactory.createVirtualDevice(NetManager.Instance, new DeviceCard(13) { SN = 1 });
-      client.installURBDriver();
-      client.installINFRADriver();
-      client.installNODEDriver();
-      Check(Net.bind(new NetPath("1"), client, 1), "bind client");
+      TestNet.client(Net, 13, "1");
 
-      Loc = Put("LocV2", LocPath);
-      Dme = Put("DmeV2M1", DmePath);
+      Loc = StandIn.of(TestNet.standIn(Net, "LocV2", LocPath));
+      Dme = StandIn.of(TestNet.standIn(Net, "DmeV2M1", DmePath));
 
-      Service = new TestNetService(Net, Factory);
+      Service = new TestNetService(Net, Factory, actions: false);
       Host = new UrbHost(Service);
       Pump(Host.GetMap().RefreshDevice(LocPath));
       Pump(Host.GetMap().RefreshDevice(DmePath));
-    }
-
-    private StandIn Put(string id, string path)
-    {
-      var device = StandIn.create(id);
-      device.installURBDriver();
-      device.installNODEDriver();
-      Check(Net.bind(new NetPath(path), device, 1), "bind " + id);
-      return StandIn.of(device);
-    }
-
-    static void Check(eVirtualNetResult result, string what)
-    {
-      if (result != eVirtualNetResult.Ok)
-        throw new InvalidOperationException(what + ": " + result);
     }
 
     public iVirtualNet Net { get; }
@@ -113,53 +80,4 @@ namespace Net.Services.RcuV2.Tests
 
   [CollectionDefinition("beacons")]
   public class BeaconCollection : ICollectionFixture<BeaconNet> { }
-
-  public class TestNetService : IUddbNetService
-  {
-    public TestNetService(iVirtualNet net, TaskFactory factory)
-    {
-      Net = net;
-      DeviceLibrary = net.Library;
-      Factory = factory;
-    }
-
-    public iVirtualNet Net { get; }
-    public iUDDB Uddb => null;
-    public UddbInfo UddbInfo => new UddbInfo();
-    public TaskFactory Factory { get; }
-    public iDeviceLibrary DeviceLibrary { get; }
-    public Library ProbeLibrary => throw new NotSupportedException();
-    public global::Tormeno.Net.Service.Diag.Library DiagLibrary => throw new NotSupportedException();
-    public SymbolLibrary SymbolLibrary => throw new NotSupportedException();
-    public GlobalActionLibrary GlobalActionLibrary => throw new NotSupportedException();
-    public Task Init(CancellationToken token) => Task.CompletedTask;
-  }
-
-  /// <summary>
-  /// Runs the five tick phases with a fixed step, so the tests do not depend on the clock.
-  /// </summary>
-  public class StepTicker : iTickDistributor
-  {
-    public int Multipler { get; set; } = 1;
-    public event TickDelegate PrePreTickEvent;
-    public event TickDelegate PreTickEvent;
-    public event TickDelegate TickEvent;
-    public event TickDelegate PostTickEvent;
-    public event TickDelegate PostPostTickEvent;
-
-    public int syncTick()
-    {
-      return step(20);
-    }
-
-    public int step(int dt)
-    {
-      PrePreTickEvent?.Invoke(dt);
-      PreTickEvent?.Invoke(dt);
-      TickEvent?.Invoke(dt);
-      PostTickEvent?.Invoke(dt);
-      PostPostTickEvent?.Invoke(dt);
-      return dt;
-    }
-  }
 }

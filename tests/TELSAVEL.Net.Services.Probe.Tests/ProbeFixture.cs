@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using Devices;
 using TELSAVEL.Net.Services.Probe.Driver;
+using Tests.Shared;
 using Tormeno.Net;
 using Tormeno.Net.Libs;
 using Tormeno.UDDB;
@@ -77,10 +78,8 @@ namespace TELSAVEL.Net.Services.Probe.Tests
             File.WriteAllText(Path.Combine(src, "ProbeBad.dev"), cBadDevice, Encoding.GetEncoding(1251));
             var langs = new List<string> { "ru" };
             new Compiler().compile(src, bin, langs, new List<string>(), new List<string>());
-            var db = new UDDB();
-            db.load(bin, "ru");
             Ticker = new StepTicker();
-            NetManager.Instance.init(db, Ticker);
+            TestNet.load(bin, Ticker);
             NetManager.Instance.PortManager.RefreshTime = 100;
             Library = NetManager.Instance.DeviceLibrary;
         }
@@ -189,47 +188,4 @@ namespace TELSAVEL.Net.Services.Probe.Tests
 
     [CollectionDefinition("probe")]
     public class ProbeCollection : ICollectionFixture<ProbeFixture> { }
-
-    /// <summary>
-    /// Runs the five tick phases with a fixed step, so the tests do not depend on the clock.
-    /// </summary>
-    public class StepTicker : iTickDistributor
-    {
-        public int Multipler { get; set; } = 1;
-        public event TickDelegate PrePreTickEvent;
-        public event TickDelegate PreTickEvent;
-        public event TickDelegate TickEvent;
-        public event TickDelegate PostTickEvent;
-        public event TickDelegate PostPostTickEvent;
-
-        public int syncTick()
-        {
-            return step(20);
-        }
-
-        public int step(int dt)
-        {
-            PrePreTickEvent?.Invoke(dt);
-            PreTickEvent?.Invoke(dt);
-            TickEvent?.Invoke(dt);
-            PostTickEvent?.Invoke(dt);
-            PostPostTickEvent?.Invoke(dt);
-            return dt;
-        }
-
-        /// <summary>
-        /// Steps until the condition holds or ms of net time pass; returns the condition. Each step
-        /// leaves the UDP sockets a moment to deliver.
-        /// </summary>
-        public bool run(Func<bool> done, int ms = 5000, int dt = 20)
-        {
-            for (int t = 0; t < ms; t += dt)
-            {
-                if (done()) return true;
-                step(dt);
-                System.Threading.Thread.Sleep(1);
-            }
-            return done();
-        }
-    }
 }
