@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,7 +15,8 @@ namespace Net.Services.RcuV2.Tests
   /// The shipped descriptions compiled once, 030's NetManager over them with a ticker the tests
   /// step, and a net "NET" with the client device (VID 13) at "1" and the beacon stand-ins
   /// (stubs/Devices) of the localizer at "2" and the DME at "4". All net work runs on one
-  /// exclusive scheduler: the drivers' requests and the steps of the net never overlap.
+  /// thread of its own, as in the program: the drivers' requests and the steps of the net never
+  /// overlap, and a call Net.Services makes on that thread runs inline.
   /// </summary>
   public class BeaconNet : IDisposable
   {
@@ -44,7 +47,7 @@ namespace Net.Services.RcuV2.Tests
     public IUddbNetService Service { get; }
     public UrbHost Host { get; }
 
-    public TaskFactory Factory { get; } = new TaskFactory(new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler);
+    public TaskFactory Factory { get; } = new TaskFactory(new NetThreadScheduler());
 
     /// <summary>
     /// Steps the net (on the net's scheduler) until the task ends or ms of net time pass, and
@@ -76,6 +79,29 @@ namespace Net.Services.RcuV2.Tests
     }
 
     readonly string bin;
+  }
+
+  /// <summary>
+  /// Runs its tasks one at a time on one thread, as the program's net thread (027 hands
+  /// Net.Services a factory over the net thread's dispatcher). A pool-backed scheduler would let
+  /// Net.Services take a pool thread that once ran net work for the net thread.
+  /// </summary>
+  public sealed class NetThreadScheduler : TaskScheduler
+  {
+    private readonly BlockingCollection<Task> _tasks = new BlockingCollection<Task>();
+    private readonly Thread _thread;
+
+    public NetThreadScheduler()
+    {
+      _thread = new Thread(() => { foreach (var task in _tasks.GetConsumingEnumerable()) TryExecuteTask(task); }) { IsBackground = true };
+      _thread.Start();
+    }
+
+    protected override void QueueTask(Task task) => _tasks.Add(task);
+
+    protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => Thread.CurrentThread == _thread && TryExecuteTask(task);
+
+    protected override IEnumerable<Task> GetScheduledTasks() => _tasks.ToArray();
   }
 
   [CollectionDefinition("beacons")]
