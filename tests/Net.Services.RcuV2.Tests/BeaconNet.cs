@@ -1,9 +1,8 @@
 using System;
-using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using CommonKit;
 using Devices;
 using Tests.Shared;
 using Tormeno.Net;
@@ -47,7 +46,7 @@ namespace Net.Services.RcuV2.Tests
     public IUddbNetService Service { get; }
     public UrbHost Host { get; }
 
-    public TaskFactory Factory { get; } = new TaskFactory(new NetThreadScheduler());
+    public TaskFactory Factory { get; } = new TaskFactory(new SingleThreadTaskScheduler("net", 1000));
 
     /// <summary>
     /// Steps the net (on the net's scheduler) until the task ends or ms of net time pass, and
@@ -79,29 +78,6 @@ namespace Net.Services.RcuV2.Tests
     }
 
     readonly string bin;
-  }
-
-  /// <summary>
-  /// Runs its tasks one at a time on one thread, as the program's net thread (027 hands
-  /// Net.Services a factory over the net thread's dispatcher). A pool-backed scheduler would let
-  /// Net.Services take a pool thread that once ran net work for the net thread.
-  /// </summary>
-  public sealed class NetThreadScheduler : TaskScheduler
-  {
-    private readonly BlockingCollection<Task> _tasks = new BlockingCollection<Task>();
-    private readonly Thread _thread;
-
-    public NetThreadScheduler()
-    {
-      _thread = new Thread(() => { foreach (var task in _tasks.GetConsumingEnumerable()) TryExecuteTask(task); }) { IsBackground = true };
-      _thread.Start();
-    }
-
-    protected override void QueueTask(Task task) => _tasks.Add(task);
-
-    protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => Thread.CurrentThread == _thread && TryExecuteTask(task);
-
-    protected override IEnumerable<Task> GetScheduledTasks() => _tasks.ToArray();
   }
 
   [CollectionDefinition("beacons")]
