@@ -7,12 +7,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using CommonKit;
 using Devices;
+using Tests.Shared;
 using Net.Services;
-using TELSAVEL.Net.Services.Probe.Model;
 using Tormeno.Net;
 using Tormeno.Net.Desc;
-using Tormeno.Net.Desc.DSL.Symbol;
-using Tormeno.Net.Desc.Profile;
 using Tormeno.UDDB;
 using Tormeno.Net.Libs;
 using Xunit;
@@ -54,7 +52,7 @@ namespace Net.Services.Mds.Tests
         Ascd = Add("ASCD", AscdPath);
         Gspn = Add("GSPN1", GspnPath);
       }).Wait();
-      Service = new Service(Net, Factory);
+      Service = new TestNetService(Net, Factory, actions: false);
       Host = new UrbHost(Service);
     }
 
@@ -113,25 +111,4 @@ namespace Net.Services.Mds.Tests
 
   [CollectionDefinition("mds")]
   public class MdsCollection : ICollectionFixture<MdsFixture> { }
-
-  public class Service : IUddbNetService
-  {
-    public Service(iVirtualNet net, TaskFactory factory)
-    {
-      Net = net;
-      Factory = factory;
-      DeviceLibrary = net.Library;
-    }
-
-    public iVirtualNet Net { get; }
-    public iUDDB Uddb => null;
-    public UddbInfo UddbInfo => new UddbInfo();
-    public TaskFactory Factory { get; }
-    public iDeviceLibrary DeviceLibrary { get; }
-    public Library ProbeLibrary => throw new NotSupportedException();
-    public global::Tormeno.Net.Service.Diag.Library DiagLibrary => throw new NotSupportedException();
-    public SymbolLibrary SymbolLibrary => throw new NotSupportedException();
-    public GlobalActionLibrary GlobalActionLibrary => throw new NotSupportedException();
-    public Task Init(CancellationToken token) => Task.CompletedTask;
-  }
 }
