@@ -23,7 +23,7 @@ namespace Tormeno.Net.Tests
             using var p = start();
             p.StandardInput.WriteLine("net A");
             p.StandardInput.WriteLine("bind_device 1 Console 1");
-            p.StandardInput.WriteLine("bind_udp_port 2 \"local(127.0.0.1:15201) remote(127.0.0.1:15202)\"");
+            p.StandardInput.WriteLine("bind_udp_port 2 \"local(127.0.0.1:15211) remote(127.0.0.1:15212)\"");
             p.StandardInput.WriteLine("map");
             p.StandardInput.Close();
             var output = p.StandardOutput.ReadToEnd();
@@ -34,7 +34,7 @@ namespace Tormeno.Net.Tests
             Assert.Contains("Device 'Console' binded to net 'A' by path 1", output);
             Assert.Contains("Hub VID:2", output);
             Assert.Contains("1 - 1 Console VID:13", output);
-            Assert.Contains("2 - PortHolder UDP local(127.0.0.1:15201) remote(127.0.0.1:15202)", output);
+            Assert.Contains("2 - PortHolder UDP local(127.0.0.1:15211) remote(127.0.0.1:15212)", output);
         }
 
         [Fact]
