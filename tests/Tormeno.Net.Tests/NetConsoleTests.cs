@@ -60,6 +60,9 @@ namespace Tormeno.Net.Tests
             a.StandardInput.Close();
             b.StandardInput.Close();
             Assert.True(a.WaitForExit(20000) && b.WaitForExit(20000));
+            // Without a timeout the wait also lets the output readers finish appending.
+            a.WaitForExit();
+            b.WaitForExit();
 
             Assert.True(seen(), "A:\n" + outA + "\nB:\n" + outB);
             Assert.Contains("Map:A", outA.ToString());
