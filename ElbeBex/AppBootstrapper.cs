@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -81,16 +80,7 @@ namespace ElbeBex
 
             var splash = windowManager.ShowSplashScreen();
 
-            // 009's settings page saves the database folder and the ports; the first start takes the database
-            // shipped beside the program.
-            var netSettings = settings.GetAllUserSetting<UrbNetSettings>();
-            if (string.IsNullOrEmpty(netSettings.UddbPath))
-                netSettings = new UrbNetSettings(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "uddb"),
-                    UrbNetService.Instance.GenerateSerialNumber(), "ru");
-            if (netSettings.SerialNumber == 0)
-                netSettings.SerialNumber = UrbNetService.Instance.GenerateSerialNumber();
-            if (netSettings.Ports == null)
-                netSettings.Ports = new PortSettings[0];
+            var netSettings = StartSettings.LoadNetSettings(settings, UrbNetService.Instance.GenerateSerialNumber);
 
             try
             {

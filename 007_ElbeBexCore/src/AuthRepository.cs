@@ -122,6 +122,7 @@ namespace ElbeBex.Core
                 {
                     File.Delete(_filePath);
                 }
+                Directory.CreateDirectory(Path.GetDirectoryName(_filePath));
                 var des = new DESCryptoServiceProvider()
                 {
                     Key =Encoding.ASCII.GetBytes(_loggger),

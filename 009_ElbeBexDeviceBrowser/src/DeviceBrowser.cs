@@ -481,7 +481,7 @@ namespace ElbeBex.DeviceBrowser
         /// </summary>
         public async Task SaveSettings()
         {
-            var settings = new UrbNetSettings { UddbPath = UddbFolderPath, Lang = "ru" };
+            var settings = new UrbNetSettings { UddbPath = UddbFolderPath, Lang = "ru", SerialNumber = _settingsProvider.GetAllUserSetting<UrbNetSettings>().SerialNumber };
 
             await LanguageSettings.SaveSettings();
             _logger.Debug($"Save UrbNetSettings : {settings}");

@@ -35,8 +35,10 @@ namespace CommonKit.Tests
         [Fact]
         public void LogsInFromTheUserStore_RefusesAWrongPassword_AndGrantsPermissions()
         {
-            using var folder = new TempFolder();
-            using (var auth = Open(folder.Path))
+            using var temp = new TempFolder();
+            // The store's folder does not exist yet, as on a new machine: saving makes it.
+            var folder = Path.Combine(temp.Path, "Tormeno");
+            using (var auth = Open(folder))
             {
                 Assert.Equal(AuthService.GuestUserName, auth.CurrentUser.UserName);
                 Assert.False(auth.Accept("caps-view"));
@@ -50,7 +52,7 @@ namespace CommonKit.Tests
             }
 
             // Dispose saved the store; a new service reads it back.
-            using (var auth = Open(folder.Path))
+            using (var auth = Open(folder))
             {
                 Assert.Throws<AuthenticationException>(() => auth.Login("bob", "secret1"));
                 var unknown = Assert.Throws<ArgumentException>(() => auth.Login("nobody", "Secret1"));
