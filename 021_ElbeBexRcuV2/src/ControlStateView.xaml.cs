@@ -17,6 +17,10 @@ namespace ElbeBex.RcuV2
         public ControlStateView()
         {
             this.InitializeComponent();
+            // The cell's edited value and editing state are bound here, as local values: this view writes them
+            // itself, and a written value would replace a binding set by the column's style.
+            this.SetBinding(ValueProperty, new Binding("Value") { Mode = BindingMode.TwoWay });
+            this.SetBinding(IsEditingProperty, new Binding("IsEditing") { Mode = BindingMode.TwoWay });
             // IsEditing is true while the checkbox holds keyboard focus and false once focus
             // leaves it.
             this.Control.GotFocus += this.GainTextBoxGotFocus;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Caliburn.Micro;
@@ -21,9 +22,19 @@ namespace ElbeBex.RcuV2
     {
         public VerticalPanelView()
         {
-            var items = new ItemsControl();
+            var items = new ItemsControl { ItemTemplate = ItemViewTemplate() };
             items.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("Items"));
             Content = new ScrollViewer { VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto, Content = items };
+        }
+
+        /// <summary>
+        /// Shows each item through its own view: a ContentControl whose cal:View.Model is the item.
+        /// </summary>
+        internal static DataTemplate ItemViewTemplate()
+        {
+            var content = new FrameworkElementFactory(typeof(ContentControl));
+            content.SetBinding(Caliburn.Micro.View.ModelProperty, new Binding());
+            return new DataTemplate { VisualTree = content };
         }
     }
 
@@ -34,7 +45,7 @@ namespace ElbeBex.RcuV2
     {
         public GroupBoxView()
         {
-            var items = new ItemsControl();
+            var items = new ItemsControl { ItemTemplate = VerticalPanelView.ItemViewTemplate() };
             items.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("Items"));
             var box = new GroupBox { Content = items };
             box.SetBinding(HeaderedContentControl.HeaderProperty, new Binding("DisplayName"));

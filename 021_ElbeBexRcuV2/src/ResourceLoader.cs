@@ -4,7 +4,8 @@ using System.Windows;
 namespace ElbeBex.RcuV2
 {
     /// <summary>
-    /// Merges the part's icons (Icon.xaml) into the application resources once.
+    /// Merges the part's icons (Icon.xaml) and its grid cell and menu styles (Styles.xaml) into the application
+    /// resources once.
     /// </summary>
     public static class ResourceLoader
     {
@@ -14,7 +15,8 @@ namespace ElbeBex.RcuV2
         {
             if (_isLoaded || Application.Current == null)
                 return;
-            Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/ElbeBex.RcuV2;component/Icon.xaml", UriKind.Absolute) });
+            foreach (var name in new[] { "Icon.xaml", "Styles.xaml" })
+                Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/ElbeBex.RcuV2;component/" + name, UriKind.Absolute) });
             _isLoaded = true;
         }
     }

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 
 namespace ElbeBex.RcuV2
@@ -20,6 +21,10 @@ namespace ElbeBex.RcuV2
     public TextBoxView()
     {
       InitializeComponent();
+      // The cell's edited value and editing state are bound here, as local values: this view writes them
+      // itself, and a written value would replace a binding set by the column's style.
+      SetBinding(EditedValueProperty, new Binding("EditedValue") { Mode = BindingMode.TwoWay });
+      SetBinding(IsEditingProperty, new Binding("IsEditing") { Mode = BindingMode.TwoWay });
       
       // Fills the box with NotNumberString before any binding arrives, since EditedValue starts
       // null.

@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using MahApps.Metro.Controls;
 
 namespace ElbeBex.RcuV2
@@ -13,6 +14,10 @@ namespace ElbeBex.RcuV2
     public TextBoxWithTextView()
     {
       InitializeComponent();
+      // The cell's edited value and editing state are bound here, as local values: this view writes them
+      // itself, and a written value would replace a binding set by the column's style.
+      SetBinding(EditedValueProperty, new Binding("EditedValue") { Mode = BindingMode.TwoWay });
+      SetBinding(IsEditingProperty, new Binding("IsEditing") { Mode = BindingMode.TwoWay });
 
       // Shows NotNumberString for both values before any binding arrives.
       UpdateText();
