@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using ElbeBex.Core;
 using ElbeBex.UrbNet;
 
 namespace ElbeBex.Rdf
@@ -26,7 +27,11 @@ namespace ElbeBex.Rdf
 
         protected override IRdfExportService InternalCreateServiceOnce()
         {
-            return new RdfExportService();
+            // One service for the process: the exporters saved when a window last closed are added once,
+            // here (LoadSettings adds; a load on each window start would double them).
+            var service = new RdfExportService();
+            service.LoadSettings(IoC.Get<IUserSettingsProvider>().GetAllUserSetting<RdfExportListSettings>());
+            return service;
         }
 
         public override async Task DisposeAsync()

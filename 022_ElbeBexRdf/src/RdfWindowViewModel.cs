@@ -45,6 +45,8 @@ namespace ElbeBex.Rdf
 
     public async Task Init(DeviceInfo device)
     {
+      // The channel colours saved by the last window; the driver's ReadConfig reads them.
+      RdfAppConfig.LoadSettings();
       _rdfDriver = RdfUrbNetHelper.GetRdf(UrbNetService.Instance);
       _rcuDriver = UrbNetHelper.GetRcu(UrbNetService.Instance);
       await _rdfDriver.Connect(device.VirtualPath);
@@ -107,6 +109,10 @@ namespace ElbeBex.Rdf
       foreach (var item in Items)
         (item as IDisposable)?.Dispose();
       Items.Clear();
+      // The channel colours and the export list (the one service of every window) are kept for the
+      // next session.
+      RdfAppConfig.SaveSettings();
+      IoC.Get<IUserSettingsProvider>().SetAllUserSetting(UrbNetService.Instance.GetRdfExport().SaveSettings());
 
       // Subscriptions end before the drivers are disposed, so no events are published from a
       // driver being torn down.
