@@ -41,10 +41,10 @@ namespace ElbeBex.PacketViewer
             {
                 var s = await _service.GetStatistic();
                 // The index within Dirs becomes the Direction key, so directions are matched by
-                // position in the reply.
+                // position in the reply; an unbound direction's slot is null and counts as unplugged.
                 foreach (var i in s.Dirs.Select((a, i) => new {a, i}))
                 {
-                    if (i.a.IsPluged)
+                    if (i.a != null && i.a.IsPluged)
                         AddOrUpdate(i.i, i.a);
                     else
                         TryRemove(i.i);

@@ -90,7 +90,9 @@ namespace ElbeBex.UrbNet
             try
             {
                 var result = new HubStatistic();
-                int count = _defaultNet.MasterHub.Hub.Node.DirectionCount;
+                // DirectionCount counts the bound directions, not their ids: a port bound after a gap
+                // sits past it, so every direction id is looked at.
+                int count = Tormeno.Net.Pipeline.TransportNode.MaxDirectionCount;
                 result.Dirs = new DirectionStat[count];
                 for (int i = 0; i < count; i++)
                 {
