@@ -114,6 +114,8 @@ namespace ElbeBex
                 UrbNetService.Instance.RegisterService(factory);
             // The indication panels the settings section (015) saved.
             await UrbNetService.Instance.GetIndicationPanel().LoadSettings(settings.GetAllUserSetting<IndicationPanelServiceSettings>());
+            // The devices the event journal (012) listened to.
+            await ListenedDevices.Restore(settings, UrbNetService.Instance.GetEvents());
 
             await _net.Init(CancellationToken.None);
             appInfo.UdbbInfo = _net.UddbInfo?.Version;
