@@ -76,7 +76,7 @@ namespace ElbeBex.DmRcu.Tests
       Net = NetManager.Instance.createNet("client" + dms_port);
       Net.bindUDPPort(new NetPath(2), $"local(127.0.0.1:{client_port}) remote(127.0.0.1:{dms_port})");
       Client = DeviceFactory.createVirtualDevice(Net.Library.getDevice("Console"));
-      Net.bind(new NetPath(1), Client, 1);
+      Net.bind(new NetPath(1), Client, 0);
       Client.installURBDriver();
       DeviceLibrary = Net.Library;
 

@@ -60,14 +60,13 @@ namespace Tests.Shared
       return device;
     }
 
-    /// <summary>Puts up a virtual device of the VID (SN 1) with its URB, INFRA and NODE drivers at path of the net, as the client device of the ElbeBex start.</summary>
+    /// <summary>Puts up a virtual device of the VID (SN 1) with its URB and INFRA drivers at path of the net, bound by its only socket as the client device of the ElbeBex start.</summary>
     public static void client(iVirtualNet net, int vid, string path)
     {
       var device = DeviceFactory.createVirtualDevice(NetManager.Instance, new DeviceCard(vid) { SN = 1 });
       device.installURBDriver();
       device.installINFRADriver();
-      device.installNODEDriver();
-      check(net.bind(new NetPath(path), device, 1), "bind " + path);
+      check(net.bind(new NetPath(path), device, 0), "bind " + path);
     }
 
     /// <summary>Throws unless the net answered Ok.</summary>

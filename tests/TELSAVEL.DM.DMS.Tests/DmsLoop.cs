@@ -77,8 +77,8 @@ namespace TELSAVEL.DM.DMS.Tests
     public sealed class DmsLoop : IDisposable
     {
         private static int next_port = 17000 + Environment.ProcessId % 1000 * 16;
-        /// <summary>From the client (bound by its direction 1) through the UDP link to the DMS on direction F.</summary>
-        public const string cDmsPath = "12F";
+        /// <summary>From the client (an end point on the hub) through the UDP link to the DMS on direction F.</summary>
+        public const string cDmsPath = "2F";
 
         private readonly DmsSettings settings;
 
@@ -100,7 +100,7 @@ namespace TELSAVEL.DM.DMS.Tests
             ClientNet = NetManager.Instance.createNet("client" + dms_port);
             ClientNet.bindUDPPort(new NetPath(2), $"local(127.0.0.1:{client_port}) remote(127.0.0.1:{dms_port})");
             Client = DeviceFactory.createVirtualDevice(ClientNet.Library.getDevice("Console"));
-            ClientNet.bind(new NetPath(1), Client, 1);
+            ClientNet.bind(new NetPath(1), Client, 0);
             Client.installURBDriver();
         }
 

@@ -22,7 +22,7 @@ namespace Tormeno.Net.Tests
         {
             using var p = start();
             p.StandardInput.WriteLine("net A");
-            p.StandardInput.WriteLine("bind_device 1 Console 1");
+            p.StandardInput.WriteLine("bind_device 1 Console 0");
             p.StandardInput.WriteLine("bind_udp_port 2 \"local(127.0.0.1:15211) remote(127.0.0.1:15212)\"");
             p.StandardInput.WriteLine("map");
             p.StandardInput.Close();
@@ -33,7 +33,7 @@ namespace Tormeno.Net.Tests
             Assert.Contains("Net 'A' selected.", output);
             Assert.Contains("Device 'Console' binded to net 'A' by path 1", output);
             Assert.Contains("Hub VID:2", output);
-            Assert.Contains("1 - 1 Console VID:13", output);
+            Assert.Contains("1 - 0 Console VID:13", output);
             Assert.Contains("2 - PortHolder UDP local(127.0.0.1:15211) remote(127.0.0.1:15212)", output);
         }
 
@@ -44,10 +44,10 @@ namespace Tormeno.Net.Tests
             var outB = new StringBuilder();
             using var a = start(outA);
             using var b = start(outB);
-            foreach (var (p, net, dev, local, remote) in new[] { (a, "A", "Console", 16550, 16551), (b, "B", "TestDevice", 16551, 16550) })
+            foreach (var (p, net, dev, local, remote) in new[] { (a, "A", "Console 0", 16550, 16551), (b, "B", "TestDevice 1", 16551, 16550) })
             {
                 p.StandardInput.WriteLine("net " + net);
-                p.StandardInput.WriteLine("bind_device 1 " + dev + " 1");
+                p.StandardInput.WriteLine("bind_device 1 " + dev);
                 p.StandardInput.WriteLine($"bind_udp_port 2 \"local(127.0.0.1:{local}) remote(127.0.0.1:{remote})\"");
             }
             // The ports open about a second after start; map is repeated until both maps are full.

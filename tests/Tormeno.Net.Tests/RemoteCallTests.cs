@@ -17,9 +17,8 @@ namespace Tormeno.Net.Tests
         static VirtualDevice bindConsole(iVirtualNet net, string path, uint sn)
         {
             var dev = new VirtualDevice(new DeviceCard(ConsoleVid) { SN = sn }, NetManager.Instance.DeviceLibrary.getDevice(ConsoleVid));
-            Assert.Equal(eVirtualNetResult.Ok, net.bind(new NetPath(path), dev, 1));
+            Assert.Equal(eVirtualNetResult.Ok, net.bind(new NetPath(path), dev, 0));
             dev.installURBDriver();
-            dev.installNODEDriver();
             return dev;
         }
 
