@@ -19,6 +19,7 @@ namespace ElbeBex.Diag.Tests
     /// list and diagnostic history joined as DiagWindowViewModel.Open joins them (its lens model and
     /// the list's filter view are WPF, followed through the code).
     /// </summary>
+    [Collection("net")]
     public class CauseTests : IDisposable
     {
         const int TestVid = 900;
@@ -27,6 +28,15 @@ namespace ElbeBex.Diag.Tests
         readonly iVirtualNet _net;
 
         public CauseTests()
+        {
+            _net = CreateNet();
+        }
+
+        /// <summary>
+        /// A new net in memory over the descriptions beside the tests (the shipped uddb/ and
+        /// TestDevice.dev), compiled and loaded once per process.
+        /// </summary>
+        internal static iVirtualNet CreateNet()
         {
             lock (Init)
             {
@@ -43,12 +53,12 @@ namespace ElbeBex.Diag.Tests
                     _inited = true;
                 }
             }
-            _net = NetManager.Instance.createNet("diag-" + Guid.NewGuid().ToString("N"));
+            return NetManager.Instance.createNet("diag-" + Guid.NewGuid().ToString("N"));
         }
 
         public void Dispose() => NetManager.Instance.removeNet(_net.Name);
 
-        static bool Run(Func<bool> done, int ms = 10000)
+        internal static bool Run(Func<bool> done, int ms = 10000)
         {
             var end = DateTime.Now.AddMilliseconds(ms);
             while (DateTime.Now < end)
