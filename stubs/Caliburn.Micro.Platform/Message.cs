@@ -1,8 +1,9 @@
 // Stand-in for Caliburn.Micro 3 (WPF platform): the cal:Message.Attach attached property. Its text is one or
 // more messages separated by ';', each "[Event E] = [Action M(args)]" or the short "M(args)" (the element's
 // default event: Click for buttons and menu items). When the event fires, M is called on the nearest
-// DataContext up the element tree that has it; args may be $eventArgs, $dataContext, $source,
-// $executionContext or literals. A bool property CanM on that object drives the element's IsEnabled.
+// cal:Action.TargetWithoutContext, else on the nearest DataContext, up the element tree that has it; args may be
+// $eventArgs, $dataContext, $source, $executionContext or literals. A bool property CanM on that object drives
+// the element's IsEnabled.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -139,12 +140,21 @@ namespace Caliburn.Micro
                     BindGuard();
             }
 
-            /// <summary>The nearest DataContext up the tree that has the method, and the method.</summary>
+            /// <summary>
+            /// The nearest cal:Action.TargetWithoutContext up the tree that has the method, else the nearest
+            /// DataContext that has it, and the method.
+            /// </summary>
             private (object target, MethodInfo method) FindTarget()
             {
-                DependencyObject current = _element;
+                for (DependencyObject current = _element; current != null; current = Parent(current))
+                {
+                    var target = Xaml.Action.GetTargetWithoutContext(current);
+                    var method = target == null ? null : FindMethod(target.GetType(), _methodName, _parameters.Length);
+                    if (method != null)
+                        return (target, method);
+                }
                 object lastContext = null;
-                while (current != null)
+                for (DependencyObject current = _element; current != null; current = Parent(current))
                 {
                     if (current is FrameworkElement fe && fe.DataContext != null && fe.DataContext != lastContext)
                     {
@@ -153,9 +163,13 @@ namespace Caliburn.Micro
                         if (method != null)
                             return (lastContext, method);
                     }
-                    current = (current is Visual ? VisualTreeHelper.GetParent(current) : null) ?? LogicalTreeHelper.GetParent(current);
                 }
                 return (null, null);
+            }
+
+            private static DependencyObject Parent(DependencyObject current)
+            {
+                return (current is Visual ? VisualTreeHelper.GetParent(current) : null) ?? LogicalTreeHelper.GetParent(current);
             }
 
             private void BindGuard()
