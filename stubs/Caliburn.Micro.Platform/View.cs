@@ -1,5 +1,6 @@
-// Stand-in for Caliburn.Micro 3 (WPF platform): the cal:View.Model attached property. Setting it on a
-// ContentControl puts the located, bound view of the model in it as its content.
+// Stand-in for Caliburn.Micro 3 (WPF platform): the cal:View.Model and cal:View.Context attached properties.
+// Setting the model on a ContentControl puts the located, bound view of the model in it as its content; the
+// context, where set, picks the model's view for that context (ViewLocator), and a new context re-locates it.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -15,6 +16,13 @@ namespace Caliburn.Micro
 
         public static void SetModel(DependencyObject d, object value) => d.SetValue(ModelProperty, value);
 
+        public static readonly DependencyProperty ContextProperty = DependencyProperty.RegisterAttached(
+            "Context", typeof(object), typeof(View), new PropertyMetadata(null, OnContextChanged));
+
+        public static object GetContext(DependencyObject d) => d.GetValue(ContextProperty);
+
+        public static void SetContext(DependencyObject d, object value) => d.SetValue(ContextProperty, value);
+
         /// <summary>A template that shows an item through its own view (ContentControl with View.Model bound to the item).</summary>
         internal static DataTemplate DefaultTemplate
         {
@@ -29,15 +37,28 @@ namespace Caliburn.Micro
 
         private static void OnModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (!(d is ContentControl host) || e.OldValue == e.NewValue)
+            if (e.OldValue != e.NewValue)
+                Show(d, e.NewValue);
+        }
+
+        private static void OnContextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (!Equals(e.OldValue, e.NewValue) && GetModel(d) != null)
+                Show(d, GetModel(d));
+        }
+
+        private static void Show(DependencyObject d, object model)
+        {
+            if (!(d is ContentControl host))
                 return;
-            if (e.NewValue == null)
+            if (model == null)
             {
                 host.Content = null;
                 return;
             }
-            var view = ViewLocator.LocateForModel(e.NewValue);
-            ViewLocator.Bind(e.NewValue, view);
+            var context = GetContext(d);
+            var view = ViewLocator.LocateForModel(model, context);
+            ViewLocator.Bind(model, view, context);
             host.Content = view;
         }
     }

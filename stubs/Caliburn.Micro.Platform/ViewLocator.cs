@@ -1,6 +1,7 @@
 // Stand-in for Caliburn.Micro 3 (WPF platform): ViewLocator. The view of a view model is the type named like
 // it with "ViewModel" turned into "View" (XViewModel -> XView), in the view model's assembly; a base class's
-// view serves a derived view model that has none. Bind sets the view's DataContext, attaches the view to the
+// view serves a derived view model that has none. A view for a context (cal:View.Context) is named after the
+// model without the "ViewModel" suffix, then the context: XViewModel shown in context "C" -> X.C. Bind sets the view's DataContext, attaches the view to the
 // view model, reports its loading, and binds x:Named elements by Caliburn's plain conventions.
 using System;
 using System.Collections;
@@ -18,7 +19,11 @@ namespace Caliburn.Micro
 {
     public static class ViewLocator
     {
-        public static Type LocateTypeForModelType(Type modelType)
+        public static Type LocateTypeForModelType(Type modelType, object context = null)
+            => FindViewType(modelType, context, viewType => typeof(UIElement).IsAssignableFrom(viewType));
+
+        /// <summary>The first type named as the view of the model type, or else of one of its bases, that isView accepts.</summary>
+        internal static Type FindViewType(Type modelType, object context, Func<Type, bool> isView)
         {
             for (var type = modelType; type != null && type != typeof(object); type = type.BaseType)
             {
@@ -28,22 +33,26 @@ namespace Caliburn.Micro
                 var tick = name.IndexOf('`');
                 if (tick >= 0)
                     name = name.Substring(0, tick);
-                foreach (var candidate in ViewNames(name))
+                foreach (var candidate in ViewNames(name, context?.ToString()))
                 {
                     var viewType = type.Assembly.GetType(candidate, false);
-                    if (viewType != null && typeof(UIElement).IsAssignableFrom(viewType) && !viewType.IsAbstract)
+                    if (viewType != null && !viewType.IsAbstract && isView(viewType))
                         return viewType;
                 }
             }
             return null;
         }
 
-        private static IEnumerable<string> ViewNames(string modelName)
+        private static IEnumerable<string> ViewNames(string modelName, string context)
         {
+            var names = new List<string>();
             if (modelName.EndsWith("ViewModel"))
-                yield return modelName.Substring(0, modelName.Length - "Model".Length);
+                names.Add(modelName.Substring(0, modelName.Length - "Model".Length));
             if (modelName.Contains(".ViewModels."))
-                yield return modelName.Replace(".ViewModels.", ".Views.").Replace("ViewModel", "View");
+                names.Add(modelName.Replace(".ViewModels.", ".Views.").Replace("ViewModel", "View"));
+            return string.IsNullOrEmpty(context)
+                ? names
+                : names.Select(view => view.Substring(0, view.Length - "View".Length) + "." + context);
         }
 
         /// <summary>The view for the model: the model itself if it is an element, a cached view the model still holds, or a new one.</summary>
@@ -54,7 +63,7 @@ namespace Caliburn.Micro
             if (model is IViewAware viewAware && viewAware.GetView(context) is UIElement cached && !(cached is Window)
                 && LogicalTreeHelper.GetParent(cached) == null && System.Windows.Media.VisualTreeHelper.GetParent(cached) == null)
                 return cached;
-            var viewType = LocateTypeForModelType(model.GetType());
+            var viewType = LocateTypeForModelType(model.GetType(), context);
             if (viewType == null)
                 return new TextBlock { Text = "Cannot find view for " + model.GetType().FullName + "." };
             return (UIElement)Activator.CreateInstance(viewType);
