@@ -4,11 +4,9 @@ namespace ElbeBex.Mds
 {
 	public partial class SNConfigView
 	{
-		/// <summary>
-		/// Empty constructor: no InitializeComponent call here.
-		/// </summary>
 		public SNConfigView()
 		{
+			InitializeComponent();
 		}
 	}
 }

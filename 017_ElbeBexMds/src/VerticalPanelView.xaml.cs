@@ -7,11 +7,9 @@ namespace ElbeBex.Mds
 	/// </summary>
 	public partial class VerticalPanelView 
 	{
-		/// <summary>
-		/// Empty constructor: no InitializeComponent call here.
-		/// </summary>
 		public VerticalPanelView()
 		{
+			InitializeComponent();
 		}
 	}
 }
