@@ -6,9 +6,10 @@ using Caliburn.Micro;
 namespace ElbeBex.Mds
 {
     /// <summary>
-    /// View of a ControlsGroupViewModel: a titled group whose ItemsControl shows the group's child
-    /// screens (each through its own view). Built in code, so that views declared in XAML can take
-    /// it as their root and the code-only views can derive from it.
+    /// View of a ControlsGroupViewModel: a titled group, shown while the group is visible, whose
+    /// ItemsControl shows the group's child screens (each through its own view). Built in code, so
+    /// that views declared in XAML can take it as their root and the code-only views can derive
+    /// from it.
     /// </summary>
     public class ControlsGroupView : UserControl
     {
@@ -26,6 +27,7 @@ namespace ElbeBex.Mds
             var group = new GroupBox { Content = ItemsControl };
             group.SetBinding(HeaderedContentControl.HeaderProperty, new Binding("DisplayName"));
             group.SetBinding(IsEnabledProperty, new Binding("IsEnabled"));
+            group.SetBinding(VisibilityProperty, new Binding("IsVisible") { Converter = new BooleanToVisibilityConverter() });
             Content = group;
         }
 

@@ -73,18 +73,21 @@ namespace ElbeBex.Mds
     }
 
     /// <summary>
-    /// View of a ToggleSwitchButtonViewModel: a caption and a toggle bound to its state.
+    /// View of a ToggleSwitchButtonViewModel: its caption and its toggle button (Button, through its own view).
     /// </summary>
     public class ToggleSwitchButtonView : UserControl
     {
         public ToggleSwitchButtonView()
         {
-            var toggle = new System.Windows.Controls.Primitives.ToggleButton();
-            toggle.SetBinding(ContentControl.ContentProperty, new Binding("DisplayName"));
-            toggle.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, new Binding("IsPressed") { Mode = BindingMode.OneWay });
-            toggle.SetBinding(IsEnabledProperty, new Binding("IsEnabled"));
-            Message.SetAttach(toggle, "Click");
-            Content = toggle;
+            var caption = new TextBlock { Margin = new Thickness(0, 0, 5, 0), VerticalAlignment = VerticalAlignment.Center };
+            caption.SetBinding(TextBlock.TextProperty, new Binding("DisplayName"));
+            var toggle = new ContentControl();
+            toggle.SetBinding(Caliburn.Micro.View.ModelProperty, new Binding("Button"));
+            var panel = new DockPanel();
+            DockPanel.SetDock(caption, Dock.Left);
+            panel.Children.Add(caption);
+            panel.Children.Add(toggle);
+            Content = panel;
         }
     }
 }

@@ -1,0 +1,10 @@
+namespace ElbeBex.Mds
+{
+    public partial class ComboBoxView
+    {
+        public ComboBoxView()
+        {
+            InitializeComponent();
+        }
+    }
+}

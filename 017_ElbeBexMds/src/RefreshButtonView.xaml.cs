@@ -1,0 +1,10 @@
+namespace ElbeBex.Mds
+{
+    public partial class RefreshButtonView
+    {
+        public RefreshButtonView()
+        {
+            InitializeComponent();
+        }
+    }
+}

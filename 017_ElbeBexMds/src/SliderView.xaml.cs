@@ -1,0 +1,10 @@
+namespace ElbeBex.Mds
+{
+    public partial class SliderView
+    {
+        public SliderView()
+        {
+            InitializeComponent();
+        }
+    }
+}
