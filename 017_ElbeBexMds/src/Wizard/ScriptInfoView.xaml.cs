@@ -1,0 +1,10 @@
+namespace ElbeBex.Mds.Wizard
+{
+    public partial class ScriptInfoView
+    {
+        public ScriptInfoView()
+        {
+            InitializeComponent();
+        }
+    }
+}
