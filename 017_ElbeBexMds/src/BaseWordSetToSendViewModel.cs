@@ -51,10 +51,10 @@ namespace ElbeBex.Mds
 
             var oneTwo = new SliderViewModel<EArincTypeSendEnum>(
                 _ => "Циклическая отправка",
-                a => a == EArincTypeSendEnum.Cyclic);
+                a => a == EArincTypeSendEnum.Period);
 
             oneTwo.OnSwitchChanged.Subscribe(
-                a => Update(a ? EArincTypeSendEnum.Cyclic : EArincTypeSendEnum.Single));
+                a => Update(a ? EArincTypeSendEnum.Period : EArincTypeSendEnum.Once));
 
             // A throwaway word object is built only to get the recipient enumeration for the combo
             // box.
@@ -80,7 +80,7 @@ namespace ElbeBex.Mds
             devChannel.Items.AddRange(channelItems);
             // Defaults to ARINC_Out1, matching the initial Update call at the end of the
             // constructor.
-            devChannel.SelectedItem = devChannel.Items.FirstOrDefault(a => (EArincChannelEnum) a.Tag == EArincChannelEnum.Channel1);
+            devChannel.SelectedItem = devChannel.Items.FirstOrDefault(a => (EArincChannelEnum) a.Tag == EArincChannelEnum.ARINC_Out1);
             devChannel.OnSelected.Subscribe(a => Update((EArincChannelEnum) a.Tag));
 
             var vor = new BVorOutputSelector(lib); 
@@ -134,8 +134,8 @@ namespace ElbeBex.Mds
                 ActivateItem(screen);
 
             // Pushes the defaults to the word screens, which were added only just above.
-            Update(EArincTypeSendEnum.Single);
-            Update(EArincChannelEnum.Channel1);
+            Update(EArincTypeSendEnum.Once);
+            Update(EArincChannelEnum.ARINC_Out1);
             Update(ESourceIDEnum.Pu);
 
             // Loads the current kit and input selection from the device in the background; a

@@ -60,7 +60,7 @@ namespace ElbeBex.Mds
                 SecondIndicator = {DisplayName = "115 В"},
             };
 
-            _powerDirection = EPowerDirectionEnum.Off;
+            _powerDirection = EPowerDirectionEnum.Not;
             
             _powerButton = new ToggleSwitchButtonViewModel
             {
@@ -94,14 +94,14 @@ namespace ElbeBex.Mds
             {
                 // With no power present the click turns power on. To115 and From115 both fall
                 // through to Off.
-                if (_powerDirection == EPowerDirectionEnum.Off)
+                if (_powerDirection == EPowerDirectionEnum.Not)
                 {
                     await _driver.Power(ESwitchEnum.On).ConfigureAwait(false);
                     return;
                 }
 
 
-                if (_powerDirection == EPowerDirectionEnum.Error)
+                if (_powerDirection == EPowerDirectionEnum.Timeout)
                 {
                     Caliburn.Micro.IoC.Get<IWindowManager>()
                         .ShowError("Ошибка", "В данный момент питание подавать нельзя");
@@ -131,12 +131,12 @@ namespace ElbeBex.Mds
         {
             // While hidden the driver is not queried, and Not is reported instead, so the
             // indicators show Unknown.
-            return IsVisible ? _driver.ConnectedBlocks() : Task.FromResult(EConnectedBlocksEnum.None);
+            return IsVisible ? _driver.ConnectedBlocks() : Task.FromResult(EConnectedBlocksEnum.Not);
         }
 
         private Task<EPowerDirectionEnum> UpdatePowerBlock()
         {
-            return IsVisible ? _driver.GetPowerDirection() : Task.FromResult(EPowerDirectionEnum.Off);
+            return IsVisible ? _driver.GetPowerDirection() : Task.FromResult(EPowerDirectionEnum.Not);
         }
 
 
@@ -158,15 +158,15 @@ namespace ElbeBex.Mds
 
             switch (sample.Value)
             {
-                case EConnectedBlocksEnum.None:
+                case EConnectedBlocksEnum.Not:
                     _chassisState.FirstIndicator.State = StateEnum.Unknown;
                     _chassisState.SecondIndicator.State = StateEnum.Unknown;
                     break;
-                case EConnectedBlocksEnum.Ils:
+                case EConnectedBlocksEnum.Ils85:
                     _chassisState.FirstIndicator.State = StateEnum.Normal;
                     _chassisState.SecondIndicator.State = StateEnum.None;
                     break;
-                case EConnectedBlocksEnum.Vor:
+                case EConnectedBlocksEnum.Vor85:
                     _chassisState.FirstIndicator.State = StateEnum.None;
                     _chassisState.SecondIndicator.State = StateEnum.Normal;
                     break;
@@ -175,7 +175,7 @@ namespace ElbeBex.Mds
                     _chassisState.FirstIndicator.State = StateEnum.Error;
                     _chassisState.SecondIndicator.State = StateEnum.Error;
                     break;
-                case EConnectedBlocksEnum.Unknown:
+                case EConnectedBlocksEnum.NotChassis:
                     _chassisState.FirstIndicator.State = StateEnum.None;
                     _chassisState.SecondIndicator.State = StateEnum.None;
                     break;
@@ -207,28 +207,28 @@ namespace ElbeBex.Mds
 
             switch (_powerDirection)
             {
-                case EPowerDirectionEnum.Off:
+                case EPowerDirectionEnum.Not:
                     _powerState.FirstIndicator.State = StateEnum.None;
                     _powerState.SecondIndicator.State = StateEnum.None;
                     _powerButton.Button.IsPressed = false;
                     _powerButton.IsEnabled = true;
                     _powerButton.Button.DisplayName = "Включить сеть 115 В";
                     break;
-                case EPowerDirectionEnum.A:
+                case EPowerDirectionEnum.To115:
                     _powerState.FirstIndicator.State = StateEnum.Normal;
                     _powerState.SecondIndicator.State = StateEnum.None;
                     _powerButton.Button.IsPressed = true;
                     _powerButton.IsEnabled = true;
                     _powerButton.Button.DisplayName = "Отключить";
                     break;
-                case EPowerDirectionEnum.B:
+                case EPowerDirectionEnum.From115:
                     _powerState.FirstIndicator.State = StateEnum.None;
                     _powerState.SecondIndicator.State = StateEnum.Normal;
                     _powerButton.Button.IsPressed = true;
                     _powerButton.IsEnabled = true;
                     _powerButton.Button.DisplayName = "Отключить";
                     break;
-                case EPowerDirectionEnum.Error:
+                case EPowerDirectionEnum.Timeout:
                     _powerState.FirstIndicator.State = StateEnum.Error;
                     _powerState.SecondIndicator.State = StateEnum.Error;
                     _powerButton.IsEnabled = false;

@@ -82,7 +82,7 @@ namespace ElbeBex.Mds
                 progress);
 
             var vorSel = await Ascd.Driver.GetVorOutputSelector();
-            vorSel.AfumCorrect = EAfumStateEnum.Correct;
+            vorSel.AfumCorrect = EAfumStateEnum.eAfumStateOk;
             progress(string.Format("Устанвливаем сигнал '{0}' в состояние '{1}'",
                                    vorSel.AfumCorrectItemProxyType().Title,
                                    vorSel.AfumCorrectGetInstance().GetBitfieldStringValue()));
@@ -114,7 +114,7 @@ namespace ElbeBex.Mds
 
             // Second phase: drive the input to the fault state and expect the unit to report the
             // failure.
-            vorSel.AfumCorrect = EAfumStateEnum.UnCorrect;
+            vorSel.AfumCorrect = EAfumStateEnum.eAfumStateFail;
             progress(string.Format("Устанвливаем сигнал '{0}' в состояние '{1}'",
                                    vorSel.AfumCorrectItemProxyType().Title,
                                    vorSel.AfumCorrectGetInstance().GetBitfieldStringValue()));

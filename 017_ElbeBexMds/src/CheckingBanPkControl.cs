@@ -47,31 +47,31 @@ namespace ElbeBex.Mds
             await Ascd.Driver.SetIlsOutputSelector(s => s.GetInstance().copyFrom(selector.GetInstance()));
             await Wait(1);
 
-            var currentCircuit = await SetSelfTestMode(progress, CurrDevTypeEnum.Loc);
+            var currentCircuit = await SetSelfTestMode(progress, CurrDevTypeEnum.CurrDevTypeMain);
             // Self-test failing with the ban off makes the check meaningless. It is reported as
             // Error, not Failed, after returning to standby.
             if (!currentCircuit)
             {
                 ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(ScriptResult.Error) };
-                await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
+                await SetStandbyMode(progress, CurrDevTypeEnum.CurrDevTypeMain);
 
                 return ScriptResult.Error;
             }
             
             // Back to standby, so the second request starts from the same mode as the first.
-            await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
+            await SetStandbyMode(progress, CurrDevTypeEnum.CurrDevTypeMain);
 
-            selector.PcBan = EPkBanEnum.Ban;
+            selector.PcBan = EPkBanEnum.PkBanEnabled;
             await Ascd.Driver.SetIlsOutputSelector(s => s.GetInstance().copyFrom(selector.GetInstance()));
             await Wait(1);
 
-            var isSelfTest = await SetSelfTestMode(progress, CurrDevTypeEnum.Loc);
+            var isSelfTest = await SetSelfTestMode(progress, CurrDevTypeEnum.CurrDevTypeMain);
 
             // The ban is lifted and standby restored whatever the outcome, before the result is
             // recorded.
             selector.PcBan = EPkBanEnum.PkBanDisabled;
             await Ascd.Driver.SetIlsOutputSelector(s => s.GetInstance().copyFrom(selector.GetInstance()));
-            await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
+            await SetStandbyMode(progress, CurrDevTypeEnum.CurrDevTypeMain);
                 
             // Passed means the device stayed out of self-test while the ban was on.
             ScriptResultsKeyValue[ResultKey] = new[] { !isSelfTest ? ScriptResultHalper.GetDisplayName(ScriptResult.Passed) : ScriptResultHalper.GetDisplayName(ScriptResult.Failed) };

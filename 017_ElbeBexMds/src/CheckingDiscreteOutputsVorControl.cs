@@ -78,8 +78,8 @@ namespace ElbeBex.Mds
             // Custom word 28 is switched to cyclic sending before the power cycle, so the unit
             // receives it from start-up onward.
             var packet = await Ascd.Driver.ReceiveCustomArincWord(28);
-            packet.Param.Send = ESendEnum.Start;
-            packet.TypeSend = EArincTypeSendEnum.Cyclic;
+            packet.Param.Send = ESendEnum.eYes;
+            packet.TypeSend = EArincTypeSendEnum.eCyclic;
             await Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
 
             #endregion // Подготовка
@@ -106,13 +106,13 @@ namespace ElbeBex.Mds
             // indication undefined.
             var pchResult = !temp.Other.PchOn ? ScriptResult.Passed : ScriptResult.Failed;
             var schkResult = !temp.Other.SchkReady ? ScriptResult.Passed : ScriptResult.Failed;
-            var mod400Result = temp.Modulation.Modulation400Hz == EModulationTypeEnum.No
+            var mod400Result = temp.Modulation.Modulation400Hz == EModulationTypeEnum.eUndefined
                                    ? ScriptResult.Passed
                                    : ScriptResult.Failed;
-            var mod1300Result = temp.Modulation.Modulation1300Hz == EModulationTypeEnum.No
+            var mod1300Result = temp.Modulation.Modulation1300Hz == EModulationTypeEnum.eUndefined
                                     ? ScriptResult.Passed
                                     : ScriptResult.Failed;
-            var mod3000Result = temp.Modulation.Modulation3000Hz == EModulationTypeEnum.No
+            var mod3000Result = temp.Modulation.Modulation3000Hz == EModulationTypeEnum.eUndefined
                                     ? ScriptResult.Passed
                                     : ScriptResult.Failed;
 
@@ -144,15 +144,15 @@ namespace ElbeBex.Mds
             schkResult = (ScriptResult)Math.Min((int)schkResult,
                                                 (int)(temp.Other.SchkReady ? ScriptResult.Passed : ScriptResult.Failed));
             mod400Result = (ScriptResult)Math.Min((int)mod400Result,
-                                                  (int)(temp.Modulation.Modulation400Hz == EModulationTypeEnum.Modulated
+                                                  (int)(temp.Modulation.Modulation400Hz == EModulationTypeEnum.eControl
                                                       ? ScriptResult.Passed
                                                       : ScriptResult.Failed));
             mod1300Result = (ScriptResult)Math.Min((int)mod1300Result,
-                                                   (int)(temp.Modulation.Modulation1300Hz == EModulationTypeEnum.Modulated
+                                                   (int)(temp.Modulation.Modulation1300Hz == EModulationTypeEnum.eControl
                                                        ? ScriptResult.Passed
                                                        : ScriptResult.Failed));
             mod3000Result = (ScriptResult)Math.Min((int)mod3000Result,
-                                                   (int)(temp.Modulation.Modulation3000Hz == EModulationTypeEnum.Modulated
+                                                   (int)(temp.Modulation.Modulation3000Hz == EModulationTypeEnum.eControl
                                                        ? ScriptResult.Passed
                                                        : ScriptResult.Failed));
 

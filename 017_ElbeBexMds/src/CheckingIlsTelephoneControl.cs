@@ -56,7 +56,7 @@ namespace ElbeBex.Mds
                 2, 0);
 
             // The oscilloscope input is routed to the ILS telephone output before any measurement.
-            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.Telephone, progress);
+            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.КПрд, progress);
 
             //echo "Режим Standby"
             await SetStandbyMode(progress);

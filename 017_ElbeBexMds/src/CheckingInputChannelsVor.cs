@@ -76,7 +76,7 @@ namespace ElbeBex.Mds
             // reading below sees the same kit.
             await MdsHelper.SetRruKit(Ascd.Driver, Param.OutputKit.Value, progress);
 
-            await Presettings.AscdStartCyclicSending(Ascd.Driver, Lib, word34, EArincChannelEnum.Channel1, progress);
+            await Presettings.AscdStartCyclicSending(Ascd.Driver, Lib, word34, EArincChannelEnum.Output1, progress);
             await Wait(3, progress);
             // Reading 1 of 4: word sent on output 1, input 1 selected, so the word should arrive.
             var isInput1Exs1 = await IsWordUpdatedVor(statistics => statistics.Word034.Exist, progress);
@@ -91,7 +91,7 @@ namespace ElbeBex.Mds
             progress($@"Поступление слова 034: {(isInput1Exs2 ? @"присутствует" : @"отсутствует")}.");
             // Sending is restarted on output 2 without an explicit stop of output 1, so these
             // readings assume the second call replaces the first.
-            await Presettings.AscdStartCyclicSending(Ascd.Driver, Lib, word34, EArincChannelEnum.Channel2,
+            await Presettings.AscdStartCyclicSending(Ascd.Driver, Lib, word34, EArincChannelEnum.Output2,
                 progress);
 
             await Wait(3, progress);
@@ -111,7 +111,7 @@ namespace ElbeBex.Mds
             if (isInput1Exs1 && !isInput1Exs2 && isInput2Exs1 && !isInput2Exs2)
             {
                 // When both work, input 1 and output 1 are chosen for the following steps.
-                Param.AscdOutputSelection = EArincChannelEnum.Channel1;
+                Param.AscdOutputSelection = EArincChannelEnum.Output1;
                 Param.RruInputSelection = EInputSelectionEnum.Input1;
                 progress($@"ARINC-429. Выход 1 - ИСПРАВЕН");
                 progress($@"ARINC-429. Выход 2 - ИСПРАВЕН");
@@ -130,7 +130,7 @@ namespace ElbeBex.Mds
             if (!isInput1Exs1 && !isInput1Exs2 && isInput2Exs1 && !isInput2Exs2)
             {
                 // Only channel 2 works, so output 2 and input 2 are chosen for later steps.
-                Param.AscdOutputSelection = EArincChannelEnum.Channel2;
+                Param.AscdOutputSelection = EArincChannelEnum.Output2;
                 Param.RruInputSelection = EInputSelectionEnum.Input2;
                 progress($@"ARINC-429. Выход 1 - НЕИСПРАВЕН");
                 progress($@"ARINC-429. Выход 2 - ИСПРАВЕН");
@@ -150,7 +150,7 @@ namespace ElbeBex.Mds
             /// ИК1 — исправен, ИК2 — нет, Вход БРП — исправен
             if (isInput1Exs1 && !isInput1Exs2 && !isInput2Exs2 && !isInput2Exs1)
             {
-                Param.AscdOutputSelection = EArincChannelEnum.Channel1;
+                Param.AscdOutputSelection = EArincChannelEnum.Output1;
                 Param.RruInputSelection = EInputSelectionEnum.Input1;
                 progress($@"ARINC-429. Выход 1 - ИСПРАВЕН");
                 progress($@"ARINC-429. Выход 2 - НЕИСПРАВЕН");
@@ -170,7 +170,7 @@ namespace ElbeBex.Mds
             {
                 // Word seen with both selections while on output 1 and never on output 2 is read
                 // as a stuck selection: channel 1 is usable, channel 2 cannot be judged.
-                Param.AscdOutputSelection = EArincChannelEnum.Channel1;
+                Param.AscdOutputSelection = EArincChannelEnum.Output1;
                 Param.RruInputSelection = EInputSelectionEnum.Input1;
                 progress($@"ARINC-429. Выход 1 - ИСПРАВЕН");
                 progress($@"ARINC-429. Выход 2 - СОСТОЯНИЕ НЕИЗВЕСТНО");
@@ -190,7 +190,7 @@ namespace ElbeBex.Mds
             {
                 // Mirror of the stuck-selection case on channel 2, so output 2 and input 2 are
                 // chosen.
-                Param.AscdOutputSelection = EArincChannelEnum.Channel2;
+                Param.AscdOutputSelection = EArincChannelEnum.Output2;
                 Param.RruInputSelection = EInputSelectionEnum.Input2;
                 progress($@"ARINC-429. Выход 1 - СОСТОЯНИЕ НЕИЗВЕСТНО");
                 progress($@"ARINC-429. Выход 2 - ИСПРАВЕН");

@@ -42,13 +42,13 @@ namespace ElbeBex.Mds
                 return ScriptResult.Unknown;
             }
 
-            await Drivers.MdsHelper.SetRruControlDiscreteIls(Ascd.Driver, EControlEnum.Off, progress);
+            await Drivers.MdsHelper.SetRruControlDiscreteIls(Ascd.Driver, EControlEnum.Breakdown, progress);
             // The wait gives the unit time to react to the discrete before its state is sampled.
             await Wait(0.75);
             var state = await CheckRruStateIls(Param.RruOutputChannel.Value, 3.0, progress);
             // The control discrete is restored before the result is evaluated, so the unit is left
             // in normal mode on every return path.
-            await Drivers.MdsHelper.SetRruControlDiscreteIls(Ascd.Driver, EControlEnum.Work, progress);
+            await Drivers.MdsHelper.SetRruControlDiscreteIls(Ascd.Driver, EControlEnum.Normal, progress);
             switch (state)
             {
                 case RruState.Standby:

@@ -47,7 +47,7 @@ namespace ElbeBex.Mds
             }
 
             // Установка дискретного сигнала
-            await MdsHelper.SetRruControlDiscrete(Ascd.Driver, EControlEnum.Work, progress);
+            await MdsHelper.SetRruControlDiscrete(Ascd.Driver, EControlEnum.State1, progress);
 
             // Ожидание перехода в работоспособность
             await Wait(6, progress);
@@ -57,7 +57,7 @@ namespace ElbeBex.Mds
 
             // The discrete is put back to State2 before the state is judged, so it is reset on
             // every path that reaches the switch.
-            await MdsHelper.SetRruControlDiscrete(Ascd.Driver, EControlEnum.SelfTest, progress);
+            await MdsHelper.SetRruControlDiscrete(Ascd.Driver, EControlEnum.State2, progress);
 
             switch (finallyState)
             {

@@ -54,7 +54,7 @@ namespace ElbeBex.Mds
 
             // The selector read from the driver is changed in place and copied back, so its other
             // settings stay as they are.
-            selector.Kit = EKitOutputEnum.Kit1;
+            selector.Kit = EKitOutputEnum.типаКомплект1;
             progress("Назначение номера комплекта: 'Комплект 1'");
             await Ascd.Driver.SetIlsOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             progress(string.Format("Ожидание смены номера комплекта {0} сек.", Delay));
@@ -79,11 +79,11 @@ namespace ElbeBex.Mds
                 // The word is read from channel 1 when the output channel is Channel1 or Both. Any
                 // other setting reads channel 2.
                 var word173 = (Param.RruOutputChannel == RruOutputChannel.Channel1 || Param.RruOutputChannel == RruOutputChannel.Both) ? words.Channel1.Word173.Word : words.Channel2.Word173.Word;
-                if (word173.SourceID == ESourceIDEnum.Kit1)
+                if (word173.SourceID == ESourceIDEnum.типаКомплект1)
                 {
                     progress("Считанный идентификатор источника: 'Комплект 1' (Соответствует назначенному)");
-                    Param.OutputKit = EKitOutputEnum.Kit1;
-                    Param.SourceID = ESourceIDEnum.Kit1;
+                    Param.OutputKit = EKitOutputEnum.типаКомплект1;
+                    Param.SourceID = ESourceIDEnum.типаКомплект1;
 
                     ScriptResultsKeyValue[InKitResultKeyHelper.GetStringName(InKitResultKey.Kit1)] = new[] { ScriptResultHalper.GetDisplayName(ScriptResult.Passed) };
                     result = ScriptResult.Passed;
@@ -92,13 +92,13 @@ namespace ElbeBex.Mds
                 {
                     // Any source ID other than kit 2 is shown as 'Комплект 3'. This includes a
                     // source ID that is neither kit.
-                    progress(string.Format("Считанный идентификатор источника: '{0}' (Не соответствует назначенному)", word173.SourceID == ESourceIDEnum.Kit2 ? "Комплект 2" : "Комплект 3"));
+                    progress(string.Format("Считанный идентификатор источника: '{0}' (Не соответствует назначенному)", word173.SourceID == ESourceIDEnum.типаКомплект2 ? "Комплект 2" : "Комплект 3"));
                     result = ScriptResult.Failed;
                     ScriptResultsKeyValue[InKitResultKeyHelper.GetStringName(InKitResultKey.Kit1)] = new[] { ScriptResultHalper.GetDisplayName(ScriptResult.Failed) };
                 }
             }
 
-            selector.Kit = EKitOutputEnum.Kit2;
+            selector.Kit = EKitOutputEnum.типаКомплект2;
             progress("Назначение номера комплекта: 'Комплект 2'");
             // The same selector object is reused, so only the kit changes between the two
             // assignments.
@@ -119,7 +119,7 @@ namespace ElbeBex.Mds
             {
                 var words = await Ascd.Driver.ArincWordsIls();
                 var word173 = (Param.RruOutputChannel == RruOutputChannel.Channel1 || Param.RruOutputChannel == RruOutputChannel.Both) ? words.Channel1.Word173.Word : words.Channel2.Word173.Word;
-                if (word173.SourceID == ESourceIDEnum.Kit2)
+                if (word173.SourceID == ESourceIDEnum.типаКомплект2)
                 {
                     progress("Считанный идентификатор источника: 'Комплект 2' (Соответствует назначенному)");
                     // Kit 2 matched. The overall result is Passed only when kit 1 also passed; if
@@ -127,13 +127,13 @@ namespace ElbeBex.Mds
                     result = result == ScriptResult.Failed ? ScriptResult.Unknown : ScriptResult.Passed;
                     // When both kits pass, the stored output kit and source ID are set back to kit
                     // 1. Otherwise kit 2, the last assignment that was confirmed, is kept.
-                    Param.OutputKit = result == ScriptResult.Passed ? EKitOutputEnum.Kit1 : EKitOutputEnum.Kit2;
-                    Param.SourceID = result == ScriptResult.Passed ? ESourceIDEnum.Kit1 : ESourceIDEnum.Kit2;
+                    Param.OutputKit = result == ScriptResult.Passed ? EKitOutputEnum.типаКомплект1 : EKitOutputEnum.типаКомплект2;
+                    Param.SourceID = result == ScriptResult.Passed ? ESourceIDEnum.типаКомплект1 : ESourceIDEnum.типаКомплект2;
                     ScriptResultsKeyValue[InKitResultKeyHelper.GetStringName(InKitResultKey.Kit2)] = new[] { ScriptResultHalper.GetDisplayName(ScriptResult.Passed) };
                 }
                 else
                 {
-                    progress(string.Format("Считанный идентификатор источника: '{0}' (Не соответствует назначенному)", word173.SourceID == ESourceIDEnum.Kit1 ? "Комплект 1" : "Комплект 3"));
+                    progress(string.Format("Считанный идентификатор источника: '{0}' (Не соответствует назначенному)", word173.SourceID == ESourceIDEnum.типаКомплект1 ? "Комплект 1" : "Комплект 3"));
                     // Kit 2 mismatched. A kit 1 pass becomes Unknown because of the mixed outcome.
                     // A kit 1 fail or Unknown becomes Failed.
                     result = result == ScriptResult.Passed ? ScriptResult.Unknown : ScriptResult.Failed;

@@ -62,12 +62,12 @@ namespace ElbeBex.Mds
 
             await Drivers.MdsHelper.SetRruInput(Ascd.Driver, Param.RruInputSelection.Value, progress);
 
-            var result = await Check(ESourceIDEnum.Kit1, EKitOutputEnum.Kit1, progress);
+            var result = await Check(ESourceIDEnum.типаКомплект1, EKitOutputEnum.типаКомплект1, progress);
             // Each combination is reduced with Math.Min on the enum's integer values. The
             // lowest-valued ScriptResult across the four checks becomes the overall result.
-            result = (ScriptResult)Math.Min((int)await Check(ESourceIDEnum.Kit1, EKitOutputEnum.Kit2, progress), (int)result);
-            result = (ScriptResult)Math.Min((int)await Check(ESourceIDEnum.Kit2, EKitOutputEnum.Kit2, progress), (int)result);
-            result = (ScriptResult)Math.Min((int)await Check(ESourceIDEnum.Kit2, EKitOutputEnum.Kit1, progress), (int)result);
+            result = (ScriptResult)Math.Min((int)await Check(ESourceIDEnum.типаКомплект1, EKitOutputEnum.типаКомплект2, progress), (int)result);
+            result = (ScriptResult)Math.Min((int)await Check(ESourceIDEnum.типаКомплект2, EKitOutputEnum.типаКомплект2, progress), (int)result);
+            result = (ScriptResult)Math.Min((int)await Check(ESourceIDEnum.типаКомплект2, EKitOutputEnum.типаКомплект1, progress), (int)result);
             ScriptResultsKeyValue[SourceIdBanResultKeyHelper.GetStringName(SourceIdBanResultKey.IdKitR)] = new[] { ScriptResultHalper.GetDisplayName(result) };
             return result;
         }
@@ -89,7 +89,7 @@ namespace ElbeBex.Mds
             word.Angle = 0;
             // The word is sent with an open-circuit SSM and angle 0, so only its source ID varies
             // between checks.
-            word.Word.Ssm = ESsmBNREnum.NormalOperation;
+            word.Word.Ssm = ESsmBNREnum.типаOpenCircuit;
 
             await Presettings.AscdStartCyclicSending(Ascd.Driver, Lib, word, Param.AscdOutputSelection.Value, progress);
             // This gives the unit time to receive the cyclic word and update its interval
@@ -127,8 +127,8 @@ namespace ElbeBex.Mds
         private bool EqualsId(ESourceIDEnum sourceId, EKitOutputEnum kit)
         {
             // Any value other than kit 1 counts as 2, on both sides of the comparison.
-            var i = sourceId == ESourceIDEnum.Kit1 ? 1 : 2;
-            var j = kit == EKitOutputEnum.Kit1 ? 1 : 2;
+            var i = sourceId == ESourceIDEnum.типаКомплект1 ? 1 : 2;
+            var j = kit == EKitOutputEnum.типаКомплект1 ? 1 : 2;
             return i == j;
         }
     }

@@ -36,7 +36,7 @@ namespace ElbeBex.Mds
         /// </summary>
         public static SourceIdBanResultKey GetKey(ESourceIDEnum sourceId, EKitOutputEnum kit)
         {
-            var strKey = $"Id{(sourceId == ESourceIDEnum.Kit1 ? 1 : 2)}Kit{(kit == EKitOutputEnum.Kit1 ? 1 : 2)}";
+            var strKey = $"Id{(sourceId == ESourceIDEnum.EN_1 ? 1 : 2)}Kit{(kit == EKitOutputEnum.EN_KOMPL_1 ? 1 : 2)}";
             return Enum.GetValues(typeof(SourceIdBanResultKey)).Cast<SourceIdBanResultKey>().FirstOrDefault(a => a.ToString("G").Equals(strKey, StringComparison.OrdinalIgnoreCase));
         }
     }
@@ -74,12 +74,12 @@ namespace ElbeBex.Mds
             await Drivers.MdsHelper.SetRruInput(Ascd.Driver, Param.RruInputSelection.Value, progress);
             // All four source/kit pairs are checked. A word must appear only when the source
             // number matches the kit number.
-            var result = await Check(ESourceIDEnum.Kit1, EKitOutputEnum.Kit1, progress);
+            var result = await Check(ESourceIDEnum.EN_1, EKitOutputEnum.EN_KOMPL_1, progress);
             // Casting to int and taking Math.Min keeps the worst verdict, which relies on the
             // ScriptResult ordering.
-            result = (ScriptResult)Math.Min((int)await Check(ESourceIDEnum.Kit1, EKitOutputEnum.Kit2, progress), (int)result);
-            result = (ScriptResult)Math.Min((int)await Check(ESourceIDEnum.Kit2, EKitOutputEnum.Kit2, progress), (int)result);
-            result = (ScriptResult)Math.Min((int)await Check(ESourceIDEnum.Kit2, EKitOutputEnum.Kit1, progress), (int)result);
+            result = (ScriptResult)Math.Min((int)await Check(ESourceIDEnum.EN_1, EKitOutputEnum.EN_KOMPL_2, progress), (int)result);
+            result = (ScriptResult)Math.Min((int)await Check(ESourceIDEnum.EN_2, EKitOutputEnum.EN_KOMPL_2, progress), (int)result);
+            result = (ScriptResult)Math.Min((int)await Check(ESourceIDEnum.EN_2, EKitOutputEnum.EN_KOMPL_1, progress), (int)result);
             ScriptResultsKeyValue[SourceIdBanResultKeyHelper.GetStringName(SourceIdBanResultKey.IdKitR)] = new[] { ScriptResultHalper.GetDisplayName(result) };
 
             return result;
@@ -94,7 +94,7 @@ namespace ElbeBex.Mds
             await Drivers.MdsHelper.SetRruKit(Ascd.Driver, kit, progress);
             // Word 034 is sent for 108.0 with a normal SSM; only the source ID changes between
             // checks.
-            var word = new ArincWord034(Lib) { SourceId = sourceId, Frequence = 108.0, Word = { Ssm = ESsmBCDEnum.Plus } };
+            var word = new ArincWord034(Lib) { SourceId = sourceId, Frequence = 108.0, Word = { Ssm = ESsmBCDEnum.EN_BCD_Normal } };
             await Presettings.AscdStartCyclicSending(Ascd.Driver, Lib, word, Param.AscdOutputSelection.Value, progress);
             // Cyclic sending runs for one second so the interval statistics can record whether any
             // reply was seen.
@@ -122,8 +122,8 @@ namespace ElbeBex.Mds
 
         private bool EqualsId(ESourceIDEnum sourceId, EKitOutputEnum kit)
         {
-            var a = sourceId == ESourceIDEnum.Kit1 ? 1 : 2;
-            var b = kit == EKitOutputEnum.Kit1 ? 1 : 2;
+            var a = sourceId == ESourceIDEnum.EN_1 ? 1 : 2;
+            var b = kit == EKitOutputEnum.EN_KOMPL_1 ? 1 : 2;
             return a == b;
         }
     }

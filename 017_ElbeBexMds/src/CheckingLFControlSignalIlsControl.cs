@@ -97,7 +97,7 @@ namespace ElbeBex.Mds
             // channel 1.
             await TektronixDriverHelper.SetCommonParameters(this.Oscilloscope.Driver, ChannelEnum.Ch1, CouplingEnum.Ac, TriggerMode.Auto, 0);
             await TektronixDriverHelper.SetPositionParameters(this.Oscilloscope.Driver, ChannelEnum.Ch1, 0.01, 0, 0.5, 0);
-            await MdsHelper.SetOscilloscopeIls(this.Ascd.Driver, EIlsCommutationEnum.LfControl, progress);
+            await MdsHelper.SetOscilloscopeIls(this.Ascd.Driver, EIlsCommutationEnum.ON_4, progress);
 
             await this.Wait(1, progress);
             var pkpk = await this.Oscilloscope.Driver.GetPkPk(ChannelEnum.Ch1);

@@ -77,11 +77,11 @@ namespace ElbeBex.Mds
             // switching to AC with 0.2 V.
             await TektronixDriverHelper.SetCommonParameters(this.Oscilloscope.Driver, ChannelEnum.Ch1, CouplingEnum.Dc, TriggerMode.Auto, 0);
             await TektronixDriverHelper.SetPositionParameters(this.Oscilloscope.Driver, ChannelEnum.Ch1, 0.01, 0, 5, 0);
-            await MdsHelper.SetOscilloscopeIls(this.Ascd.Driver, EIlsCommutationEnum.LfGpScaling, progress);
+            await MdsHelper.SetOscilloscopeIls(this.Ascd.Driver, EIlsCommutationEnum.ON_3, progress);
 
             // Unlike the control script, the result of the mode switch is not checked here, so
             // measurements go ahead even if it failed.
-            await this.SetStandbyMode(progress, CurrDevTypeEnum.Glide);
+            await this.SetStandbyMode(progress, CurrDevTypeEnum.GP);
 
             await this.Wait(2, progress);
             double mean_min = await this.Oscilloscope.Driver.GetMean(ChannelEnum.Ch1);
@@ -106,7 +106,7 @@ namespace ElbeBex.Mds
             // mean would be taken under AC coupling.
             await this.Oscilloscope.Driver.SetCoupling(ChannelEnum.Ch1, CouplingEnum.Dc);
             await this.Oscilloscope.Driver.SetVerticalScale(ChannelEnum.Ch1, 5);
-            await this.SetSelfTestMode(progress, CurrDevTypeEnum.Glide);
+            await this.SetSelfTestMode(progress, CurrDevTypeEnum.GP);
 
             // Longer 5 s settle after entering self-test than the 2 s used in standby.
             await this.Wait(5, progress);
@@ -135,7 +135,7 @@ namespace ElbeBex.Mds
             this.ScriptResultsKeyValue[LFMXPResultKey] = new[] { GetStringValue(pkpk_max, 2) };
 
             // Returns the GP channel to standby before the Passed result is reported.
-            await this.SetStandbyMode(progress, CurrDevTypeEnum.Glide);
+            await this.SetStandbyMode(progress, CurrDevTypeEnum.GP);
 
             return ScriptResult.Passed;
         }

@@ -67,7 +67,7 @@ namespace ElbeBex.Mds
         protected override async Task<ScriptResult> ScriptBody(CancellationToken cancel, ProgressCallback progress)
         {
             // If standby cannot be set nothing is measured, and the overall key records Error.
-            if (!await SetStandbyMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Glide))
+            if (!await SetStandbyMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.GP))
             {
                 ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(ScriptResult.Error) };
                 return ScriptResult.Error;
@@ -75,7 +75,7 @@ namespace ElbeBex.Mds
 
             await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, ChannelEnum.Ch1, CouplingEnum.Ac, TriggerMode.Auto);
             await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, ChannelEnum.Ch1, 0.01, 0, 0.2);            
-            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, Net.Services.ASCD.EIlsCommutationEnum.LfGp, progress);
+            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, Net.Services.ASCD.EIlsCommutationEnum.nchGp, progress);
             await Wait(1, progress);
             var pkpk = await Oscilloscope.Driver.GetPkPk(ChannelEnum.Ch1, true);
             var wave = await Oscilloscope.Driver.GetWaveFormData();
@@ -125,7 +125,7 @@ namespace ElbeBex.Mds
             ResultCollection.Add(pkpk < (1 + 0.5)? ScriptResult.Passed: ScriptResult.Failed);
             ScriptResultsKeyValue[LFLNResultKey] = new[] { Math.Round(pkpk, 2).ToString("F2", CultureInfo.InvariantCulture), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 
-            if (!await SetSelfTestMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Glide))
+            if (!await SetSelfTestMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.GP))
             {
                 ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(ScriptResult.Error) };
                 return ScriptResult.Error;
@@ -172,7 +172,7 @@ namespace ElbeBex.Mds
             // The overall verdict is the least favourable of every verdict collected in both
             // modes.
             ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(GetMinResult()) };
-            await SetStandbyMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Glide);
+            await SetStandbyMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.GP);
             return GetMinResult();
         }
     }

@@ -68,7 +68,7 @@ namespace ElbeBex.Mds
 
             // The oscilloscope must be switched to the LF line before any reading, or channel 1
             // measures whatever was routed before.
-            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, Net.Services.ASCD.EIlsCommutationEnum.LfLocScaling, progress);
+            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, Net.Services.ASCD.EIlsCommutationEnum.nch, progress);
             await SetStandbyMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Loc);
 
             // Lets the output and the scope settle after the mode change before the first mean is

@@ -94,7 +94,7 @@ namespace ElbeBex.Mds
         {
             // Standby has to succeed before the oscilloscope is set up; otherwise the run stops
             // with Error and only the overall key is written.
-            var setStandBy = await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
+            var setStandBy = await SetStandbyMode(progress, CurrDevTypeEnum.Ascd);
             
             if (!setStandBy)
             {
@@ -117,7 +117,7 @@ namespace ElbeBex.Mds
                 0.2,
                 0);
             // 3
-            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.LfLoc, progress);
+            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.Ils2_GPRMK, progress);
 
             // 4
             await Wait(1, progress);
@@ -188,7 +188,7 @@ namespace ElbeBex.Mds
             #region Для режима включенной передачи
 
             // 11 + 12
-            var setSelfTest = await SetSelfTestMode(progress, CurrDevTypeEnum.Loc);
+            var setSelfTest = await SetSelfTestMode(progress, CurrDevTypeEnum.Ascd);
             
             if (!setSelfTest)
             {
@@ -261,7 +261,7 @@ namespace ElbeBex.Mds
 
             // Returns the unit to standby before reporting; its outcome is not checked, so a
             // failed switch here does not change the result.
-            await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Ascd);
             return GetMinResult();
         }
         #endregion

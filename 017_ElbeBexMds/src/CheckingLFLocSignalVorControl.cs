@@ -62,7 +62,7 @@ namespace ElbeBex.Mds
 
             await TektronixDriverHelper.SetCommonParameters(this.Oscilloscope.Driver, ChannelEnum.Ch1, CouplingEnum.Ac, TriggerMode.Auto);
             await TektronixDriverHelper.SetPositionParameters(this.Oscilloscope.Driver, ChannelEnum.Ch1, 0.01, 0, 0.2);
-            await ElbeBex.Mds.Drivers.MdsHelper.SetOscilloscopeVor(this.Ascd.Driver, EVorCommutationEnum.LfLoc,progress);
+            await ElbeBex.Mds.Drivers.MdsHelper.SetOscilloscopeVor(this.Ascd.Driver, EVorCommutationEnum.Osc2,progress);
 
             await this.Wait(1, progress);
             double pkpk = await this.Oscilloscope.Driver.GetPkPk(ChannelEnum.Ch1);

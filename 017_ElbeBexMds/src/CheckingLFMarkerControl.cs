@@ -76,7 +76,7 @@ namespace ElbeBex.Mds
 
 			await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, channel, CouplingEnum.Dc, TriggerMode.Auto);
 			await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 1*Math.Pow(10, -3), 0, 0.1, 0);
-			await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.LfMarker, progress);
+			await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.C4, progress);
 			await SetStandbyMode(progress);
 
 			// The generator is off here, so the mean must stay below 0.25 V to pass.

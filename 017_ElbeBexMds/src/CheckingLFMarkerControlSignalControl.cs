@@ -141,7 +141,7 @@ namespace ElbeBex.Mds
 
             await MdsHelper.SetOscilloscopeVor(
                Ascd.Driver,
-               EVorCommutationEnum.LfMarkerControl,
+               EVorCommutationEnum.VorContainer,
                progress);
 
             await SetStandbyMode(progress);

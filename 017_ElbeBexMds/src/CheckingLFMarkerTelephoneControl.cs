@@ -79,7 +79,7 @@ namespace ElbeBex.Mds
 
 			await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, channel, CouplingEnum.Dc, TriggerMode.Auto, 0);
 			await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 0.01, 0, 1, 0);
-			await Ascd.Driver.SetOscilloscopeVor(EVorCommutationEnum.MarkerTelephone, progress);
+			await Ascd.Driver.SetOscilloscopeVor(EVorCommutationEnum.Dme, progress);
 			await SetStandbyMode(progress);
 
 			var lOff = await Oscilloscope.Driver.GetMean(channel);

@@ -72,10 +72,10 @@ namespace ElbeBex.Mds
         {
             // Standby is set before commutation and the ban input are changed; self-test is
             // enabled only after the oscilloscope is ready to capture.
-            await SetStandbyMode(progress, CurrDevTypeEnum.Vor);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Cuu);
 
             //Настраиваем осциллограф
-            await Ascd.Driver.SetOscilloscopeVor(EVorCommutationEnum.Rpm, progress);
+            await Ascd.Driver.SetOscilloscopeVor(EVorCommutationEnum.F, progress);
 
             // The selector is read, edited and written back whole, so the other selector fields
             // keep the values the unit already reports.
@@ -104,7 +104,7 @@ namespace ElbeBex.Mds
             await Wait(1, progress);
 
             //настраиваем КГ
-            await SetSelfTestMode(progress, CurrDevTypeEnum.Vor);
+            await SetSelfTestMode(progress, CurrDevTypeEnum.Cuu);
 
             #region TLFRt_a Тригерный уровень
 
@@ -163,7 +163,7 @@ namespace ElbeBex.Mds
                 {
                     case RruOutputChannel.Channel1:
                         var word = (await Ascd.Driver.ArincWordsVor()).Channel1.Word222.Word;
-                        ResultCollection.Add(word.SpanMarker == ESpanMarkerEnum.In
+                        ResultCollection.Add(word.SpanMarker == ESpanMarkerEnum.On
                             ? ScriptResult.Passed
                             : ScriptResult.Failed);
                         // TLFRt_w defaults to two Dash cells but is overwritten here with a single
@@ -175,7 +175,7 @@ namespace ElbeBex.Mds
                         break;
                     default:
                         var word2 = (await Ascd.Driver.ArincWordsVor()).Channel2.Word222.Word;
-                        ResultCollection.Add(word2.SpanMarker == ESpanMarkerEnum.In
+                        ResultCollection.Add(word2.SpanMarker == ESpanMarkerEnum.On
                             ? ScriptResult.Passed
                             : ScriptResult.Failed);
                         ScriptResultsKeyValue[SpanMarkerResultKey] = new[]
@@ -222,7 +222,7 @@ namespace ElbeBex.Mds
 
             // The unit is put back in standby before the ban input is cleared, the reverse of the
             // order used at the start.
-            await SetStandbyMode(progress, CurrDevTypeEnum.Vor);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Cuu);
 
             // The selector is read again rather than reusing the earlier copy, so only RpmBan is
             // changed on top of the unit's current selector state.

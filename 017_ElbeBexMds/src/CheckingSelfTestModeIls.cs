@@ -63,14 +63,14 @@ namespace ElbeBex.Mds
             }
 
             // Перевод в режим 'Дежурство'
-            await SetStandbyMode(progress, CurrDevTypeEnum.None);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Undefined);
 
             #region ASCD Pk Selectors
 
             BIlsOutputSelector selector = await Ascd.Driver.GetIlsOutputSelector();
             // The selector is read, changed, shown to the operator and then written back whole, so
             // the other fields keep the values the driver returned.
-            selector.PcBan = EPkBanEnum.Ban;
+            selector.PcBan = EPkBanEnum.PKmodeDVTMG1;
 
             progress.Invoke(
                 $"{selector.PcBanItemProxyType().Title}: {InstanceAdapter.GetBitfieldStringValue(selector.PcBanGetInstance())}",
@@ -117,7 +117,7 @@ namespace ElbeBex.Mds
                 a => a.Word173.Exist,
                 ssm173Getter,
                 ssm173InstGetter,
-                CurrDevTypeEnum.Loc,
+                CurrDevTypeEnum.undefinedCourse,
                 progress,
                 Self1LKey, Self2LKey, Self3LKey);
 
@@ -133,7 +133,7 @@ namespace ElbeBex.Mds
                 a => a.Word174.Exist,
                 ssm174Getter,
                 ssm174InstGetter,
-                CurrDevTypeEnum.Glide,
+                CurrDevTypeEnum.undefinedGlissade,
                 progress,
                 Self1GKey, Self2GKey, Self3GKey);
             ResultCollection.Add(locResult);
@@ -188,21 +188,21 @@ namespace ElbeBex.Mds
                         : new List<double>()
                 },
                 {
-                    ESsmBNREnum.Fail,
-                    lastSsm == ESsmBNREnum.Fail 
+                    ESsmBNREnum.MalfunctionWarning,
+                    lastSsm == ESsmBNREnum.MalfunctionWarning 
                         ? new List<double>() {(DateTime.Now - date).TotalSeconds}
                         : new List<double>()
                 },
                 {
-                    ESsmBNREnum.FunctionalTest,
+                    ESsmBNREnum.FunctionalTestCondition,
 
-                    lastSsm == ESsmBNREnum.FunctionalTest 
+                    lastSsm == ESsmBNREnum.FunctionalTestCondition 
                         ? new List<double>() {(DateTime.Now - date).TotalSeconds}
                         : new List<double>()
                 },
                 {
-                    ESsmBNREnum.Fail,
-                    lastSsm == ESsmBNREnum.Fail
+                    ESsmBNREnum.Invalid,
+                    lastSsm == ESsmBNREnum.Invalid
                         ? new List<double>() {(DateTime.Now - date).TotalSeconds}
                         : new List<double>()
                 }
@@ -255,8 +255,8 @@ namespace ElbeBex.Mds
             // Threshold seconds. Example: periods of 4 s and 6 s give 10 s, which counts. Time in
             // Invalid is recorded but never counted.
             bool summ1 = state[ESsmBNREnum.NormalOperation].Sum() >= Threshold;
-            bool summ2 = state[ESsmBNREnum.Fail].Sum() >= Threshold;
-            bool summ3 = state[ESsmBNREnum.FunctionalTest].Sum() >= Threshold;
+            bool summ2 = state[ESsmBNREnum.MalfunctionWarning].Sum() >= Threshold;
+            bool summ3 = state[ESsmBNREnum.FunctionalTestCondition].Sum() >= Threshold;
 
             // Normal operation only, with no warning and no functional-test time, means the unit
             // never went through the stages. Stage 1 fails and the later stages are not judged.

@@ -61,7 +61,7 @@ namespace ElbeBex.Mds
 
             var selector = await Ascd.Driver.GetVorOutputSelector();
             selector.AfumCorrect = EAfumStateEnum.Correct;
-            selector.RpmBan = ERpmBanEnum.On;
+            selector.RpmBan = ERpmBanEnum.Banned;
             progress($"{selector.AfumCorrectItemProxyType().Title}: {selector.AfumCorrectGetInstance().GetBitfieldStringValue()}");
             progress($"{selector.RpmBanItemProxyType().Title}: {selector.RpmBanGetInstance().GetBitfieldStringValue()}");
             // Copies the locally modified selector into the driver's instance; the changes to
@@ -96,10 +96,10 @@ namespace ElbeBex.Mds
             // Seeds one list per SSM state. The state read at the start gets an open interval,
             // with a near-zero value that is overwritten later; the others start empty so that
             // their Sum() is 0.
-            acc.Add(ESsmBNREnum.NormalOperation, lastWord.Ssm == ESsmBNREnum.NormalOperation ? new List<double>() { (DateTime.Now - date).TotalSeconds } : new List<double> { });
-            acc.Add(ESsmBNREnum.NoComputedData, lastWord.Ssm == ESsmBNREnum.NoComputedData ? new List<double>() { (DateTime.Now - date).TotalSeconds } : new List<double> { });
-            acc.Add(ESsmBNREnum.FunctionalTest, lastWord.Ssm == ESsmBNREnum.FunctionalTest ? new List<double>() { (DateTime.Now - date).TotalSeconds } : new List<double> { });
-            acc.Add(ESsmBNREnum.NormalOperation, lastWord.Ssm == ESsmBNREnum.NormalOperation ? new List<double>() { (DateTime.Now - date).TotalSeconds } : new List<double> { });
+            acc.Add(ESsmBNREnum.PM48_14_4, lastWord.Ssm == ESsmBNREnum.PM48_14_4 ? new List<double>() { (DateTime.Now - date).TotalSeconds } : new List<double> { });
+            acc.Add(ESsmBNREnum.NO_COMPUTED_DATA, lastWord.Ssm == ESsmBNREnum.NO_COMPUTED_DATA ? new List<double>() { (DateTime.Now - date).TotalSeconds } : new List<double> { });
+            acc.Add(ESsmBNREnum.FUNCTIONAL_TEST, lastWord.Ssm == ESsmBNREnum.FUNCTIONAL_TEST ? new List<double>() { (DateTime.Now - date).TotalSeconds } : new List<double> { });
+            acc.Add(ESsmBNREnum.NORMAL, lastWord.Ssm == ESsmBNREnum.NORMAL ? new List<double>() { (DateTime.Now - date).TotalSeconds } : new List<double> { });
             var state = acc;
 
             // Uses the Seconds component, not TotalSeconds. The loop runs while the elapsed time
@@ -148,9 +148,9 @@ namespace ElbeBex.Mds
             // Each flag is true when the total time spent in that SSM state across all intervals
             // reaches 9 seconds. For example, intervals of 4.2 s and 5.1 s in FUNCTIONAL_TEST sum
             // to 9.3 s, so t3 is true. NORMAL time is recorded but not judged.
-            var t1 = state[ESsmBNREnum.NormalOperation].Sum() >= Threshold;
-            var t2 = state[ESsmBNREnum.NoComputedData].Sum() >= Threshold;
-            var t3 = state[ESsmBNREnum.FunctionalTest].Sum() >= Threshold;
+            var t1 = state[ESsmBNREnum.PM48_14_4].Sum() >= Threshold;
+            var t2 = state[ESsmBNREnum.NO_COMPUTED_DATA].Sum() >= Threshold;
+            var t3 = state[ESsmBNREnum.FUNCTIONAL_TEST].Sum() >= Threshold;
 
             // The stage outcomes are decoded from which states lasted at least 9 s. t1 alone gives
             // stage 1 Failed. t1 with t2 gives stage 1 Passed and stage 2 Failed. t1 with t3 gives

@@ -50,84 +50,84 @@ namespace ElbeBex.Mds
         {
             // The ContainsKey guards let this run more than once without duplicate keys in the
             // rail maps. The ScriptResultsKeyValue.Add calls below have no such guard.
-            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u20v))
+            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.CheckU20v))
             {
-                _voltTestCom.Add(EVorCommutationEnum.u20v, "u20v");
+                _voltTestCom.Add(EVorCommutationEnum.CheckU20v, "u20v");
             }
 
-            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u15v))
+            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.CheckU15v))
             {
-                _voltTestCom.Add(EVorCommutationEnum.u15v, "u15v");
+                _voltTestCom.Add(EVorCommutationEnum.CheckU15v, "u15v");
             }
 
-            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u5v))
+            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.CheckU5v))
             {
-                _voltTestCom.Add(EVorCommutationEnum.u5v, "u5v");
+                _voltTestCom.Add(EVorCommutationEnum.CheckU5v, "u5v");
             }
 
-            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u_15v))
+            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.CheckUM15v))
             {
-                _voltTestCom.Add(EVorCommutationEnum.u_15v, "u-15v");
+                _voltTestCom.Add(EVorCommutationEnum.CheckUM15v, "u-15v");
             }
 
-            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u20v))
+            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.CheckU20v))
             {
-                _voltTestImg.Add(EVorCommutationEnum.u20v, Value20V);
+                _voltTestImg.Add(EVorCommutationEnum.CheckU20v, Value20V);
             }
 
-            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u15v))
+            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.CheckU15v))
             {
-                _voltTestImg.Add(EVorCommutationEnum.u15v, Value15V);
+                _voltTestImg.Add(EVorCommutationEnum.CheckU15v, Value15V);
             }
 
-            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u5v))
+            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.CheckU5v))
             {
-                _voltTestImg.Add(EVorCommutationEnum.u5v, Value5V);
+                _voltTestImg.Add(EVorCommutationEnum.CheckU5v, Value5V);
             }
 
-            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u_15v))
+            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.CheckUM15v))
             {
-                _voltTestImg.Add(EVorCommutationEnum.u_15v, ValueM15V);
+                _voltTestImg.Add(EVorCommutationEnum.CheckUM15v, ValueM15V);
             }
 
-            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u20v))
+            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.CheckU20v))
             {
-                _pulseTestCom.Add(EVorCommutationEnum.u20v, "p20v");
+                _pulseTestCom.Add(EVorCommutationEnum.CheckU20v, "p20v");
             }
 
-            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u15v))
+            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.CheckU15v))
             {
-                _pulseTestCom.Add(EVorCommutationEnum.u15v, "p15v");
+                _pulseTestCom.Add(EVorCommutationEnum.CheckU15v, "p15v");
             }
 
-            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u5v))
+            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.CheckU5v))
             {
-                _pulseTestCom.Add(EVorCommutationEnum.u5v, "p5v");
+                _pulseTestCom.Add(EVorCommutationEnum.CheckU5v, "p5v");
             }
 
-            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u_15v))
+            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.CheckUM15v))
             {
-                _pulseTestCom.Add(EVorCommutationEnum.u_15v, "p-15v");
+                _pulseTestCom.Add(EVorCommutationEnum.CheckUM15v, "p-15v");
             }
 
-            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u20v))
+            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.CheckU20v))
             {
-                _pulseTestImg.Add(EVorCommutationEnum.u20v, Pulse20V);
+                _pulseTestImg.Add(EVorCommutationEnum.CheckU20v, Pulse20V);
             }
 
-            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u15v))
+            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.CheckU15v))
             {
-                _pulseTestImg.Add(EVorCommutationEnum.u15v, Pulse15V);
+                _pulseTestImg.Add(EVorCommutationEnum.CheckU15v, Pulse15V);
             }
 
-            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u5v))
+            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.CheckU5v))
             {
-                _pulseTestImg.Add(EVorCommutationEnum.u5v, Pulse5V);
+                _pulseTestImg.Add(EVorCommutationEnum.CheckU5v, Pulse5V);
             }
 
-            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u_15v))
+            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.CheckUM15v))
             {
-                _pulseTestImg.Add(EVorCommutationEnum.u_15v, PulseM15V);
+                _pulseTestImg.Add(EVorCommutationEnum.CheckUM15v, PulseM15V);
             }
 
             ScriptResultsKeyValue.Add(Value20V, new[] { Dash });
@@ -217,7 +217,7 @@ namespace ElbeBex.Mds
 
                 // The last rail stays switched to the scope until this call. It is only reached
                 // when no step has thrown.
-                await Ascd.Driver.SetVorCommutation(EVorCommutationEnum.Off);
+                await Ascd.Driver.SetVorCommutation(EVorCommutationEnum.None);
             }
             catch (Exception ex)
             {
@@ -239,17 +239,17 @@ namespace ElbeBex.Mds
 
             switch (commutation.Key)
             {
-                case EVorCommutationEnum.u20v:
+                case EVorCommutationEnum.CheckU20v:
                     // The 20 V rail gets a -5 offset at 5 V/div, which lifts the trace so a
                     // nominal 20 V stays on screen. For example, 20 V minus 5 divisions leaves 15
                     // V, or 3 divisions above the centre.
                     await Oscilloscope.Driver.SetPositionParameters(ch, 0.01, 0, 5, -5);
                     break;
-                case EVorCommutationEnum.u15v:
-                case EVorCommutationEnum.u_15v:
+                case EVorCommutationEnum.CheckU15v:
+                case EVorCommutationEnum.CheckUM15v:
                     await Oscilloscope.Driver.SetPositionParameters(ch, 0.01, 0, 5, 0);
                     break;
-                case EVorCommutationEnum.u5v:
+                case EVorCommutationEnum.CheckU5v:
                     await Oscilloscope.Driver.SetPositionParameters(ch, 0.01, 0, 2, 0);
                     break;
                 default:
@@ -319,15 +319,15 @@ namespace ElbeBex.Mds
         {
             switch (commutation)
             {
-                case EVorCommutationEnum.u20v:
+                case EVorCommutationEnum.CheckU20v:
                     // Ripple limits are in volts peak-to-peak, with inclusive bounds: at or below
                     // the first limit passes, at or below the second degrades. For example, 0.72 V
                     // on a 15 V rail is Degradation.
                     return pkpk <= 0.4 ? ScriptResult.Passed : (pkpk <= 1 ? ScriptResult.Degradation : ScriptResult.Failed);
-                case EVorCommutationEnum.u15v:
-                case EVorCommutationEnum.u_15v:
+                case EVorCommutationEnum.CheckU15v:
+                case EVorCommutationEnum.CheckUM15v:
                     return pkpk <= 0.7 ? ScriptResult.Passed : (pkpk <= 0.75 ? ScriptResult.Degradation : ScriptResult.Failed);
-                case EVorCommutationEnum.u5v:
+                case EVorCommutationEnum.CheckU5v:
                     return pkpk <= 0.4 ? ScriptResult.Passed : (pkpk <= 0.5 ? ScriptResult.Degradation : ScriptResult.Failed);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(commutation), commutation, null);
@@ -338,16 +338,16 @@ namespace ElbeBex.Mds
         {
             switch (commutation)
             {
-                case EVorCommutationEnum.u20v:
+                case EVorCommutationEnum.CheckU20v:
                     // The bounds are inclusive. For example, 21.0 V passes and 21.5 V degrades on
                     // the 20 V rail. The -15 V window mirrors the +15 V one, so its lower bound is
                     // the more negative value.
                     return mean >= 19 && mean <= 21 ? ScriptResult.Passed : (mean >= 18 && mean <= 22 ? ScriptResult.Degradation : ScriptResult.Failed);
-                case EVorCommutationEnum.u15v:
+                case EVorCommutationEnum.CheckU15v:
                     return mean >= 14.25 && mean <= 15.75 ? ScriptResult.Passed : (mean >= 13.5 && mean <= 16.5 ? ScriptResult.Degradation : ScriptResult.Failed);
-                case EVorCommutationEnum.u5v:
+                case EVorCommutationEnum.CheckU5v:
                     return mean >= 4.9 && mean <= 5.3 ? ScriptResult.Passed : (mean >= 4.8 && mean <= 5.6 ? ScriptResult.Degradation : ScriptResult.Failed);
-                case EVorCommutationEnum.u_15v:
+                case EVorCommutationEnum.CheckUM15v:
                     return mean >= -15.75 && mean <= -14.25 ? ScriptResult.Passed : (mean >= -16.5 && mean <= -13.5 ? ScriptResult.Degradation : ScriptResult.Failed);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(commutation), commutation, null);

@@ -73,25 +73,25 @@ namespace ElbeBex.Mds
             // The ContainsKey guards make the map filling repeatable on the same instance, but the
             // ScriptResultsKeyValue.Add calls below have no such guard, so their keys must not
             // already be present when this runs.
-            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u20v)) { _voltTestCom.Add(EVorCommutationEnum.u20v, "u20vh"); }
-            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u15v)) { _voltTestCom.Add(EVorCommutationEnum.u15v, "u15vh"); }
-            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u5v)) { _voltTestCom.Add(EVorCommutationEnum.u5v, "u5vh"); }
-            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u_15v)) { _voltTestCom.Add(EVorCommutationEnum.u_15v, "u-15vh"); }
+            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.Vor20VOkh)) { _voltTestCom.Add(EVorCommutationEnum.Vor20VOkh, "u20vh"); }
+            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.Vor15VOkh)) { _voltTestCom.Add(EVorCommutationEnum.Vor15VOkh, "u15vh"); }
+            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.Vor5VOkh)) { _voltTestCom.Add(EVorCommutationEnum.Vor5VOkh, "u5vh"); }
+            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.VorMinus15VOkh)) { _voltTestCom.Add(EVorCommutationEnum.VorMinus15VOkh, "u-15vh"); }
 
-            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u20v)) { _voltTestImg.Add(EVorCommutationEnum.u20v, Value20V); }
-            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u15v)) { _voltTestImg.Add(EVorCommutationEnum.u15v, Value15V); }
-            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u5v)) { _voltTestImg.Add(EVorCommutationEnum.u5v, Value5V); }
-            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u_15v)) { _voltTestImg.Add(EVorCommutationEnum.u_15v, ValueM15V); }
+            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.Vor20VOkh)) { _voltTestImg.Add(EVorCommutationEnum.Vor20VOkh, Value20V); }
+            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.Vor15VOkh)) { _voltTestImg.Add(EVorCommutationEnum.Vor15VOkh, Value15V); }
+            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.Vor5VOkh)) { _voltTestImg.Add(EVorCommutationEnum.Vor5VOkh, Value5V); }
+            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.VorMinus15VOkh)) { _voltTestImg.Add(EVorCommutationEnum.VorMinus15VOkh, ValueM15V); }
 
-            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u20v)) { _pulseTestCom.Add(EVorCommutationEnum.u20v, "p20vh"); }
-            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u15v)) { _pulseTestCom.Add(EVorCommutationEnum.u15v, "p15vh"); }
-            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u5v)) { _pulseTestCom.Add(EVorCommutationEnum.u5v, "p5vh"); }
-            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u_15v)) { _pulseTestCom.Add(EVorCommutationEnum.u_15v, "p-15vh"); }
+            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.Vor20VOkh)) { _pulseTestCom.Add(EVorCommutationEnum.Vor20VOkh, "p20vh"); }
+            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.Vor15VOkh)) { _pulseTestCom.Add(EVorCommutationEnum.Vor15VOkh, "p15vh"); }
+            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.Vor5VOkh)) { _pulseTestCom.Add(EVorCommutationEnum.Vor5VOkh, "p5vh"); }
+            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.VorMinus15VOkh)) { _pulseTestCom.Add(EVorCommutationEnum.VorMinus15VOkh, "p-15vh"); }
 
-            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u20v)) { _pulseTestImg.Add(EVorCommutationEnum.u20v, Pulse20V); }
-            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u15v)) { _pulseTestImg.Add(EVorCommutationEnum.u15v, Pulse15V); }
-            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u5v)) { _pulseTestImg.Add(EVorCommutationEnum.u5v, Pulse5V); }
-            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u_15v)) { _pulseTestImg.Add(EVorCommutationEnum.u_15v, PulseM15V); }
+            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.Vor20VOkh)) { _pulseTestImg.Add(EVorCommutationEnum.Vor20VOkh, Pulse20V); }
+            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.Vor15VOkh)) { _pulseTestImg.Add(EVorCommutationEnum.Vor15VOkh, Pulse15V); }
+            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.Vor5VOkh)) { _pulseTestImg.Add(EVorCommutationEnum.Vor5VOkh, Pulse5V); }
+            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.VorMinus15VOkh)) { _pulseTestImg.Add(EVorCommutationEnum.VorMinus15VOkh, PulseM15V); }
 
             ScriptResultsKeyValue.Add(Value20V, new[] {Dash});
             ScriptResultsKeyValue.Add(Value15V, new[] {Dash});
@@ -198,7 +198,7 @@ namespace ElbeBex.Mds
             await Ascd.Driver.SetVorCommutation(commutation.Key);
             switch (commutation.Key)
             {
-                case EVorCommutationEnum.u20v:
+                case EVorCommutationEnum.Vor20VOkh:
                     {
                         // Only the 20 V output gets an offset (-5) with a 5 V/div scale, keeping a
                         // 20 V mean on the screen; the 15 V and -15 V outputs use 5 V/div with no
@@ -206,13 +206,13 @@ namespace ElbeBex.Mds
                         await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, ch, 10.0 / 1000, 0, 5, -5);
                         break;
                     }
-                case EVorCommutationEnum.u_15v:
-                case EVorCommutationEnum.u15v:
+                case EVorCommutationEnum.VorMinus15VOkh:
+                case EVorCommutationEnum.Vor15VOkh:
                     {
                         await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, ch, 10.0 / 1000, 0, 5, 0);
                         break;
                     }
-                case EVorCommutationEnum.u5v:
+                case EVorCommutationEnum.Vor5VOkh:
                     {
                         await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, ch, 10.0 / 1000, 0, 2, 0);
                         break;
@@ -273,22 +273,22 @@ namespace ElbeBex.Mds
         {
             switch (commutation)
             {
-                case EVorCommutationEnum.u20v:
+                case EVorCommutationEnum.Vor20VOkh:
                     if (pkpk <= 0.4) { return ScriptResult.Passed; }
                     // Limits are inclusive: pkpk of exactly 0.4 V passes, above 1.0 V fails, and
                     // anything between is Degradation.
                     if (pkpk <= 1.0) { return ScriptResult.Degradation; }
                     return ScriptResult.Failed;
 
-                case EVorCommutationEnum.u15v:
-                case EVorCommutationEnum.u_15v:
+                case EVorCommutationEnum.Vor15VOkh:
+                case EVorCommutationEnum.VorMinus15VOkh:
                     // Both 15 V outputs share ripple limits, and the Degradation band is narrow:
                     // only 0.7 V to 0.75 V.
                     if (pkpk <= 0.7) { return ScriptResult.Passed; }
                     if (pkpk <= 0.75) { return ScriptResult.Degradation; }
                     return ScriptResult.Failed;
 
-                case EVorCommutationEnum.u5v:
+                case EVorCommutationEnum.Vor5VOkh:
                     if (pkpk <= 0.4) { return ScriptResult.Passed; }
                     if (pkpk <= 0.5) { return ScriptResult.Degradation; }
                     return ScriptResult.Failed;
@@ -302,26 +302,26 @@ namespace ElbeBex.Mds
         {
             switch (commutation)
             {
-                case EVorCommutationEnum.u20v:
+                case EVorCommutationEnum.Vor20VOkh:
                     // Passed and Degradation bands are symmetric around the nominal; for 20 V that
                     // is ±1 V for Passed and ±2 V for Degradation, limits included.
                     if (mean >= 19.0 && mean <= 21.0) { return ScriptResult.Passed; }
                     if (mean >= 18.0 && mean <= 22.0) { return ScriptResult.Degradation; }
                     return ScriptResult.Failed;
 
-                case EVorCommutationEnum.u15v:
+                case EVorCommutationEnum.Vor15VOkh:
                     if (mean >= 14.25 && mean <= 15.75) { return ScriptResult.Passed; }
                     if (mean >= 13.5 && mean <= 16.5) { return ScriptResult.Degradation; }
                     return ScriptResult.Failed;
 
-                case EVorCommutationEnum.u5v:
+                case EVorCommutationEnum.Vor5VOkh:
                     // The 5 V band is not symmetric: Passed is 4.9 to 5.3 V and Degradation 4.8 to
                     // 5.6 V.
                     if (mean >= 4.9 && mean <= 5.3) { return ScriptResult.Passed; }
                     if (mean >= 4.8 && mean <= 5.6) { return ScriptResult.Degradation; }
                     return ScriptResult.Failed;
 
-                case EVorCommutationEnum.u_15v:
+                case EVorCommutationEnum.VorMinus15VOkh:
                     // The negative output is compared with signed limits, so the mean must be
                     // negative; a reading of +15 V fails.
                     if (mean >= -15.75 && mean <= -14.25) { return ScriptResult.Passed; }

@@ -63,26 +63,26 @@ namespace ElbeBex.Mds
             // ContainsKey guards keep a repeated call from throwing on the instance maps, but the
             // ScriptResultsKeyValue.Add calls below have no guard and would throw on a duplicate
             // key if that dictionary still holds them.
-            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u20v)) _voltTestCom.Add(EVorCommutationEnum.u20v, "u20vl");
-            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u15v)) _voltTestCom.Add(EVorCommutationEnum.u15v, "u15vl");
-            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u5v)) _voltTestCom.Add(EVorCommutationEnum.u5v, "u5vl");
-            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u_15v)) _voltTestCom.Add(EVorCommutationEnum.u_15v, "u-15vl");
+            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u20vl)) _voltTestCom.Add(EVorCommutationEnum.u20vl, "u20vl");
+            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u15vl)) _voltTestCom.Add(EVorCommutationEnum.u15vl, "u15vl");
+            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u5vl)) _voltTestCom.Add(EVorCommutationEnum.u5vl, "u5vl");
+            if (!_voltTestCom.ContainsKey(EVorCommutationEnum.u_15vl)) _voltTestCom.Add(EVorCommutationEnum.u_15vl, "u-15vl");
 
-            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u20v)) _voltTestImg.Add(EVorCommutationEnum.u20v, Value20V);
-            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u15v)) _voltTestImg.Add(EVorCommutationEnum.u15v, Value15V);
-            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u5v)) _voltTestImg.Add(EVorCommutationEnum.u5v, Value5V);
-            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u_15v)) _voltTestImg.Add(EVorCommutationEnum.u_15v, ValueM15V);
+            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u20vl)) _voltTestImg.Add(EVorCommutationEnum.u20vl, Value20V);
+            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u15vl)) _voltTestImg.Add(EVorCommutationEnum.u15vl, Value15V);
+            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u5vl)) _voltTestImg.Add(EVorCommutationEnum.u5vl, Value5V);
+            if (!_voltTestImg.ContainsKey(EVorCommutationEnum.u_15vl)) _voltTestImg.Add(EVorCommutationEnum.u_15vl, ValueM15V);
 
             
-            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u20v)) _pulseTestCom.Add(EVorCommutationEnum.u20v, "p20vl");
-            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u15v)) _pulseTestCom.Add(EVorCommutationEnum.u15v, "p15vl");
-            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u5v)) _pulseTestCom.Add(EVorCommutationEnum.u5v, "p5vl");
-            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u_15v)) _pulseTestCom.Add(EVorCommutationEnum.u_15v, "p-15vl");
+            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u20vl)) _pulseTestCom.Add(EVorCommutationEnum.u20vl, "p20vl");
+            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u15vl)) _pulseTestCom.Add(EVorCommutationEnum.u15vl, "p15vl");
+            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u5vl)) _pulseTestCom.Add(EVorCommutationEnum.u5vl, "p5vl");
+            if (!_pulseTestCom.ContainsKey(EVorCommutationEnum.u_15vl)) _pulseTestCom.Add(EVorCommutationEnum.u_15vl, "p-15vl");
 
-            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u20v)) _pulseTestImg.Add(EVorCommutationEnum.u20v, Pulse20V);
-            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u15v)) _pulseTestImg.Add(EVorCommutationEnum.u15v, Pulse15V);
-            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u5v)) _pulseTestImg.Add(EVorCommutationEnum.u5v, Pulse5V);
-            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u_15v)) _pulseTestImg.Add(EVorCommutationEnum.u_15v, PulseM15V);
+            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u20vl)) _pulseTestImg.Add(EVorCommutationEnum.u20vl, Pulse20V);
+            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u15vl)) _pulseTestImg.Add(EVorCommutationEnum.u15vl, Pulse15V);
+            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u5vl)) _pulseTestImg.Add(EVorCommutationEnum.u5vl, Pulse5V);
+            if (!_pulseTestImg.ContainsKey(EVorCommutationEnum.u_15vl)) _pulseTestImg.Add(EVorCommutationEnum.u_15vl, PulseM15V);
        
             
             ScriptResultsKeyValue.Add(ResultKey, new[] { Dash });
@@ -198,18 +198,18 @@ namespace ElbeBex.Mds
             // measurement branch through goto case Select.
             switch (commutation.Key)
             {
-                case EVorCommutationEnum.u20v: // [ 20 В]
+                case EVorCommutationEnum.u20vl: // [ 20 В]
                     // The 20 V rail uses an extra -5 offset argument with a scale argument of 5,
                     // unlike the 15 V rails, which use 0.
                     await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 0.01, 0, 5, -5);
                     goto case EVorCommutationEnum.Select;
 
-                case EVorCommutationEnum.u15v: // [ 15 В]
-                case EVorCommutationEnum.u_15v: // [-15 В]
+                case EVorCommutationEnum.u15vl: // [ 15 В]
+                case EVorCommutationEnum.u_15vl: // [-15 В]
                     await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 0.01, 0, 5, 0);
                     goto case EVorCommutationEnum.Select;
 
-                case EVorCommutationEnum.u5v: // [ 5 В]
+                case EVorCommutationEnum.u5vl: // [ 5 В]
                     await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 0.01, 0, 2, 0);
                     goto case EVorCommutationEnum.Select;
 
@@ -286,16 +286,16 @@ namespace ElbeBex.Mds
             // is Degradation, and anything above that fails.
             switch (commutation)
             {
-                case EVorCommutationEnum.u20v:
+                case EVorCommutationEnum.u20vl:
                     if (pkpk <= 0.4) return ScriptResult.Passed;
                     return pkpk <= 1 ? ScriptResult.Degradation : ScriptResult.Failed;
 
-                case EVorCommutationEnum.u15v:
-                case EVorCommutationEnum.u_15v:
+                case EVorCommutationEnum.u15vl:
+                case EVorCommutationEnum.u_15vl:
                     if (pkpk <= 0.7) return ScriptResult.Passed;
                     return pkpk <= 0.75 ? ScriptResult.Degradation : ScriptResult.Failed;
 
-                case EVorCommutationEnum.u5v:
+                case EVorCommutationEnum.u5vl:
                     if (pkpk <= 0.4) return ScriptResult.Passed;
                     return pkpk <= 0.5 ? ScriptResult.Degradation : ScriptResult.Failed;
 
@@ -313,21 +313,21 @@ namespace ElbeBex.Mds
         {
             switch (commutation)
             {
-                case EVorCommutationEnum.u20v:
+                case EVorCommutationEnum.u20vl:
                     // Both bounds are inclusive; the Degradation band is the wider window around
                     // the Passed one, e.g. 20 V passes in 19–21 and degrades in 18–22.
                     if ((mean >= 19) && (mean <= 21)) return ScriptResult.Passed;
                     return ((mean >= 18) && (mean <= 22)) ? ScriptResult.Degradation : ScriptResult.Failed;
 
-                case EVorCommutationEnum.u15v:
+                case EVorCommutationEnum.u15vl:
                     if ((mean >= 14.25) && (mean <= 15.75)) return ScriptResult.Passed;
                     return ((mean >= 13.5) && (mean <= 16.5)) ? ScriptResult.Degradation : ScriptResult.Failed;
 
-                case EVorCommutationEnum.u5v:
+                case EVorCommutationEnum.u5vl:
                     if ((mean >= 4.9) && (mean <= 5.3)) return ScriptResult.Passed;
                     return ((mean >= 4.8) && (mean <= 5.6)) ? ScriptResult.Degradation : ScriptResult.Failed;
 
-                case EVorCommutationEnum.u_15v:
+                case EVorCommutationEnum.u_15vl:
                     // For the negative rail the limits are mirrored, so the lower bound is the
                     // more negative value.
                     if ((mean >= -15.75) && (mean <= -14.25)) return ScriptResult.Passed;

@@ -57,7 +57,7 @@ namespace ElbeBex.Mds
             // Horizontal scale is 500 microseconds, written as 500 * 0.000001 seconds.
             await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 500 * 0.000001, 0, 0.1, 0);
 
-            await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.Telephone, progress);
+            await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.EN_CONTROL, progress);
             await SetStandbyMode(progress);
 
             // The receiver needs time to settle in standby before the "off" amplitude is read.

@@ -43,15 +43,15 @@ namespace ElbeBex.Mds
         {
             var source = kit;
             _words[0] = new ArincWord034(Lib){Frequence = freq,
-                Word = {SourceID = source, Direction = EDirectionEnum.Forward, Ssm = ESsmBCDEnum.Plus}};
+                Word = {SourceID = source, Direction = EDirectionEnum.Направо, Ssm = ESsmBCDEnum.Нормальная_работа}};
             _words[1] = new ArincWord024(Lib) { Azimuth = azimuth1,
-                Word = {SourceID = source, Ssm = ESsmBCDEnum.Plus}};
+                Word = {SourceID = source, Ssm = ESsmBCDEnum.Нормальная_работа}};
             _words[2] = new ArincWord027(Lib) { Azimuth = azimuth2,
-                Word = {SourceID = source, Ssm = ESsmBCDEnum.Plus}};
+                Word = {SourceID = source, Ssm = ESsmBCDEnum.Нормальная_работа}};
             _words[3] = new ArincWord100(Lib) { Azimuth = azimuth1,
-                Word = {SourceID = source, Ssm = ESsmBNREnum.NormalOperation}};
+                Word = {SourceID = source, Ssm = ESsmBNREnum.Нормальная_работа}};
             _words[4] = new ArincWord110(Lib) { Azimuth = azimuth2,
-                Word = {SourceID = source, Ssm = ESsmBNREnum.NormalOperation}};
+                Word = {SourceID = source, Ssm = ESsmBNREnum.Нормальная_работа}};
 
         }
 
@@ -72,10 +72,10 @@ namespace ElbeBex.Mds
             // checks run on the same kit.
             await MdsHelper.SetRruKit(Ascd.Driver, Param.OutputKit.Value, progress);
 
-            await MdsHelper.SetRruInput(Ascd.Driver, EInputSelectionEnum.Input1, progress);
-            var resultCh1 = await CheckDataOnCannel(EInputSelectionEnum.Input1, EArincChannelEnum.Channel1, Param.SourceID.Value, progress);
-            await MdsHelper.SetRruInput(Ascd.Driver, EInputSelectionEnum.Input2, progress);
-            var result = await CheckDataOnCannel(EInputSelectionEnum.Input2, EArincChannelEnum.Channel2, Param.SourceID.Value, progress);
+            await MdsHelper.SetRruInput(Ascd.Driver, EInputSelectionEnum.Вход_1, progress);
+            var resultCh1 = await CheckDataOnCannel(EInputSelectionEnum.Вход_1, EArincChannelEnum.Канал_1, Param.SourceID.Value, progress);
+            await MdsHelper.SetRruInput(Ascd.Driver, EInputSelectionEnum.Вход_2, progress);
+            var result = await CheckDataOnCannel(EInputSelectionEnum.Вход_2, EArincChannelEnum.Канал_2, Param.SourceID.Value, progress);
 
             // Channel 2 passed: the overall result is Passed only if channel 1 also passed,
             // otherwise Degradation.

@@ -55,17 +55,17 @@ namespace ElbeBex.Mds
             // Invalid. All three carry the SourceID chosen for the kit.
             var word033 = new ArincWord033(Lib) { Frequence = 108.00 };
             word033.Word.SourceID = kit;
-            word033.Word.Ssm = ESsmBCDEnum.FunctionalTest;
+            word033.Word.Ssm = ESsmBCDEnum.Service;
             _words[0] = word033;
 
             var word017 = new ArincWord017(Lib) { Azimuth = 0 };
             word017.Word.SourceID = kit;
-            word017.Word.Ssm = ESsmBCDEnum.FunctionalTest;
+            word017.Word.Ssm = ESsmBCDEnum.Service;
             _words[1] = word017;
 
             var word105 = new ArincWord105(Lib) { Angle = 0 };
             word105.Word.SourceID = kit;
-            word105.Word.Ssm = ESsmBNREnum.Fail;
+            word105.Word.Ssm = ESsmBNREnum.Invalid;
             _words[2] = word105;
         }
 
@@ -124,8 +124,8 @@ namespace ElbeBex.Mds
             CreateWords(Param.SourceID.Value);
             // RRU A is tested on bus channel 1 and RRU B on channel 2. Both calls reuse the same
             // _words, so CreateWords must run first.
-            var resultCh1 = await CheckStatistics(EInputSelectionEnum.Input1, EArincChannelEnum.Channel1, progress);
-            switch(await CheckStatistics(EInputSelectionEnum.Input2, EArincChannelEnum.Channel2, progress))
+            var resultCh1 = await CheckStatistics(EInputSelectionEnum.RruA, EArincChannelEnum.Channel1, progress);
+            switch(await CheckStatistics(EInputSelectionEnum.RruB, EArincChannelEnum.Channel2, progress))
             {
                 case ScriptResult.Passed:
                     ScriptResult successResult;

@@ -41,12 +41,12 @@ namespace ElbeBex.Mds
         /// </summary>
         private void CreateWords(ESourceIDEnum kit)
         {
-            var ssmBnr = ESsmBNREnum.NoComputedData;
-            var ssmBcd = ESsmBCDEnum.Plus;
+            var ssmBnr = ESsmBNREnum.NoCalculatedData;
+            var ssmBcd = ESsmBCDEnum.PLUS;
             _words[0] = new ArincWord034(Lib)
             {
                 Frequence = 108,
-                Word = {SourceID = kit, Direction = EDirectionEnum.Forward, Ssm = ssmBcd}
+                Word = {SourceID = kit, Direction = EDirectionEnum.Receive, Ssm = ssmBcd}
             };
             _words[1] = new ArincWord024(Lib)
             {
@@ -122,10 +122,10 @@ namespace ElbeBex.Mds
             // The kit has to be selected and the words built before either input is exercised.
             await MdsHelper.SetRruKit(Ascd.Driver, Param.OutputKit.Value, progress);
             CreateWords(Param.SourceID.Value);
-            var resultCh1 = await CheckStatistics(EInputSelectionEnum.Input1, EArincChannelEnum.Channel1, progress);
+            var resultCh1 = await CheckStatistics(EInputSelectionEnum.InChannel1, EArincChannelEnum.Channel1, progress);
             // The second input's result decides the branch. The first input can only move it
             // between Passed, Degradation and Failed as below.
-            var rCh = await CheckStatistics(EInputSelectionEnum.Input2, EArincChannelEnum.Channel2, progress); 
+            var rCh = await CheckStatistics(EInputSelectionEnum.InChannel2, EArincChannelEnum.Channel2, progress); 
             switch (rCh)
             {
                 case ScriptResult.Passed:

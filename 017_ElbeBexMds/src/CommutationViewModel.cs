@@ -68,7 +68,7 @@ namespace ElbeBex.Mds
             // The answer value is left out of the list, so the operator cannot select it; a polled
             // value outside the list has no matching item.
             var allowedGenValues = from a in ((EGeneratorCommutationEnum[])Enum.GetValues(typeof(EGeneratorCommutationEnum))).Cast<EGeneratorCommutationEnum>()
-                where a != EGeneratorCommutationEnum.Single_RF
+                where a != EGeneratorCommutationEnum.raars_answer
                 select new ComboBoxItemViewModel
                 {
                     DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),
@@ -87,7 +87,7 @@ namespace ElbeBex.Mds
             #region Ils
 
             var allowedIlsValues = from a in ((EIlsCommutationEnum[])Enum.GetValues(typeof(EIlsCommutationEnum))).Cast<EIlsCommutationEnum>()
-                where a != EIlsCommutationEnum.Single_RF
+                where a != EIlsCommutationEnum.ldbz_answer
                 select new ComboBoxItemViewModel
                 {
                     DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),
@@ -103,7 +103,7 @@ namespace ElbeBex.Mds
             #region Vor
 
             var allowedVorValues = from a in ((EVorCommutationEnum[])Enum.GetValues(typeof(EVorCommutationEnum))).Cast<EVorCommutationEnum>()
-                where a != EVorCommutationEnum.Single_RF
+                where a != EVorCommutationEnum.ldbz_answer
                 select new ComboBoxItemViewModel
                 {
                     DisplayName = Net.Services.Mds.MdsHelper.GetDisplayName(a),
@@ -119,7 +119,7 @@ namespace ElbeBex.Mds
             // Each combo box is activated and given the same value its sampler returns while the
             // widget is hidden, so hidden and initial states agree.
             ActivateItem(genViewModel);
-            genViewModel.Update(EGeneratorCommutationEnum.Standby);
+            genViewModel.Update(EGeneratorCommutationEnum.standby);
             _writeGenCommRequested.Subscribe(_ =>
             {
                 // The write runs on a long-running task so the selection handler returns at once;
@@ -176,14 +176,14 @@ namespace ElbeBex.Mds
 
                 switch (currState)
                 {
-                    case EPowerDirectionEnum.Off:
-                        await _mds.Power(ESwitchEnum.On).ConfigureAwait(false);
+                    case EPowerDirectionEnum.off:
+                        await _mds.Power(ESwitchEnum.on).ConfigureAwait(false);
                         break;
-                    case EPowerDirectionEnum.Error:
+                    case EPowerDirectionEnum.notReady:
                         IoC.Get<IWindowManager>().ShowError("Ошибка", "В данный момент питание подавать нельзя");
                         break;
                     default:
-                        await _mds.Power(ESwitchEnum.Off).ConfigureAwait(false);
+                        await _mds.Power(ESwitchEnum.off).ConfigureAwait(false);
                         break;
                 }
             }
@@ -216,22 +216,22 @@ namespace ElbeBex.Mds
 
             switch (sample.Value)
             {
-                case EPowerDirectionEnum.Off:
+                case EPowerDirectionEnum.off:
                     _powerIndicator.Icon.IconName      = "numeric_0_box_outline";
                     _powerIndicator.Icon.IconBrush     = System.Windows.Media.Brushes.Gray;
                     _powerButton.Button.IsPressed      = false;
                     _powerButton.IsEnabled             = true;
                     _powerButton.Button.DisplayName    = "Включить";
                     break;
-                case EPowerDirectionEnum.A:
-                case EPowerDirectionEnum.B:
+                case EPowerDirectionEnum.on:
+                case EPowerDirectionEnum.backupPower:
                     _powerIndicator.Icon.IconName      = "numeric_1_box";
                     _powerIndicator.Icon.IconBrush     = System.Windows.Media.Brushes.Green;
                     _powerButton.Button.IsPressed      = true;
                     _powerButton.IsEnabled             = true;
                     _powerButton.Button.DisplayName    = "Отключить";
                     break;
-                case EPowerDirectionEnum.Error:
+                case EPowerDirectionEnum.notReady:
                     _powerIndicator.Icon.IconName      = "power_plug_off";
                     _powerIndicator.Icon.IconBrush     = System.Windows.Media.Brushes.Red;
                     _powerButton.IsEnabled             = false;
@@ -253,7 +253,7 @@ namespace ElbeBex.Mds
             {
                 return _mds.GetPowerDirection();
             }
-            return Task.FromResult(EPowerDirectionEnum.Off);
+            return Task.FromResult(EPowerDirectionEnum.off);
         }
         
         #endregion
@@ -398,7 +398,7 @@ namespace ElbeBex.Mds
             {
                 return _mds.GetGeneratorCommutation();
             }
-            return Task.FromResult(EGeneratorCommutationEnum.Standby);
+            return Task.FromResult(EGeneratorCommutationEnum.standby);
         }
 
         private Task<EIlsCommutationEnum> UpdateIlsComm()

@@ -71,7 +71,7 @@ namespace ElbeBex.Mds
         /// </summary>
         private void SetItemsEnabled(ConfID_Loc_Vor_Sp50Loc value)
         {
-            if (value.ID == ETurnOnOffEnum.Off)
+            if (value.ID == ETurnOnOffEnum.Выключить)
             {
                 _mode.IsEnabled = false;
                 _fId.IsEnabled = false;
@@ -83,7 +83,7 @@ namespace ElbeBex.Mds
                 _mode.IsEnabled = true;
                 _fId.IsEnabled = true;
                 _camId.IsEnabled = true;
-                _morse.IsEnabled = CurrentValue.Mode == EModeEnum.Morse;
+                _morse.IsEnabled = CurrentValue.Mode == EModeEnum.Морзе;
             }
         }
 

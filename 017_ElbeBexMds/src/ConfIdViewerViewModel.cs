@@ -57,7 +57,7 @@ namespace ElbeBex.Mds
         /// </summary>
         private void SetItemsEnabled(ConfID_Loc_Vor_Sp50Loc value)
         {
-            if (value.ID == ETurnOnOffEnum.Off)
+            if (value.ID == ETurnOnOffEnum.Выключить)
             {
                 _mode.IsEnabled = false;
                 _fId.IsEnabled = false;
@@ -71,7 +71,7 @@ namespace ElbeBex.Mds
                 _camId.IsEnabled = true;
                 // This reads CurrentValue.Mode, not value.Mode. Every caller passes CurrentValue,
                 // so the two are the same.
-                _morse.IsEnabled = CurrentValue.Mode == EModeEnum.Morse;
+                _morse.IsEnabled = CurrentValue.Mode == EModeEnum.Морзе;
             }
         }
 

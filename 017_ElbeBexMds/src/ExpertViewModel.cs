@@ -62,14 +62,14 @@ namespace ElbeBex.Mds
                 case EConnectedBlocksEnum.None:
                     StatusBarMessage = $"Device: No connected";
                     break;
-                case EConnectedBlocksEnum.Vor:
-                case EConnectedBlocksEnum.Ils:
+                case EConnectedBlocksEnum.First:
+                case EConnectedBlocksEnum.Second:
                     StatusBarMessage = $"Device: Connected";
                     break;
                 case EConnectedBlocksEnum.Both:
                     StatusBarMessage = $"Device: Connected. Both blocks are connected";
                     break;
-                case EConnectedBlocksEnum.Unknown:
+                case EConnectedBlocksEnum.Error:
                     StatusBarMessage = $"Device: Connected. No connected blocks";
                     break;
                 default:

@@ -34,9 +34,9 @@ namespace ElbeBex.Mds
                        {
                            switch (a)
                            {
-                               case CurrDevTypeEnum.None:
-                               case CurrDevTypeEnum.Rdm:
-                               case CurrDevTypeEnum.Count:
+                               case CurrDevTypeEnum.CU_BEACON_TYPE_EMPTY:
+                               case CurrDevTypeEnum.CU_BEACON_TYPE_RDM:
+                               case CurrDevTypeEnum.CU_BEACON_TYPE_COUNT:
                                    return false;
                            }
                            return true;
@@ -72,7 +72,7 @@ namespace ElbeBex.Mds
         private void InitGspn()
         {
             PowerOnOffAsync();
-            _beaconType.SelectedItem = _beaconType.Items.FirstOrDefault(a => (int)a.Tag == (int)CurrDevTypeEnum.Loc);
+            _beaconType.SelectedItem = _beaconType.Items.FirstOrDefault(a => (int)a.Tag == (int)CurrDevTypeEnum.CU_BEACON_TYPE_LOC);
         }
         private void SetDefaultSettings()
         {
@@ -153,33 +153,33 @@ namespace ElbeBex.Mds
                 await _gen.SetBeaconType(type);
                 switch (type)
                 {
-                    case CurrDevTypeEnum.Loc:
+                    case CurrDevTypeEnum.CU_BEACON_TYPE_LOC:
                         // The old parameter group is removed before the new one for this type is
                         // created.
                         Items.Remove(_beaconParam);
                         _beaconParam = new LocBeaconViewModel(_gen, _urb);
                         ActivateItem(_beaconParam);
                         break;
-                    case CurrDevTypeEnum.Glide:
+                    case CurrDevTypeEnum.CU_BEACON_TYPE_GLIDE:
                         Items.Remove(_beaconParam);
                         _beaconParam = new GlideBeaconViewModel(_gen, _urb);
                         ActivateItem(_beaconParam);
                         break;
-                    case CurrDevTypeEnum.Vor:
+                    case CurrDevTypeEnum.CU_BEACON_TYPE_VOR:
                         Items.Remove(_beaconParam);
                         _beaconParam = new VorBeaconViewModel(_gen, _urb);
                         ActivateItem(_beaconParam);
                         break;
-                    case CurrDevTypeEnum.Marker:
+                    case CurrDevTypeEnum.CU_BEACON_TYPE_MARKER:
                         Items.Remove(_beaconParam);
                         _beaconParam = new MarkerBeaconViewModel(_gen, _urb);
                         ActivateItem(_beaconParam);
                         break;
                     // These types keep the current group; if none exists, Update throws a
                     // NullReferenceException, which is shown as an error.
-                    case CurrDevTypeEnum.None:
-                    case CurrDevTypeEnum.Count:
-                    case CurrDevTypeEnum.Rdm:
+                    case CurrDevTypeEnum.CU_BEACON_TYPE_EMPTY:
+                    case CurrDevTypeEnum.CU_BEACON_TYPE_COUNT:
+                    case CurrDevTypeEnum.CU_BEACON_TYPE_RDM:
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(type), type, null);

@@ -79,13 +79,13 @@ namespace ElbeBex.Mds
             var control = new SliderViewModel<BIlsOutputSelector>(a => a.ControlItemProxyType().Title,
                 a => a.Control == EControlEnum.ForStation,
                 (val, src) =>
-                    src.Control = val ? EControlEnum.ForStation : EControlEnum.ForStation);
+                    src.Control = val ? EControlEnum.ForStation : EControlEnum.ForIls);
             control.OnSwitchChanged.Select(_ => Unit.Default).Subscribe(_writeRequested, Cancel);
             ActivateItem(control);
 
             var pcBan = new SliderViewModel<BIlsOutputSelector>(a => a.PcBanItemProxyType().Title,
                 a => a.PcBan == EPkBanEnum.Ban,
-                (val, a) => a.PcBan = val ? EPkBanEnum.Ban : EPkBanEnum.PkBanDisabled);
+                (val, a) => a.PcBan = val ? EPkBanEnum.Ban : EPkBanEnum.Skip);
             pcBan.OnSwitchChanged.Select(_ => Unit.Default).Subscribe(_writeRequested, Cancel);
             ActivateItem(pcBan);
 
@@ -165,7 +165,7 @@ namespace ElbeBex.Mds
 
         protected override void IsForThisBlock(EConnectedBlocksEnum value)
         {
-            IsVisible = value == EConnectedBlocksEnum.Ils;
+            IsVisible = value == EConnectedBlocksEnum.ILS;
         }
     }
 }

@@ -98,7 +98,7 @@ namespace ElbeBex.Mds
             word033.DecrementFrequency();
 
             ////выключаем ЗапПерестр_ДН
-            selector.PcBan = EPkBanEnum.Ban;
+            selector.PcBan = EPkBanEnum.OpenArcPcBan;
             await Ascd.Driver.SetIlsOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             await Wait(1);
 

@@ -100,11 +100,11 @@ namespace ElbeBex.Mds
                 return ScriptResult.Error;
             }
 
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Glide, progress,
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.gp, progress,
                 PublishGeneratorData);
 
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
-            await SetStandbyMode(progress, CurrDevTypeEnum.Glide);
+            await SetStandbyMode(progress, CurrDevTypeEnum.gp);
 
             var word = new ArincWord033(Lib) {SourceId = Param.SourceID.Value};
             await Presettings.AscdStartCyclicSending(Ascd.Driver, Lib, word, Param.AscdOutputSelection.Value, progress);
@@ -116,7 +116,7 @@ namespace ElbeBex.Mds
             // output is switched on. The wait after RF on gives the receiver time to settle before
             // the first step.
             await Gspn1AscdHelper.SetGpPower(Generator.Driver, 1000, progress, PublishGeneratorData); 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.ILS, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.SKZ2, progress);
             await Wait(0.5);
             
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress, PublishGeneratorData);
@@ -147,7 +147,7 @@ namespace ElbeBex.Mds
                     (await Generator.Driver.GetConfig()).TurnPower == ETurnOnOffEnum.On));
                 await Wait(3, progress);
 
-                var rtuuState = await CheckRruState((RruOutputChannel) Param.RruOutputChannel, 3, progress, CurrDevTypeEnum.Glide);
+                var rtuuState = await CheckRruState((RruOutputChannel) Param.RruOutputChannel, 3, progress, CurrDevTypeEnum.gp);
                 // A step whose output state is not Triggered is recorded as Failed, and its table
                 // cells stay as placeholders.
                 if (rtuuState != RruState.Triggered)

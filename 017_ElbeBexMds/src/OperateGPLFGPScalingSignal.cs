@@ -59,17 +59,17 @@ namespace ElbeBex.Mds
         protected override async Task<ScriptResult> ScriptBody(System.Threading.CancellationToken cancel,
             ProgressCallback progress)
         {
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Glide, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Gp, progress, PublishGeneratorData);
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Standby, progress);
             await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, Drivers.ChannelEnum.Ch1, CouplingEnum.Dc,
                 TriggerMode.Auto, 0);
             await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, Drivers.ChannelEnum.Ch1, 0.01,
                 0, 5, 0);
-            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.LfGpScaling, progress);
+            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.GPOnStb, progress);
 
             // Standby mode with the generator on the standby commutation gives the "min" baseline
             // level.
-            await SetStandbyMode(progress, CurrDevTypeEnum.Glide);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Gp);
             await Wait(2, progress);
             var mean_min = await Oscilloscope.Driver.GetMean(Drivers.ChannelEnum.Ch1, true);
             progress(string.Format("НЧ нормирующий Глиссадный. Уровень, мин.: {0}", GetStringValue(mean_min, 2)), null);
@@ -94,7 +94,7 @@ namespace ElbeBex.Mds
             // The GP carrier frequency comes from the library word, so the generator is tuned to
             // the device under test rather than a fixed value.
             var gpWord = new ArincWord033(Lib);
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.ILS, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.GP, progress);
             await Wait(1, progress);
             await Gspn1AscdHelper.SetFrequency(Generator.Driver, gpWord.GPFrequence, progress, PublishGeneratorData);
             await Gspn1AscdHelper.SetGpPower(Generator.Driver, 1000, progress, PublishGeneratorData);

@@ -92,7 +92,7 @@ namespace ElbeBex.Mds
 
             //Переводим генератор в режим калибровки
             var generatorSb =
-                await SetStandbyMode(progress, CurrDevTypeEnum.Glide);
+                await SetStandbyMode(progress, CurrDevTypeEnum.Calibration);
             // Without the generator in calibration mode no measurement is meaningful, so only the
             // verdict key is set and the rest stay as dashes.
             if (!generatorSb)
@@ -105,13 +105,13 @@ namespace ElbeBex.Mds
 
             await Presettings.AscdStartCyclicSending(Ascd.Driver, Lib, word033, Param.AscdOutputSelection.Value, progress);
 
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Glide, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Calibration, progress, PublishGeneratorData);
 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Нет, progress);
 
             await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, channel, CouplingEnum.Ac, TriggerMode.Auto, 0);
             await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 0.01, 0, 0.2, 0);
-            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.LfGp, progress);
+            await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.OControl, progress);
             await Wait(1);
 
 
@@ -180,7 +180,7 @@ namespace ElbeBex.Mds
 
             // подключить коммутатор генератора к ВЧ-выходу ГСПН
 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.ILS, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Да, progress);
             // Устанавливаем параметры выхода в соответсвии с требованиями
 
             await Generator.Driver.SetDdm(-80);
@@ -251,14 +251,14 @@ namespace ElbeBex.Mds
             await Wait(1, progress);
 
             // Отключить коммутатор генератора от ВЧ-выхода ГСПН
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Нет, progress);
 
             // The summary is taken before standby is restored, and the standby outcome here does
             // not change the returned result.
             ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(GetMinResult()) };
 
 
-            await SetStandbyMode(progress, CurrDevTypeEnum.Glide);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Calibration);
 
 
             return GetMinResult();

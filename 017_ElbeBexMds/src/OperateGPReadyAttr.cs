@@ -61,14 +61,14 @@ namespace ElbeBex.Mds
             }
 
             //Переводим генератор в режим калибовки
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Glide, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Calibration, progress, PublishGeneratorData);
 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Нет, progress);
 
-            await SetStandbyMode(progress, CurrDevTypeEnum.Glide);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Calibration);
 
             // подключить коммутатор генератора к ВЧ-выходу ГСПН
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.ILS, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Да, progress);
 
             await Wait(0.5);
 
@@ -97,7 +97,7 @@ namespace ElbeBex.Mds
 
                     // чтение сообщения РРУ
 
-                    var rruState = await CheckRruState(Param.RruOutputChannel.Value, 3, null, CurrDevTypeEnum.Glide);
+                    var rruState = await CheckRruState(Param.RruOutputChannel.Value, 3, null, CurrDevTypeEnum.Calibration);
 
                     // ошибак, если признак готовности присутствует
                     if (rruState != RruState.Standby)
@@ -116,7 +116,7 @@ namespace ElbeBex.Mds
                         await Wait(3.0, progress);
                         // Read again after the settle time; only Triggered passes, any other state
                         // fails.
-                        var rruState1 = await CheckRruState(Param.RruOutputChannel.Value, 3, null, CurrDevTypeEnum.Glide);
+                        var rruState1 = await CheckRruState(Param.RruOutputChannel.Value, 3, null, CurrDevTypeEnum.Calibration);
 
                         ResultCollection.Add(rruState1 == RruState.Triggered ? ScriptResult.Passed : ScriptResult.Failed);
                         ScriptResultsKeyValue[KeysGPHelper.GetStringValue(KeysGPHelper.GetKey(freq, lvl))] = new[] { ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
@@ -133,7 +133,7 @@ namespace ElbeBex.Mds
                 }
             }
 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Нет, progress);
 
             // The minimum of all collected results, so one Error or Failed decides the whole step.
             var res = GetMinResult();

@@ -283,11 +283,11 @@ namespace ElbeBex.Mds
             };
             // The generator is configured (defaults, DDM) and routed to the RF synthesizer before
             // RF is switched on, so no signal is emitted with stale settings.
-            await SetStandbyMode(progress, CurrDevTypeEnum.Glide);
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Glide, progress, PublishGeneratorData);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Gspn1);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Gspn1, progress, PublishGeneratorData);
             await Generator.Driver.SetDdm(Ddm);
             await Wait(0.5);
-            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.ILS);
+            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.AutoRfSynthesyzerOnly);
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress);
             // Working copies are taken so that the partial results of a cancelled run are still
             // written back after the loop.
@@ -429,7 +429,7 @@ namespace ElbeBex.Mds
             // RF is switched off before commutation returns to power.
             await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
             await Wait(0.5);
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.ILS, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Power, progress);
             // A cancelled run is reported as Breaked regardless of the results collected so far.
             var result = cancel.IsCancellationRequested ? ScriptResult.Error : GetMinResult();
             ScriptResultsKeyValue[ResultKey] = new[]
@@ -456,7 +456,7 @@ namespace ElbeBex.Mds
                         : (await Ascd.Driver.ArincWordsIls()).Channel2.Word174;
                     switch (word174.Word.Ssm)
                     {
-                        case ESsmBNREnum.Fail:
+                        case ESsmBNREnum.FailureCondition:
                             state = RruState.TestFail;
                             break;
                         case ESsmBNREnum.NoComputedData:
@@ -498,7 +498,7 @@ namespace ElbeBex.Mds
                         : (await Ascd.Driver.ArincWordsIls()).Channel2.Word174;
                     switch (word174.Word.Ssm)
                     {
-                        case ESsmBNREnum.Fail:
+                        case ESsmBNREnum.FailureCondition:
                             progress.Invoke($"Состояние БРП: '{word174.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
                         case ESsmBNREnum.NoComputedData:

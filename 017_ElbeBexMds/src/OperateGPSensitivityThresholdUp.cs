@@ -345,14 +345,14 @@ namespace ElbeBex.Mds
 			{
 				SourceId = Param.SourceID.Value
 			};
-			await SetStandbyMode(progress, CurrDevTypeEnum.Glide);
+			await SetStandbyMode(progress, CurrDevTypeEnum.RPN_P);
 			//  Настраиваем ГСПН по умолчанию
 			
 
-			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Glide, progress, PublishGeneratorData);
+			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.RPN_P, progress, PublishGeneratorData);
 			await Generator.Driver.SetDdm(Ddm);
 			await Wait(LevelStart);
-			await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.ILS);
+			await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.ILS180);
 			await Gspn1AscdHelper.RfOn(Generator.Driver, progress);
 
 
@@ -522,7 +522,7 @@ namespace ElbeBex.Mds
 
             await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
 			await Wait(0.5);
-			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.ILS, progress);
+			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Auto, progress);
 
 			// A cancelled run is reported as Error whatever the partial results. Otherwise the
 			// overall result is the minimum over the results for each frequency.
@@ -557,16 +557,16 @@ namespace ElbeBex.Mds
 
 					switch (word174.Word.Ssm)
 					{
-						case ESsmBNREnum.Fail:
+						case ESsmBNREnum.Failure:
 							state = RruState.TestFail;
 							break;
-						case ESsmBNREnum.NoComputedData:
+						case ESsmBNREnum.Nd:
 							state = RruState.Standby;
 							break;
-						case ESsmBNREnum.FunctionalTest:
+						case ESsmBNREnum.NoComputedData:
 							state = RruState.TestOk;
 							break;
-						case ESsmBNREnum.NormalOperation:
+						case ESsmBNREnum.FunctionalTest:
 							//очень долгая процедура, не объявляем о результатах
 							progress(
 								$"Состояние БРП: '{word174.Word.SsmGetInstance().GetBitfieldStringValue()}'");
@@ -613,17 +613,17 @@ namespace ElbeBex.Mds
 
 					switch (word174.Word.Ssm)
 					{
-						case ESsmBNREnum.Fail:
+						case ESsmBNREnum.Failure:
 							progress($"Состояние БРП: '{word174.Word.SsmGetInstance().GetBitfieldStringValue()}'");
 							return true;
-						case ESsmBNREnum.NoComputedData:
+						case ESsmBNREnum.Nd:
 							progress($"Состояние БРП: '{word174.Word.SsmGetInstance().GetBitfieldStringValue()}'");
 							return true;
 
-						case ESsmBNREnum.FunctionalTest:
+						case ESsmBNREnum.NoComputedData:
 							progress($"Состояние БРП: '{word174.Word.SsmGetInstance().GetBitfieldStringValue()}'");
 							return true;
-						case ESsmBNREnum.NormalOperation:
+						case ESsmBNREnum.FunctionalTest:
 							state = RruState.Triggered;
 							break;
 						default:

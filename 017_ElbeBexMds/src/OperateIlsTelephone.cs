@@ -58,8 +58,8 @@ namespace ElbeBex.Mds
 			// check with the identification code off.
 			await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, channel, CouplingEnum.Ac, TriggerMode.Auto, 0);
 			await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 0.5e-3, 0, 0.1, 0);
-			await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.Telephone, progress);
-			await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
+			await MdsHelper.SetOscilloscopeIls(Ascd.Driver, EIlsCommutationEnum.Bit55, progress);
+			await SetStandbyMode(progress, CurrDevTypeEnum.Ils);
 			// With no arguments, ArincWord033 gives its default frequency, so the generator is
 			// tuned to the channel the receiver is already on.
 			await Gspn1AscdHelper.SetFrequency(Generator.Driver, new ArincWord033(Lib).Frequence, progress, PublishGeneratorData);

@@ -140,10 +140,10 @@ namespace ElbeBex.Mds
 			// The generator is reset and disconnected and the receiver put in standby before the
 			// frequency word is sent.
 			await Gspn1AscdHelper.SetDefaults(
-				Generator.Driver, CurrDevTypeEnum.Loc, progress, PublishGeneratorData);
+				Generator.Driver, CurrDevTypeEnum.EIls, progress, PublishGeneratorData);
 			await ElbeBex.Mds.Drivers.MdsHelper.SetGeneratorCommutation(
-				Ascd.Driver, EGeneratorCommutationEnum.None, progress);
-			await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
+				Ascd.Driver, EGeneratorCommutationEnum.EGeneratorNull, progress);
+			await SetStandbyMode(progress, CurrDevTypeEnum.EIls);
 
 			double maxFrequency;
 			double minFrequency;
@@ -161,7 +161,7 @@ namespace ElbeBex.Mds
 			await Gspn1AscdHelper.SetLocPower(Generator.Driver, 1000, progress, PublishGeneratorData);
 			// The generator is connected only after frequency and power are set, and RF is
 			// switched on after that.
-			await ElbeBex.Mds.Drivers.MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.ILS, progress);
+			await ElbeBex.Mds.Drivers.MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.EGenerator1, progress);
 
 			// время помекнять источника сигнала
 			await Wait(0.5);
@@ -197,14 +197,14 @@ namespace ElbeBex.Mds
 				var type = Generator.Driver.BeaconType;
 				var mod = await Generator.Driver.GetModulation();
 				var config = await Generator.Driver.GetConfig();
-				var rfPower = config.TurnPower == ETurnOnOffEnum.On;
+				var rfPower = config.TurnPower == ETurnOnOffEnum.EOn;
 				var beacon = new GeneratorPack(type, mod, rfPower);
 				PublishGeneratorData(beacon);
 
 				await Wait(3, progress);
 
 				// Проверка, что устройство выдает информацию на интерфейс Arinc-429
-				var chSetOnline = await CheckRruState(Param.RruOutputChannel.Value, 3, progress, CurrDevTypeEnum.Loc);
+				var chSetOnline = await CheckRruState(Param.RruOutputChannel.Value, 3, progress, CurrDevTypeEnum.EIls);
 
 				// A step whose ARINC output is not online counts as Failed and leaves its table
 				// cells as dashes.
@@ -261,7 +261,7 @@ namespace ElbeBex.Mds
 			// the two.
 			await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
 			await Wait(0.5);
-			await ElbeBex.Mds.Drivers.MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
+			await ElbeBex.Mds.Drivers.MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.EGeneratorNull, progress);
 
 			// With no collected steps both extremes become 0. Otherwise the signed value with the
 			// larger magnitude is kept; for example, 0.5 and -0.6 give -0.6.

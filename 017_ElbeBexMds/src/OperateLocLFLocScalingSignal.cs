@@ -77,7 +77,7 @@ namespace ElbeBex.Mds
         {
             //Генератор: сброс типа модуляции и несущей, установка минимального уровня и включение манипуляции
             await Gspn1AscdHelper.SetDefaults(Generator.Driver,
-                CurrDevTypeEnum.Loc, progress, PublishGeneratorData);
+                CurrDevTypeEnum.Mds, progress, PublishGeneratorData);
             //Коммутация сигнала от ASCD на Генератор (Алиса или Генератор)
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver,
                 EGeneratorCommutationEnum.None, progress);
@@ -90,9 +90,9 @@ namespace ElbeBex.Mds
                 ChannelEnum.Ch1, 0.01, 0, 5, 0);
             //Осциллограф
             await MdsHelper.SetOscilloscopeIls(Ascd.Driver,
-                EIlsCommutationEnum.LfLocScaling, progress);
+                EIlsCommutationEnum.Wskz, progress);
             //Установка в ASCD и Авионике МДС соответствующих режимов
-            await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Mds);
 
             //Проверка ЗО режим ожидания
             //Сбор данных от осциллографа уровень ->Loc+

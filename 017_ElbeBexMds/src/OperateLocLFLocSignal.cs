@@ -77,7 +77,7 @@ namespace ElbeBex.Mds
                 return ScriptResult.Error;
             }
             //Установка в ASCD и Авионике МДС соответствующих режимов
-            var result = await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
+            var result = await SetStandbyMode(progress, CurrDevTypeEnum.Mds);
             if (!result)
             {
                 ScriptResultsKeyValue[ResultKey] =
@@ -95,7 +95,7 @@ namespace ElbeBex.Mds
 
             //Генератор: сброс типа модуляции и несущей, установка минимального уровня и включение манипуляции
             await Gspn1AscdHelper.SetDefaults(Generator.Driver,
-                CurrDevTypeEnum.Loc, progress, PublishGeneratorData);
+                CurrDevTypeEnum.Mds, progress, PublishGeneratorData);
 
             //Коммутация сигнала от ASCD на Генератор (Алиса или Генератор)
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver,
@@ -110,7 +110,7 @@ namespace ElbeBex.Mds
                 Oscilloscope.Driver, channel, 0.01, 0, 0.2, 0);
             //Осциллограф
             await MdsHelper.SetOscilloscopeIls(Ascd.Driver,
-                EIlsCommutationEnum.LfLoc, progress);
+                EIlsCommutationEnum.ScalingInput, progress);
 
             //Проверка ЗО режим ожидания
             //Сбор данных от осциллографа. Аналоговый выход "НЧ Курсовой"
@@ -234,7 +234,7 @@ namespace ElbeBex.Mds
                 new[] { ScriptResultHalper.GetDisplayName(GetMinResult()) };
             // Временно, чтобы дать возможномть 
             // Определить положение курсового (в 3 канале)
-            await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
+            await SetStandbyMode(progress, CurrDevTypeEnum.VorIls);
             return GetMinResult();
         }
     }

@@ -369,16 +369,16 @@ namespace ElbeBex.Mds
             var sensGrid = new List<SensData>();
             var word033 = new ArincWord033(Lib) {SourceId = Param.SourceID.Value};
 
-            await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
+            await SetStandbyMode(progress, CurrDevTypeEnum.Ils);
 
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Loc, progress,
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Ils, progress,
                 PublishGeneratorData);
             // Every accuracy check measures the deviation from this 35 % DDM setpoint, so the
             // generator and the Ddm constant must agree.
             await Generator.Driver.SetDdm(Ddm);
             await Wait(.5);
 
-            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.ILS);
+            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.Ils);
 
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress);
 
@@ -601,16 +601,16 @@ namespace ElbeBex.Mds
                     // unexpected SSM value throws instead of being treated as not triggered.
                     switch (word173.Word.Ssm)
                     {
-                        case ESsmBNREnum.Fail:
+                        case ESsmBNREnum.TestFail:
                             state = RruState.TestFail;
                             break;
-                        case ESsmBNREnum.NoComputedData:
+                        case ESsmBNREnum.Standby:
                             state = RruState.Standby;
                             break;
-                        case ESsmBNREnum.FunctionalTest:
+                        case ESsmBNREnum.TestOk:
                             state = RruState.TestOk;
                             break;
-                        case ESsmBNREnum.NormalOperation:
+                        case ESsmBNREnum.Triggered:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
                         default:
@@ -660,16 +660,16 @@ namespace ElbeBex.Mds
                     // last sample.
                     switch (word173.Word.Ssm)
                     {
-                        case ESsmBNREnum.Fail:
+                        case ESsmBNREnum.TestFail:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.NoComputedData:
+                        case ESsmBNREnum.Standby:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.FunctionalTest:
+                        case ESsmBNREnum.TestOk:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.NormalOperation:
+                        case ESsmBNREnum.Triggered:
                             state = RruState.Triggered;
                             break;
                         default:

@@ -150,7 +150,7 @@ namespace ElbeBex.Mds
                 IsEnabled = true
             };
 
-            var avFreq = ArincWord033.GetAvailableFrequencies(EIlsWorkModeEnum.Ils);
+            var avFreq = ArincWord033.GetAvailableFrequencies(EIlsWorkModeEnum.Работа);
             // Changing the checkbox persists the choice at once and rewrites the reported bounds.
             // In full-range mode the reported bounds become the first and last available
             // frequencies.
@@ -319,7 +319,7 @@ namespace ElbeBex.Mds
             ScriptResultsKeyValue.Add(FreqFromKey, new[] { Dash });
             ScriptResultsKeyValue.Add(FreqToKey, new[] { Dash });
 
-            var avFreqCount = new ArincWord033(Lib).GetAvailableFreqCount(EIlsWorkModeEnum.Ils);
+            var avFreqCount = new ArincWord033(Lib).GetAvailableFreqCount(EIlsWorkModeEnum.Работа);
             var dp = new string[avFreqCount];
             var rp = new string[avFreqCount];
             var pp = new string[avFreqCount];
@@ -373,14 +373,14 @@ namespace ElbeBex.Mds
             var word033 = new ArincWord033(Lib) {SourceId = Param.SourceID.Value};
 
 
-            await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
+            await SetStandbyMode(progress, CurrDevTypeEnum.IlsLocGlideModulation);
 
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Loc, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.IlsLocGlideModulation, progress, PublishGeneratorData);
             // The fixed DDM must be applied before RF is switched on, because accuracy is judged
             // against this value.
             await Generator.Driver.SetDdm(Ddm);
             await Wait(0.5);
-            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.ILS);
+            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.Etalon);
 
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress);
 
@@ -390,7 +390,7 @@ namespace ElbeBex.Mds
             var adu = ScriptResultsKeyValue[ADURes].ToArray();
             var du = ScriptResultsKeyValue[DURes].ToArray();
 
-            var avFreq = ArincWord033.GetAvailableFrequencies(EIlsWorkModeEnum.Ils)
+            var avFreq = ArincWord033.GetAvailableFrequencies(EIlsWorkModeEnum.Работа)
                 .Select(a => a.Value/1e6)
                 .ToArray();
 
@@ -544,7 +544,7 @@ namespace ElbeBex.Mds
 
             await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
             await Wait(0.5);
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Отключен, progress);
 
             // Cancellation reports Error even though partial columns are still saved.
             var result = cancel.IsCancellationRequested ? ScriptResult.Error : GetMinResult();
@@ -619,13 +619,13 @@ namespace ElbeBex.Mds
                         case ESsmBNREnum.Fail:
                             state = RruState.TestFail;
                             break;
-                        case ESsmBNREnum.NoComputedData:
+                        case ESsmBNREnum.Standby:
                             state = RruState.Standby;
                             break;
-                        case ESsmBNREnum.FunctionalTest:
+                        case ESsmBNREnum.Standard:
                             state = RruState.TestOk;
                             break;
-                        case ESsmBNREnum.NormalOperation:
+                        case ESsmBNREnum.NoComputeData:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
                         default:
@@ -676,13 +676,13 @@ namespace ElbeBex.Mds
                         case ESsmBNREnum.Fail:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.NoComputedData:
+                        case ESsmBNREnum.Standby:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.FunctionalTest:
+                        case ESsmBNREnum.Standard:
                             progress($"Состояние БРП: '{word173.Word.SsmGetInstance().GetBitfieldStringValue()}'");
                             return true;
-                        case ESsmBNREnum.NormalOperation:
+                        case ESsmBNREnum.NoComputeData:
                             state = RruState.Triggered;
                             break;
                         default:

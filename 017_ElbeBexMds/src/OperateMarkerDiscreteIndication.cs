@@ -99,8 +99,8 @@ namespace ElbeBex.Mds
 
             BVorOutputSelector selector = await Ascd.Driver.GetVorOutputSelector();
 
-            selector.RpmBan = ERpmBanEnum.Off;
-            selector.RpmSensitivity = ERpmSensitivityEnum.Weak;
+            selector.RpmBan = ERpmBanEnum.Standart;
+            selector.RpmSensitivity = ERpmSensitivityEnum.Level1;
 
             // The selector is read, edited and written back whole, so fields this step does not
             // touch keep the receiver's current values.
@@ -135,7 +135,7 @@ namespace ElbeBex.Mds
             // The generator is routed to the marker input only after the precheck, so that check
             // reads the outputs with no marker signal applied.
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver,
-                EGeneratorCommutationEnum.Vor, progress);
+                EGeneratorCommutationEnum.SpiresMeasurerMarker, progress);
 
             // The level comes from the configured value, which the configuration widget fills
             // through its setter.
@@ -167,7 +167,7 @@ namespace ElbeBex.Mds
             // any other reading fails that step.
             if (inputIndicator.Modulation.Modulation400Hz != EModulationTypeEnum.No ||
                 inputIndicator.Modulation.Modulation1300Hz != EModulationTypeEnum.No ||
-                inputIndicator.Modulation.Modulation3000Hz != EModulationTypeEnum.Modulated)
+                inputIndicator.Modulation.Modulation3000Hz != EModulationTypeEnum.Task)
             {
                 ResultCollection.Add(ScriptResult.Failed);
             }
@@ -199,7 +199,7 @@ namespace ElbeBex.Mds
             PrintVorModulationIndicators(inputIndicator1, progress);
 
             if (inputIndicator1.Modulation.Modulation400Hz != EModulationTypeEnum.No ||
-                inputIndicator1.Modulation.Modulation1300Hz != EModulationTypeEnum.Modulated ||
+                inputIndicator1.Modulation.Modulation1300Hz != EModulationTypeEnum.Task ||
                 inputIndicator1.Modulation.Modulation3000Hz != EModulationTypeEnum.No)
             {
                 ResultCollection.Add(ScriptResult.Failed);
@@ -227,7 +227,7 @@ namespace ElbeBex.Mds
 
             PrintVorModulationIndicators(inputIndicator3, progress);
 
-            if (inputIndicator3.Modulation.Modulation400Hz != EModulationTypeEnum.Modulated ||
+            if (inputIndicator3.Modulation.Modulation400Hz != EModulationTypeEnum.Task ||
                 inputIndicator3.Modulation.Modulation1300Hz != EModulationTypeEnum.No ||
                 inputIndicator3.Modulation.Modulation3000Hz != EModulationTypeEnum.No)
             {
@@ -244,7 +244,7 @@ namespace ElbeBex.Mds
 
             // Sensitivity goes back to Off at the end so the marker outputs are not left enabled
             // for later steps; the Error path above returns before reaching this.
-            selector.RpmSensitivity = ERpmSensitivityEnum.Weak;
+            selector.RpmSensitivity = ERpmSensitivityEnum.Off;
 
             await Ascd.Driver.SetVorOutputSelector(a => { a.GetInstance().copyFrom(selector.GetInstance()); });
 

@@ -120,10 +120,10 @@ namespace ElbeBex.Mds
 		/// </summary>
 		protected override async Task<ScriptResult> ScriptBody(CancellationToken cancel, ProgressCallback progress)
 		{
-			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
+			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Generator, progress, PublishGeneratorData);
 
 			await Wait(0.5);
-			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
+			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Off, progress);
 
 			await Wait(0.5);
 			// 3000 Hz is the modulation the later checks expect on Modulation3000Hz; the 400 Hz
@@ -133,7 +133,7 @@ namespace ElbeBex.Mds
 			// The selector is read once and reused later, so the second write at the Off step
 			// keeps every other selector field as read here.
 			var selector = await Ascd.Driver.GetVorOutputSelector();
-			selector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
+			selector.RpmSensitivity = ERpmSensitivityEnum.On;
 			await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
 
 			await Wait(4);
@@ -145,7 +145,7 @@ namespace ElbeBex.Mds
 				indicator.Modulation.Modulation1300Hz != EModulationTypeEnum.Fault ||
 				indicator.Modulation.Modulation3000Hz != EModulationTypeEnum.Fault)
 			{
-				await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
+				await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Generator, progress, PublishGeneratorData);
 				await GeneratorOff(progress);
 				ScriptResultsKeyValue[ResultKey] = new[] {ScriptResultHalper.GetDisplayName(ScriptResult.Error)};
 				ScriptResultsKeyValue[RouteResultKey] = new[] {ScriptResultHalper.GetDisplayName(ScriptResult.Error)};
@@ -165,11 +165,11 @@ namespace ElbeBex.Mds
 			await Wait(4);
 			indicator = await Ascd.Driver.VorInputIndicator();
 			PrintVorModulationIndicators(indicator, progress);
-			if (indicator.Modulation.Modulation3000Hz != EModulationTypeEnum.Modulated ||
+			if (indicator.Modulation.Modulation3000Hz != EModulationTypeEnum.Synthesized15dDDM ||
 				indicator.Modulation.Modulation1300Hz != EModulationTypeEnum.Fault ||
 				indicator.Modulation.Modulation400Hz != EModulationTypeEnum.Fault)
 			{
-				await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
+				await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Generator, progress, PublishGeneratorData);
 				await GeneratorOff(progress);
 				ScriptResultsKeyValue[ResultKey] = new[] {ScriptResultHalper.GetDisplayName(ScriptResult.Error)};
 				// The route stage itself failed, but the overall result is still Error at this
@@ -183,7 +183,7 @@ namespace ElbeBex.Mds
 
 			// Only RpmSensitivity changes here. The generator keeps the route level until the
 			// landing level is applied.
-			selector.RpmSensitivity = ERpmSensitivityEnum.Weak;
+			selector.RpmSensitivity = ERpmSensitivityEnum.Off;
 			await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
 
 			await Wait(4);
@@ -195,7 +195,7 @@ namespace ElbeBex.Mds
 				indicator.Modulation.Modulation1300Hz != EModulationTypeEnum.Fault ||
 				indicator.Modulation.Modulation3000Hz != EModulationTypeEnum.Fault)
 			{
-				await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
+				await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Generator, progress, PublishGeneratorData);
 				await GeneratorOff(progress);
 				ScriptResultsKeyValue[ResultKey] = new[] {ScriptResultHalper.GetDisplayName(ScriptResult.Error)};
 				ScriptResultsKeyValue[LandingResultKey] = new[] {ScriptResultHalper.GetDisplayName(ScriptResult.Error)};
@@ -206,11 +206,11 @@ namespace ElbeBex.Mds
 			await Wait(4);
 			indicator = await Ascd.Driver.VorInputIndicator();
 			PrintVorModulationIndicators(indicator, progress);
-			if (indicator.Modulation.Modulation3000Hz != EModulationTypeEnum.Modulated ||
+			if (indicator.Modulation.Modulation3000Hz != EModulationTypeEnum.Synthesized15dDDM ||
 				indicator.Modulation.Modulation1300Hz != EModulationTypeEnum.Fault ||
 				indicator.Modulation.Modulation400Hz != EModulationTypeEnum.Fault)
 			{
-				await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
+				await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Generator, progress, PublishGeneratorData);
 				await GeneratorOff(progress);
 				// Only this last stage reports Failed for the overall result; the earlier
 				// mismatches return Error.
@@ -219,7 +219,7 @@ namespace ElbeBex.Mds
 				return ScriptResult.Failed;
 			}
 
-			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
+			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Generator, progress, PublishGeneratorData);
 			await GeneratorOff(progress);
 			ScriptResultsKeyValue[ResultKey] = new[] {ScriptResultHalper.GetDisplayName(ScriptResult.Passed)};
 			ScriptResultsKeyValue[LandingResultKey] = new[] {ScriptResultHalper.GetDisplayName(ScriptResult.Passed)};

@@ -112,17 +112,17 @@ namespace ElbeBex.Mds
 		protected override async Task<ScriptResult> ScriptBody(CancellationToken cancel, ProgressCallback progress)
 		{
 			var channel = ChannelEnum.Ch1;
-			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, e => PublishGeneratorData(e));
+			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.NAV, progress, e => PublishGeneratorData(e));
 
 			var selector = await Ascd.Driver.GetVorOutputSelector();
 			// The RPM sensitivity is set on a copy that was read back from the device, so the
 			// other selector fields keep their current values.
-			selector.RpmSensitivity = ERpmSensitivityEnum.Weak;
+			selector.RpmSensitivity = ERpmSensitivityEnum.R05;
 			await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
 
 			await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, channel, CouplingEnum.Dc, TriggerMode.Auto, 0);
 			await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, channel, 0.001, 0, 0.1, 0);
-			await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.LfMarker, progress);
+			await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.VOR, progress);
 
 			// With the generator still off, the mean of the DC-coupled channel must stay below
 			// 0.25 V to pass.
@@ -155,7 +155,7 @@ namespace ElbeBex.Mds
 			await Oscilloscope.Driver.SetHorizontalPosition(0);
 			await Wait(1, progress);
 
-			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
+			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Izm3, progress);
 			// The marker level comes from the configured route level, which the user may have
 			// edited in the configuration widget before the run.
 			await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, _config.RouteLevel, progress, e => PublishGeneratorData(e));

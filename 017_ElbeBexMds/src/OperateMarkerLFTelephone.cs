@@ -113,7 +113,7 @@ namespace ElbeBex.Mds
 			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
 
 			BVorOutputSelector selector = await Ascd.Driver.GetVorOutputSelector();
-			selector.RpmSensitivity = ERpmSensitivityEnum.Weak;
+			selector.RpmSensitivity = ERpmSensitivityEnum.t4mkV;
 			await Ascd.Driver.SetVorOutputSelector(target => target.GetInstance().copyFrom(selector.GetInstance()));
 
 			ChannelEnum channel = ChannelEnum.Ch1;
@@ -130,7 +130,7 @@ namespace ElbeBex.Mds
 				1,
 				0);
 
-			await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.MarkerTelephone, progress);
+			await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.Dvor90, progress);
 
 			
 			// DC coupling is set above, so this mean is the standing offset of the output with the
@@ -175,7 +175,7 @@ namespace ElbeBex.Mds
 			// periods across a ten-division screen. That is enough for a stable frequency reading.
 			await Oscilloscope.Driver.SetHorizontalScale(250.0E-6);
 			await Wait(1, progress);
-			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
+			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.DpmOff, progress);
 			// The carrier level comes from the operator's "Route level" setting, held in _config
 			// by the configuration widget.
 			await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, _config.RouteLevel, progress, PublishGeneratorData);

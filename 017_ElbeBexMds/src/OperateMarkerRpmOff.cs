@@ -116,18 +116,18 @@ namespace ElbeBex.Mds
             // The generator is reset to defaults and left in menu mode while the switching unit
             // and selector are set up, so no marker is emitted until the generator is switched to
             // mode R below.
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
-            await Generator.Driver.SetModeMarker(EModeMarkerEnum.Internal);
-            await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.Rpm, progress);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.CUBA_M_400, progress, PublishGeneratorData);
+            await Generator.Driver.SetModeMarker(EModeMarkerEnum.Menu);
+            await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.V9v13_R, progress);
             BVorOutputSelector selector = await Ascd.Driver.GetVorOutputSelector();
             selector.RpmBan = ERpmBanEnum.Off;
-            selector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
+            selector.RpmSensitivity = ERpmSensitivityEnum.Dependent_per_incident;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             progress(string.Format("{0}: {1}", selector.RpmBanItemProxyType().Title, InstanceAdapter.GetBitfieldStringValue(selector.RpmBanGetInstance())));
             await Wait(1);
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vra_1, progress);
             await Generator.Driver.SetFmod(3000);
-            await Generator.Driver.SetModeMarker(EModeMarkerEnum.Normal);
+            await Generator.Driver.SetModeMarker(EModeMarkerEnum.R);
             await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, _config.RouteLevel, progress, PublishGeneratorData);
             await Wait(0.5);
             // RF is switched on only after the power level has been set and a 0.5 s pause, so the
@@ -155,7 +155,7 @@ namespace ElbeBex.Mds
                 await GeneratorOff(progress);
                 // On this path the selector still has RpmBan Off from the setup above, so writing
                 // it back leaves the ban input off before returning.
-                selector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
+                selector.RpmSensitivity = ERpmSensitivityEnum.Dependent_per_incident;
                 await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
                 return ScriptResult.Error;
             }
@@ -193,7 +193,7 @@ namespace ElbeBex.Mds
             progress(string.Format("'Запрет РПМ'. Амплитуда, генератор включен: {0} В ({1})", GetStringValue(pkpk), ScriptResultHalper.GetDisplayName(ResultCollection.Last())));
             // The generator is already in mode R since setup; the call is repeated so the
             // indicator check below runs with the route marker output present while the ban is on.
-            await Generator.Driver.SetModeMarker(EModeMarkerEnum.Normal); //1.2 выдать соответствующий cоставу проектной конфигурации меток маршрутный маркер (маркер повышенного уровня, р);             
+            await Generator.Driver.SetModeMarker(EModeMarkerEnum.R); //1.2 выдать соответствующий cоставу проектной конфигурации меток маршрутный маркер (маркер повышенного уровня, р);             
             await Wait(3);
             var ind = await Ascd.Driver.VorInputIndicator();
             PrintVorModulationIndicators(ind, progress);
@@ -224,7 +224,7 @@ namespace ElbeBex.Mds
                         : (await Ascd.Driver.ArincWordsVor()).Channel2.Word222.Word;
                     // Any value other than Reverse passes, so only a Reverse span marker counts as
                     // the ban failing to act.
-                    ResultCollection.Add(rcw.SpanMarker != ESpanMarkerEnum.Out ? ScriptResult.Passed : ScriptResult.Failed);
+                    ResultCollection.Add(rcw.SpanMarker != ESpanMarkerEnum.Reverse ? ScriptResult.Passed : ScriptResult.Failed);
                     ScriptResultsKeyValue[SpanMarkerResultKey] = new[] { ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
                     progress(string.Format("'Запрет РПМ'. {0}: {1}", rcw.SpanMarkerItemProxyType().Title, InstanceAdapter.GetBitfieldStringValue(rcw.SpanMarkerGetInstance())));
                 }
@@ -245,7 +245,7 @@ namespace ElbeBex.Mds
             // Restore runs on every path that reaches here. RpmSensitivity is rewritten with the
             // same value set at the start, so the written selector matches the initial state.
             selector.RpmBan = ERpmBanEnum.Off;
-            selector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
+            selector.RpmSensitivity = ERpmSensitivityEnum.Dependent_per_incident;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             progress(string.Format("{0}: {1}", selector.RpmBanItemProxyType().Title, InstanceAdapter.GetBitfieldStringValue(selector.RpmBanGetInstance())));
             await GeneratorOff(progress);

@@ -206,26 +206,26 @@ namespace ElbeBex.Mds
         /// </summary>
         protected override async Task<ScriptResult> ScriptBody(CancellationToken cancel, ProgressCallback progress)
         {
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Рпм_3000, progress, PublishGeneratorData);
 
             // With marker modulation switched off, the receiver must show no 400, 1300 or 3000 Hz
             // tone. Any indication here ends the script as Error before any level search, and the
             // generator is switched off.
-            await Generator.Driver.SetModeMarker(Net.Services.Gspn1.Cuba.EModeMarkerEnum.Internal);
+            await Generator.Driver.SetModeMarker(Net.Services.Gspn1.Cuba.EModeMarkerEnum.Нет);
             SVorInputIndicator state = await Ascd.Driver.VorInputIndicator();
 
             PrintVorModulationIndicators(state, progress);
 
-            if (state.Modulation.Modulation400Hz != EModulationTypeEnum.No
-                || state.Modulation.Modulation1300Hz != EModulationTypeEnum.No
-                || state.Modulation.Modulation3000Hz != EModulationTypeEnum.No)
+            if (state.Modulation.Modulation400Hz != EModulationTypeEnum.Нет
+                || state.Modulation.Modulation1300Hz != EModulationTypeEnum.Нет
+                || state.Modulation.Modulation3000Hz != EModulationTypeEnum.Нет)
             {
                 ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(ScriptResult.Error) };
                 await GeneratorOff(progress);
                 return ScriptResult.Error;
             }
 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.DUT, progress);
 
             // 3000 Hz is the only tone the searches below watch. The 0.5 µV level is the low idle
             // level that every stage also returns to when it finishes.
@@ -265,8 +265,8 @@ namespace ElbeBex.Mds
 
             var selector = await Ascd.Driver.GetVorOutputSelector();
 
-            selector.RpmBan = ERpmBanEnum.On;
-            selector.RpmSensitivity = ERpmSensitivityEnum.Weak;
+            selector.RpmBan = ERpmBanEnum.Да;
+            selector.RpmSensitivity = ERpmSensitivityEnum.Слабый;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             progress($"{selector.RpmBanItemProxyType().Title}: {selector.RpmBanGetInstance().GetBitfieldStringValue()}");
 
@@ -288,7 +288,7 @@ namespace ElbeBex.Mds
 
             // The bisection result is only a coarse start. This steps up from it until the tone is
             // first seen within a 1 s window.
-            double firstDetectR = await CheckStatrDetect(firstDetect, _config.RouteLevelTo, 1, ERpmSensitivityEnum.Weak, cancel, progress);
+            double firstDetectR = await CheckStatrDetect(firstDetect, _config.RouteLevelTo, 1, ERpmSensitivityEnum.Слабый, cancel, progress);
 
             double firstDetectRdBm = double.NaN;
             double stableDetectRdBm = double.NaN;
@@ -307,7 +307,7 @@ namespace ElbeBex.Mds
 
                 // The steady check starts from the first-catch level and needs a 5 s window with
                 // no dropout.
-                stableDetectR = await CheckStableDetect(firstDetectR, _config.RouteLevelTo, 5, ERpmSensitivityEnum.Weak, cancel, progress);
+                stableDetectR = await CheckStableDetect(firstDetectR, _config.RouteLevelTo, 5, ERpmSensitivityEnum.Слабый, cancel, progress);
 
                 if (!double.IsNaN(stableDetectR))
                 {
@@ -348,7 +348,7 @@ namespace ElbeBex.Mds
             {
                 // The same selector object is reused with only the sensitivity changed, so RpmBan
                 // stays as set above.
-                selector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
+                selector.RpmSensitivity = ERpmSensitivityEnum.Чувствительный;
                 await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
                 progress($"{selector.RpmBanItemProxyType().Title}: {selector.RpmBanGetInstance().GetBitfieldStringValue()}");
 
@@ -364,7 +364,7 @@ namespace ElbeBex.Mds
 
                 firstDetect = await FindStartLevelUp(_config.LandingLevelFrom, _config.LandingLevelTo, progress);
 
-                double firstDetectL = await CheckStatrDetect(firstDetect, _config.LandingLevelTo, 1, ERpmSensitivityEnum.Sensitive, cancel, progress);
+                double firstDetectL = await CheckStatrDetect(firstDetect, _config.LandingLevelTo, 1, ERpmSensitivityEnum.Чувствительный, cancel, progress);
 
                 ScriptResultsKeyValue[LandingFirstRKUp] = new[] { !double.IsNaN(firstDetectL)
                     ? GetStringValue(firstDetectL, 2)
@@ -375,7 +375,7 @@ namespace ElbeBex.Mds
                 {
                     firstDetectLdBm = await Generator.Driver.GetPower();
 
-                    stableDetectL = await CheckStableDetect(firstDetectL, _config.LandingLevelTo, 5, ERpmSensitivityEnum.Sensitive, cancel, progress);
+                    stableDetectL = await CheckStableDetect(firstDetectL, _config.LandingLevelTo, 5, ERpmSensitivityEnum.Чувствительный, cancel, progress);
 
                     if (!double.IsNaN(stableDetectL))
                     {
@@ -462,8 +462,8 @@ namespace ElbeBex.Mds
 
             var selector = await Ascd.Driver.GetVorOutputSelector();
 
-            selector.RpmBan = ERpmBanEnum.On;
-            selector.RpmSensitivity = ERpmSensitivityEnum.Weak;
+            selector.RpmBan = ERpmBanEnum.Да;
+            selector.RpmSensitivity = ERpmSensitivityEnum.Слабый;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             progress($"{selector.RpmBanItemProxyType().Title}: {selector.RpmBanGetInstance().GetBitfieldStringValue()}");
 
@@ -486,7 +486,7 @@ namespace ElbeBex.Mds
 
             // Despite the name of the result variable, this is the level at which the tone is
             // first lost while the level is lowered.
-            double firstDetectR = await CheckStatrUnDetect(firstUnDetect, _config.RouteLevelFrom, 1, ERpmSensitivityEnum.Weak, cancel, progress);
+            double firstDetectR = await CheckStatrUnDetect(firstUnDetect, _config.RouteLevelFrom, 1, ERpmSensitivityEnum.Слабый, cancel, progress);
 
             double firstDetectRdBm = double.NaN;
             double stableDetectRdBm = double.NaN;
@@ -504,7 +504,7 @@ namespace ElbeBex.Mds
                 await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, firstDetectR);
                 firstDetectRdBm = await Generator.Driver.GetPower();
 
-                stableDetectR = await CheckUnStableDetect(firstDetectR, _config.RouteLevelFrom, 5, ERpmSensitivityEnum.Weak, cancel, progress);
+                stableDetectR = await CheckUnStableDetect(firstDetectR, _config.RouteLevelFrom, 5, ERpmSensitivityEnum.Слабый, cancel, progress);
 
                 if (!double.IsNaN(stableDetectR))
                 {
@@ -542,7 +542,7 @@ namespace ElbeBex.Mds
             }
             else
             {
-                selector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
+                selector.RpmSensitivity = ERpmSensitivityEnum.Чувствительный;
                 await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
                 progress($"{selector.RpmBanItemProxyType().Title}: {selector.RpmBanGetInstance().GetBitfieldStringValue()}");
 
@@ -557,7 +557,7 @@ namespace ElbeBex.Mds
 
                 firstUnDetect = await FindStartLevelDown(_config.LandingLevelFrom, _config.LandingLevelTo, _config.LandingLevelTo, progress);
 
-                double firstDetectL = await CheckStatrUnDetect(firstUnDetect, _config.LandingLevelFrom, 1, ERpmSensitivityEnum.Sensitive, cancel, progress);
+                double firstDetectL = await CheckStatrUnDetect(firstUnDetect, _config.LandingLevelFrom, 1, ERpmSensitivityEnum.Чувствительный, cancel, progress);
 
                 ScriptResultsKeyValue[LandingFirstRKDn] = new[] { !double.IsNaN(firstDetectL)
                     ? GetStringValue(firstDetectL, 2)
@@ -569,7 +569,7 @@ namespace ElbeBex.Mds
                     await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, firstDetectL);
                     firstDetectLdBm = await Generator.Driver.GetPower();
 
-                    stableDetectL = await CheckUnStableDetect(firstDetectL, _config.LandingLevelFrom, 5, ERpmSensitivityEnum.Sensitive, cancel, progress);
+                    stableDetectL = await CheckUnStableDetect(firstDetectL, _config.LandingLevelFrom, 5, ERpmSensitivityEnum.Чувствительный, cancel, progress);
 
                     if (!double.IsNaN(stableDetectL))
                     {
@@ -667,7 +667,7 @@ namespace ElbeBex.Mds
                 {
                     var state = await Ascd.Driver.VorInputIndicator();
 
-                    if (state.Modulation.Modulation3000Hz == EModulationTypeEnum.No)
+                    if (state.Modulation.Modulation3000Hz == EModulationTypeEnum.Нет)
                     {
                         exist = true;
                         break;
@@ -716,7 +716,7 @@ namespace ElbeBex.Mds
                 {
                     var state = await Ascd.Driver.VorInputIndicator();
 
-                    if (state.Modulation.Modulation3000Hz != EModulationTypeEnum.No)
+                    if (state.Modulation.Modulation3000Hz != EModulationTypeEnum.Нет)
                     {
                         DecrementLevel(ref level, sens);
                         exist = true;
@@ -759,7 +759,7 @@ namespace ElbeBex.Mds
                 {
                     var state = await Ascd.Driver.VorInputIndicator();
 
-                    if (state.Modulation.Modulation3000Hz == EModulationTypeEnum.Modulated)
+                    if (state.Modulation.Modulation3000Hz == EModulationTypeEnum.Модуляция_3000_Гц)
                     {
                         exist = true;
                         break;
@@ -804,7 +804,7 @@ namespace ElbeBex.Mds
                 {
                     var state = await Ascd.Driver.VorInputIndicator();
 
-                    if (state.Modulation.Modulation3000Hz != EModulationTypeEnum.Modulated)
+                    if (state.Modulation.Modulation3000Hz != EModulationTypeEnum.Модуляция_3000_Гц)
                     {
                         IncrementLevel(ref level, sens);
                         exist = true;
@@ -827,19 +827,19 @@ namespace ElbeBex.Mds
         /// </summary>
         private void IncrementLevel(ref double level, ERpmSensitivityEnum sens)
         {
-            if (sens == ERpmSensitivityEnum.Weak)
+            if (sens == ERpmSensitivityEnum.Слабый)
                 level *= 1.025;
 
-            if (sens == ERpmSensitivityEnum.Sensitive)
+            if (sens == ERpmSensitivityEnum.Чувствительный)
                 level *= 1.008;
         }
 
         private void DecrementLevel(ref double level, ERpmSensitivityEnum sens)
         {
-            if (sens == ERpmSensitivityEnum.Weak)
+            if (sens == ERpmSensitivityEnum.Слабый)
                 level /= 1.025;
 
-            if (sens == ERpmSensitivityEnum.Sensitive)
+            if (sens == ERpmSensitivityEnum.Чувствительный)
                 level /= 1.008;
         }
 
@@ -946,7 +946,7 @@ namespace ElbeBex.Mds
                     return DetectSignalEnum.UnStableDetect;
             }
 
-            return mod != EModulationTypeEnum.No ? DetectSignalEnum.Detect : DetectSignalEnum.Unknown;
+            return mod != EModulationTypeEnum.Нет ? DetectSignalEnum.Detect : DetectSignalEnum.Unknown;
         }
 
         #endregion

@@ -106,16 +106,16 @@ namespace ElbeBex.Mds
         {
             //--- Подготовка
 
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Marker, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.MarkR, progress, PublishGeneratorData);
 
-            await Generator.Driver.SetModeMarker(EModeMarkerEnum.Normal);
+            await Generator.Driver.SetModeMarker(EModeMarkerEnum.Return);
 
             var inipSelector = await Ascd.Driver.GetVorOutputSelector();
             // Before any tone is applied, the marker ban is set to GdAndZpm and sensitivity to
             // Minimum. The selector is read, edited and written back whole, so other selector
             // fields keep their current values.
-            inipSelector.RpmBan = ERpmBanEnum.On;
-            inipSelector.RpmSensitivity = ERpmSensitivityEnum.Weak;
+            inipSelector.RpmBan = ERpmBanEnum.GdAndZpm;
+            inipSelector.RpmSensitivity = ERpmSensitivityEnum.Minimum;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(inipSelector.GetInstance()));
 
             progress($"{inipSelector.RpmBanItemProxyType().Title}: {inipSelector.RpmBanGetInstance().GetBitfieldStringValue()}");
@@ -165,7 +165,7 @@ namespace ElbeBex.Mds
 
             //--- Настраиваем генератор и коммутацию
 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Маркер, progress);
 
             // The RF level comes from the configured route level, so the operator's setting in the
             // configuration widget drives all three tone checks.
@@ -278,7 +278,7 @@ namespace ElbeBex.Mds
 
             // After the tones, sensitivity is set to its maximum value and written the same way,
             // before the generator is returned to Normal mode and switched off.
-            inipSelector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
+            inipSelector.RpmSensitivity = ERpmSensitivityEnum.МаксимальнаяРПМ;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(inipSelector.GetInstance()));
             progress($"{inipSelector.RpmSensitivityItemProxyType().Title}: {inipSelector.RpmSensitivityGetInstance().GetBitfieldStringValue()}");
 

@@ -80,7 +80,7 @@ namespace ElbeBex.Mds
                 progress("Нет исправных выходных каналов ARINC-429. Невозможно считать состояние БРП");
                 return ScriptResult.Error;
             }
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Vor, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.VOR, progress, PublishGeneratorData);
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Navigation, progress);
             await SetStandbyMode(progress);
             // Word 034 is sent cyclically so the receiver is tuned to 108, matching the generator
@@ -98,7 +98,7 @@ namespace ElbeBex.Mds
             // receiver time to settle before the first step.
             await Gspn1AscdHelper.SetFrequency(Generator.Driver, 108, progress, PublishGeneratorData);
             await Gspn1AscdHelper.SetVorPower(Generator.Driver, 1000, progress, PublishGeneratorData);
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Fidelity, progress);
             await Wait(0.5);
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress, PublishGeneratorData);
             await Wait(5);
@@ -120,11 +120,11 @@ namespace ElbeBex.Mds
                 await Generator.Driver.SetAzimuth(i);
                 progress(string.Format("Генератор. Азимут: {0} град.", i));
                 var beaconType = Generator.Driver.BeaconType;
-                var generatorPack = new GeneratorPack(beaconType, await Generator.Driver.GetModulation(), (await Generator.Driver.GetConfig()).TurnPower == ETurnOnOffEnum.On);
+                var generatorPack = new GeneratorPack(beaconType, await Generator.Driver.GetModulation(), (await Generator.Driver.GetConfig()).TurnPower == ETurnOnOffEnum.Enable);
                 PublishGeneratorData(generatorPack);
 
                 await Wait(3, progress);
-                var rruState = await CheckRruState(Param.RruOutputChannel.Value, 3, progress, CurrDevTypeEnum.Vor);
+                var rruState = await CheckRruState(Param.RruOutputChannel.Value, 3, progress, CurrDevTypeEnum.RRU);
 
                 // Only a triggered receiver produces a measurement. Any other state adds nothing
                 // to ResultCollection and leaves that step's slots unchanged.
@@ -212,7 +212,7 @@ namespace ElbeBex.Mds
                 var word = (channel == RruOutputChannel.Channel1
                     ? (await Ascd.Driver.ArincWordsVor()).Channel1.Word222
                     : (await Ascd.Driver.ArincWordsVor()).Channel2.Word222);
-                if (word.Validity == 0 || word.Word.Ssm != ESsmBNREnum.NormalOperation)
+                if (word.Validity == 0 || word.Word.Ssm != ESsmBNREnum.PlusminusSign)
                     proebanoConunter++;
                 else
                 {

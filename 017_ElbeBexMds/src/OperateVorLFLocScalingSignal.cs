@@ -64,21 +64,21 @@ namespace ElbeBex.Mds
 		protected override async Task<ScriptResult> ScriptBody(CancellationToken cancel, ProgressCallback progress)
 		{
 			//Устанавливаем параметры ГСПН1
-			await Gspn1AscdHelper.SetDefaults(this.Generator.Driver, CurrDevTypeEnum.Loc, progress, this.PublishGeneratorData);
+			await Gspn1AscdHelper.SetDefaults(this.Generator.Driver, CurrDevTypeEnum.CYBA_MAIN, progress, this.PublishGeneratorData);
 			//Устанавливаем параметры АСЦД
 			//Устанавливаем внешний вход (основной)
-			await MdsHelper.SetGeneratorCommutation(this.Ascd.Driver, EGeneratorCommutationEnum.MainLine, progress);
+			await MdsHelper.SetGeneratorCommutation(this.Ascd.Driver, EGeneratorCommutationEnum.MAIN, progress);
 			//Устанавливаем параметры осцилографа
 			//присоединяем канал 1 осцилографа к выходу аналогового сигнала "НЧ нормирующий (Курсовой)"
 			await TektronixDriverHelper.SetCommonParameters(this.Oscilloscope.Driver, ChannelEnum.Ch1, CouplingEnum.Dc, TriggerMode.Auto, 0);
 			await TektronixDriverHelper.SetPositionParameters(this.Oscilloscope.Driver, ChannelEnum.Ch1, 0.01, 0, 5, 0);
-			await MdsHelper.SetOscilloscopeVor(this.Ascd.Driver, EVorCommutationEnum.LfLocScaling, progress);
+			await MdsHelper.SetOscilloscopeVor(this.Ascd.Driver, EVorCommutationEnum.LocCourse, progress);
 
 			//Соединяем ВЫХОД rf ГСПН1 со входом "Внешние Сигналы ВОР" АСЦД
 			//Включаем режим ответчика от ВОР маяка. Устанавливаем основной вход 
 			//(здесь можно В ПРИНИПЕ НИЧЕГО НЕ НАСТРАИВАТЬ В ГСПН1, просто не трогать его установки)
 			//Включаем режим "Работа" в ГСПН1
-			await this.SetStandbyMode(progress, CurrDevTypeEnum.Vor);
+			await this.SetStandbyMode(progress, CurrDevTypeEnum.CYBA_VOR);
 			// The output settles for two seconds in standby before the no-signal level is read.
 			await this.Wait(2, progress);
 
@@ -118,7 +118,7 @@ namespace ElbeBex.Mds
 
 			//Подключаем аналоговый сигнал 'НЧ нормирующий (Курсовой)' к источнику сигналов ГСПН1 
 			//равным напряжению +4В
-			await MdsHelper.SetGeneratorCommutation(this.Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
+			await MdsHelper.SetGeneratorCommutation(this.Ascd.Driver, EGeneratorCommutationEnum.ANALOG, progress);
 			// Commutation switches the output to the analog source, and a one-second pause follows
 			// before the generator is configured.
 			await this.Wait(1, progress);
@@ -175,7 +175,7 @@ namespace ElbeBex.Mds
 
 			// This returns the switch to the main generator input set at the start, so the next
 			// script begins from the same commutation state.
-			await MdsHelper.SetGeneratorCommutation(this.Ascd.Driver, EGeneratorCommutationEnum.MainLine, progress);
+			await MdsHelper.SetGeneratorCommutation(this.Ascd.Driver, EGeneratorCommutationEnum.MAIN, progress);
 
 			//ФИКСИРУЕМ РЕЗУЛЬТАТ ТЕСТА
 			this.ScriptResultsKeyValue[ResultKey] = new String[1] { ScriptResultHalper.GetDisplayName(ScriptResult.Passed) };

@@ -72,7 +72,7 @@ namespace ElbeBex.Mds
 			}
 
             //Подготовка 
-			if (!await SetStandbyMode(progress, CurrDevTypeEnum.Loc))
+			if (!await SetStandbyMode(progress, CurrDevTypeEnum.Cuba))
 			{
 				ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(ScriptResult.Error) };
 				return ScriptResult.Error;
@@ -232,7 +232,7 @@ namespace ElbeBex.Mds
 			// change the reported result.
 			ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(GetMinResult()) };
 
-			await SetStandbyMode(progress, CurrDevTypeEnum.Loc);
+			await SetStandbyMode(progress, CurrDevTypeEnum.Cuba);
 			return GetMinResult();
 		}
 	}

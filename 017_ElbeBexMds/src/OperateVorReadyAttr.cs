@@ -95,7 +95,7 @@ namespace ElbeBex.Mds
 			await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Vor, progress, PublishGeneratorData);
 			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Local, progress);
 			// The generator is set to local before standby and only then switched to the lines.
-			await SetStandbyMode(progress, CurrDevTypeEnum.Vor);
+			await SetStandbyMode(progress, CurrDevTypeEnum.Cuba);
 
 			await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Lines, progress);
 
@@ -118,7 +118,7 @@ namespace ElbeBex.Mds
 
 					// The flag must be absent before RF is applied; otherwise this pair is an
 					// Error and RF is not turned on.
-					var checkstateBefore = await CheckRruState(Param.RruOutputChannel.Value, 3, null, CurrDevTypeEnum.Vor);
+					var checkstateBefore = await CheckRruState(Param.RruOutputChannel.Value, 3, null, CurrDevTypeEnum.Cuba);
 					if (checkstateBefore != RruState.Standby)
 					{
 						ResultCollection.Add(ScriptResult.Error);
@@ -135,7 +135,7 @@ namespace ElbeBex.Mds
 						await Gspn1AscdHelper.RfOn(Generator.Driver, progress, PublishGeneratorData);
 						await Wait(3, progress);
 
-						var checkstateAfter = await CheckRruState(Param.RruOutputChannel.Value, 3, null, CurrDevTypeEnum.Vor);
+						var checkstateAfter = await CheckRruState(Param.RruOutputChannel.Value, 3, null, CurrDevTypeEnum.Cuba);
 
 						// Anything other than Triggered, including a read failure state, counts as
 						// Failed.

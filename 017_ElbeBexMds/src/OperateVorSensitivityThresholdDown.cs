@@ -403,11 +403,11 @@ namespace ElbeBex.Mds
             // Order matters here. The generator is set to defaults and to a fixed azimuth,
             // commutation is switched to VOR control, and only then is RF enabled.
             await SetStandbyMode(progress);
-            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.Vor, progress, PublishGeneratorData);
+            await Gspn1AscdHelper.SetDefaults(Generator.Driver, CurrDevTypeEnum.VOR, progress, PublishGeneratorData);
 
             await Generator.Driver.SetAzimuth(Azimuth);
             await Wait(0.5);
-            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.Vor);
+            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.ControlVOR);
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress);
 
             // Working copies of the result arrays are filled and then written back once after the
@@ -583,7 +583,7 @@ namespace ElbeBex.Mds
             // between.
             await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
             await Wait(0.5);
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Off, progress);
 
             // A cancelled run reports an interrupt result instead of the aggregate of the
             // per-frequency results.
@@ -624,16 +624,16 @@ namespace ElbeBex.Mds
 
                     switch (word222.Word.Ssm)
                     {
-                        case ESsmBNREnum.Fail:
+                        case ESsmBNREnum.Removal:
                             state = RruState.TestFail;
                             break;
-                        case ESsmBNREnum.NoComputedData:
+                        case ESsmBNREnum.StandBy:
                             state = RruState.Standby;
                             break;
-                        case ESsmBNREnum.FunctionalTest:
+                        case ESsmBNREnum.TestOk:
                             state = RruState.TestOk;
                             break;
-                        case ESsmBNREnum.NormalOperation:
+                        case ESsmBNREnum.TriggerVOR:
                             progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                             return true;
                         default:
@@ -684,16 +684,16 @@ namespace ElbeBex.Mds
 
                     switch (word222.Word.Ssm)
                     {
-                        case ESsmBNREnum.Fail:
+                        case ESsmBNREnum.Removal:
                             progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                             return true;
-                        case ESsmBNREnum.NoComputedData:
+                        case ESsmBNREnum.StandBy:
                             progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                             return true;
-                        case ESsmBNREnum.FunctionalTest:
+                        case ESsmBNREnum.TestOk:
                             progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                             return true;
-                        case ESsmBNREnum.NormalOperation:
+                        case ESsmBNREnum.TriggerVOR:
                             state = RruState.Triggered;
                             break;
                         default:
@@ -745,7 +745,7 @@ namespace ElbeBex.Mds
 
                 // Words that are invalid or not in the VOR-triggered state are counted and
                 // skipped. They never enter the statistics.
-                if (word222.Validity == 0 || word222.Word.Ssm != ESsmBNREnum.NormalOperation)
+                if (word222.Validity == 0 || word222.Word.Ssm != ESsmBNREnum.TriggerVOR)
                 {
                     proebanoConunter++;
                     continue;

@@ -370,7 +370,7 @@ namespace ElbeBex.Mds
 
             await Wait(LevelStart);
 
-            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.Vor);
+            await Ascd.Driver.SetGeneratorCommutation(EGeneratorCommutationEnum.gcVor);
 
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress);
 
@@ -581,7 +581,7 @@ namespace ElbeBex.Mds
 
             await Wait(0.5);
 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.gcOff, progress);
 
             // A cancelled run reports Cancel whatever the per-frequency results were.
             var res = cancel.IsCancellationRequested ? ScriptResult.Error : GetMinResult();
@@ -659,19 +659,19 @@ namespace ElbeBex.Mds
 
                     switch (word222.Word.Ssm)
                     {
-                        case ESsmBNREnum.Fail:
+                        case ESsmBNREnum.Ssm00_FT_TestFail:
                             state = RruState.TestFail;
                             break;
 
-                        case ESsmBNREnum.NoComputedData:
+                        case ESsmBNREnum.Ssm01_NCD_Standby:
                             state = RruState.Standby;
                             break;
 
-                        case ESsmBNREnum.FunctionalTest:
+                        case ESsmBNREnum.Ssm10_NO:
                             state = RruState.TestOk;
                             break;
 
-                        case ESsmBNREnum.NormalOperation:
+                        case ESsmBNREnum.Ssm11_Normal:
                             progress(string.Format("Состояние БРП: '{0}'", InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())), null);
                             return true;
 
@@ -719,19 +719,19 @@ namespace ElbeBex.Mds
 
                     switch (word222.Word.Ssm)
                     {
-                        case ESsmBNREnum.Fail:
+                        case ESsmBNREnum.Ssm00_FT_TestFail:
                             progress(string.Format("Состояние БРП: '{0}'", InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())), null);
                             return true;
 
-                        case ESsmBNREnum.NoComputedData:
+                        case ESsmBNREnum.Ssm01_NCD_Standby:
                             progress(string.Format("Состояние БРП: '{0}'", InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())), null);
                             return true;
 
-                        case ESsmBNREnum.FunctionalTest:
+                        case ESsmBNREnum.Ssm10_NO:
                             progress(string.Format("Состояние БРП: '{0}'", InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())), null);
                             return true;
 
-                        case ESsmBNREnum.NormalOperation:
+                        case ESsmBNREnum.Ssm11_Normal:
                             state = RruState.Triggered;
                             break;
 
@@ -778,7 +778,7 @@ namespace ElbeBex.Mds
 
                 // Words that are invalid or not Normal are counted but never enter the bearing
                 // statistics.
-                if (word222.Validity == 0 || word222.Word.Ssm != ESsmBNREnum.NormalOperation)
+                if (word222.Validity == 0 || word222.Word.Ssm != ESsmBNREnum.Ssm11_Normal)
                 {
                     proebanoConunter++;
 

@@ -57,7 +57,7 @@ namespace ElbeBex.Mds
                 return ScriptResult.Error;
             }
 
-            await SetStandbyMode(progress, CurrDevTypeEnum.Vor);
+            await SetStandbyMode(progress, CurrDevTypeEnum.VorLocStandart);
 
 
             var word34 = new ArincWord034(Lib)

@@ -51,7 +51,7 @@ namespace ElbeBex.Mds
 
             await Gspn1AscdHelper.SetDefaults(
                 Generator.Driver,
-                CurrDevTypeEnum.Vor,
+                CurrDevTypeEnum.VorLocMain,
                 progress, PublishGeneratorData);
 
             await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
@@ -61,7 +61,7 @@ namespace ElbeBex.Mds
                 0);
 
             await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.Off, progress);
-            await SetStandbyMode(progress, CurrDevTypeEnum.Vor);
+            await SetStandbyMode(progress, CurrDevTypeEnum.VorLocStandart);
             await Wait(2, progress);
             // With the generator not switched in, the telephone output should be near silent;
             // under 0.3 peak-to-peak counts as pass.
@@ -86,7 +86,7 @@ namespace ElbeBex.Mds
 
             // The generator is switched onto the receiver input and given a second to settle
             // before it is tuned to 108 and powered.
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.Vor, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.LocCuba, progress);
             await Wait(1, progress);
             await Gspn1AscdHelper.SetFrequency(Generator.Driver, 108, progress, PublishGeneratorData);
 
@@ -96,7 +96,7 @@ namespace ElbeBex.Mds
             // so the other settings are kept; the same object is reused later to turn the flag
             // off.
             ConfID_Loc_Vor_Sp50Loc id = await Generator.Driver.GetId();
-            id.ID = ETurnOnOffEnum.On;
+            id.ID = ETurnOnOffEnum.ON;
             await Generator.Driver.SetId(id);
 
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress, PublishGeneratorData);
@@ -133,7 +133,7 @@ namespace ElbeBex.Mds
             // step above throws.
             await Gspn1Helper.SetPowerInuV(Generator.Driver, 0.5);
             // Отключение генератора
-            id.ID = ETurnOnOffEnum.Off;
+            id.ID = ETurnOnOffEnum.OFF;
             await Generator.Driver.SetId(id);
             await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
             await Wait(1, progress);

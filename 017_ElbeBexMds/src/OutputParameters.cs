@@ -16,15 +16,15 @@ namespace ElbeBex.Mds
             Mds.RruOutputChannel.Channel1;
 
         public EKitOutputEnum? OutputKit { get; set; } =
-            EKitOutputEnum.Kit1;
+            EKitOutputEnum.OutputKitOne;
 
-        public ESourceIDEnum? SourceID { get; set; } = ESourceIDEnum.Kit1;
+        public ESourceIDEnum? SourceID { get; set; } = ESourceIDEnum.Ils;
 
         public EArincChannelEnum? AscdOutputSelection { get; set; } =
             EArincChannelEnum.NoSend;
 
         public EInputSelectionEnum? RruInputSelection { get; set; } =
-            EInputSelectionEnum.Channel1ILS;
+            EInputSelectionEnum.RruIls;
 
         public bool IsRruSsmOk { get; set; } = true;
     }

@@ -50,7 +50,7 @@ namespace ElbeBex.Mds
                 }
 
                 progress("Перевод коммутации генератора в состояние «Отключено» ...", 0.75);
-                await generator.SetBeaconType(CurrDevTypeEnum.None);
+                await generator.SetBeaconType(CurrDevTypeEnum.Откл);
 
                 // The empty message at 1 marks the end of the steps; on failure the exception text
                 // is reported at 1 instead and the exception is rethrown.
@@ -97,14 +97,14 @@ namespace ElbeBex.Mds
             try
             {
                 progress("Отключение питание на блоке...", 0.3);
-                await ascd.Power(ESwitchEnum.Off);
+                await ascd.Power(ESwitchEnum.Disconnected);
 
                 progress("Перевод аналоговой коммутации в состояние «Отключено» ...", 0.5);
-                await ascd.SetIlsCommutation(EIlsCommutationEnum.Off);
+                await ascd.SetIlsCommutation(EIlsCommutationEnum.Disable);
 
                 // This step reports 0.8, and no final call at 1 is made on success.
                 progress(string.Empty, 0.8);
-                await ascd.SetVorCommutation(EVorCommutationEnum.Off);
+                await ascd.SetVorCommutation(EVorCommutationEnum.Disable);
 
             }
             catch (Exception exception)
@@ -141,7 +141,7 @@ namespace ElbeBex.Mds
                 a.Kit = kit;
                 a.Control = EControlEnum.Off;
                 a.RpmBan = ERpmBanEnum.Off;
-                a.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
+                a.RpmSensitivity = ERpmSensitivityEnum.Approach;
             });
         }
 
@@ -169,10 +169,10 @@ namespace ElbeBex.Mds
                     case EConnectedBlocksEnum.Vor:
                         progress("Подключен блок VOR", 1);
                         break;
-                    case EConnectedBlocksEnum.Both:
+                    case EConnectedBlocksEnum.IlsAndVor:
                         progress("Подключены блоки ILS и VOR", 1);
                         break;
-                    case EConnectedBlocksEnum.None:
+                    case EConnectedBlocksEnum.Disconnected:
                         progress("Нет подключенных блоков", 1);
                         break;
                     // An enum value not listed above throws, and the catch below logs and rethrows

@@ -358,17 +358,17 @@ namespace ElbeBex.Mds
             if (IsNeedGenerator)
                 await GeneratorOff();
 
-            await Ascd.Driver.SetIlsCommutation(EIlsCommutationEnum.Off);
-            await Ascd.Driver.SetVorCommutation(EVorCommutationEnum.Off);
+            await Ascd.Driver.SetIlsCommutation(EIlsCommutationEnum.NAcdIls);
+            await Ascd.Driver.SetVorCommutation(EVorCommutationEnum.NonCommutation);
             // Only one block type is configured; if neither ILS nor VOR is reported, only
             // commutation is reset.
-            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Ils)
+            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.IlsSelected)
             {
                 var selector = await Ascd.Driver.GetIlsOutputSelector();
                 selector.Control = EControlEnum.Work;
                 selector.ManagementDataG = true;
                 selector.ManagementDataK = true;
-                selector.PcBan = EPkBanEnum.PkBanDisabled;
+                selector.PcBan = EPkBanEnum.Disable;
                 if (Param.OutputKit.HasValue)
                 {
                     selector.Kit = Param.OutputKit.Value;
@@ -384,14 +384,14 @@ namespace ElbeBex.Mds
                 await Ascd.Driver.SetIlsOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             }
 
-            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Vor)
+            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.VorSelected)
             {
                 var selector = await Ascd.Driver.GetVorOutputSelector();
 
                 selector.Control = EControlEnum.Work;
-                selector.RpmBan = ERpmBanEnum.Off;
-                selector.AfumCorrect = EAfumStateEnum.Correct;
-                selector.RpmSensitivity = ERpmSensitivityEnum.Sensitive;
+                selector.RpmBan = ERpmBanEnum.Disable;
+                selector.AfumCorrect = EAfumStateEnum.Enable;
+                selector.RpmSensitivity = ERpmSensitivityEnum.Normal;
                 
                 await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             }
@@ -469,7 +469,7 @@ namespace ElbeBex.Mds
         /// <param name="beacon"></param>
         /// <returns></returns>
         protected async Task<bool> SetSelfTestMode(ProgressCallback progress, 
-            CurrDevTypeEnum beacon = CurrDevTypeEnum.Glide)
+            CurrDevTypeEnum beacon = CurrDevTypeEnum.Gs)
         {
             // The output channel comes from dependency results; without it the receiver state
             // cannot be read.
@@ -532,9 +532,9 @@ namespace ElbeBex.Mds
             progress = progress ?? ((m, d) => { });
             switch (Ascd.BlocksConnected.Value)
             {
-                case EConnectedBlocksEnum.Ils:
+                case EConnectedBlocksEnum.IlsSelected:
                     return SetSelfTestModeSsmIls(mode, Lib, progress);
-                case EConnectedBlocksEnum.Vor:
+                case EConnectedBlocksEnum.VorSelected:
                     return SetSelfTestModeSsmVor(mode, Lib, progress);
                 default:
                     return Task.FromResult(false);
@@ -557,7 +557,7 @@ namespace ElbeBex.Mds
             var word = new ArincWord034(lib);
             word.CopyFrom(packet.Word);
             // SSM selects the mode: SsmOk requests self-test and ClockTics requests work mode.
-            word.Word.Ssm = mode ? ESsmBCDEnum.FunctionalTest : ESsmBCDEnum.Plus;
+            word.Word.Ssm = mode ? ESsmBCDEnum.SsmOk : ESsmBCDEnum.ClockTics;
             word.SourceId = Param.SourceID.Value;
             packet.Word.GetInstance().copyFrom(word.GetCustomWord().GetInstance());
             packet.Param.Channel = Param.AscdOutputSelection.Value;
@@ -566,7 +566,7 @@ namespace ElbeBex.Mds
             if (mode)
             {
                 packet.Param.Send = ESendEnum.Start;
-                packet.TypeSend = EArincTypeSendEnum.Single;
+                packet.TypeSend = EArincTypeSendEnum.Icao;
                 await Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
             }
             else
@@ -574,15 +574,15 @@ namespace ElbeBex.Mds
                 // When the word is in Dis send mode, it is sent once in ICAO start mode, held for
                 // 3 s, and then restored to Dis normal mode so the receiver sees the return to
                 // work.
-                if (packet.TypeSend == EArincTypeSendEnum.Cyclic)
+                if (packet.TypeSend == EArincTypeSendEnum.Dis)
                 {
-                    packet.TypeSend = EArincTypeSendEnum.Single;
+                    packet.TypeSend = EArincTypeSendEnum.Icao;
                     packet.Param.Send = ESendEnum.Start;
                     await Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
 
                     await Wait(3, progress);
 
-                    packet.TypeSend = EArincTypeSendEnum.Cyclic;
+                    packet.TypeSend = EArincTypeSendEnum.Dis;
                     packet.Param.Send = ESendEnum.Normal;
                     await Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
                 }
@@ -607,7 +607,7 @@ namespace ElbeBex.Mds
 
             var word = new ArincWord033(lib);
             word.CopyFrom(packet.Word);
-            word.Word.Ssm = mode ? ESsmBCDEnum.FunctionalTest : ESsmBCDEnum.Plus;
+            word.Word.Ssm = mode ? ESsmBCDEnum.SsmOk : ESsmBCDEnum.ClockTics;
             word.SourceId = Param.SourceID.Value;
             packet.Word.GetInstance().copyFrom(word.GetCustomWord().GetInstance());
             packet.Param.Channel = Param.AscdOutputSelection.Value;
@@ -616,20 +616,20 @@ namespace ElbeBex.Mds
             if (mode)
             {
                 packet.Param.Send = ESendEnum.Start;
-                packet.TypeSend = EArincTypeSendEnum.Single;
+                packet.TypeSend = EArincTypeSendEnum.Icao;
                 await Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
             }
             else
             {
-                if (packet.TypeSend == EArincTypeSendEnum.Cyclic)
+                if (packet.TypeSend == EArincTypeSendEnum.Dis)
                 {
-                    packet.TypeSend = EArincTypeSendEnum.Single;
+                    packet.TypeSend = EArincTypeSendEnum.Icao;
                     packet.Param.Send = ESendEnum.Start;
                     await Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
 
                     await Wait(3);
 
-                    packet.TypeSend = EArincTypeSendEnum.Cyclic;
+                    packet.TypeSend = EArincTypeSendEnum.Dis;
                     packet.Param.Send = ESendEnum.Normal;
                     await Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
                 }
@@ -703,7 +703,7 @@ namespace ElbeBex.Mds
         /// <param name="beacon"></param>
         /// <returns></returns>
         protected async Task<bool> SetStandbyMode(ProgressCallback progress,
-            CurrDevTypeEnum beacon = CurrDevTypeEnum.Glide)
+            CurrDevTypeEnum beacon = CurrDevTypeEnum.Gs)
         {
             if (!Param.RruOutputChannel.HasValue)
             {
@@ -754,10 +754,10 @@ namespace ElbeBex.Mds
         /// <param name="beacon"></param>
         /// <returns></returns>
         protected Task<RruState> CheckRruState(RruOutputChannel channel, double period = 3, ProgressCallback progress = null,
-            CurrDevTypeEnum beacon = CurrDevTypeEnum.Glide)
+            CurrDevTypeEnum beacon = CurrDevTypeEnum.Gs)
         {
             progress = progress ?? ((m, d) => { });
-            return Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Ils
+            return Ascd.BlocksConnected.Value == EConnectedBlocksEnum.IlsSelected
                 ? CheckRruStateIls(channel, period, progress, beacon)
                 : CheckRruStateVor(channel, period, progress);
         }
@@ -782,19 +782,19 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
 
             switch (word222.Word.Ssm)
             {
-                case ESsmBNREnum.Fail:
+                case ESsmBNREnum.NotWorking:
                     progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                     return RruState.TestFail;
 
-                case ESsmBNREnum.NoComputedData:
+                case ESsmBNREnum.Standby:
                     state = RruState.Standby;
                     break;
 
-                case ESsmBNREnum.FunctionalTest:
+                case ESsmBNREnum.SsmOk:
                     progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                     return RruState.TestOk;
 
-                case ESsmBNREnum.NormalOperation:
+                case ESsmBNREnum.ClockTics:
                     progress($"Состояние БРП: '{InstanceAdapter.GetBitfieldStringValue(word222.Word.SsmGetInstance())}'");
                     return RruState.Triggered;
 
@@ -820,7 +820,7 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
 }
 
         protected async Task<RruState> CheckRruStateIls(RruOutputChannel channel, double period = 3, ProgressCallback progress = null, 
-            CurrDevTypeEnum beacon = CurrDevTypeEnum.Glide)
+            CurrDevTypeEnum beacon = CurrDevTypeEnum.Gs)
         {
             progress = progress ?? ((m, d) => { });
             Func<SArincWordIntervalStatisticsILS, long> exist173Getter = a => a.Word173.Exist;
@@ -841,7 +841,7 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
 
             switch (beacon)
             {
-                case CurrDevTypeEnum.Glide:
+                case CurrDevTypeEnum.Gs:
                     //проверяем что не отказали после теста бпм
                     var stateLoc = await CheckRruStateIlsCommon(exist173Getter, ssm173Getter,
                         state173Getter, period, progress);
@@ -851,13 +851,14 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
                     // Enum order is relied on: the larger numeric value of the two states wins, so
                     // the worse of words 173 and 174 is reported when both beacons are checked.
                     return (RruState) Math.Max((int) stateLoc, (int) state);
-                case CurrDevTypeEnum.Loc:
+                case CurrDevTypeEnum.Gsn:
                     return await CheckRruStateIlsCommon(exist173Getter, ssm173Getter,
                         state173Getter, period, progress);
-                case CurrDevTypeEnum.Marker:
+                case CurrDevTypeEnum.Bpm:
                     return await CheckRruStateIlsCommon(exist174Getter, ssm174Getter,
                         state174Getter, period, progress);
                 // Word-based state is not defined for these beacon types.
+                case CurrDevTypeEnum.ILS:
                 case CurrDevTypeEnum.Vor:
                     return RruState.Unknown;
                 default:
@@ -886,19 +887,19 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
                     var word = ssmGetter(channelsIls);
                     switch (word)
                     {
-                        case ESsmBNREnum.Fail:
+                        case ESsmBNREnum.NotWorking:
                             progress($"Состояние БРП: '{stateGetter(channelsIls)}'");
                             return RruState.TestFail;
 
-                        case ESsmBNREnum.NoComputedData:
+                        case ESsmBNREnum.Standby:
                             state = RruState.Standby;
                             break;
 
-                        case ESsmBNREnum.FunctionalTest:
+                        case ESsmBNREnum.SsmOk:
                             progress($"Состояние БРП: '{stateGetter(channelsIls)}'");
                             return RruState.TestOk;
 
-                        case ESsmBNREnum.NormalOperation:
+                        case ESsmBNREnum.ClockTics:
                             progress($"Состояние БРП: '{stateGetter(channelsIls)}'");
                             return RruState.Triggered;
 
@@ -935,7 +936,7 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
             {
                 // For beacon types other than Gs, the power is first set to 0.5 µV before RF is
                 // switched off.
-                if (Generator.Driver.BeaconType != CurrDevTypeEnum.Glide)
+                if (Generator.Driver.BeaconType != CurrDevTypeEnum.Gs)
                 {
                     await Gspn1Helper.SetPowerInuV(Generator.Driver, 0.5);
                 }
@@ -944,7 +945,7 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
                 await Wait();
             }
 
-            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.None, progress);
+            await MdsHelper.SetGeneratorCommutation(Ascd.Driver, EGeneratorCommutationEnum.NonCommutation, progress);
         }
 
         #endregion
@@ -978,10 +979,10 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
             EVorCommutationEnum vorCommutation = await Ascd.Driver.GetVorCommutation();
             EIlsCommutationEnum ilsCommutation = await Ascd.Driver.GetIlsCommutation();
 
-            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Ils)
-                await Ascd.Driver.SetIlsCommutation(EIlsCommutationEnum.Pulses);
-            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Vor)
-                await Ascd.Driver.SetVorCommutation(EVorCommutationEnum.Pulses);
+            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.IlsSelected)
+                await Ascd.Driver.SetIlsCommutation(EIlsCommutationEnum.CurrentCounter);
+            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.VorSelected)
+                await Ascd.Driver.SetVorCommutation(EVorCommutationEnum.OscPulses);
 
             // Gives the commutation relays time to settle before the capture is armed.
             await Task.Delay(1000);
@@ -1012,9 +1013,9 @@ protected async Task<RruState> CheckRruStateVor(RruOutputChannel channel, double
             }
 
 
-            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Ils)
+            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.IlsSelected)
                 await Ascd.Driver.SetIlsCommutation(ilsCommutation);
-            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.Vor)
+            if (Ascd.BlocksConnected.Value == EConnectedBlocksEnum.VorSelected)
                 await Ascd.Driver.SetVorCommutation(vorCommutation);
 
             await Oscilloscope.Driver.SetCoupling(channel, coupling);

@@ -73,7 +73,7 @@ namespace ElbeBex.Mds
             // swing reflect only the alternating part of the signal.
             await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, ChannelEnum.Ch1, CouplingEnum.Ac, TriggerMode.Auto, 0);
             await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, ChannelEnum.Ch1, 0.010, 0, 0.5, 0);
-            await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.LfControl, progress);
+            await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.ControlAndMark, progress);
             await Wait(1, progress);
             var pkpk = await Oscilloscope.Driver.GetPkPk(ChannelEnum.Ch1);
             var wave = await Oscilloscope.Driver.GetWaveFormData();

@@ -59,7 +59,7 @@ namespace ElbeBex.Mds
             // to AC at 0.2 V/div to resolve the small ripple, and back again for the next mode.
             await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, ChannelEnum.Ch1, CouplingEnum.Dc, TriggerMode.Auto, 0);
             await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, ChannelEnum.Ch1, 0.010, 0, 5, 0);
-            await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.LfLocScaling, progress);
+            await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.CourseAndMark, progress);
             // Unlike the control-signal script, a failed mode change here does not stop the
             // script, so readings are taken in whatever mode the unit is actually in.
             await SetStandbyMode(progress);

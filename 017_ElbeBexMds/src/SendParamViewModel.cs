@@ -76,11 +76,11 @@ namespace ElbeBex.Mds
         {
             switch (message.SendType)
             {
-                case EArincTypeSendEnum.Single:
+                case EArincTypeSendEnum.Once:
                     _paramSend.IsEnabled = false;
                     _paramPeriod.IsEnabled = false;
                     break;
-                case EArincTypeSendEnum.Cyclic:
+                case EArincTypeSendEnum.Period:
                     _paramSend.IsEnabled = true;
                     _paramPeriod.IsEnabled = true;
                     break;

@@ -114,7 +114,7 @@ namespace ElbeBex.Mds
 		/// </summary>
 		protected override void IsForThisBlock (EConnectedBlocksEnum value)
 		{
-			IsVisible = value == EConnectedBlocksEnum.Vor;
+			IsVisible = value == EConnectedBlocksEnum.VOR_MDS;
 		}
 	}
 }

@@ -86,8 +86,8 @@ namespace ElbeBex.Mds
 
 			var slider = new SliderViewModel<BVorOutputSelector>(
 				d => d.RpmBanItemProxyType().Title,
-				d => d.RpmBan == ERpmBanEnum.Off,
-				(val, a) => { a.RpmBan = val ? ERpmBanEnum.Off : ERpmBanEnum.On;});
+				d => d.RpmBan == ERpmBanEnum.На_основе_оборотов,
+				(val, a) => { a.RpmBan = val ? ERpmBanEnum.На_основе_оборотов : ERpmBanEnum.Запрет_по_священию;});
 			slider.OnSwitchChanged.Select(_ => Unit.Default)
 				.Subscribe(_writeRequested, Cancel);
 
@@ -95,8 +95,8 @@ namespace ElbeBex.Mds
 
 			var sliderControl = new SliderViewModel<BVorOutputSelector>(
 				d => d.ControlItemProxyType().Title,
-				d => d.Control == EControlEnum.SelfTest,
-				(val, src) => { src.Control = val ? EControlEnum.SelfTest : EControlEnum.SelfTest;});
+				d => d.Control == EControlEnum.Контроль_по_приемнику_1,
+				(val, src) => { src.Control = val ? EControlEnum.Контроль_по_приемнику_1 : EControlEnum.Контроль_по_приемнику_2;});
 			sliderControl.OnSwitchChanged.Select(_ => Unit.Default)
 				.Subscribe(_writeRequested, Cancel);
 			ActivateItem(sliderControl);
@@ -198,7 +198,7 @@ namespace ElbeBex.Mds
 
 		protected override void IsForThisBlock(EConnectedBlocksEnum value)
 		{
-			IsVisible = value == EConnectedBlocksEnum.Vor;
+			IsVisible = value == EConnectedBlocksEnum.ВОР;
 		}
 
 		#endregion

@@ -18,7 +18,7 @@ namespace ElbeBex.Mds
         public static WordValidIlsResultKey GetKey(int address, EInputSelectionEnum input, RruOutputChannel output)
         {
             string namePart1 = "Valid";
-            string namePart2 = input == EInputSelectionEnum.Channel1ILS ? "1" : "2";
+            string namePart2 = input == EInputSelectionEnum.ilsSelector1 ? "1" : "2";
             string namePart3 = output == RruOutputChannel.Channel1 || output == RruOutputChannel.Both ? "1" : "2";
             string namePart4 = Convert.ToString(address, 8).PadLeft(3, '0');
             string nameMin = namePart1 + namePart2 + namePart3 + namePart4;
@@ -36,7 +36,7 @@ namespace ElbeBex.Mds
         public static WordValidIlsResultKey GetKey(string addrStr, EInputSelectionEnum input, RruOutputChannel output)
         {
             string namePart1 = "Valid";
-            string namePart2 = input == EInputSelectionEnum.Channel1ILS ? "1" : "2";
+            string namePart2 = input == EInputSelectionEnum.ilsSelector1 ? "1" : "2";
             string namePart3 = output == RruOutputChannel.Channel1 || output == RruOutputChannel.Both ? "1" : "2";
             string namePart4 =  addrStr;
             string nameMin = namePart1 + namePart2 + namePart3 + namePart4;

@@ -50,7 +50,7 @@ T = [
     bnr('BArincWord110', [('I', 'BinaryAngle', 19)]),
     bnr('BArincWord173', [('I', 'BinaryDDM', 19)]),
     bnr('BArincWord174', [('I', 'BinaryDDM', 19)]),
-    bnr('BArincWord222', [('I', 'BinaryAngle', 17), ('E', 'SpanMarker', 'ESpanMarkerEnum', 2)]),
+    bnr('BArincWord222', [('I', 'BinaryAngle', 16), ('E', 'SpanMarker', 'ESpanMarkerEnum', 3)]),
     ('BArincWordCustom', True, [('I', 'Address', 8), ('I', 'Data', 24)]),
 ]
 for w in words_vor + words_ils:

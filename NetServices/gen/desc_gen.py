@@ -9,12 +9,16 @@ def enums_from_cs(path):
     text = open(path, encoding='utf-8').read()
     out = []
     for m in re.finditer(r'public enum (\w+)\s*\{([^}]*)\}', text):
-        items = []
+        items, values = [], {}
         for it in m.group(2).split(','):
             it = it.strip()
             if not it: continue
             n, v = [x.strip() for x in it.split('=')]
-            items.append((n, int(v)))
+            values[n] = values[v] if v in values else int(v)
+            # A name given as another name is that value again: the description lists each
+            # value once, under its first name.
+            if values[n] not in [a[1] for a in items]:
+                items.append((n, values[n]))
         out.append((m.group(1), items))
     return out
 
@@ -72,9 +76,17 @@ def uddb_type(name, fields, bitfield, enum_sizes):
     out.append('')
     return '\n'.join(out)
 
+LAT = dict(zip('абвгдеёжзийклмнопрстуфхцчшщъыьэюя',
+               'a b v g d e e zh z i y k l m n o p r s t u f kh ts ch sh shch - y - e yu ya'.replace('-', '').split(' ')))
+
+def ascii_name(n):
+    # The description's names are Latin: a Russian name is spelled in Latin letters there and
+    # kept as the item's title.
+    return ''.join(c if c.isascii() else (LAT.get(c.lower(), '_').capitalize() if c.isupper() else LAT.get(c, '_')) for c in n)
+
 def uddb_enum(name, items):
     out = ['    enum u8 %s' % name, '    {']
     for n, v in items:
-        out += ['        item %s' % n, '        {', '            value = %d' % v, '            title = "%s"' % n, '        }']
+        out += ['        item %s' % ascii_name(n), '        {', '            value = %d' % v, '            title = "%s"' % n, '        }']
     out += ['    }', '']
     return '\n'.join(out)

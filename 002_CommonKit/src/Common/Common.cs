@@ -7,19 +7,24 @@ namespace CommonKit
     /// </summary>
     public delegate void ProgressCallback(string message, double? progress = null);
 
+    /// <summary>
+    /// The names after Connected are the same states under the names some tools use: a device
+    /// that is On is Connected, one that answers no more is Degraded (Connecting again), Lost or
+    /// Off or Silent is None.
+    /// </summary>
     public enum ConnectionState
     {
         None,
         Disconnected,
         Connecting,
         Connected,
-        Off,
-        On,
-        Degraded,
-        Lost,
-        Silence,
-        Avalable,
-        Link,
+        Off = None,
+        On = Connected,
+        Degraded = Connecting,
+        Lost = None,
+        Silence = None,
+        Avalable = Connected,
+        Link = Connecting,
     }
 
     /// <summary>

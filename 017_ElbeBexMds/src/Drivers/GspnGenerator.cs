@@ -33,7 +33,7 @@ namespace ElbeBex.Mds.Drivers {
             _mapService = UrbNetService.Instance.CreateService<IDeviceMapService>();
             _vid = Gspn1Helper.GetGspn1DeviceVid(uddbNet);
             _cid = Gspn1Helper.GetGspn1DeviceCid(uddbNet);
-            State = ConnectionState.None;
+            State = ConnectionState.Off;
             // Subscribes before the initial scan so devices that appear during the scan still
             // raise events.
             _deviceSubscribe = _mapService.OnDeviceMapChanged.Subscribe(OnEvent);
@@ -69,8 +69,8 @@ namespace ElbeBex.Mds.Drivers {
                 // set.
                 Task.Factory.StartNew(async () => {
                     await CreateGspn(deviceMapEvent.NewInfo);
-                    State = ConnectionState.Connected;
-                    _deviceOnState.OnNext(ConnectionState.Connected);
+                    State = ConnectionState.On;
+                    _deviceOnState.OnNext(ConnectionState.On);
                 });
                 return;
             }
@@ -84,8 +84,8 @@ namespace ElbeBex.Mds.Drivers {
             switch (deviceMapEvent.Type) {
                 case DeviceMapEventType.RemoveDevice:
                     DeleteGspn();
-                    State = ConnectionState.None;
-                    _deviceOnState.OnNext(ConnectionState.None);
+                    State = ConnectionState.Off;
+                    _deviceOnState.OnNext(ConnectionState.Off);
                     break;
                 case DeviceMapEventType.InfoUpdated:
                     _gspnInfo = deviceMapEvent.NewInfo;
@@ -103,12 +103,12 @@ namespace ElbeBex.Mds.Drivers {
                     return;
                 }
                 await CreateGspn(generators.First());
-                State = ConnectionState.Connected;
-                _deviceOnState.OnNext(ConnectionState.Connected);
+                State = ConnectionState.On;
+                _deviceOnState.OnNext(ConnectionState.On);
             }
             else {
-                State = ConnectionState.None;
-                _deviceOnState.OnNext(ConnectionState.None);
+                State = ConnectionState.Off;
+                _deviceOnState.OnNext(ConnectionState.Off);
             }
         }
 

@@ -56,7 +56,7 @@ namespace ElbeBex.Mds.Drivers
                         return false;
                     // Any other state is treated as unpowered, and a power-on is requested.
                     default:
-                        EPowerDirectionEnum dir = await driver.Power(ESwitchEnum.On);
+                        EPowerDirectionEnum dir = await driver.Power(ESwitchEnum.Enabled);
                         if (dir == EPowerDirectionEnum.B || dir == EPowerDirectionEnum.A)
                         {
                             progress($"АСКД. Включено питание 115 В. шасси {dir.GetDisplayName()}");                           
@@ -90,15 +90,15 @@ namespace ElbeBex.Mds.Drivers
                 var direction = await driver.GetPowerDirection();
                 // Error (both or no blocks) is counted as already off, so nothing is sent and the
                 // result is true.
-                if (direction == EPowerDirectionEnum.Off || direction == EPowerDirectionEnum.Error)
+                if (direction == EPowerDirectionEnum.Disabled || direction == EPowerDirectionEnum.Error)
                 {
                     return true;
                 }
 
-                EPowerDirectionEnum dir = await driver.Power(ESwitchEnum.Off);
+                EPowerDirectionEnum dir = await driver.Power(ESwitchEnum.Disabled);
                 switch (dir)
                 {
-                    case EPowerDirectionEnum.Off:
+                    case EPowerDirectionEnum.Disabled:
                         // Uses the direction read before switching, so the message names the block
                         // that was powered.
                         progress($"АСКД. Отключено питание 115 В шасси {direction.GetDisplayName()}");
@@ -113,7 +113,7 @@ namespace ElbeBex.Mds.Drivers
                         break;
                 }
                 // An Error reply after the request also counts as switched off.
-                return dir == EPowerDirectionEnum.Off || dir == EPowerDirectionEnum.Error;
+                return dir == EPowerDirectionEnum.Disabled || dir == EPowerDirectionEnum.Error;
             }
             catch (Exception ex)
             {

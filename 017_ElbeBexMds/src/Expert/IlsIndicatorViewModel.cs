@@ -83,7 +83,7 @@ namespace ElbeBex.Mds.Expert
         protected override void IsForThisBlock(EConnectedBlocksEnum value)
         {
             // Any block other than Block70 hides the widget, which also stops the device queries.
-            IsVisible = value == EConnectedBlocksEnum.Ils;
+            IsVisible = value == EConnectedBlocksEnum.Block70;
         }
     }
 }

@@ -130,7 +130,7 @@ namespace ElbeBex.Mds.ILS
         {
             // Driven by the connected-block type; hiding also pauses polling through the check in
             // Update.
-            IsVisible = value == EConnectedBlocksEnum.Ils;
+            IsVisible = value == EConnectedBlocksEnum.ILS;
         }
     }
 }

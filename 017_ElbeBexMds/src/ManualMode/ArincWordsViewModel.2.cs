@@ -132,19 +132,19 @@ namespace ElbeBex.Mds.ManualMode
     {
       switch (value)
       {
-        case EConnectedBlocksEnum.None:
-        case EConnectedBlocksEnum.Both:
+        case EConnectedBlocksEnum.UrbA:
+        case EConnectedBlocksEnum.UrbArinc:
           // Blocks with no word set here get null, so source ID, channel and sending type events
           // are dropped for them.
           _wordsSet = null;
           break;
-        case EConnectedBlocksEnum.Ils:
+        case EConnectedBlocksEnum.AscdDpmvvvd:
           _wordsSet = IlsWordsSet;
           break;
         case EConnectedBlocksEnum.Vor:
           _wordsSet = VorWordsSet;
           break;
-        case EConnectedBlocksEnum.Unknown:
+        case EConnectedBlocksEnum.AscdDmi:
           _wordsSet = null;
           break;
         default:

@@ -55,7 +55,7 @@ namespace ElbeBex.Mds.ManualMode
             _destination.Items.AddRange(destItems);
             // Изначальное значение
             _destination.SelectedItem = _destination.Items
-                .FirstOrDefault(a => (ESourceIDEnum) a.Tag == ESourceIDEnum.UPA);
+                .FirstOrDefault(a => (ESourceIDEnum) a.Tag == ESourceIDEnum.NorthRoute);
 
             var outItems = new SArincWordSendParam(lib).ChannelGetInstance()
                 .GetEnumKeyValue()
@@ -67,7 +67,7 @@ namespace ElbeBex.Mds.ManualMode
 
             // Изначальное значение
             _output.SelectedItem = _output.Items
-                .FirstOrDefault(a => (EArincChannelEnum) a.Tag == EArincChannelEnum.Channel1);
+                .FirstOrDefault(a => (EArincChannelEnum) a.Tag == EArincChannelEnum.Arinc1);
 
             // Children are activated before Update so their state is set while they are part of
             // the conductor.
@@ -76,8 +76,8 @@ namespace ElbeBex.Mds.ManualMode
 
             // Update sets the shown value before Init subscribes, so this initial choice is not
             // bubbled as an operator change.
-            _destination.Update(ESourceIDEnum.UPA);
-            _output.Update(EArincChannelEnum.Channel1);
+            _destination.Update(ESourceIDEnum.NorthRoute);
+            _output.Update(EArincChannelEnum.Arinc1);
 
             ResetStat = new SwitchButtonViewModel
             {
@@ -92,7 +92,7 @@ namespace ElbeBex.Mds.ManualMode
             {
                 Parent = this
             };
-            CyclicSending.Update(EArincTypeSendEnum.Normal);
+            CyclicSending.Update(EArincTypeSendEnum.Common);
         }
 
         public SliderViewModel<EArincTypeSendEnum> CyclicSending { get; }
@@ -107,7 +107,7 @@ namespace ElbeBex.Mds.ManualMode
             _destination.OnSelected.Subscribe(a => this.Buble(new SourceIdChangeEvent((ESourceIDEnum) a.Tag)), cancel);
             _output.OnSelected.Subscribe(a => this.Buble(new ArincChannelChangeEvent((EArincChannelEnum) a.Tag)), cancel);
             // The switch maps back to only two send types: on is Cyclic, off is Common.
-            CyclicSending.OnSwitchChanged.Subscribe(a => this.Buble(new CommonSendingTypeChangeEvent(a ? EArincTypeSendEnum.Cyclic : EArincTypeSendEnum.Normal)), cancel);
+            CyclicSending.OnSwitchChanged.Subscribe(a => this.Buble(new CommonSendingTypeChangeEvent(a ? EArincTypeSendEnum.Cyclic : EArincTypeSendEnum.Common)), cancel);
             ResetStat.Button.OnClick.Select(_ => Unit.Default)
                 .Subscribe(_ =>
                 {
@@ -145,7 +145,7 @@ namespace ElbeBex.Mds.ManualMode
         /// </summary>
         public void Hanlde(SendTypeChangedEvent message)
         {
-            if(message.SendType == EArincTypeSendEnum.Normal)
+            if(message.SendType == EArincTypeSendEnum.Common)
                 CyclicSending.Update(message.SendType);
         }
     }

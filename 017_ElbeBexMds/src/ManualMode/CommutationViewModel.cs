@@ -62,8 +62,8 @@ namespace ElbeBex.Mds.ManualMode {
                 .Where(
                     a =>
                         (int) a.Tag == (int) EGeneratorCommutationEnum.ILS ||
-                        (int) a.Tag == (int) EGeneratorCommutationEnum.ILS ||
-                        (int) a.Tag == (int) EGeneratorCommutationEnum.ILS));
+                        (int) a.Tag == (int) EGeneratorCommutationEnum.ILS_UHF ||
+                        (int) a.Tag == (int) EGeneratorCommutationEnum.ILS_VHF));
             _ilsGen.SelectedItem =
                 _ilsGen.Items.FirstOrDefault(a => (EGeneratorCommutationEnum)a.Tag == EGeneratorCommutationEnum.ILS);
             _ilsGen.IsVisible = false;
@@ -79,8 +79,8 @@ namespace ElbeBex.Mds.ManualMode {
                 .Where(
                     a =>
                         (int) a.Tag == (int) EGeneratorCommutationEnum.ILS ||
-                        (int) a.Tag == (int) EGeneratorCommutationEnum.Vor ||
-                        (int) a.Tag == (int) EGeneratorCommutationEnum.Vor));
+                        (int) a.Tag == (int) EGeneratorCommutationEnum.VOR_AM ||
+                        (int) a.Tag == (int) EGeneratorCommutationEnum.VOR_FM));
             _vorGen.SelectedItem =
                 _vorGen.Items.FirstOrDefault(a => (EGeneratorCommutationEnum)a.Tag == EGeneratorCommutationEnum.ILS);
             _vorGen.IsVisible = false;
@@ -326,9 +326,9 @@ namespace ElbeBex.Mds.ManualMode {
             // "Осциллограф ILS".
             _connectedBlock = value;
             switch (_connectedBlock) {
-                case EConnectedBlocksEnum.None:
-                case EConnectedBlocksEnum.Both:
-                case EConnectedBlocksEnum.Unknown:
+                case EConnectedBlocksEnum.Rtpa:
+                case EConnectedBlocksEnum.IlsSC:
+                case EConnectedBlocksEnum.MarkerSC:
                     _ils.IsVisible = true;
                     _vor.IsVisible = true;
                     _gen.IsVisible = true;

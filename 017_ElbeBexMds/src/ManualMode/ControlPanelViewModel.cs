@@ -44,7 +44,7 @@ namespace ElbeBex.Mds.ManualMode
         }
 
         private bool _isInProgress;
-        private EPowerDirectionEnum _powerDirection = EPowerDirectionEnum.Error;
+        private EPowerDirectionEnum _powerDirection = EPowerDirectionEnum.Reserve;
         /// <summary>
         /// Runs on a long-running task per click. The action is chosen from the last reported
         /// direction: Off means switch on, Reserve only shows an error, any other direction
@@ -65,7 +65,7 @@ namespace ElbeBex.Mds.ManualMode
                 {
                     await _driver.Driver.Power(ESwitchEnum.On).ConfigureAwait(false);
                 }
-                else if (_powerDirection == EPowerDirectionEnum.Error)
+                else if (_powerDirection == EPowerDirectionEnum.Reserve)
                 {
                     IoC.Get<IWindowManager>().ShowError("Ошибка", "В данный момент питание подавать нельзя");
                 }
@@ -82,7 +82,7 @@ namespace ElbeBex.Mds.ManualMode
             {
                 // In Reserve the button stays disabled, matching how OnNext treats Reserve. The
                 // next sample after the flag clears sets the button's final state.
-                if (_powerDirection != EPowerDirectionEnum.Error) { IsEnabled = true; }
+                if (_powerDirection != EPowerDirectionEnum.Reserve) { IsEnabled = true; }
                 _isInProgress = false;
             }
         }
@@ -109,8 +109,8 @@ namespace ElbeBex.Mds.ManualMode
                     IsEnabled = true;
                     Button.DisplayName = "Включить сеть 115 В";
                     break;
-                case EPowerDirectionEnum.A:
-                case EPowerDirectionEnum.B:
+                case EPowerDirectionEnum.PowerOnToRpu:
+                case EPowerDirectionEnum.PowerOnToRpum:
                     Button.IsInProgress = false;
                     Button.IsPressed = true;
                     IsEnabled = true;
@@ -118,7 +118,7 @@ namespace ElbeBex.Mds.ManualMode
                     break;
                 // Reserve means power may not be applied, so the button is shown as off and
                 // disabled.
-                case EPowerDirectionEnum.Error:
+                case EPowerDirectionEnum.Reserve:
                     Button.IsInProgress = false;
                     Button.IsPressed = false;
                     IsEnabled = false;

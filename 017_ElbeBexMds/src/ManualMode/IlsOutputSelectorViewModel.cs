@@ -25,11 +25,11 @@ namespace ElbeBex.Mds.ManualMode
             WriteValue = new BIlsOutputSelector(lib);
 
             // Slider on means РУС and off means РДУ.
-            _control = new SliderViewModel<BIlsOutputSelector>(a => a.ControlItemProxyType().Title, a => a.Control == EControlEnum.Local, (val, src) => src.Control = val ? EControlEnum.Local : EControlEnum.Work) { LeftColumnGridWidth = new System.Windows.GridLength(1.0, System.Windows.GridUnitType.Star), RightColumnGridWidth = new System.Windows.GridLength(160) };
+            _control = new SliderViewModel<BIlsOutputSelector>(a => a.ControlItemProxyType().Title, a => a.Control == EControlEnum.РУС, (val, src) => src.Control = val ? EControlEnum.РУС : EControlEnum.РДУ) { LeftColumnGridWidth = new System.Windows.GridLength(1.0, System.Windows.GridUnitType.Star), RightColumnGridWidth = new System.Windows.GridLength(160) };
             ActivateItem(_control);
             // Slider on means any value other than Запрещено is read. Writing on stores Разрешено
             // and off stores Запрещено.
-            _rpmBan = new SliderViewModel<BIlsOutputSelector>(a => a.PcBanItemProxyType().Title, a => a.PcBan != EPkBanEnum.Ban, (val, a) => a.PcBan = val ? EPkBanEnum.PkBanDisabled : EPkBanEnum.Ban) { LeftColumnGridWidth = new System.Windows.GridLength(1.0, System.Windows.GridUnitType.Star), RightColumnGridWidth = new System.Windows.GridLength(160) };
+            _rpmBan = new SliderViewModel<BIlsOutputSelector>(a => a.PcBanItemProxyType().Title, a => a.PcBan != EPkBanEnum.Запрещено, (val, a) => a.PcBan = val ? EPkBanEnum.Разрешено : EPkBanEnum.Запрещено) { LeftColumnGridWidth = new System.Windows.GridLength(1.0, System.Windows.GridUnitType.Star), RightColumnGridWidth = new System.Windows.GridLength(160) };
             ActivateItem(_rpmBan);
             _mngDataK = new SliderViewModel<BIlsOutputSelector>(a => a.ManagementDataKItemProxyType().Title, a => a.ManagementDataK, (val, a) => a.ManagementDataK = val) { LeftColumnGridWidth = new System.Windows.GridLength(1.0, System.Windows.GridUnitType.Star), RightColumnGridWidth = new System.Windows.GridLength(160) };
             ActivateItem(_mngDataK);
@@ -78,13 +78,13 @@ namespace ElbeBex.Mds.ManualMode
         {
             switch (value)
             {
-                case EConnectedBlocksEnum.Vor:
-                case EConnectedBlocksEnum.Unknown:
-                case EConnectedBlocksEnum.Both:
+                case EConnectedBlocksEnum.OnlyMrm:
+                case EConnectedBlocksEnum.OnlyRprm:
+                case EConnectedBlocksEnum.AllBlocks:
                 case EConnectedBlocksEnum.None:
                     IsVisible = false;
                     break;
-                case EConnectedBlocksEnum.Ils:
+                case EConnectedBlocksEnum.OnlyRpm:
                     IsVisible = true;
                     break;
                 default:

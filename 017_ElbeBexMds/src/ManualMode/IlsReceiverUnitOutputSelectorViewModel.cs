@@ -100,12 +100,12 @@ namespace ElbeBex.Mds.ManualMode
             switch (value)
             {
                 case EConnectedBlocksEnum.Vor:
-                case EConnectedBlocksEnum.Unknown:
-                case EConnectedBlocksEnum.None:
+                case EConnectedBlocksEnum.VorAndIls:
+                case EConnectedBlocksEnum.Disconnected:
                 case EConnectedBlocksEnum.Ils:
                     IsVisible = false;
                     break;
-                case EConnectedBlocksEnum.Both:
+                case EConnectedBlocksEnum.VorAndIlsConnected:
                     IsVisible = true;
                     break;
                 default:

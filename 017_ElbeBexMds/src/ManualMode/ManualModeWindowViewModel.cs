@@ -72,14 +72,14 @@ namespace ElbeBex.Mds.ManualMode
             _connectedBlock = value;
             switch (value)
             {
-                // An Unknown state is ignored without a message, while any value outside the
+                // The default enum value is ignored without a message, while any value outside the
                 // listed cases throws.
-                case EConnectedBlocksEnum.Unknown:
+                case default(EConnectedBlocksEnum):
                     break;
-                case EConnectedBlocksEnum.Ils:
+                case EConnectedBlocksEnum.Ils85:
                     LastMessage = new StatusBarMessage { Type = MessageType.Info, Message = "Подключен блок ILS-85" };
                     break;
-                case EConnectedBlocksEnum.Vor:
+                case EConnectedBlocksEnum.Vor85:
                     LastMessage = new StatusBarMessage { Type = MessageType.Info, Message = "Подключен блок VOR-85" };
                     break;
                 // Both units at once counts as a warning, and neither poll guard lets it through,
@@ -130,13 +130,13 @@ namespace ElbeBex.Mds.ManualMode
             _driver.Connection.Subscribe(a =>
             {
                 _linkState = a;
-                // Only Connecting (not answering) and None (no link) produce a message; on any other state the last message
+                // Only Degraded and Lost produce a message; on any other state the last message
                 // stays as it was.
-                if (_linkState == ConnectionState.Connecting)
+                if (_linkState == ConnectionState.Degraded)
                 {
                     LastMessage = new StatusBarMessage { Type = MessageType.Warning, Message = "Ухудшение связи с устройством" };
                 }
-                if (_linkState == ConnectionState.None)
+                if (_linkState == ConnectionState.Lost)
                 {
                     LastMessage = new StatusBarMessage { Type = MessageType.Error, Message = "Нет связи с устройством" };
                 }
@@ -158,10 +158,10 @@ namespace ElbeBex.Mds.ManualMode
            
             // Each sampler is filtered by the unit connected when a value arrives, so a VOR value
             // never reaches the views while an ILS unit is attached, and the reverse.
-            _ilsOutputSelectorSampler.Where(_ => _connectedBlock == EConnectedBlocksEnum.Ils).Subscribe(ArincWords, cancel);
-            _vorOutputSelectorSampler.Where(_ => _connectedBlock == EConnectedBlocksEnum.Vor).Subscribe(ArincWords, cancel);
-            _ilsOutputSelectorSampler.Where(_ => _connectedBlock == EConnectedBlocksEnum.Ils).Subscribe(RightPanel, cancel);
-            _vorOutputSelectorSampler.Where(_ => _connectedBlock == EConnectedBlocksEnum.Vor).Subscribe(RightPanel, cancel);
+            _ilsOutputSelectorSampler.Where(_ => _connectedBlock == EConnectedBlocksEnum.Ils85).Subscribe(ArincWords, cancel);
+            _vorOutputSelectorSampler.Where(_ => _connectedBlock == EConnectedBlocksEnum.Vor85).Subscribe(ArincWords, cancel);
+            _ilsOutputSelectorSampler.Where(_ => _connectedBlock == EConnectedBlocksEnum.Ils85).Subscribe(RightPanel, cancel);
+            _vorOutputSelectorSampler.Where(_ => _connectedBlock == EConnectedBlocksEnum.Vor85).Subscribe(RightPanel, cancel);
                         
             // Init is finished when the right panel's own Init completes; that one runs on this
             // screen's own token, not the token passed in.
@@ -172,7 +172,7 @@ namespace ElbeBex.Mds.ManualMode
         {
             // Returns a null result instead of polling when the screen is inactive or no ILS unit
             // is connected, so no request goes to the driver.
-            if (!_isPolling || _connectedBlock != EConnectedBlocksEnum.Ils)
+            if (!_isPolling || _connectedBlock != EConnectedBlocksEnum.Ils85)
                 return Task.FromResult<BIlsOutputSelector>(null);
 
             return _driver.Driver.GetIlsOutputSelector();
@@ -181,7 +181,7 @@ namespace ElbeBex.Mds.ManualMode
         {
             // Same guard for VOR: polling only while active and a VOR unit is connected; otherwise
             // the result is null.
-            if (!_isPolling || _connectedBlock != EConnectedBlocksEnum.Vor)
+            if (!_isPolling || _connectedBlock != EConnectedBlocksEnum.Vor85)
                 return Task.FromResult<BVorOutputSelector>(null);
 
             return _driver.Driver.GetVorOutputSelector();

@@ -92,15 +92,15 @@ namespace ElbeBex.Mds.ManualMode
         {
             switch (value)
             {
-                case EConnectedBlocksEnum.Vor:
-                case EConnectedBlocksEnum.Unknown:
+                case EConnectedBlocksEnum.OnlyMrm:
+                case EConnectedBlocksEnum.OnlyRprm:
                 case EConnectedBlocksEnum.None:
                     IsVisible = false;
                     break;
-                case EConnectedBlocksEnum.Ils:
+                case EConnectedBlocksEnum.OnlyRpm:
                     IsVisible = true;
                     break;
-                case EConnectedBlocksEnum.Both:
+                case EConnectedBlocksEnum.AllBlocks:
                     IsVisible = true;
                     break;
                 default:

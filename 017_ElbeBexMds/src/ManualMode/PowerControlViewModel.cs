@@ -71,7 +71,7 @@ namespace ElbeBex.Mds.ManualMode
         public void Init(IAscd driver, CancellationToken cancel)
         {
             _powerDirectionSampler = new CallbackSampler<EPowerDirectionEnum>(TimeSpan.FromMilliseconds(100.0), _period,
-                () => _isPolling ? driver.Driver.GetPowerDirection() : Task.FromResult(EPowerDirectionEnum.Off), cancel);
+                () => _isPolling ? driver.Driver.GetPowerDirection() : Task.FromResult(EPowerDirectionEnum.None), cancel);
             cancel.Register(() => { _powerDirectionSampler?.Dispose(); });
 
             // The control panel is initialised before the sampler subscribes it, so it is ready
@@ -101,19 +101,19 @@ namespace ElbeBex.Mds.ManualMode
                 }
                 switch (value.Value)
                 {
-                    case EPowerDirectionEnum.Off:
+                    case EPowerDirectionEnum.None:
                         PowerState.FirstIndicator.State = StateEnum.None;
                         PowerState.SecondIndicator.State = StateEnum.None;
                         break;
-                    case EPowerDirectionEnum.A:
+                    case EPowerDirectionEnum.FromNetworkToLoad:
                         PowerState.FirstIndicator.State = StateEnum.Normal;
                         PowerState.SecondIndicator.State = StateEnum.None;
                         break;
-                    case EPowerDirectionEnum.B:
+                    case EPowerDirectionEnum.FromLoadToNetwork:
                         PowerState.FirstIndicator.State = StateEnum.None;
                         PowerState.SecondIndicator.State = StateEnum.Normal;
                         break;
-                    case EPowerDirectionEnum.Error:
+                    case EPowerDirectionEnum.Both:
                         PowerState.FirstIndicator.State = StateEnum.Error;
                         PowerState.SecondIndicator.State = StateEnum.Error;
                         break;

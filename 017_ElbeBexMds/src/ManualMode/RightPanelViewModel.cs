@@ -154,22 +154,22 @@ namespace ElbeBex.Mds.ManualMode
         public EConnectedBlocksEnum ConnectedBlock { get; private set; }
 
         /// <summary>
-        /// None (no link) marks the panel unavailable in red; Connected restores it; Connecting leaves the
+        /// Silence marks the panel unavailable in red; Avalable restores it; Link leaves the
         /// current look untouched; any other state shows its enum name as the reason.
         /// </summary>
         public void UpdateConnectionState(ConnectionState value)
         {
             LinkState = value;
-            IsUnavalabale = value == ConnectionState.None;
+            IsUnavalabale = value == ConnectionState.Silence;
             switch (LinkState)
             {
-                case ConnectionState.None:
+                case ConnectionState.Silence:
                     SetUnavalable("Нет подключения", "lan_disconnect", null, Brushes.Red);
                     break;
-                case ConnectionState.Connected:
+                case ConnectionState.Avalable:
                     SetAvalable();
                     break;
-                case ConnectionState.Connecting:
+                case ConnectionState.Link:
                     break;
                 default:
                     SetUnavalable(LinkState.ToString("G"), "lan_disconnect", null, Brushes.Red);

@@ -60,7 +60,7 @@ namespace ElbeBex.Mds.ManualMode
 
       _control = new SliderViewModel<BVorOutputSelector>(a => a.ControlItemProxyType().Title,
         a => a.Control == EControlEnum.Local,
-        (val, src) => { src.Control = val ? EControlEnum.Local : EControlEnum.Work; })
+        (val, src) => { src.Control = val ? EControlEnum.Local : EControlEnum.Remote; })
       {
         LeftColumnGridWidth = new GridLength(1, GridUnitType.Star),
         RightColumnGridWidth = new GridLength(160)
@@ -118,10 +118,10 @@ namespace ElbeBex.Mds.ManualMode
     {
       switch (value)
       {
-        case EConnectedBlocksEnum.None:
-        case EConnectedBlocksEnum.Both:
-        case EConnectedBlocksEnum.Ils:
-        case EConnectedBlocksEnum.Unknown:
+        case EConnectedBlocksEnum.UrbA:
+        case EConnectedBlocksEnum.UrbArinc:
+        case EConnectedBlocksEnum.AscdDpmvvvd:
+        case EConnectedBlocksEnum.AscdDmi:
           IsVisible = false;
           break;
         case EConnectedBlocksEnum.Vor:

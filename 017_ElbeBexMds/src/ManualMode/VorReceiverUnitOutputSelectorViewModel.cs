@@ -90,13 +90,13 @@ namespace ElbeBex.Mds.ManualMode
         {
             switch (value)
             {
-                case EConnectedBlocksEnum.None:
-                case EConnectedBlocksEnum.Ils:
-                case EConnectedBlocksEnum.Both:
-                case EConnectedBlocksEnum.Unknown:
+                case EConnectedBlocksEnum.Bkpc30Bpr1Pzk1:
+                case EConnectedBlocksEnum.Bkpc30Bpr1OneIrsRdrNoRef:
+                case EConnectedBlocksEnum.Bkpc30Bpr1TwoIrsRdrNoRef:
+                case EConnectedBlocksEnum.Bkpc30Bpr1Pzk3:
                     IsVisible = false;
                     break;
-                case EConnectedBlocksEnum.Vor:
+                case EConnectedBlocksEnum.Bkpc30Bpr2:
                     IsVisible = true;
                     break;
                 default:

@@ -142,7 +142,7 @@ namespace ElbeBex.Mds.VOR
         protected override void IsForThisBlock(EConnectedBlocksEnum value)
 		{
 			// Shown only for the Vor85_436 block.
-			IsVisible = value == EConnectedBlocksEnum.Vor;
+			IsVisible = value == EConnectedBlocksEnum.Vor85_436;
 		}
 	}
 }

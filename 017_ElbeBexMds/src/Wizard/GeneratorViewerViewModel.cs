@@ -40,9 +40,9 @@ namespace ElbeBex.Mds.Wizard
         /// </summary>
         public void SetDefaultSettings()
         {
-            _type = CurrDevTypeEnum.None;
+            _type = CurrDevTypeEnum.Unknown;
 
-            _beaconType.Update(new GeneratorPack(CurrDevTypeEnum.None, null, false));
+            _beaconType.Update(new GeneratorPack(CurrDevTypeEnum.Unknown, null, false));
 
             if (_beaconParam != null)
             {
@@ -61,7 +61,7 @@ namespace ElbeBex.Mds.Wizard
         {
             switch (pack.Type)
             {
-                case CurrDevTypeEnum.None:
+                case CurrDevTypeEnum.Unknown:
                     return null;
                 case CurrDevTypeEnum.Loc:
                     return new LocBeaconViewerViewModel((LocMode)pack.Mode);
@@ -69,7 +69,7 @@ namespace ElbeBex.Mds.Wizard
                     return new GlideBeaconViewerViewModel((GlideMode)pack.Mode);
                 case CurrDevTypeEnum.Vor:
                     return new VorBeaconViewerViewModel((VorMode)pack.Mode);
-                case CurrDevTypeEnum.Marker:
+                case CurrDevTypeEnum.Markers:
                     return new MarkerBeaconViewerViewModel((MarkerMode)pack.Mode);
                 default:
                     return null;
@@ -98,7 +98,7 @@ namespace ElbeBex.Mds.Wizard
 
             switch (pack.Type)
             {
-                case CurrDevTypeEnum.None:
+                case CurrDevTypeEnum.Unknown:
                     if (_beaconParam != null)
                     {
                         Items.Remove(_beaconParam);
@@ -165,7 +165,7 @@ namespace ElbeBex.Mds.Wizard
 
                 #region MARKERS
 
-                case CurrDevTypeEnum.Marker:
+                case CurrDevTypeEnum.Markers:
 
                     if (_beaconParam is MarkerBeaconViewerViewModel)
                     {

@@ -109,11 +109,11 @@ namespace ElbeBex.Mds.Wizard
                     switch (_driver.BlocksConnected.Value)
                     {
                         case EConnectedBlocksEnum.None:
-                        case EConnectedBlocksEnum.Both:
-                        case EConnectedBlocksEnum.Unknown:
+                        case EConnectedBlocksEnum.Measurable:
+                        case EConnectedBlocksEnum.Failed:
                             return;
-                        case EConnectedBlocksEnum.Vor:
-                        case EConnectedBlocksEnum.Ils:
+                        case EConnectedBlocksEnum.Host:
+                        case EConnectedBlocksEnum.HostAndMeasurable:
                             await MdsHelper.PowerOn(_driver.Driver, (message, progress) => _info.LogViewer.AddMessage(message, StateEnum.None));
                             break;
                         default:

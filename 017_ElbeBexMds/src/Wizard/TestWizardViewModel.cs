@@ -81,7 +81,7 @@ namespace ElbeBex.Mds.Wizard
             switch (block)
             {
                 case EConnectedBlocksEnum.None:
-                case EConnectedBlocksEnum.Both:
+                case EConnectedBlocksEnum.Multiple:
                     LastMessage = new StatusBarMessage
                     {
                         Type = MessageType.Error,
@@ -97,7 +97,7 @@ namespace ElbeBex.Mds.Wizard
                         Type = MessageType.Info
                     };
                     break;
-                case EConnectedBlocksEnum.Unknown:
+                case EConnectedBlocksEnum.Dme:
                     LastMessage = new StatusBarMessage
                     {
                         Type = MessageType.Info,
@@ -533,8 +533,8 @@ namespace ElbeBex.Mds.Wizard
                 case EConnectedBlocksEnum.Vor: return ScriptSetType.Vor;
                 case EConnectedBlocksEnum.Ils: return ScriptSetType.Ils;
                 case EConnectedBlocksEnum.None:
-                case EConnectedBlocksEnum.Both:
-                case EConnectedBlocksEnum.Unknown:
+                case EConnectedBlocksEnum.Multiple:
+                case EConnectedBlocksEnum.Dme:
                     return null;
                 default: throw new ArgumentOutOfRangeException(nameof(block), block, null);
             }

@@ -260,8 +260,8 @@ namespace Net.Services.Mds
 
   public class ArincWord222 : ArincBnrAngleWord<BArincWord222>
   {
-    public ArincWord222(iDeviceLibrary lib) : base(new BArincWord222(lib), lib, 146, "BinaryAngle", 17) { }
-    public ArincWord222(BArincWord222 word) : base(word, null, 146, "BinaryAngle", 17) { }
+    public ArincWord222(iDeviceLibrary lib) : base(new BArincWord222(lib), lib, 146, "BinaryAngle", 16) { }
+    public ArincWord222(BArincWord222 word) : base(word, null, 146, "BinaryAngle", 16) { }
     public double Azimuth { get { return Angle; } set { Angle = value; } }
   }
 

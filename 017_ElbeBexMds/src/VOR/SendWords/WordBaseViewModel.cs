@@ -119,7 +119,7 @@ namespace ElbeBex.Mds.VOR.SendWords
                 TypeSend = EArincTypeSendEnum.Single,
                 Param = {Send = ESendEnum.Stop}
             };
-            _packet.Param.Channel = EArincChannelEnum.Channel1;
+            _packet.Param.Channel = EArincChannelEnum.Ch1;
 
             // Word fields are activated before the slider, period box and button, so they come
             // first in Items.
@@ -236,8 +236,8 @@ namespace ElbeBex.Mds.VOR.SendWords
 
                     // Any source other than UPA, UVS or MB is replaced with UPA.
                     if (Word.SourceId != ESourceIDEnum.UPA &&
-                        Word.SourceId != ESourceIDEnum.Pu &&
-                        Word.SourceId != ESourceIDEnum.Pu)
+                        Word.SourceId != ESourceIDEnum.UVS &&
+                        Word.SourceId != ESourceIDEnum.MB)
                         Word.SourceId = ESourceIDEnum.UPA;
 
                     LoadWordToPacket();
