@@ -179,6 +179,7 @@ namespace ElbeBex.DmRcu
                 NavigationComplex = new DmNavComplexViewModel(item.ComplexConfig);
                 item.NavigationComplexState.Subscribe(NavigationComplex.Update, cancel2);
                 item.NavigationComplexState.Subscribe(_problems, cancel2);
+                NavigationComplex.Update(item.NavigationComplexState.Value);
                 _problems.OnNext(item.NavigationComplexState.Value);
             }
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using TELSAVEL.DM.DMS;
 using Tormeno.Net.Service.DM;
 
@@ -10,9 +11,9 @@ namespace DmsServer.Stores
 {
     /// <summary>
     /// The history of DM events (iHistoryDatabase) in memory, appended to a text file one record a
-    /// line when a path is given. A query is a text filter: records whose text (HistoryRecord's
-    /// ToString) contains it, any case; an empty query takes all. Results keep the order of
-    /// insertion.
+    /// line when a path is given. A query is the client's HistoryQueryVer1 as JSON (Begin, End,
+    /// TextSearch, each optional): records from Begin to End whose text (HistoryRecord's ToString)
+    /// contains TextSearch, any case; an empty query takes all. Results keep the order of insertion.
     /// </summary>
     public class HistoryDatabase : iHistoryDatabase
     {
@@ -45,9 +46,9 @@ namespace DmsServer.Stores
 
         public void query(string query, uint skip, int take, Action<bool, iHistoryQueryResult> completer)
         {
-            var filtered = string.IsNullOrEmpty(query)
-                ? records
-                : records.Where(r => r.ToString().IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            var q = string.IsNullOrEmpty(query) ? new Query() : JsonSerializer.Deserialize<Query>(query);
+            var filtered = records.Where(r => (q.Begin == null || r.Timestamp >= q.Begin) && (q.End == null || r.Timestamp <= q.End)
+                && (string.IsNullOrEmpty(q.TextSearch) || r.ToString().IndexOf(q.TextSearch, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
             var page = filtered.Skip((int)Math.Min(skip, int.MaxValue)).Take(Math.Max(take, 0)).ToList();
             completer(true, new Result
             {
@@ -64,6 +65,13 @@ namespace DmsServer.Stores
             records.Clear();
             if (Path != null && File.Exists(Path))
                 File.Delete(Path);
+        }
+
+        private class Query
+        {
+            public DateTime? Begin { get; set; }
+            public DateTime? End { get; set; }
+            public string TextSearch { get; set; }
         }
 
         private class Result : iHistoryQueryResult

@@ -42,7 +42,7 @@ namespace ElbeBex.DmRcu.Tests
   public class DmV4QueryTests
   {
     [Fact]
-    public void History_query_pages_its_records_and_trace_query_returns_a_stored_record()
+    public void History_query_pages_the_records_of_its_date_range_and_trace_query_returns_a_stored_record()
     {
       using (var net = new DmsNet())
       {
@@ -50,14 +50,14 @@ namespace ElbeBex.DmRcu.Tests
         var t = new DateTime(2026, 1, 2, 3, 4, 5);
         net.Invoke(() =>
         {
-          for (int i = 0; i < 3; i++)
+          for (int i = -1; i < 4; i++)
             net.Host.HistoryStore.insert(new HistoryRecord(eTraceID.TroubleRise, Handle.makeObject(0, 0).Value, t.AddSeconds(i)) { Trouble = eTroubleIDExt.EnvAC1Fail });
           new PublisherService(net.Object.Device, new EchoAddress(1)).trace(EmptyField<eSubjectOption>.Instance, new LocalUserField("operator"),
             new StringNamespaceField("site"), EmptyField<eActionOption>.Instance, EmptyField<eObjectOption>.Instance);
           return 0;
         });
 
-        var page = DmsNet.Wait(dm.QueryHistory(new HistoryQueryVer1 { TextSearch = "EnvAC1Fail" }, 1, 1));
+        var page = DmsNet.Wait(dm.QueryHistory(new HistoryQueryVer1 { TextSearch = "EnvAC1Fail", Begin = t, End = t.AddSeconds(2) }, 1, 1));
         Assert.Equal(3, page.Filtered);
         var rec = page.Items.Single();
         Assert.Equal(t.AddSeconds(1), rec.DateTime);

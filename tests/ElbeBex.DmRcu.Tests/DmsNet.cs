@@ -27,7 +27,8 @@ namespace ElbeBex.DmRcu.Tests
   /// <summary>
   /// A DMS server built by DmsServer's DmsHost on a fresh data folder, with the shipped
   /// descriptions plus one monitored object (DmsTestObject: URB, INFRA, RCU_C, TRACE, answered by the
-  /// device stand-in) at the DMS net's directions 3 and 4, configured as objects A1 and A2 of group A; and a
+  /// device stand-in; Nav with a peleng fountain) at the DMS net's directions 3 and 4, configured as objects A1 and A2
+  /// of group A (a test may configure more before the DMS restarts); and a
   /// client net linked to it over UDP on 127.0.0.1:16300+. One thread owns both nets: it runs the
   /// work handed to <see cref="Factory"/> and ticks the network.
   /// </summary>
@@ -42,7 +43,7 @@ namespace ElbeBex.DmRcu.Tests
     private readonly string root;
     private volatile bool stop;
 
-    public DmsNet()
+    public DmsNet(Action<DmsNet> configure = null)
     {
       Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
       root = Path.Combine(Path.GetTempPath(), "dmrcu-tests-" + Guid.NewGuid().ToString("N"));
@@ -55,7 +56,7 @@ namespace ElbeBex.DmRcu.Tests
         foreach (Match m in Regex.Matches(File.ReadAllText(f), @"interface\s+(\w+)\s*\{\s*id\s*=\s*(\d+)"))
           names[int.Parse(m.Groups[2].Value)] = m.Groups[1].Value;
       }
-      File.WriteAllText(Path.Combine(uddb, cObjectName + ".dev"), $"device {cObjectName}\n{{\n id = 9001\n vid = 9001\n cid = 1\n version = 1.0\n interface URB\n interface {names[WellKnownInterface.Infra.getInterfaceID()]}\n interface {names[WellKnownInterface.RCU_C.getInterfaceID()]}\n interface {names[WellKnownInterface.Trace.getInterfaceID()]}\n}}\n");
+      File.WriteAllText(Path.Combine(uddb, cObjectName + ".dev"), $"device {cObjectName}\n{{\n id = 9001\n vid = 9001\n cid = 1\n version = 1.0\n interface URB\n interface {names[WellKnownInterface.Infra.getInterfaceID()]}\n interface {names[WellKnownInterface.RCU_C.getInterfaceID()]}\n interface {names[WellKnownInterface.Trace.getInterfaceID()]}\n interface {names[WellKnownInterface.Nav.getInterfaceID()]}\n}}\n");
 
       int dms_port = next_port++, client_port = next_port++;
       Host = new DmsHost(new DmsSettings
@@ -70,6 +71,7 @@ namespace ElbeBex.DmRcu.Tests
       Host.DM.Conf.getConfByName("groupA").Value.display_name = "Группа A";
       Object = addObject(3, "objA1");
       Object2 = addObject(4, "objA2");
+      configure?.Invoke(this);
       Host.DM.Conf.save();
       Host.restart();
 

@@ -41,7 +41,7 @@ namespace TELSAVEL.DM.DMS.Tests
                 var t = new DateTime(2026, 1, 2, 3, 4, 5);
                 loop.Host.HistoryStore.insert(new HistoryRecord(eTraceID.TroubleRise, Handle.makeObject(0, 1).Value, t) { Trouble = eTroubleIDExt.EnvAC1Fail });
                 loop.Host.HistoryStore.insert(new HistoryRecord(eTraceID.GroupRatingChanged, Handle.makeGroup(0).Value, t.AddSeconds(5)) { Rating = DMRating.eDMRating.Alarm });
-                var r = loop.call("queryHistory", a => { a["query"].Value = "GroupRating"; a["skip"].Value = 0; a["take"].Value = 10; }).RetValue;
+                var r = loop.call("queryHistory", a => { a["query"].Value = "{\"TextSearch\":\"GroupRating\"}"; a["skip"].Value = 0; a["take"].Value = 10; }).RetValue;
                 Assert.Equal(0, (int)r.getItem("rc").Value);
                 Assert.Equal(2, (int)r.getItem("all_cnt").Value);
                 Assert.Equal(1, (int)r.getItem("taked_cnt").Value);

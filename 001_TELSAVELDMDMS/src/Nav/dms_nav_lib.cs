@@ -87,7 +87,15 @@ namespace TELSAVEL.DM.DMS.Nav {
 		/// <summary>
 		/// Причина
 		/// </summary>
-		public Cause Cause { get; set; }
+		public Cause Cause {
+			get {return cause;}
+			// The state the complex has reached by then is sent at once.
+			set {
+				cause=value;
+				updateDiag();
+				}
+			}
+		Cause cause;
 		/**<summary>True, если задется вопрос приема. Не равен 'NavService.Active'
 		  * </summary>*/
 		public bool Active {
@@ -191,7 +199,7 @@ namespace TELSAVEL.DM.DMS.Nav {
 
 		void updateDiag() {
 			// Until a Cause is assigned, diagnostics are not sent. Changes made before then are
-			// only reported with the next change.
+			// reported when it is assigned.
 			if(Cause==null) return;
 			BitStream bs=new BitStream();
 			// Packed as 2 bits rating, 2 bits complex status, 4 bits each kit state, 12 bits in

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CommonKit;
+using TELSAVEL.DM.DMS;
+using TELSAVEL.DM.DMS.Nav;
 using Tormeno.Net.Desc;
 
 namespace Net.Services.DmV4
@@ -97,15 +99,16 @@ namespace Net.Services.DmV4
     NotAssigned = 2
   }
 
-  /// <summary>Kind of a navigation complex: its kits, as the DMS configures it.</summary>
+  /// <summary>
+  /// Kind of a navigation complex: its kits, as the DMS configures it (001 NavComplexFatory: two
+  /// direction finders or one controller with two kits report kits A and B, a single one kit A).
+  /// The current problems name the same kinds Kit2cp, Compass and Nearfield.
+  /// </summary>
   public enum eNavComplexType
   {
-    KIT_A_KIT_B,
-    KIT_A,
-    KIT_B,
-    Kit2cp,
-    Compass,
-    Nearfield
+    KIT_A_KIT_B, Kit2cp = KIT_A_KIT_B,
+    KIT_A, Compass = KIT_A,
+    KIT_B, Nearfield = KIT_B
   }
 
   /// <summary>The status a value is shown with.</summary>
@@ -162,7 +165,8 @@ namespace Net.Services.DmV4
 
   /// <summary>
   /// State of a navigation complex (DMS NavComplexArg): its status and each kit's, with the
-  /// description items they are read from.
+  /// description items they are read from. The complex is off when it works with no kit; a kit is
+  /// off when it is not specified or its device is off, and fails on a link, device or rating fault.
   /// </summary>
   public class NavComplexReason
   {
@@ -173,9 +177,10 @@ namespace Net.Services.DmV4
       _arg = arg;
     }
 
-    public ENavComplexKitStatusEnum Complex_status => (ENavComplexKitStatusEnum)Field("status");
-    public ENavComplexKitStatusEnum Kit_a_status => (ENavComplexKitStatusEnum)Field("kit_a");
-    public ENavComplexKitStatusEnum Kit_b_status => (ENavComplexKitStatusEnum)Field("kit_b");
+    public ENavComplexKitStatusEnum Complex_status => (eNavComplexKitStatus)Field("status") == eNavComplexKitStatus.Off
+      ? ENavComplexKitStatusEnum.ENavComplexKitOFF : ENavComplexKitStatusEnum.ENavComplexKitOK;
+    public ENavComplexKitStatusEnum Kit_a_status => KitStatus(Field("kit_a"));
+    public ENavComplexKitStatusEnum Kit_b_status => KitStatus(Field("kit_b"));
 
     public Instance Complex_statusGetInstance() => _arg?.getItem("status");
     public Instance Kit_a_statusGetInstance() => _arg?.getItem("kit_a");
@@ -189,6 +194,17 @@ namespace Net.Services.DmV4
     {
       var item = _arg?.getItem(name) as IntegerInstance;
       return item == null ? 0 : (int)item.IntegerValue;
+    }
+
+    private static ENavComplexKitStatusEnum KitStatus(int state)
+    {
+      switch ((eNavKitState)state)
+      {
+        case eNavKitState.Ok: return ENavComplexKitStatusEnum.ENavComplexKitOK;
+        case eNavKitState.NotSpecified:
+        case eNavKitState.DeviceOff: return ENavComplexKitStatusEnum.ENavComplexKitOFF;
+        default: return ENavComplexKitStatusEnum.ENavComplexKitFail;
+      }
     }
   }
 

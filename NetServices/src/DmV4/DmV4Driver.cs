@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using CommonKit;
@@ -16,6 +18,7 @@ using Tormeno.Net.Service.Trace.Entities;
 using Tormeno.Net.Libs;
 using Tormeno.Net.FrontEnd;
 using Tormeno.Net.Desc.Profile;
+using Tormeno.Net.Driver.CFG;
 using DiagLibrary = Tormeno.Net.Service.Diag.Library;
 
 namespace Net.Services.DmV4
@@ -41,6 +44,7 @@ namespace Net.Services.DmV4
           ct.ThrowIfCancellationRequested();
           await Task.Delay(20, ct);
         }
+        await dm.ReadConfiguration();
       }
       catch
       {
@@ -55,8 +59,10 @@ namespace Net.Services.DmV4
   /// <summary>
   /// The DM-734 client: the airport model read from the DMS diagnostics (channels dcGroup&lt;X&gt;
   /// with the group cause gcGroup and the objects gcObject&lt;n&gt;, dcNavigation, dcExport; a
-  /// disabled cause is not configured), kept up to date from the diagnostic polls, and the DMS
-  /// private interface (control, queryHistory, queryTrace, resolveIdentity).
+  /// disabled cause is not configured), kept up to date from the diagnostic polls, the DMS
+  /// configuration records its navigation complexes and exports are read from (CFG: navcpx_&lt;n&gt;,
+  /// IP&lt;n&gt;, export&lt;n&gt;, rdfip&lt;n&gt;), and the DMS private interface (control, queryHistory,
+  /// queryTrace, resolveIdentity).
   /// </summary>
   public class DmV4Driver : IDmV4
   {
@@ -65,15 +71,19 @@ namespace Net.Services.DmV4
     public const int RefreshTime = 1000;
     private const long SafeKey = 1213679690L;
     private const string GroupChannelPrefix = "dcGroup";
+    private const string NavCausePrefix = "ndcNavComplex";
 
     private readonly IUddbNetService _net;
     private readonly DiagnosticService _diag;
     private readonly iDiagDevice _device;
     private readonly iRemoteClientInterface _private;
+    private readonly iRemoteClientInterface _cfg;
     private readonly Dictionary<CauseInstance, Action<CauseInstance>> _updaters = new Dictionary<CauseInstance, Action<CauseInstance>>();
     private readonly Dictionary<ushort, string> _identities = new Dictionary<ushort, string>();
     private readonly ObservableValue<bool> _isConnected = new ObservableValue<bool>(false);
     private List<Dm734Export> _exports = new List<Dm734Export>();
+    private readonly Dictionary<string, Dm734Export> _exportCauses = new Dictionary<string, Dm734Export>();
+    private readonly Dictionary<int, ObservableValue<NavComplexReason>> _navStates = new Dictionary<int, ObservableValue<NavComplexReason>>();
     private List<Cluster> _clusters = new List<Cluster>();
     private bool _loaded;
 
@@ -87,6 +97,7 @@ namespace Net.Services.DmV4
       _private = net.Net.makeCustomRemoteInterface(addr, WellKnownStuff.getInterfaceID(WellKnownInterface.Private), DmV4Helper.DmsVid);
       if (_private == null)
         throw new InvalidOperationException(string.Format("Устройство {0} не является сервером БДУ", path));
+      _cfg = net.Net.makeCustomRemoteInterface(addr, WellKnownStuff.getInterfaceID(WellKnownInterface.Cfg), DmV4Helper.DmsVid);
     }
 
     public string Path { get; }
@@ -139,8 +150,21 @@ namespace Net.Services.DmV4
         foreach (var ec in exports.Causes.Where(c => !c.Disabled).OrderBy(c => c.Type.ID))
         {
           var state = new ObservableValue<KeyValuePair<IPReasonEnum, string>>(Reason(IPReasonEnum.NotAssigned));
-          _exports.Add(new Dm734Export { Title = ec.Type.Title, Directions = new KeyValuePair<string, string>[0], State = state });
+          var export = new Dm734Export { Title = ec.Type.Title, Directions = new KeyValuePair<string, string>[0], State = state };
+          _exports.Add(export);
+          _exportCauses[ec.Type.Name] = export;
           Bind(ec, c => state.OnNext(Reason(c.Online ? (IPReasonEnum)IntegerOf(c.Value) : IPReasonEnum.NotResponding)));
+        }
+      }
+
+      var navigation = map.Channels.FirstOrDefault(c => c.Type.Name == "dcNavigation");
+      if (navigation != null)
+      {
+        foreach (var nc in navigation.Causes.Where(c => c.Type.Name.StartsWith(NavCausePrefix)))
+        {
+          var state = new ObservableValue<NavComplexReason>();
+          _navStates[int.Parse(nc.Type.Name.Substring(NavCausePrefix.Length))] = state;
+          Bind(nc, c => state.OnNext(new NavComplexReason(c.Value.clone() as BitfieldInstance)));
         }
       }
 
@@ -155,6 +179,88 @@ namespace Net.Services.DmV4
       UpdateConnection();
       _loaded = true;
       return true;
+    }
+
+    /// <summary>
+    /// Reads the DMS configuration records (as the DMS loads them, 001 Configuration): each enabled
+    /// navigation complex goes to the objects it names, with the state of its cause
+    /// ndcNavComplex&lt;n&gt;; each export listed in dcExport gets the groups (IP&lt;n&gt;,
+    /// export&lt;n&gt;) or the complex (rdfip&lt;n&gt;) it sends.
+    /// </summary>
+    internal async Task ReadConfiguration()
+    {
+      var define = _net.DeviceLibrary.getInterface(DmV4Helper.DmsVid, WellKnownStuff.getInterfaceID(WellKnownInterface.Private))?.Defines.getItem("Profile");
+      if (define == null)
+        return;
+      var profile = new ConfigProfile(define, _net.DeviceLibrary);
+      var groups = _clusters.SelectMany(c => c.GroupList).ToList();
+      foreach (var rec in profile.Records)
+      {
+        var name = rec.param_name;
+        if (name.StartsWith("navcpx_"))
+        {
+          var conf = NavComplexConf.make(int.Parse(name.Substring("navcpx_".Length)), await ReadRecord(profile, rec));
+          ObservableValue<NavComplexReason> state;
+          if (!conf.Enabled || !_navStates.TryGetValue(conf.ID, out state))
+            continue;
+          string a, b, cp;
+          TELSAVEL.DM.DMS.Nav.eNavComplexType kind;
+          try
+          {
+            kind = TELSAVEL.DM.DMS.Nav.NavComplexFatory.findBinding(conf, out a, out b, out cp);
+          }
+          catch (Exception)
+          {
+            continue;
+          }
+          var config = new NavigationComplexConfig
+          {
+            Title = conf.Title,
+            Type = kind == TELSAVEL.DM.DMS.Nav.eNavComplexType.Uno ? eNavComplexType.KIT_A : eNavComplexType.KIT_A_KIT_B
+          };
+          foreach (var obj in groups.SelectMany(g => g.Objects).Where(o => o.Name == a || o.Name == b || o.Name == cp))
+          {
+            obj.ComplexConfig = config;
+            obj.NavigationComplexState = state;
+          }
+          continue;
+        }
+        Dm734Export export;
+        if (name.StartsWith("IP") && _exportCauses.TryGetValue(name, out export))
+        {
+          var conf = IPConf.make(0, await ReadRecord(profile, rec));
+          export.Directions = new[] { Direction("A", conf.DirectionA, groups), Direction("B", conf.DirectionB, groups) }
+            .Where(d => d.Value != null).ToList();
+        }
+        else if (name.StartsWith("export") && _exportCauses.TryGetValue("IPEx" + name.Substring("export".Length), out export))
+        {
+          var conf = IP2Conf.make(0, await ReadRecord(profile, rec));
+          export.Directions = conf.Directions.Select(d => Direction(((char)('A' + d.Key)).ToString(), d.Value, groups)).ToList();
+        }
+        else if (name.StartsWith("rdfip") && _exportCauses.TryGetValue("RDFIP" + name.Substring("rdfip".Length), out export))
+        {
+          var conf = NavRdfIPConf.make(0, await ReadRecord(profile, rec));
+          export.Directions = new[] { new KeyValuePair<string, string>(conf.Source.ToString(), conf.TCPPort) };
+        }
+      }
+    }
+
+    /// <summary>A group an export sends: the export's direction and the group's name (none: null).</summary>
+    private static KeyValuePair<string, string> Direction(string name, eGroup group, List<Group> groups)
+    {
+      var g = group == eGroup.None ? null : groups.FirstOrDefault(x => x.Id == (int)group);
+      return new KeyValuePair<string, string>(name, group == eGroup.None ? null : g?.DisplayName ?? ((char)('A' + (int)group)).ToString());
+    }
+
+    /// <summary>Reads one configuration record of the DMS (CFG read) as its profile type.</summary>
+    private async Task<Instance> ReadRecord(ConfigProfile profile, ConfigProfile.Record rec)
+    {
+      var ret = await Call(_cfg, "read", a => new Descriptor { Address = profile.RID << 8 | rec.address, Map = rec.map, Name = rec.param_name }.save(a["desc"]));
+      if (Field(ret, "result_code", true) != 0)
+        throw new InvalidOperationException(string.Format("Сервер БДУ {0}: запись {1} не прочитана (код {2})", Path, rec.param_name, Field(ret, "result_code", true)));
+      var value = rec.type.instantiate();
+      (ret.getItem("data") as VariantInstance).castTo(value);
+      return value;
     }
 
     private static KeyValuePair<IPReasonEnum, string> Reason(IPReasonEnum r) => new KeyValuePair<IPReasonEnum, string>(r, r.GetDisplayName());
@@ -197,12 +303,14 @@ namespace Net.Services.DmV4
     #region Private interface
 
     /// <summary>Sends one request of a private method; completes with its reply on the net thread.</summary>
-    private Task<Instance> Call(string method, Action<Tormeno.Net.Desc.Tuple> fill)
+    private Task<Instance> Call(string method, Action<Tormeno.Net.Desc.Tuple> fill) => Call(_private, method, fill);
+
+    private Task<Instance> Call(iRemoteClientInterface ifc, string method, Action<Tormeno.Net.Desc.Tuple> fill)
     {
       var done = new TaskCompletionSource<Instance>(TaskCreationOptions.RunContinuationsAsynchronously);
       NetThread.RunAsync(_net, () =>
       {
-        var request = _private.call(method,
+        var request = ifc.call(method,
           (h, ret, tag) =>
           {
             done.TrySetResult(ret?.clone());
@@ -245,7 +353,7 @@ namespace Net.Services.DmV4
         var got = new List<HistoryRecord>();
         var ret = await Call("queryHistory", a =>
         {
-          a["query"].Value = query?.TextSearch ?? string.Empty;
+          a["query"].Value = query == null ? string.Empty : JsonSerializer.Serialize(query, QueryJson);
           a["skip"].Value = skip + records.Count;
           a["take"].Value = take - records.Count;
         });
@@ -262,8 +370,6 @@ namespace Net.Services.DmV4
 
       foreach (var r in records)
       {
-        if (query?.Begin != null && r.Timestamp < query.Begin.Value) continue;
-        if (query?.End != null && r.Timestamp > query.End.Value) continue;
         var h = new Handle(r.ObjectHandle);
         var group = _clusters.SelectMany(c => c.GroupList).FirstOrDefault(g => g.Id == h.GroupID);
         result.Items.Add(new HistoryRecordEx
@@ -276,6 +382,8 @@ namespace Net.Services.DmV4
       }
       return result;
     }
+
+    private static readonly JsonSerializerOptions QueryJson = new JsonSerializerOptions { DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull };
 
     private static int Field(Instance st, string name, bool plain)
     {
@@ -367,6 +475,7 @@ namespace Net.Services.DmV4
         _device.Dispose();
         _diag.Dispose();
         _private.Dispose();
+        _cfg?.Dispose();
       });
     }
 
@@ -447,8 +556,8 @@ namespace Net.Services.DmV4
       public IDm734Group Parent { get; }
       public IObservableValue<ObjectArgs> State => _state;
       public IObservableValue<Dm734Status> Status => _status;
-      public NavigationComplexConfig ComplexConfig => null;
-      public IObservableValue<NavComplexReason> NavigationComplexState { get; } = new ObservableValue<NavComplexReason>();
+      public NavigationComplexConfig ComplexConfig { get; set; }
+      public IObservableValue<NavComplexReason> NavigationComplexState { get; set; } = new ObservableValue<NavComplexReason>();
 
       public Task Control(EObjectCommandEnum cmd) => _dm.Control(Handle.makeObject(Parent.Id, Id), cmd);
 
