@@ -90,6 +90,9 @@ namespace ElbeBex.DmRcu
             }
         }
 
+        /// <summary>The screens the window's menu lists (the map, then the history), as they are activated.</summary>
+        public IObservableCollection<Screen> HamburgerItems => Items;
+
         public Screen Airport { get; set; }
         public ProblemHistoryViewModel History { get; set; }
 
