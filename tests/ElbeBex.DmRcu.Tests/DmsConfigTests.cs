@@ -44,7 +44,7 @@ namespace ElbeBex.DmRcu.Tests
     }
 
     [Fact]
-    public void An_export_lists_the_groups_its_DMS_record_sends()
+    public void An_export_lists_the_groups_its_DMS_record_sends_and_its_state()
     {
       using (var net = new DmsNet(n =>
       {
@@ -62,6 +62,8 @@ namespace ElbeBex.DmRcu.Tests
         var export = panel.Items.Single();
         Assert.Equal("Export IP2 1", export.DisplayName);
         Assert.Equal(new[] { "A: Group A", "C: Group A" }, export.Directions.Select(d => d.Name + ": " + d.Value));
+        // No client is connected to its TCP server.
+        Assert.Equal(IPReasonEnum.NotResponding, export.IPReason);
         dm.Dispose();
       }
     }

@@ -153,7 +153,8 @@ namespace Net.Services.DmV4
           var export = new Dm734Export { Title = ec.Type.Title, Directions = new KeyValuePair<string, string>[0], State = state };
           _exports.Add(export);
           _exportCauses[ec.Type.Name] = export;
-          Bind(ec, c => state.OnNext(Reason(c.Online ? (IPReasonEnum)IntegerOf(c.Value) : IPReasonEnum.NotResponding)));
+          // An export's cause stays Unknown, its reason not yet sent, until its link first changes.
+          Bind(ec, c => state.OnNext(Reason(c.Online && c.State != eCauseState.Unknown ? (IPReasonEnum)IntegerOf(c.Value) : IPReasonEnum.NotResponding)));
         }
       }
 
@@ -190,7 +191,7 @@ namespace Net.Services.DmV4
     internal async Task ReadConfiguration()
     {
       var define = _net.DeviceLibrary.getInterface(DmV4Helper.DmsVid, WellKnownStuff.getInterfaceID(WellKnownInterface.Private))?.Defines.getItem("Profile");
-      if (define == null)
+      if (define == null || _cfg == null)
         return;
       var profile = new ConfigProfile(define, _net.DeviceLibrary);
       var groups = _clusters.SelectMany(c => c.GroupList).ToList();
@@ -297,7 +298,7 @@ namespace Net.Services.DmV4
 
     private static int IntegerOf(Instance value)
     {
-      return value is IntegerInstance i ? (int)i.IntegerValue : 0;
+      return value is IntegerInstance i ? (int)i.IntegerValue : value is EnumInstance e ? (int)e.EnumValue : 0;
     }
 
     #region Private interface
