@@ -230,6 +230,7 @@ namespace Net.Services.DmV4
     public IObservableValue<KeyValuePair<IPReasonEnum, string>> State { get; set; }
   }
 
+  /// <summary>A history query: the DMS's queryHistory takes it as JSON (null members left out).</summary>
   public class HistoryQueryVer1
   {
     public DateTime? Begin { get; set; }
