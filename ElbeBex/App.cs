@@ -10,6 +10,7 @@ namespace ElbeBex
     {
         public App()
         {
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/ElbeBex;component/AppResources.xaml", UriKind.Absolute) });
             // Hooks the bootstrapper to this application's Startup and Exit.
             new AppBootstrapper().Initialize();
         }
