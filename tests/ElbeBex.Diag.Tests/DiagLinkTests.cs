@@ -60,7 +60,7 @@ namespace ElbeBex.Diag.Tests
 
             var dms = Bind((int)WellKnownDevice.DMS, "5", 0);
             Assert.True(link.CheckDevice(dms));
-            Assert.False(link.CheckDevice(Bind((int)WellKnownDevice.Console, "6", 1)));
+            Assert.False(link.CheckDevice(Bind((int)WellKnownDevice.Console, "6", 0)));
 
             // The viewer opens the symbol as DiagWindowViewModel.Open does: each of its nodes
             // links causes of the DMS's channels.

@@ -59,10 +59,9 @@ namespace ElbeBex.Infra.Tests
                 var net = NetManager.Instance.createNet("infra");
                 const int vid = (int)WellKnownDevice.Console;
                 var dev = new VirtualDevice(new DeviceCard(vid) { SN = 5 }, NetManager.Instance.DeviceLibrary.getDevice(vid));
-                Assert.Equal(eVirtualNetResult.Ok, net.bind(new NetPath("3"), dev, 1));
+                Assert.Equal(eVirtualNetResult.Ok, net.bind(new NetPath("3"), dev, 0));
                 dev.installURBDriver();
                 dev.installINFRADriver();
-                dev.installNODEDriver();
                 var infra = net.MasterHub.createRemoteInterface(new NetPath("3"),
                     WellKnownStuff.getInterfaceID(WellKnownInterface.Infra), vid, SystemUser.Instance);
 

@@ -32,8 +32,8 @@ namespace ElbeBex.TraceViewer.Tests
           received.Add(a);
         }))
       {
-        var client = net.Net.getDevice(new NetPath("1"));
-        Assert.True(net.Ticker.run(() => (client.Echo.getAllEchoMap() & (1 << TracePublisher.TraceEcho)) != 0));
+        var hub = net.Net.MasterHub;
+        Assert.True(net.Ticker.run(() => (hub.Echo.getAllEchoMap() & (1 << TracePublisher.TraceEcho)) != 0));
 
         var sent = TracerFactory.GetTracerTormeno(host).PluginStart("tester", TraceNet.cTestPath, "Загрузчик");
         Assert.True(net.Ticker.run(() => received.Count > 0));

@@ -24,10 +24,10 @@ namespace Net.Services.Tests
       var received = new List<TraceMessageInfo>();
       using (TraceHelper.GetTraceService(dms).OnMessage.Subscribe(received.Add))
       {
-        // The client device sends to the trace echo once the collector's subscription has reached
-        // it over the link.
-        var client = net.Net.getDevice(new NetPath("1"));
-        Assert.True(net.Ticker.run(() => (client.Echo.getAllEchoMap() & (1 << TracePublisher.TraceEcho)) != 0));
+        // The client device (an end point on the hub) sends to the trace echo once the collector's
+        // subscription has reached the hub over the link.
+        var hub = net.Net.MasterHub;
+        Assert.True(net.Ticker.run(() => (hub.Echo.getAllEchoMap() & (1 << TracePublisher.TraceEcho)) != 0));
 
         var sent = TracerFactory.GetTracerTormeno(host).PluginStart("tester", NetFixture.cTestPath, "Загрузчик");
         Assert.True(net.Ticker.run(() => received.Count > 0));
