@@ -14,7 +14,7 @@ using RcuServerStatus = Tormeno.Net.Driver.RCU.ComplexStatus;
 namespace ElbeBex.Rcu.Tests
 {
     /// <summary>
-    /// Compiles the RCU_C and ILS monitor descriptions once, so the tests fill 027's data wrappers
+    /// Compiles the shipped descriptions once, so the tests fill 027's data wrappers
     /// from instances of the described types.
     /// </summary>
     public class UddbFixture : IDisposable
