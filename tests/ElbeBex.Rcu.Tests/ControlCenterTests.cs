@@ -189,6 +189,10 @@ namespace ElbeBex.Rcu.Tests
             var limits = net.Pump(loc.ReadAllLimits());
             Assert.Equal(21, limits.Length);
             Assert.All(limits, Assert.NotNull);
+            // A limit the editor writes (WriteLimits) reads back from the complex's configuration.
+            limits[3].SDMNarrow = new RttLimits(1.5, 2.5, 3.5);
+            net.Pump(loc.WriteLimits(3, limits[3]));
+            Assert.Equal(3.5, net.Pump(loc.ReadLimits(3)).SDMNarrow.Max, 3);
 
             // UpdateChannelRtt: the channels of the active kit's monitor.
             net[path + "3"].getInterface("MonDevILS2").set("ChannelsSDM", "[{narr: 40, wide: 41}]");

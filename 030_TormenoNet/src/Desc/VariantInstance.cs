@@ -164,6 +164,11 @@ namespace Tormeno.Net.Desc
         /// Cast any instance to this variant
         /// </summary>
         public bool castFrom(Instance inst) {
+            // Another variant gives its bytes as they are, as castTo gives them to one.
+            if (inst.Class.MetaType == eMetaType.Variant) {
+                copyFrom(inst);
+                return true;
+            }
             buff.clear();
             // Any failure while the instance saves itself is reported as false, leaving whatever
             // bytes were already written.
