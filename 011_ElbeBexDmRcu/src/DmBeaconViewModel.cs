@@ -8,6 +8,7 @@ using CommonKit;
 using Net.Services.DmV4;
 using ElbeBex.Core;
 using ElbeBex.View;
+using EDm73xLinkStateEnum = Net.Services.DmV4.ELinkStateEnum;
 
 
 namespace ElbeBex.DmRcu
@@ -335,7 +336,7 @@ namespace ElbeBex.DmRcu
             }
             // Any link state other than None counts as connected, so IsConnected stays true even
             // when the device is missing and the labels show Unknown.
-            IsConnected = objectArgs.Link != ELinkStateEnum.None;
+            IsConnected = objectArgs.Link != EDm73xLinkStateEnum.None;
             IsEnvironment = objectArgs.Env_valid;
             // When the device is missing or of the wrong type, every child label is forced to
             // Unknown and the incoming values are not applied. The integral rating is among the

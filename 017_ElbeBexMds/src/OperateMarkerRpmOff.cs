@@ -145,9 +145,9 @@ namespace ElbeBex.Mds
             // producing the expected route marker, so the ban test would be meaningless.
             var indicator = await Ascd.Driver.VorInputIndicator();
             PrintVorModulationIndicators(indicator, progress);
-            if (indicator.Modulation.Modulation400Hz != EModulationTypeEnum.No ||
-                indicator.Modulation.Modulation1300Hz != EModulationTypeEnum.No ||
-                indicator.Modulation.Modulation3000Hz == EModulationTypeEnum.No)
+            if (indicator.Modulation.Modulation400Hz != (EModulationTypeEnum) ALS.unused ||
+                indicator.Modulation.Modulation1300Hz != (EModulationTypeEnum) ALS.unused ||
+                indicator.Modulation.Modulation3000Hz == (EModulationTypeEnum) ALS.unused)
             {
                 // The error path sets only the overall key; the other result keys keep the dashes
                 // written by MakeDefautlScriptResult.
@@ -200,9 +200,9 @@ namespace ElbeBex.Mds
 
             // With the ban on, all three modulation indicators must read unused, which is the
             // inverse of the baseline check.
-            if (ind.Modulation.Modulation400Hz == EModulationTypeEnum.No &&
-                ind.Modulation.Modulation1300Hz == EModulationTypeEnum.No &&
-                ind.Modulation.Modulation3000Hz == EModulationTypeEnum.No)
+            if (ind.Modulation.Modulation400Hz == (EModulationTypeEnum) ALS.unused &&
+                ind.Modulation.Modulation1300Hz == (EModulationTypeEnum) ALS.unused &&
+                ind.Modulation.Modulation3000Hz == (EModulationTypeEnum) ALS.unused)
             {
                 ResultCollection.Add(ScriptResult.Passed);
             }

@@ -198,10 +198,10 @@ namespace ElbeBex.RcuV2
           if (kit2 == KitStateEnum.On)
             _groupValue[RS.ComplexStatus_State].Set(RS.ComplexStatusViewModel_CsOn2, StateEnum.Normal);
           break;
-        case ComplexStateEnum.On1Action:
+        case ComplexStateEnum.OnKit1:
           _groupValue[RS.ComplexStatus_State].Set(RS.ComplexStatusViewModel_On1Action, StateEnum.Normal);
           break;
-        case ComplexStateEnum.On2Action:
+        case ComplexStateEnum.OnKit2:
           _groupValue[RS.ComplexStatus_State].Set(RS.ComplexStatusViewModel_On2Action, StateEnum.Normal);
           break;
         case ComplexStateEnum.OffAction:

@@ -106,16 +106,16 @@ namespace ElbeBex.RcuV2
                 case ComplexStateEnum.On:
                     // When on, set 1 is shown active only if its state is Run1; anything else
                     // counts as set 2.
-                    if (value.Value.Kit1.State == KitStateEnum.On) SetKit1Active();
+                    if (value.Value.Kit1.State == KitStateEnum.Run1) SetKit1Active();
                     else SetKit2Active();
                     break;
-                case ComplexStateEnum.On1Action:
+                case ComplexStateEnum.On1ToOn2:
                     SetKit1Activating();
                     break;
-                case ComplexStateEnum.On2Action:
+                case ComplexStateEnum.On2ToOn1:
                     SetKit2Activating();
                     break;
-                case ComplexStateEnum.OffAction:
+                case ComplexStateEnum.OnOrOff:
                     SetOffActivating();
                     break;
                 default:

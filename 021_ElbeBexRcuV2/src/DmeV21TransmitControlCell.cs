@@ -60,7 +60,7 @@ namespace ElbeBex.RcuV2
             // configuration.
             var enabledParts = Enum.GetValues(typeof (DmeV21TransmitParam))
                 .Cast<DmeV21TransmitParam>()
-                .Where(c => DmeV2M1Helper.GetConfiguration(data.Value, c).AlarmEnable == CDMEv21AlarmEnabledEnum.Enabled);
+                .Where(c => DmeV2M1Helper.GetConfiguration(data.Value, c).AlarmEnable == CDMEv21AlarmEnabledEnum.alarmEnabledTrue);
             return string.Format(RS.CheckBoxGridCell_ControlsParts,
                 string.Join(", ", enabledParts.Select(c => DmeV2M1Helper.GetDisplayName(c))));
         }
@@ -90,8 +90,8 @@ namespace ElbeBex.RcuV2
             if (value == null)
                 return;
             var newValue = value.Value
-                ? CDMEv21AlarmEnabledEnum.Enabled
-                : CDMEv21AlarmEnabledEnum.Disabled;
+                ? CDMEv21AlarmEnabledEnum.alarmEnabledTrue
+                : CDMEv21AlarmEnabledEnum.alarmEnabledFalse;
             // ConfigureAwait(false) means the steps after this may run off the UI thread, so
             // nothing below touches UI state.
             var data = await DmeV2M1Helper.GetTransmitConfiguration(_dme, _channel).ConfigureAwait(false);

@@ -47,7 +47,7 @@ namespace ElbeBex.RcuV2
         {
             // Readings are requested only when the complex status has no error and its state is
             // Run. Otherwise the row gets null, meaning no readings.
-            if (!_dme.ComplexStatus.Value.IsError && _dme.ComplexStatus.Value?.Value.State == ComplexStateEnum.On)
+            if (!_dme.ComplexStatus.Value.IsError && _dme.ComplexStatus.Value?.Value.State == ComplexStateEnum.Run)
                 return DmeV2M1Helper.GetTransmitRtt(_dme, _dmeV21Kit);
 
             return Task.FromResult<TransmitterStat>(null);

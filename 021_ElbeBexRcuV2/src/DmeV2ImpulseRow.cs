@@ -40,7 +40,7 @@ namespace ElbeBex.RcuV2
         {
             // Live values are read only when the complex status holds no error and its state is
             // Executed; otherwise null is returned without querying the device.
-            return _dme.ComplexStatus.Value.IsError || _dme.ComplexStatus.Value?.Value.State != ComplexStateEnum.On
+            return _dme.ComplexStatus.Value.IsError || _dme.ComplexStatus.Value?.Value.State != ComplexStateEnum.Executed
                 ? Task.FromResult<ImpulseStat>(null)
                 : DmeV2M1Helper.GetImpulseRtt(_dme, _dmeV21Kit);
         }

@@ -53,7 +53,7 @@ namespace ElbeBex.RcuV2
             // Mixed state: list the parameters whose alarm is On.
             var enabledParts = Enum.GetValues(typeof (FfmChannelsParamEnum))
                 .Cast<FfmChannelsParamEnum>()
-                .Where(c => FfmBeaconHelper.GetConfiguration(data.Value, c).AlarmEnable == AlarmEnabledEnum.Enabled);
+                .Where(c => FfmBeaconHelper.GetConfiguration(data.Value, c).AlarmEnable == AlarmEnabledEnum.On);
             return string.Format(RS.CheckBoxGridCell_ControlsParts,
                 string.Join(", ", enabledParts.Select(c => FfmBeaconHelper.GetDisplayName(c))));
         }
@@ -85,8 +85,8 @@ namespace ElbeBex.RcuV2
             if (value == null)
                 return;
             var newValue = value.Value
-                ? AlarmEnabledEnum.Enabled
-                : AlarmEnabledEnum.Disabled;
+                ? AlarmEnabledEnum.On
+                : AlarmEnabledEnum.Off;
             var data = await FfmBeaconHelper.GetConfiguration(_ffm, _channel).ConfigureAwait(false);
             Enum.GetValues(typeof (FfmChannelsParamEnum)).Cast<FfmChannelsParamEnum>().ForEach(c => 
                 FfmBeaconHelper.GetConfiguration(data, c).AlarmEnable = newValue);

@@ -700,8 +700,8 @@ namespace ElbeBex.RcuV2
                 var oldSidAlarmConfig=sidAlarmConfig.Clone();
                 
                 sidAlarmConfig.Link.AbsenceTime = AbsenceTime;
-                sidAlarmConfig.Link.Ctrl = SelectedAlarmEnabled ? AlarmEnabledEnum.Enabled : AlarmEnabledEnum.Disabled;
-                sidAlarmConfig.Id = SelectedControlItem ? AlarmEnabledEnum.Enabled : AlarmEnabledEnum.Disabled;
+                sidAlarmConfig.Link.Ctrl = SelectedAlarmEnabled ? AlarmEnabledEnum.Enable : AlarmEnabledEnum.Disable;
+                sidAlarmConfig.Id = SelectedControlItem ? AlarmEnabledEnum.Enable : AlarmEnabledEnum.Disable;
 
                 // Logged before the write, so the entry appears even if the write then fails.
                 _logger.LogChanges(LogLevel.Info, c => $"{deviceId}:User '{username}' change sidAlarmConfig{c}", oldSidAlarmConfig, sidAlarmConfig);
@@ -813,16 +813,16 @@ namespace ElbeBex.RcuV2
                 if (IsNotAvalable)
                 {
                     _logger.Warn($"{deviceId}:Force disable control of SID code");
-                    sidAlarmConfig.Link.Ctrl = AlarmEnabledEnum.Disabled;
-                    sidAlarmConfig.Id = AlarmEnabledEnum.Disabled;
+                    sidAlarmConfig.Link.Ctrl = AlarmEnabledEnum.Disable;
+                    sidAlarmConfig.Id = AlarmEnabledEnum.Disable;
                     await _ffm.SetSidAlarmConfig(sidAlarmConfig);
                 }
 
                 // Read after the forced write so the displayed switches match what the device now
                 // holds.
                 AbsenceTime = (int)sidAlarmConfig.Link.AbsenceTime;
-                SelectedAlarmEnabled = sidAlarmConfig.Link.Ctrl == AlarmEnabledEnum.Enabled;
-                SelectedControlItem = sidAlarmConfig.Id == AlarmEnabledEnum.Enabled;
+                SelectedAlarmEnabled = sidAlarmConfig.Link.Ctrl == AlarmEnabledEnum.Enable;
+                SelectedControlItem = sidAlarmConfig.Id == AlarmEnabledEnum.Enable;
 
                 // Set last so the copied values leave the panel clean and Save disabled.
                 HasChanges = false;

@@ -99,7 +99,7 @@ namespace ElbeBex.RcuV2
         {
             // Any link in this chain being null counts as not Fllow, so the panel shows Off rather
             // than throwing.
-            if (_ffm?.ComplexStatus?.Value?.Value?.State != ComplexStateEnum.On)
+            if (_ffm?.ComplexStatus?.Value?.Value?.State != ComplexStateEnum.Fllow)
             {
                 DetectedId = FormatCodeId("----");
                 DetectedTime = FormatTime(null);

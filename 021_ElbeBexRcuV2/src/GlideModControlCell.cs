@@ -73,7 +73,7 @@ namespace ElbeBex.RcuV2
             var arr =
                 Enum.GetValues(typeof(GlideModParamEnum))
                     .Cast<GlideModParamEnum>()
-                    .Where(c => GlideV2Helper.GetConfiguration(data.Value, c).AlarmEnable == GlideModRev3AlarmEnabledEnum.Enabled);
+                    .Where(c => GlideV2Helper.GetConfiguration(data.Value, c).AlarmEnable == GlideModRev3AlarmEnabledEnum.On);
             return string.Format(
                 RS.CheckBoxGridCell_ControlsParts,
                 string.Join(", ", arr.Select(c => GlideV2Helper.GetDisplayName(c))));
@@ -102,7 +102,7 @@ namespace ElbeBex.RcuV2
             // A null value means the indeterminate state, so nothing is written to the device.
             if (!value.HasValue) return;
 
-            var newValue = value.Value ? GlideModRev3AlarmEnabledEnum.Enabled : GlideModRev3AlarmEnabledEnum.Disabled;
+            var newValue = value.Value ? GlideModRev3AlarmEnabledEnum.On : GlideModRev3AlarmEnabledEnum.Off;
             // Read the channel configuration fresh from the device so that only the alarm flags
             // change and the limits stay as they are.
             var data = await GlideV2Helper.GetConfiguration(_glide, _channel).ConfigureAwait(false);

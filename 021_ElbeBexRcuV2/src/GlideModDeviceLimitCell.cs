@@ -105,7 +105,7 @@ namespace ElbeBex.RcuV2
 			min = (double)bounds.Down;
 			avg = (double)bounds.Mid;
 			warn = bounds.WarningPercent;
-			control = bounds.AlarmEnable == GlideModRev3AlarmEnabledEnum.Enabled;
+			control = bounds.AlarmEnable == GlideModRev3AlarmEnabledEnum.Enable;
 		}
 
 		/// <summary>
@@ -119,7 +119,7 @@ namespace ElbeBex.RcuV2
 			// Changes to cfg reach the device only through c, so cfg must refer into c rather than
 			// hold a copy.
 			GlideV2GlideModBounds cfg = GlideV2Helper.GetConfiguration(c, _param);
-			cfg.AlarmEnable = control ? GlideModRev3AlarmEnabledEnum.Enabled : GlideModRev3AlarmEnabledEnum.Disabled;
+			cfg.AlarmEnable = control ? GlideModRev3AlarmEnabledEnum.Enable : GlideModRev3AlarmEnabledEnum.Disable;
 			if (min.HasValue)
 			{
 				// Casting NaN, infinity or a double beyond decimal range throws OverflowException

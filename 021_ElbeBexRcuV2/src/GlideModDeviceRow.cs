@@ -64,7 +64,7 @@ namespace ElbeBex.RcuV2
 		{
 			// Live statistics are read only when the complex status has no error and its state is
 			// Normal; otherwise the row gets null.
-			if (!_glide.ComplexStatus.Value.IsError && _glide.ComplexStatus.Value?.Value.State == ComplexStateEnum.On)
+			if (!_glide.ComplexStatus.Value.IsError && _glide.ComplexStatus.Value?.Value.State == ComplexStateEnum.Normal)
 			{
 				// The fallback turns a null task from the helper into a completed null result.
 				return GlideV2Helper.GetStatistic(_glide, _kit) ?? Task.FromResult<SBasicStats>(null);

@@ -120,7 +120,7 @@ namespace ElbeBex.RcuV2
             min = conguration.Down;
             avg = conguration.Mid;
             warn = conguration.WarningPercent;
-            control = conguration.AlarmEnable == GlideModRev3AlarmEnabledEnum.Enabled;
+            control = conguration.AlarmEnable == GlideModRev3AlarmEnabledEnum.On;
         }
 
         protected override async Task<GlideModRev3SNarrPlusWideBasicLimits> InternalCommitChanges(double? min, double? max, double? avg, int warn, bool control)
@@ -129,7 +129,7 @@ namespace ElbeBex.RcuV2
             // whole configuration back; the other parameters keep the values read here.
             var value = await GlideV2Helper.GetConfiguration(_glide, _channel);
             var getConfiguration = GlideV2Helper.GetConfiguration(value, _param);
-            getConfiguration.AlarmEnable = control ? GlideModRev3AlarmEnabledEnum.Enabled : GlideModRev3AlarmEnabledEnum.Disabled;
+            getConfiguration.AlarmEnable = control ? GlideModRev3AlarmEnabledEnum.On : GlideModRev3AlarmEnabledEnum.Off;
 
             // A null limit leaves the stored value unchanged rather than clearing it.
             if (min.HasValue)

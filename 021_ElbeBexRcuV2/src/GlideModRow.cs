@@ -52,7 +52,7 @@ namespace ElbeBex.RcuV2
 		{
 			// Statistics are read only while the complex reports no error and the Working state;
 			// otherwise the row gets a null sample instead of a request.
-			if (_glide.ComplexStatus.Value.IsError || _glide.ComplexStatus.Value?.Value.State != ComplexStateEnum.On)
+			if (_glide.ComplexStatus.Value.IsError || _glide.ComplexStatus.Value?.Value.State != ComplexStateEnum.Working)
 				return Task.FromResult<SNarrPlusWideSimpleStat>(null);
 			// A null task from the helper is turned into a completed null result so callers can
 			// always await.

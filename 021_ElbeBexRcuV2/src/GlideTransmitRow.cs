@@ -58,7 +58,7 @@ namespace ElbeBex.RcuV2
         {
             // Live statistics are read only while the complex reports no error and is Enabled;
             // otherwise the row gets a null sample.
-            if (!_glide.ComplexStatus.Value.IsError && _glide.ComplexStatus.Value?.Value.State == ComplexStateEnum.On)
+            if (!_glide.ComplexStatus.Value.IsError && _glide.ComplexStatus.Value?.Value.State == ComplexStateEnum.Enabled)
             {
                 // With no active monitoring device the row also gets a null sample instead of a
                 // failed task.

@@ -46,7 +46,7 @@ namespace ElbeBex.RcuV2
 
         protected override Task<SSimpleStats> InternalReadRtt()
         {
-            if (!_localizer.ComplexStatus.Value.IsError && _localizer.ComplexStatus.Value?.Value.State == ComplexStateEnum.On)
+            if (!_localizer.ComplexStatus.Value.IsError && _localizer.ComplexStatus.Value?.Value.State == ComplexStateEnum.Enabled)
             {
                 // Reads the wide external statistic for the channel, and falls back to a null
                 // sample when the complex is in error, not Enabled, or has no active device.

@@ -59,7 +59,7 @@ namespace ElbeBex.RcuV2
                 return RS.CheckBoxGridCell_ControlDisableAll;                        
             else
             {
-                var enabledParams = Enum.GetValues(typeof(LocTransmitChannelLimitParam)).Cast<LocTransmitChannelLimitParam>().Where(c => data.Value.GetConfiguration(c).AlarmEnable == MonDevILSv3AlarmEnabledEnum.Enabled);
+                var enabledParams = Enum.GetValues(typeof(LocTransmitChannelLimitParam)).Cast<LocTransmitChannelLimitParam>().Where(c => data.Value.GetConfiguration(c).AlarmEnable == MonDevILSv3AlarmEnabledEnum.On);
                 return string.Format(RS.CheckBoxGridCell_ControlsParts, string.Join(", ", enabledParams.Select(c => c.GetDisplayName())));
             }
         }
@@ -94,7 +94,7 @@ namespace ElbeBex.RcuV2
             if (value == null)
                 return;
 
-            var newValue = value.Value ? MonDevILSv3AlarmEnabledEnum.Enabled : MonDevILSv3AlarmEnabledEnum.Disabled;
+            var newValue = value.Value ? MonDevILSv3AlarmEnabledEnum.On : MonDevILSv3AlarmEnabledEnum.Off;
 
             var data = await _localizer.GetConfiguration(_channel).ConfigureAwait(false);
             Enum.GetValues(typeof(LocTransmitChannelLimitParam))

@@ -7,10 +7,14 @@ using Tormeno.Net.Desc;
 
 namespace Net.Services.CDMEv21
 {
+  /// <summary>
+  /// Whether a limit raises an alarm; the tool's files name the two values Disabled/Enabled and
+  /// alarmEnabledFalse/alarmEnabledTrue.
+  /// </summary>
   public enum CDMEv21AlarmEnabledEnum
   {
-    Disabled = 0,
-    Enabled = 1
+    Disabled = 0, alarmEnabledFalse = Disabled,
+    Enabled = 1, alarmEnabledTrue = Enabled
   }
 
   /// <summary>

@@ -5,10 +5,13 @@ using Tormeno.Net.Desc;
 
 namespace Net.Services.FFMRev2
 {
+  /// <summary>
+  /// Whether a limit raises an alarm; the tool's files name the two values Disable/Enable and Off/On.
+  /// </summary>
   public enum AlarmEnabledEnum
   {
-    Disabled = 0,
-    Enabled = 1
+    Disabled = 0, Disable = Disabled, Off = Disabled,
+    Enabled = 1, Enable = Enabled, On = Enabled
   }
 
   public enum AlarmStateEnum { Norm, Yellow, Red, Zero }

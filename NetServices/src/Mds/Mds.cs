@@ -15,6 +15,12 @@ namespace Net.Services.ASCD
   {
     public const int Vid = 0x1050;
   }
+
+  /// <summary>
+  /// An indicator's value as the marker scripts cast it to EModulationTypeEnum: unused is 0, an
+  /// indicator with no modulation on it.
+  /// </summary>
+  public enum ALS { unused = 0 }
 }
 
 namespace Net.Services.Mds

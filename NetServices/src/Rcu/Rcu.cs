@@ -9,15 +9,17 @@ using RCU = Tormeno.Net.Driver.RCU;
 namespace Net.Services.Rcu
 {
   /// <summary>
-  /// State of the complex (RCU_C ComplexState, same order).
+  /// State of the complex (RCU_C ComplexState, same order). The tool's files name the five states
+  /// differently (one state, one switch case each, the rows read while the complex is on): those
+  /// names are the same values.
   /// </summary>
   public enum ComplexStateEnum
   {
     Off = 0,
-    On = 1,
-    On1Action = 2,
-    On2Action = 3,
-    OffAction = 4
+    On = 1, Run = On, Executed = On, Fllow = On, Normal = On, Working = On, Enabled = On,
+    On1Action = 2, OnKit1 = On1Action, On1ToOn2 = On1Action,
+    On2Action = 3, OnKit2 = On2Action, On2ToOn1 = On2Action,
+    OffAction = 4, OnOrOff = OffAction
   }
 
   /// <summary>
@@ -26,7 +28,7 @@ namespace Net.Services.Rcu
   public enum KitStateEnum
   {
     NotPresent = 0,
-    On = 1,
+    On = 1, Run1 = On,
     Reserve = 2,
     Unknown = 3
   }

@@ -12,10 +12,13 @@ namespace Net.Services.Drivers.MonDevILSv3
 
     public MiniStat GetPowerStatistic<TParam>(TParam param) where TParam : struct, Enum => GetStatistic(param);
   }
+  /// <summary>
+  /// Whether a limit raises an alarm; the tool's files name the two values Disabled/Enabled and Off/On.
+  /// </summary>
   public enum MonDevILSv3AlarmEnabledEnum
   {
-    Disabled = 0,
-    Enabled = 1
+    Disabled = 0, Off = Disabled,
+    Enabled = 1, On = Enabled
   }
 
   /// <summary>
@@ -91,10 +94,14 @@ namespace Net.Services.Drivers.MonDevILSv3
 
 namespace Net.Services.Drivers.GlideModRev3
 {
+  /// <summary>
+  /// Whether a limit raises an alarm; the tool's files name the two values Disabled/Enabled,
+  /// Disable/Enable and Off/On.
+  /// </summary>
   public enum GlideModRev3AlarmEnabledEnum
   {
-    Disabled = 0,
-    Enabled = 1
+    Disabled = 0, Disable = Disabled, Off = Disabled,
+    Enabled = 1, Enable = Enabled, On = Enabled
   }
 
   /// <summary>
