@@ -47,8 +47,7 @@ namespace Net.Services.Mds.Tests
         var client = DeviceFactory.createVirtualDevice(NetManager.Instance, new DeviceCard(13) { SN = 1 });
         client.installURBDriver();
         client.installINFRADriver();
-        client.installNODEDriver();
-        Check(Net.bind(new NetPath("1"), client, 1));
+        Check(Net.bind(new NetPath("1"), client, 0));
         Ascd = Add("ASCD", AscdPath);
         Gspn = Add("GSPN1", GspnPath);
       }).Wait();
