@@ -6,22 +6,10 @@ using System.IO;
 using System.Security.Authentication;
 using ElbeBex.Core;
 using Xunit;
+using Tests.Shared;
 
 namespace CommonKit.Tests
 {
-    public class TestAppInfo : IAppInfo
-    {
-        public TestAppInfo(string folder)
-        {
-            AppDataFolder = folder;
-            AuthFilePath = Path.Combine(folder, "acc.acc");
-        }
-
-        public string AppTitle => "Tests";
-        public string AppDataFolder { get; }
-        public string AuthFilePath { get; }
-    }
-
     public class AuthServiceTests
     {
         private static readonly UserPermission[] Permissions =

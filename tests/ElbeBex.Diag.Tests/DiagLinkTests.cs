@@ -14,6 +14,7 @@ using Tormeno.Net.Desc.Profile;
 using Tormeno.Net.Service.Diag;
 using Tormeno.UDDB;
 using Xunit;
+using Tests.Shared;
 using DeviceInfo = ElbeBex.UrbNet.DeviceInfo;
 
 namespace ElbeBex.Diag.Tests
@@ -51,7 +52,7 @@ namespace ElbeBex.Diag.Tests
         public void The_link_offers_the_viewer_for_the_DMS_and_not_for_a_device_without_diagnostics()
         {
             Directory.CreateDirectory(_folder);
-            using var auth = new AuthService(new AuthRepository(new AppInfo(_folder)), new UserPermission[] { new OpenDiagPermission() });
+            using var auth = new AuthService(new AuthRepository(new TestAppInfo(_folder)), new UserPermission[] { new OpenDiagPermission() });
             auth.ForceLogin(AuthService.RootUserName);
             var service = new NetService(_net);
             var link = (DiagDeviceLink)RuntimeHelpers.GetUninitializedObject(typeof(DiagDeviceLink));
@@ -68,19 +69,6 @@ namespace ElbeBex.Diag.Tests
             using var diag = new DiagSymbol(service.SymbolLibrary, service.DiagLibrary, symbol, dms.VirtualPath);
             Assert.Empty(diag.ExceptionLog.Exceptions);
             Assert.All(diag.Root.Childs, node => Assert.NotEmpty(((DiagSymbolNode)node).Links));
-        }
-
-        class AppInfo : IAppInfo
-        {
-            public AppInfo(string folder)
-            {
-                AppDataFolder = folder;
-                AuthFilePath = Path.Combine(folder, "acc.acc");
-            }
-
-            public string AppTitle => "Tests";
-            public string AppDataFolder { get; }
-            public string AuthFilePath { get; }
         }
 
         /// <summary>

@@ -8,24 +8,12 @@ using System.Runtime.CompilerServices;
 using ElbeBex.Core;
 using ElbeBex.UrbNet;
 using Xunit;
+using Tests.Shared;
 
 namespace ElbeBex.Gspn1Rcu.Tests
 {
     public class Gspn1DeviceLinkTests
     {
-        class AppInfo : IAppInfo
-        {
-            public AppInfo(string folder)
-            {
-                AppDataFolder = folder;
-                AuthFilePath = Path.Combine(folder, "acc.acc");
-            }
-
-            public string AppTitle => "Tests";
-            public string AppDataFolder { get; }
-            public string AuthFilePath { get; }
-        }
-
         static DeviceInfo Device(int vid)
         {
             var info = new DeviceInfo("device");
@@ -54,7 +42,7 @@ namespace ElbeBex.Gspn1Rcu.Tests
             Directory.CreateDirectory(folder);
             try
             {
-                using var auth = new AuthService(new AuthRepository(new AppInfo(folder)), new UserPermission[] { new OpenGspn1RcuPermission() });
+                using var auth = new AuthService(new AuthRepository(new TestAppInfo(folder)), new UserPermission[] { new OpenGspn1RcuPermission() });
                 var link = (Gspn1DeviceLink)RuntimeHelpers.GetUninitializedObject(typeof(Gspn1DeviceLink));
                 typeof(Gspn1DeviceLink).GetField("_auth", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(link, auth);
 

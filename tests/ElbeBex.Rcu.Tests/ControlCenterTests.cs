@@ -11,6 +11,7 @@ using ElbeBex.UrbNet;
 using Tormeno.Net;
 using Tormeno.Net.Desc;
 using Xunit;
+using Tests.Shared;
 using Instance = Tormeno.Net.Desc.Instance;
 
 namespace ElbeBex.Rcu.Tests
@@ -31,19 +32,6 @@ namespace ElbeBex.Rcu.Tests
             this.net = net;
         }
 
-        class AppInfo : IAppInfo
-        {
-            public AppInfo(string folder)
-            {
-                AppDataFolder = folder;
-                AuthFilePath = Path.Combine(folder, "acc.acc");
-            }
-
-            public string AppTitle => "Tests";
-            public string AppDataFolder { get; }
-            public string AuthFilePath { get; }
-        }
-
         /// <summary>
         /// ControlCenterDeviceLink.CheckDevice for the device the map knows at the path, the user
         /// holding the permission. The link's constructor merges its icons into the WPF application,
@@ -56,7 +44,7 @@ namespace ElbeBex.Rcu.Tests
             Directory.CreateDirectory(folder);
             try
             {
-                using var auth = new AuthService(new AuthRepository(new AppInfo(folder)), new UserPermission[] { new OpenRcuPermission() });
+                using var auth = new AuthService(new AuthRepository(new TestAppInfo(folder)), new UserPermission[] { new OpenRcuPermission() });
                 auth.ForceLogin(AuthService.RootUserName);
                 var link = (ControlCenterDeviceLink)RuntimeHelpers.GetUninitializedObject(typeof(ControlCenterDeviceLink));
                 Set(link, "_authService", auth);
