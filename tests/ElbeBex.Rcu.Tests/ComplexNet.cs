@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 using CommonKit;
 using Devices;
 using Net.Services;
 using Tests.Shared;
 using Tormeno.Net;
-using Xunit;
 
 namespace ElbeBex.Rcu.Tests
 {
@@ -77,22 +75,9 @@ namespace ElbeBex.Rcu.Tests
         /// Steps the net (on the net's thread) until the task ends, and returns its result or throws
         /// its exception.
         /// </summary>
-        public T Pump<T>(Task<T> task)
-        {
-            Pump((Task)task);
-            return task.GetAwaiter().GetResult();
-        }
+        public T Pump<T>(Task<T> task) => Ticker.pump(Factory, task);
 
-        public void Pump(Task task)
-        {
-            for (int t = 0; t < 10000 && !task.IsCompleted; t += 20)
-            {
-                Factory.StartNew(() => Ticker.step(20)).Wait();
-                Thread.Sleep(20);
-            }
-            Assert.True(task.IsCompleted, "the request did not end");
-            task.GetAwaiter().GetResult();
-        }
+        public void Pump(Task task) => Ticker.pump(Factory, task);
 
         public void Dispose()
         {

@@ -75,7 +75,7 @@ namespace ElbeBex.Rcu.Tests
 
         NetUrb Urb(string path, string ifc)
         {
-            var urb = new NetUrb(net);
+            var urb = new NetUrb(net.Net, net.Client, net.Factory);
             net.Pump(urb.Init(path, ifc));
             return urb;
         }
@@ -106,7 +106,7 @@ namespace ElbeBex.Rcu.Tests
             var switcher = (ActiveDeviceSwitcher)Get(driver, field);
             foreach (var (name, dir) in new[] { ("_firstKit", first), ("_secondKit", second) })
             {
-                var urb = new NetUrb(net);
+                var urb = new NetUrb(net.Net, net.Client, net.Factory);
                 net.Pump(urb.InitNotExist(path + dir, ifc, vid));
                 Set(switcher, name, urb);
             }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 using CommonKit;
 using Devices;
@@ -52,24 +51,9 @@ namespace Net.Services.RcuV2.Tests
     /// Steps the net (on the net's scheduler) until the task ends or ms of net time pass, and
     /// returns the task's result (or throws its exception).
     /// </summary>
-    public T Pump<T>(Task<T> task, int ms = 10000)
-    {
-      Pump((Task)task, ms);
-      return task.GetAwaiter().GetResult();
-    }
+    public T Pump<T>(Task<T> task, int ms = 10000) => Ticker.pump(Factory, task, ms);
 
-    public void Pump(Task task, int ms = 10000)
-    {
-      for (int t = 0; t < ms && !task.IsCompleted; t += 20)
-      {
-        Factory.StartNew(() => Ticker.step(20)).Wait();
-        // Net time runs no faster than real time, so replies that the thread pool delivers late
-        // are not taken for timeouts.
-        Thread.Sleep(20);
-      }
-      Assert.True(task.IsCompleted, "the request did not end");
-      task.GetAwaiter().GetResult();
-    }
+    public void Pump(Task task, int ms = 10000) => Ticker.pump(Factory, task, ms);
 
     public void Dispose()
     {

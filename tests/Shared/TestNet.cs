@@ -132,5 +132,28 @@ namespace Tests.Shared
       run(() => task.IsCompleted, ms);
       task.GetAwaiter().GetResult();
     }
+
+    /// <summary>
+    /// Steps the net on its own thread (net) until the task ends or ms of net time pass, and
+    /// returns the task's result (or throws its exception).
+    /// </summary>
+    public T pump<T>(TaskFactory net, Task<T> task, int ms = 10000)
+    {
+      pump(net, (Task)task, ms);
+      return task.GetAwaiter().GetResult();
+    }
+
+    public void pump(TaskFactory net, Task task, int ms = 10000)
+    {
+      for (int t = 0; t < ms && !task.IsCompleted; t += 20)
+      {
+        net.StartNew(() => step(20)).Wait();
+        // Net time runs no faster than real time, so replies that the thread pool delivers late
+        // are not taken for timeouts.
+        Thread.Sleep(20);
+      }
+      Xunit.Assert.True(task.IsCompleted, "the request did not end");
+      task.GetAwaiter().GetResult();
+    }
   }
 }

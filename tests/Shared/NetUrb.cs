@@ -8,7 +8,7 @@ using Tormeno.Net.FrontEnd;
 using Instance = Tormeno.Net.Desc.Instance;
 using Tuple = Tormeno.Net.Desc.Tuple;
 
-namespace ElbeBex.Rcu.Tests
+namespace Tests.Shared
 {
     /// <summary>
     /// The URB connection 027's drivers take from UrbNetService: UrbDriver, UrbProperty and
@@ -19,12 +19,17 @@ namespace ElbeBex.Rcu.Tests
     class NetUrb : IUrbDriver
     {
         const int Timeout = 5000;
-        readonly ComplexNet net;
+        readonly iVirtualNet net;
+        readonly iVirtualDevice client;
+        readonly TaskFactory factory;
         iRemoteClientInterface ifc;
 
-        public NetUrb(ComplexNet net)
+        /// <summary>Requests go from client, on the thread of factory (the net's own).</summary>
+        public NetUrb(iVirtualNet net, iVirtualDevice client, TaskFactory factory)
         {
             this.net = net;
+            this.client = client;
+            this.factory = factory;
         }
 
         public string VirtualPath { get; private set; }
@@ -36,18 +41,18 @@ namespace ElbeBex.Rcu.Tests
 
         public Task Init(string devicePath, string ifcName)
         {
-            return Open(devicePath, () => net.Net.Map.getDevice(new NetPath(devicePath))?.getClientInterface(ifcName, net.Client, SystemUser.Instance));
+            return Open(devicePath, () => net.Map.getDevice(new NetPath(devicePath))?.getClientInterface(ifcName, client, SystemUser.Instance));
         }
 
         public Task InitNotExist(string devicePath, string ifcName, int vid)
         {
-            return Open(devicePath, () => RemoteInterfaceFactory.create(net.Client, new MailAddress(new NetPath(devicePath)), vid, ifcName, SystemUser.Instance));
+            return Open(devicePath, () => RemoteInterfaceFactory.create(client, new MailAddress(new NetPath(devicePath)), vid, ifcName, SystemUser.Instance));
         }
 
         Task Open(string path, Func<iRemoteClientInterface> open)
         {
             VirtualPath = path;
-            return net.Factory.StartNew(() => { ifc = open() ?? throw new InterfaceNotFoundException(path); });
+            return factory.StartNew(() => { ifc = open() ?? throw new InterfaceNotFoundException(path); });
         }
 
         /// <summary>Null when the interface has no such property, as UrbDriver gives.</summary>
@@ -67,7 +72,7 @@ namespace ElbeBex.Rcu.Tests
         Task<Instance> Send<T>(Func<iRemoteClientInterface, ReplyDelegate<T>, FailDelegate<T>, T> make, Action<T> fill) where T : iRequest<T>
         {
             var done = new TaskCompletionSource<Instance>(TaskCreationOptions.RunContinuationsAsynchronously);
-            net.Factory.StartNew(() =>
+            factory.StartNew(() =>
             {
                 var request = make(ifc, (h, value, tag) => done.TrySetResult(value?.clone()),
                     (h, side, rc, tag) => done.TrySetException(new TimeoutException(VirtualPath + ": " + rc)));
@@ -80,7 +85,7 @@ namespace ElbeBex.Rcu.Tests
         public Task DisposeAsync()
         {
             IsDisposed = true;
-            return net.Factory.StartNew(() => ifc?.Dispose());
+            return factory.StartNew(() => ifc?.Dispose());
         }
 
         class Prop : IUrbProperty
