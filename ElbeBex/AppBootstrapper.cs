@@ -103,7 +103,7 @@ namespace ElbeBex
             foreach (var factory in _container.GetExportedValues<INetServiceFactory>())
                 UrbNetService.Instance.RegisterService(factory);
             // The indication panels the settings section (015) saved.
-            await UrbNetService.Instance.GetIndicationPanel().LoadSettings(settings.GetAllUserSetting<IndicationPanelServiceSettings>());
+            await UrbNetService.Instance.GetIndicationPanel().LoadSettings(settings.GetAllUserSetting<IndicationPanelServiceSettings>() ?? new IndicationPanelServiceSettings());
             // The devices the event journal (012) listened to.
             await ListenedDevices.Restore(settings, UrbNetService.Instance.GetEvents());
 

@@ -18,7 +18,7 @@ namespace ElbeBex
         /// <summary>A device that can't be listened to (not found on the net) is logged and the others still are.</summary>
         public static async Task Restore(IUserSettingsProvider settings, IEventService events)
         {
-            foreach (var path in settings.GetAllUserSetting<EventSettingsData>().ConnectedDevices ?? new string[0])
+            foreach (var path in settings.GetAllUserSetting<EventSettingsData>()?.ConnectedDevices ?? new string[0])
             {
                 try
                 {

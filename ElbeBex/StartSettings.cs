@@ -17,7 +17,7 @@ namespace ElbeBex
         public static UrbNetSettings LoadNetSettings(IUserSettingsProvider settings, Func<uint> generateSerialNumber)
         {
             var netSettings = settings.GetAllUserSetting<UrbNetSettings>();
-            if (string.IsNullOrEmpty(netSettings.UddbPath))
+            if (string.IsNullOrEmpty(netSettings?.UddbPath))
                 netSettings = new UrbNetSettings(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "uddb"),
                     generateSerialNumber(), "ru");
             if (netSettings.SerialNumber == 0)

@@ -36,7 +36,7 @@ namespace ElbeBex.Core
                 var content = _settingsStorage.Load(key, secureString);
                 if (content == null)
                 {
-                    var setting = new T();
+                    var setting = default(T);
                     SaveSettings(key, setting, secureString);
                     return setting;
                 }

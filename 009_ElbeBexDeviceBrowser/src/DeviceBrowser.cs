@@ -481,7 +481,7 @@ namespace ElbeBex.DeviceBrowser
         /// </summary>
         public async Task SaveSettings()
         {
-            var settings = new UrbNetSettings { UddbPath = UddbFolderPath, Lang = "ru", SerialNumber = _settingsProvider.GetAllUserSetting<UrbNetSettings>().SerialNumber };
+            var settings = new UrbNetSettings { UddbPath = UddbFolderPath, Lang = "ru", SerialNumber = _settingsProvider.GetAllUserSetting<UrbNetSettings>()?.SerialNumber ?? 0 };
 
             await LanguageSettings.SaveSettings();
             _logger.Debug($"Save UrbNetSettings : {settings}");

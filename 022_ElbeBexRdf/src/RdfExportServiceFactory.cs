@@ -30,7 +30,7 @@ namespace ElbeBex.Rdf
             // One service for the process: the exporters saved when a window last closed are added once,
             // here (LoadSettings adds; a load on each window start would double them).
             var service = new RdfExportService();
-            service.LoadSettings(IoC.Get<IUserSettingsProvider>().GetAllUserSetting<RdfExportListSettings>());
+            service.LoadSettings(IoC.Get<IUserSettingsProvider>().GetAllUserSetting<RdfExportListSettings>() ?? new RdfExportListSettings());
             return service;
         }
 

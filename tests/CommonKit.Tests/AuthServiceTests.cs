@@ -76,7 +76,7 @@ namespace CommonKit.Tests
             using (var container = Compose(folder.Path))
             {
                 var settings = container.GetExportedValue<IUserSettingsProvider>();
-                Assert.Null(settings.GetCurentUserSetting<PanelSettings>().Layout);
+                Assert.Null(settings.GetCurentUserSetting<PanelSettings>());
                 settings.SetCurentUserSetting(new PanelSettings { Layout = "guest-plain" });
                 settings.SetCurentUserSetting(new PanelSettings { Layout = "guest-secret" }, secure: true);
                 container.GetExportedValue<IAuthService>().ForceLogin(AuthService.RootUserName);
