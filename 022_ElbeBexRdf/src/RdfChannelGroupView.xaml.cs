@@ -4,5 +4,9 @@ namespace ElbeBex.Rdf
 {
   public partial class RdfChannelGroupView : MetroWindow
   {
+    public RdfChannelGroupView()
+    {
+      InitializeComponent();
+    }
   }
 }

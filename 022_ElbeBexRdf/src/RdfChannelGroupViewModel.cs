@@ -17,6 +17,8 @@ namespace ElbeBex.Rdf
         public RdfChannelGroupViewModel()
         {
             Items.CollectionChanged += ItemsCollectionChanged;
+            // The list starts empty and an empty GroupId changes nothing, so AddNew is open from the start.
+            CanAddNew = true;
         }
 
         private void ItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -5,5 +5,9 @@ namespace ElbeBex.Rdf
 {
 	public partial class RdfExportGroupView : UserControl
   {
+    public RdfExportGroupView()
+    {
+      InitializeComponent();
+    }
 	}
 }
