@@ -20,10 +20,6 @@ namespace Caliburn.Micro
     public static class ViewLocator
     {
         public static Type LocateTypeForModelType(Type modelType, object context = null)
-            => FindViewType(modelType, context, viewType => typeof(UIElement).IsAssignableFrom(viewType));
-
-        /// <summary>The first type named as the view of the model type, or else of one of its bases, that isView accepts.</summary>
-        internal static Type FindViewType(Type modelType, object context, Func<Type, bool> isView)
         {
             for (var type = modelType; type != null && type != typeof(object); type = type.BaseType)
             {
@@ -36,7 +32,7 @@ namespace Caliburn.Micro
                 foreach (var candidate in ViewNames(name, context?.ToString()))
                 {
                     var viewType = type.Assembly.GetType(candidate, false);
-                    if (viewType != null && !viewType.IsAbstract && isView(viewType))
+                    if (viewType != null && typeof(UIElement).IsAssignableFrom(viewType) && !viewType.IsAbstract)
                         return viewType;
                 }
             }
