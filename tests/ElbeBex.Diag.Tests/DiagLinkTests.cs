@@ -68,6 +68,7 @@ namespace ElbeBex.Diag.Tests
             var symbol = service.SymbolLibrary.findAllDiagnosticsSymbol(new DeviceCard(dms.Vid)).Single().Value;
             using var diag = new DiagSymbol(service.SymbolLibrary, service.DiagLibrary, symbol, dms.VirtualPath);
             Assert.Empty(diag.ExceptionLog.Exceptions);
+            Assert.NotEmpty(diag.Root.Childs);
             Assert.All(diag.Root.Childs, node => Assert.NotEmpty(((DiagSymbolNode)node).Links));
         }
 

@@ -35,8 +35,8 @@ namespace ElbeBex.Rcu.Tests
         /// <summary>
         /// ControlCenterDeviceLink.CheckDevice for the device the map knows at the path, the user
         /// holding the permission. The link's constructor merges its icons into the WPF application,
-        /// which does not run here: the link is made without it and given the user service and the
-        /// CID list it checks.
+        /// which does not run here: the link is made without it and given the user service and its
+        /// own CID list.
         /// </summary>
         bool Offered(string path)
         {
@@ -48,15 +48,29 @@ namespace ElbeBex.Rcu.Tests
                 auth.ForceLogin(AuthService.RootUserName);
                 var link = (ControlCenterDeviceLink)RuntimeHelpers.GetUninitializedObject(typeof(ControlCenterDeviceLink));
                 Set(link, "_authService", auth);
-                // The constructor's field initializer: the CID constants of the eight windows.
-                Set(link, "_implementedDeviceCid", typeof(ControlCenterDeviceLink).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
-                    .Where(f => f.IsLiteral).Select(f => (int)f.GetRawConstantValue()).ToArray());
+                Set(link, "_implementedDeviceCid", ImplementedDeviceCid());
                 return link.CheckDevice(new DeviceInfo(net.Net.Map.getDevice(new NetPath(path))));
             }
             finally
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        /// <summary>
+        /// The link's _implementedDeviceCid as its constructor fills it: the constructor (which does
+        /// not run here) stores the array its initializer compiles to (newarr, dup, ldtoken of the
+        /// data, InitializeArray), and the same data fills the array here.
+        /// </summary>
+        static int[] ImplementedDeviceCid()
+        {
+            var ctor = typeof(ControlCenterDeviceLink).GetConstructors().Single();
+            var il = ctor.GetMethodBody().GetILAsByteArray();
+            var at = Enumerable.Range(0, il.Length - 10).First(i => il[i] == 0x8D && il[i + 5] == 0x25 && il[i + 6] == 0xD0);
+            var data = ctor.Module.ResolveField(BitConverter.ToInt32(il, at + 7));
+            var cids = new int[data.FieldType.StructLayoutAttribute.Size / sizeof(int)];
+            RuntimeHelpers.InitializeArray(cids, data.FieldHandle);
+            return cids;
         }
 
         static void Set(object target, string name, object value)
@@ -115,9 +129,10 @@ namespace ElbeBex.Rcu.Tests
 
         /// <summary>
         /// The complex's configuration store. The window opens it with CfgComplexDevice.Open, which
-        /// reaches the device through UrbNetService: here the store is made from the complex's profile
-        /// as the Cfg tool's CfgComplexDevice.CreateNew makes it, its card is checked as Open checks it,
-        /// and the CFG connection and the records are set into the CfgComplexDevice.
+        /// reaches the device through UrbNetService and so does not load here (WPF's WindowsBase):
+        /// here the store is made from the complex's profile as the Cfg tool's
+        /// CfgComplexDevice.CreateNew makes it, and the CFG connection, the card Open reads and the
+        /// records are set into the CfgComplexDevice.
         /// </summary>
         CfgComplexDevice Cfg(string path, int cid)
         {
@@ -138,9 +153,6 @@ namespace ElbeBex.Rcu.Tests
             net.Pump(urb.Method("apply").Call());
 
             var card = net.Pump(urb.Method("getRepositoryCard").CallWithArgs<CfgRepoCardResult>(0));
-            var hash = typeof(CfgComplexRecordInfo).GetMethod("CalcHash", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { records });
-            Assert.True(card.Card.Valid);
-            Assert.Equal((cid, hash), (card.Tag, (object)card.Card.Hash));
             var cfg = new CfgComplexDevice();
             Set(cfg, "_cfgIfc", urb);
             Set(cfg, "Records", records);

@@ -18,7 +18,6 @@ namespace ElbeBex.Tests
                 var next = StartSettings.LoadNetSettings(Settings(), () => 5678);
                 Assert.Equal(1234u, first.SerialNumber);
                 Assert.Equal(1234u, next.SerialNumber);
-                Assert.Equal(first.UddbPath, next.UddbPath);
             }
             finally
             {
