@@ -1,14 +1,12 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
-using System.Threading;
+using System.Reflection;
+using System.Threading.Tasks;
+using CommonKit;
 using ElbeBex.UrbNet;
+using Tests.Shared;
 using Tormeno.Net;
-using Tormeno.Net.FrontEnd;
-using Tormeno.Net.Libs;
-using Tormeno.UDDB;
+using Tormeno.Net.Desc.Profile;
 using Xunit;
 
 namespace ElbeBex.Cpx.Tests
@@ -44,83 +42,65 @@ namespace ElbeBex.Cpx.Tests
     }
 
     /// <summary>
-    /// Save's round: the editor's kits and timing, written to a device's CPX "complex" property
-    /// (030's CPX server driver, in memory) and read back into a new editor, come back equal.
+    /// 008's job on a shipped complex: the localizer LOC put up by the device stand-in with 030's
+    /// CPX server driver started from its described composition (as `bind_device 2 LOC` and
+    /// `install_cpx_driver 2 288` do). The link is offered for it; ComplexWindowViewModel's Init and
+    /// SaveToDevice go through 027's CpxDriver (its Init takes its connection from UrbNetService, a
+    /// WPF DispatcherObject that does not load here: the test gives it NetUrb in the field Init
+    /// sets). The complex types come from the descriptions, the editor shows LOC's units, and the
+    /// edited composition written to the device reads back equal.
     /// </summary>
     [Fact]
-    public void Composition_written_to_the_CPX_driver_reads_back_equal()
+    public void Offered_for_a_complex_whose_composition_reads_into_the_editor_and_written_back_reads_back_equal()
     {
-      Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-      var bin = Path.Combine(Path.GetTempPath(), "cpx-tests-" + Guid.NewGuid().ToString("N"));
-      Directory.CreateDirectory(bin);
+      var ticker = new StepTicker();
+      var bin = TestNet.start("cpx-tests", ticker);
+      using var scheduler = new SingleThreadTaskScheduler("net", 1000);
+      var factory = new TaskFactory(scheduler);
       try
       {
-        Assert.True(new Compiler().compile(Path.Combine(AppContext.BaseDirectory, "uddb"), bin,
-          new List<string> { "ru" }, new List<string>(), new List<string>()));
-        var db = new UDDB();
-        db.load(bin, "ru");
-        NetManager.Instance.init(db, new ManualTicker());
         var net = NetManager.Instance.createNet("cpx");
-        const int vid = 1330;
-        var dev = new VirtualDevice(new DeviceCard(vid) { SN = 7 }, NetManager.Instance.DeviceLibrary.getDevice(vid));
-        Assert.Equal(eVirtualNetResult.Ok, net.bind(new NetPath("3"), dev, 1));
-        dev.installURBDriver();
-        dev.installNODEDriver();
-        dev.installCPXDriver();
-        var cpx = net.MasterHub.createRemoteInterface(new NetPath("3"),
-          WellKnownStuff.getInterfaceID(WellKnownInterface.Cpx), vid, SystemUser.Instance);
+        TestNet.standIn(net, "LOC", "2").installCPXDriver(ProfileManager.Instance.getProfile<ComplexProfileManager>().getByCID(288).Data);
+        TestNet.refresh(ticker, net);
+        Assert.True(DeviceLinks.offered<CpxDeviceLink>(net, "2", new OpenCpxEditorPermission()));
 
-        var complex = new ComplexViewModel(Types);
-        complex.Kit1.AddDevice(Item(354, 2, KitTypeEnum.Kit1));
-        complex.Kit2.AddDevice(Item(354, 4, KitTypeEnum.Kit2, true));
-        complex.Kit3.AddDevice(Item(355, 6, KitTypeEnum.Common));
+        var driver = (CpxDriver)new CpxDriverFactory().Create(null, net, null, null);
+        var urb = new NetUrb(net, net.MasterHub, factory);
+        ticker.pump(factory, urb.Init("2", "CPX"));
+        typeof(CpxDriver).GetField("_cpx", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(driver, urb);
+        Assert.Equal("LOC", Assert.Single(driver.GetComplexTypes(), t => t.Cid == 288).DisplayName);
+        var info = ticker.pump(factory, driver.Read());
+        var complex = new ComplexViewModel(driver.GetDeviceTypes());
+        var config = new ComplexConfigViewModel();
+        complex.UpdateValues(info);
+        config.UpdateValues(info);
+        string kits(ComplexViewModel c) => string.Join(";", new[] { c.Kit1, c.Kit2, c.Kit3 }.Select(k =>
+          string.Join(",", k.Items.Select(u => { var it = new ComplexItem(); u.SerializeTo(it); return $"{it.Vid}/{it.Direction}/{it.Optional}"; }))));
+        Assert.Equal(288, info.Cid);
+        Assert.Equal("292/1/False,295/3/False,292/5/False;292/2/False,295/4/False,292/6/False;", kits(complex));
+
         complex.Kit2.Items[0].CheckDirection(9);
-        var config = new ComplexConfigViewModel { PowerOnDelay = 1.5, FirstKspDelay = 2, UnknowStateDelay = 0.25, LastWishDelay = 3, NotReadyDelay = 4, IsColdReserve = true, ReuseFailKit = true };
-        var info = new ComplexInfo { Cid = 352 };
+        complex.Kit3.AddDevice(Item(295, 7, KitTypeEnum.Common, true));
+        config.PowerOnDelay = 1.5; config.FirstKspDelay = 2; config.UnknowStateDelay = 0.25; config.LastWishDelay = 3; config.NotReadyDelay = 4; config.IsColdReserve = true; config.ReuseFailKit = true;
         config.SerializeTo(info);
         complex.SerializeTo(info);
+        ticker.pump(factory, driver.Write(info));
 
-        var set = cpx.setAction("complex");
-        info.SerializeTo(set.Value);
-        Assert.True(set.start());
-        Assert.True(Run(() => set.Complete));
-        Assert.True(set.Result.Ok, set.Result.ToString());
-
-        var get = cpx.getAction("complex");
-        Assert.True(get.start());
-        Assert.True(Run(() => get.Complete));
-        Assert.True(get.Result.Ok, get.Result.ToString());
-        var back = new ComplexInfo();
-        back.DeserializeFrom(get.Value);
-        var complex2 = new ComplexViewModel(Types);
+        var back = ticker.pump(factory, driver.Read());
+        var complex2 = new ComplexViewModel(driver.GetDeviceTypes());
         var config2 = new ComplexConfigViewModel();
         complex2.UpdateValues(back);
         config2.UpdateValues(back);
-
-        Assert.Equal(352, back.Cid);
-        string kits(ComplexViewModel c) => string.Join(";", new[] { c.Kit1, c.Kit2, c.Kit3 }.Select(k =>
-          string.Join(",", k.Items.Select(u => { var it = new ComplexItem(); u.SerializeTo(it); return $"{it.Vid}/{it.Direction}/{it.Optional}"; }))));
-        Assert.Equal("354/2/False;354/9/True;355/6/False", kits(complex2));
+        Assert.Equal(288, back.Cid);
+        Assert.Equal("292/1/False,295/3/False,292/5/False;292/9/False,295/4/False,292/6/False;295/7/True", kits(complex2));
         Assert.Equal((1.5, 2.0, 0.25, 3.0, 4.0, true, true),
           (config2.PowerOnDelay, config2.FirstKspDelay, config2.UnknowStateDelay, config2.LastWishDelay, config2.NotReadyDelay, config2.IsColdReserve, config2.ReuseFailKit));
       }
       finally
       {
         NetManager.Instance.removeNet("cpx");
-        Directory.Delete(bin, true);
+        try { Directory.Delete(bin, true); } catch { }
       }
-    }
-
-    static bool Run(Func<bool> done)
-    {
-      var end = DateTime.Now.AddSeconds(5);
-      while (DateTime.Now < end)
-      {
-        NetManager.Instance.syncTick();
-        if (done()) return true;
-        Thread.Sleep(2);
-      }
-      return done();
     }
   }
 }

@@ -11,14 +11,15 @@ using Xunit;
 namespace ElbeBex.Events.Tests
 {
   /// <summary>
-  /// The journal's source: 027's EventService subscribes each listened device with 030's
-  /// EventPreprocessor and turns each Message into an EventMessage (class and text). Here a device
-  /// on another net (put up by the device stand-in), over UDP on 127.0.0.1, raises its event to the
-  /// echo channel it names.
+  /// The journal's source: 027's EventService finds each listened device on the net's map,
+  /// subscribes it with 030's EventPreprocessor and turns each Message into an EventMessage (class
+  /// and text; EventService is a WPF DispatcherObject and does not load here, so the test takes its
+  /// steps). Here the localizer complex LOC (uddb/LOC.dev) on another net, put up by the device
+  /// stand-in and reached over UDP on 127.0.0.1, raises its event to the echo channel it names.
   /// </summary>
   public class EventTests : IDisposable
   {
-    const int cVid = 1320;
+    const int cVid = 288;
     const int cEcho = 5;
     readonly string bin;
 
@@ -38,7 +39,7 @@ namespace ElbeBex.Events.Tests
     {
       var net = NetManager.Instance.createNet("NET");
       var dev = NetManager.Instance.createNet("DEV");
-      var device = StandIn.create("EventTestDevice");
+      var device = StandIn.create("LOC");
       device.installURBDriver();
       device.installNODEDriver();
       Assert.Equal(eVirtualNetResult.Ok, dev.bind(new NetPath("1"), device, 1));
@@ -48,18 +49,20 @@ namespace ElbeBex.Events.Tests
       Assert.Equal(eVirtualNetResult.Ok, dev.bindUDPPort(new NetPath("2"), "local(127.0.0.1:15242) remote(127.0.0.1:15241)"));
       Assert.True(ticker.run(() => net.MasterHub.Hub.getDirectionState(3) == Tormeno.Net.Pipeline.eState.Online));
 
+      TestNet.refresh(ticker, net);
+
+      // EventService.AddListenDevice: the device on the map, subscribed, then its translation enabled.
       var received = new List<Message>();
       var events = new EventPreprocessor(net);
-      var ifc = net.MasterHub.createRemoteInterface(new NetPath("31"), WellKnownStuff.getInterfaceID(WellKnownInterface.Event), cVid, SystemUser.Instance);
-      var subscription = events.subscribe(ifc, (sender, message) => received.Add(message));
+      var subscription = events.subscribe(net.Map.getDevice(new NetPath("31")), (sender, message) => received.Add(message));
       subscription.EnableTranslation = true;
       Assert.True(ticker.run(() => (device.Echo.getAllEchoMap() & (1 << cEcho)) != 0));
 
-      Assert.True(server.raise("EchoEvent", "(args: {sender_vid: " + cVid + ", class_id: Warning, event_id: DoorOpen, text: \"3\"})", new EchoAddress(cEcho)));
+      Assert.True(server.raise("EchoEvent", "(args: {sender_vid: " + cVid + ", class_id: Warning, event_id: Message, text: \"Kit 1 failed\"})", new EchoAddress(cEcho)));
       Assert.True(ticker.run(() => received.Count > 0));
 
       Assert.Equal(eMessageClass.Warning, received[0].msg_class);
-      Assert.Equal("Door 3 open", received[0].text);
+      Assert.Equal("Kit 1 failed", received[0].text);
       subscription.Dispose();
     }
 

@@ -1,86 +1,105 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
+using CommonKit;
+using Devices;
 using ElbeBex.UrbNet;
+using Tests.Shared;
+using Tormeno.Net;
 using Tormeno.Net.Desc;
 using Tormeno.Net.Gears;
-using Instance = Tormeno.Net.Desc.Instance;
-using Tormeno.UDDB;
 using Xunit;
+using Tuple = Tormeno.Net.Desc.Tuple;
 
 namespace ElbeBex.TimeSync.Tests
 {
     /// <summary>
-    /// The window's clock jobs through 027's RtcDriver. The driver's own URB connection comes from
-    /// UrbNetService, a WPF DispatcherObject, so here it is a device double answering from the
-    /// compiled RTC interface (uddb/RTC.ifc); it is set into the driver's field as Init would.
+    /// The localizer complex LOC (uddb/LOC.dev) put up by the device stand-in on a stepped net, its
+    /// RTC answered from the description (the clock as set, the sync reply as scripted); the net
+    /// work runs on one thread of its own, as in the program.
     /// </summary>
-    public class RtcTests : IDisposable
+    public class ClockNet : IDisposable
     {
-        readonly string bin = Path.Combine(Path.GetTempPath(), "timesync-tests-" + Guid.NewGuid().ToString("N"));
-        readonly iInterface rtcIfc;
-        readonly Instance clock;
-        Instance syncArgs;
-        int syncResult = 1;
+        public const string Path = "2";
+        readonly string bin;
+        readonly SingleThreadTaskScheduler scheduler = new SingleThreadTaskScheduler("net", 1000);
 
-        public RtcTests()
+        public ClockNet()
         {
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-            Directory.CreateDirectory(bin);
-            Assert.True(new Compiler().compile(Path.Combine(AppContext.BaseDirectory, "uddb"), bin,
-                new List<string> { "ru" }, new List<string>(), new List<string>()));
-            var db = new UDDB();
-            db.load(bin, "ru");
-            rtcIfc = new DeviceLibrary(db).getDevice(0).getInterface("RTC");
-            clock = rtcIfc.Properties.getItem("clock").Type.instantiate();
+            bin = TestNet.start("timesync-tests", Ticker);
+            Net = NetManager.Instance.createNet("NET");
+            Rtc = StandIn.of(TestNet.standIn(Net, "LOC", Path)).getInterface("RTC");
+            TestNet.refresh(Ticker, Net);
+            Factory = new TaskFactory(scheduler);
         }
+
+        public StepTicker Ticker { get; } = new StepTicker();
+        public iVirtualNet Net { get; }
+        public DescribedInterface Rtc { get; }
+        public TaskFactory Factory { get; }
+
+        /// <summary>Steps the net on its thread until the task ends; its result or its exception.</summary>
+        public T Pump<T>(Task<T> task) => Ticker.pump(Factory, task);
+
+        public void Pump(Task task) => Ticker.pump(Factory, task);
 
         public void Dispose()
         {
-            Directory.Delete(bin, true);
+            scheduler.Dispose();
+            try { Directory.Delete(bin, true); } catch { }
+        }
+    }
+
+    /// <summary>
+    /// The window's clock jobs through 027's RtcDriver on the complex. RtcDriver.Init takes its URB
+    /// connection from UrbNetService, a WPF DispatcherObject that does not load here: the test gives
+    /// the driver the connection (NetUrb) its Init opens, in the field Init sets.
+    /// </summary>
+    public class RtcTests : IClassFixture<ClockNet>
+    {
+        readonly ClockNet net;
+
+        public RtcTests(ClockNet net)
+        {
+            this.net = net;
         }
 
         RtcDriver CreateDriver()
         {
-            var urb = Double.Create<IUrbDriver>((name, args) =>
-                name == "Property" ? Double.Create<IUrbProperty>((n, a) => Task.FromResult(clock))
-                : name == "Method" ? Double.Create<IUrbMethod>((n, a) =>
-                {
-                    if (n == "CreateArgs") return new Tormeno.Net.Desc.Tuple(rtcIfc.Methods.getItem("sync").Args);
-                    syncArgs = (Instance)a[0];
-                    var ret = rtcIfc.Methods.getItem("sync").RetType.instantiate();
-                    ret.Value = syncResult;
-                    return Task.FromResult(ret);
-                })
-                : null);
+            var urb = new NetUrb(net.Net, net.Net.MasterHub, net.Factory);
+            net.Pump(urb.Init(ClockNet.Path, "RTC"));
             var driver = new RtcDriver();
             typeof(RtcDriver).GetField("_rtc", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(driver, urb);
             return driver;
         }
 
         [Fact]
-        public async Task Device_clock_reads_into_a_date_and_a_malformed_one_raises_the_format_error()
+        public void Offered_for_the_complex_whose_clock_reads_into_a_date_and_a_malformed_one_raises_the_format_error()
         {
+            Assert.True(DeviceLinks.offered<TimeSyncDeviceLink>(net.Net, ClockNet.Path, new OpenTimeSyncEditorPermission()));
             var driver = CreateDriver();
             var time = new DateTime(2024, 3, 5, 10, 20, 30);
-            clock.Value.date = UrbClock.native2urbDate(time);
-            Assert.Equal(time, await driver.ReadDateTime());
+            net.Rtc.set("clock", "{date: " + UrbClock.native2urbDate(time) + "}");
+            Assert.Equal(time, net.Pump(driver.ReadDateTime()));
 
-            clock.Value.date = UrbClock.urbDate(24, 14, 4, 10, 20, 30); // month 15
-            await Assert.ThrowsAsync<RtcDeviceTimeFormatException>(() => driver.ReadDateTime());
+            net.Rtc.set("clock", "{date: " + UrbClock.urbDate(24, 14, 4, 10, 20, 30) + "}"); // month 15
+            Assert.Throws<RtcDeviceTimeFormatException>(() => net.Pump(driver.ReadDateTime()));
         }
 
         [Fact]
         public void Sync_writes_the_PC_time_in_the_device_format_and_a_refusal_is_no_success()
         {
+            Tuple syncArgs = null;
+            net.Rtc.Called += (name, args) => syncArgs = name == "sync" ? (Tuple)args.clone() : syncArgs;
+            net.Rtc.set("sync", "1");
             var vm = new SyncTimeWindowViewModel(null);
             typeof(SyncTimeWindowViewModel).GetField("_rtc", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(vm, CreateDriver());
 
             var before = DateTime.Now;
             vm.Sync();
+            net.Pump(Task.Run(() => SpinWait.SpinUntil(() => vm.IsSuccess, 10000)));
             var after = DateTime.Now;
 
             Assert.True(vm.IsSuccess);
@@ -88,29 +107,8 @@ namespace ElbeBex.TimeSync.Tests
             Assert.InRange(written, before.AddTicks(-(before.Ticks % TimeSpan.TicksPerSecond)), after);
             Assert.Equal(UrbClock.native2urbTime(written), (uint)syncArgs.getItem(0).Value);
 
-            syncResult = 0;
-            vm.Sync();
-            Assert.False(vm.IsSuccess);
-        }
-    }
-
-    /// <summary>
-    /// A test double of an interface: every call goes to one handler (method name, arguments).
-    /// </summary>
-    public class Double : DispatchProxy
-    {
-        Func<string, object[], object> handler;
-
-        public static T Create<T>(Func<string, object[], object> handler)
-        {
-            var proxy = DispatchProxy.Create<T, Double>();
-            ((Double)(object)proxy).handler = handler;
-            return proxy;
-        }
-
-        protected override object Invoke(System.Reflection.MethodInfo targetMethod, object[] args)
-        {
-            return handler(targetMethod.Name, args);
+            net.Rtc.set("sync", "0");
+            Assert.Throws<RtcSyncException>(() => net.Pump(CreateDriver().WriteDateTime(DateTime.Now)));
         }
     }
 }

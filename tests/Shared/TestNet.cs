@@ -69,6 +69,15 @@ namespace Tests.Shared
       check(net.bind(new NetPath(path), device, 0), "bind " + path);
     }
 
+    /// <summary>Refreshes the net's map (its topology, as NetBuilder's map does) and steps until the refresh completes.</summary>
+    public static void refresh(StepTicker ticker, iVirtualNet net)
+    {
+      var done = false;
+      net.Map.refresh(map => done = true);
+      if (!ticker.run(() => done))
+        throw new InvalidOperationException("the map refresh does not complete");
+    }
+
     /// <summary>Throws unless the net answered Ok.</summary>
     public static void check(eVirtualNetResult result, string what = null)
     {
