@@ -189,7 +189,7 @@ namespace Caliburn.Micro
                             Set(selector, Selector.SelectedItemProperty, selected, BindingMode.TwoWay);
                     }
                     var itemType = ItemType(property.PropertyType);
-                    if (itemType != null && HasView(itemType) && items.ItemTemplate == null && items.ItemTemplateSelector == null
+                    if (itemType?.IsValueType != true && itemType != typeof(string) && items.ItemTemplate == null && items.ItemTemplateSelector == null
                         && string.IsNullOrEmpty(items.DisplayMemberPath) && !(items is DataGrid) && !(items is ListView list && list.View != null))
                     {
                         if (items is TabControl tabs)
