@@ -53,7 +53,7 @@ namespace ElbeBex.Mds
 			{
 				// The packet contents are copied into the outgoing instance rather than handed
 				// over by reference.
-				await _mds.SendCustomArincWords(a => a.GetInstance().copyFrom(_packet.Packet.GetInstance())).ConfigureAwait(false);
+				await _mds.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(_packet.Packet.GetInstance())).ConfigureAwait(false);
 			}
 			catch (TimeoutException ex)
 			{
