@@ -51,7 +51,7 @@ namespace ElbeBex.RcuV2
         {
             // The IsError check comes first, so an errored status never reaches the State
             // comparison.
-            if (!_loc.ComplexStatus.Value.IsError && _loc.ComplexStatus.Value?.Value.State == Net.Services.Rcu.ComplexStateEnum.On)
+            if (!_loc.ComplexStatus.Value.IsError && _loc.ComplexStatus.Value?.Value.State == Net.Services.Rcu.ComplexStateEnum.Ok)
                 return _loc.GetStatistic(_device);
 
             return Task.FromResult<SBasicStats>(null);

@@ -85,7 +85,7 @@ namespace ElbeBex.RcuV2
             {
                 try
                 {
-                    System.Diagnostics.Process.Start(jsonFileProfileStorage.Folder);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(jsonFileProfileStorage.Folder) { UseShellExecute = true });
                 }
                 catch (Exception ex)
                 {

@@ -16,7 +16,7 @@ namespace Net.Services.Rcu
   public enum ComplexStateEnum
   {
     Off = 0,
-    On = 1, Run = On, Executed = On, Fllow = On, Normal = On, Working = On, Enabled = On,
+    On = 1, Run = On, Executed = On, Fllow = On, Normal = On, Working = On, Enabled = On, Ok = On,
     On1Action = 2, OnKit1 = On1Action, On1ToOn2 = On1Action,
     On2Action = 3, OnKit2 = On2Action, On2ToOn1 = On2Action,
     OffAction = 4, OnOrOff = OffAction
