@@ -1,13 +1,15 @@
 using System;
 using System.Threading.Tasks;
 using Net.Services.ASCD;
+using Net.Services.Mds;
 using Xunit;
 using Tuple = Tormeno.Net.Desc.Tuple;
 
 namespace ElbeBex.Mds.Tests
 {
   /// <summary>
-  /// The expert panel's simple packet (PacketSendWidgetViewModel) sent to the ASCD stand-in.
+  /// The expert panel's packet (PacketSendWidgetViewModel) sent to the ASCD stand-in in the form every
+  /// sender of 017 uses.
   /// </summary>
   [Collection("bench")]
   public class PacketSendTests
@@ -37,15 +39,12 @@ namespace ElbeBex.Mds.Tests
       {
         using (var equipment = await bench.Open(EConnectedBlocksEnum.Ils))
         {
-          // The packet as the expert panel's PacketViewModel makes it, sent over the driver the panel
-          // is given (ascd.Driver) as PacketSendWidgetViewModel sends it. The widget and its packet
-          // editor are WPF types (brushes, grid lengths), so they are not built here.
-          var packet = new SArincWordCustomPacket(bench.Net.Service.DeviceLibrary);
-          packet.Word.Address = 0x1B;
-          packet.Word.Data = 0x1234;
-          await equipment.Ascd.Driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(packet.GetInstance()));
+          // The expert panel's widget and its packet editor are WPF types (brushes, grid lengths), so
+          // its packet goes as 017's single sending sends a word: copied into the call's Packet.
+          var word = new ArincWord005(bench.Net.Lib) { AzimuthOffset = 90 };
+          await Presettings.AscdSingleSending(equipment.Ascd.Driver, bench.Net.Lib, word, EArincChannelEnum.Output1);
 
-          Assert.Equal(new long[] { 0x1B, 0x1234 }, sent);
+          Assert.Equal(new long[] { 5, word.Data }, sent);
         }
       }
       finally

@@ -33,29 +33,11 @@ namespace ElbeBex.Rcu.Tests
         }
 
         /// <summary>
-        /// ControlCenterDeviceLink.CheckDevice for the device the map knows at the path, the user
-        /// holding the permission. The link's constructor merges its icons into the WPF application,
-        /// which does not run here: the link is made without it and given the user service and its
-        /// own CID list.
+        /// ControlCenterDeviceLink.CheckDevice for the device the map knows at the path, the link
+        /// given the user service and its own CID list.
         /// </summary>
-        bool Offered(string path)
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "rcu-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            try
-            {
-                using var auth = new AuthService(new AuthRepository(new TestAppInfo(folder)), new UserPermission[] { new OpenRcuPermission() });
-                auth.ForceLogin(AuthService.RootUserName);
-                var link = (ControlCenterDeviceLink)RuntimeHelpers.GetUninitializedObject(typeof(ControlCenterDeviceLink));
-                Set(link, "_authService", auth);
-                Set(link, "_implementedDeviceCid", ImplementedDeviceCid());
-                return link.CheckDevice(new DeviceInfo(net.Net.Map.getDevice(new NetPath(path))));
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
-        }
+        bool Offered(string path) => DeviceLinks.offered<ControlCenterDeviceLink>(net.Net, path, new OpenRcuPermission(), "_authService",
+            link => Set(link, "_implementedDeviceCid", ImplementedDeviceCid()));
 
         /// <summary>
         /// The link's _implementedDeviceCid as its constructor fills it: the constructor (which does

@@ -16,9 +16,9 @@ namespace Tests.Shared
     /// link.CheckDevice for the device the net's map knows at path, the root user logged in with the
     /// permission. The link's constructor loads its icons into the WPF application, which does not
     /// run here: the link is made without it and given the user service in the field the
-    /// constructor sets (_userManager).
+    /// constructor sets (authField), and whatever else it sets (fill).
     /// </summary>
-    public static bool offered<T>(iVirtualNet net, string path, UserPermission permission) where T : IDeviceAppLink
+    public static bool offered<T>(iVirtualNet net, string path, UserPermission permission, string authField = "_userManager", Action<T> fill = null) where T : IDeviceAppLink
     {
       var folder = Path.Combine(Path.GetTempPath(), "links-" + Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(folder);
@@ -27,7 +27,8 @@ namespace Tests.Shared
         using var auth = new AuthService(new AuthRepository(new TestAppInfo(folder)), new[] { permission });
         auth.ForceLogin(AuthService.RootUserName);
         var link = (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-        typeof(T).GetField("_userManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(link, auth);
+        typeof(T).GetField(authField, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(link, auth);
+        fill?.Invoke(link);
         return link.CheckDevice(new DeviceInfo(net.Map.getDevice(new NetPath(path))));
       }
       finally
