@@ -7,6 +7,11 @@ using Devices;
 using Net.Services;
 using Tests.Shared;
 using Tormeno.Net;
+using Xunit;
+
+// 029's validator registry is one static dictionary and Ouroboros one per thread: two fixtures compiling
+// at once would race on it, so this assembly runs its tests one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ElbeBex.Rcu.Tests
 {
