@@ -161,7 +161,7 @@ namespace TELSAVEL.DM.DMS
             if (role == eRole.Reserve)
                 return eControlResultCode.DMReseved;
 
-            Node node = Model.getNode(h);
+            Node node = Model?.getNode(h);
             if (node == null)
                 return eControlResultCode.UnknownHandle;
 
@@ -353,9 +353,8 @@ namespace TELSAVEL.DM.DMS
             Service = new DMService(Net, Conf.DMServiceConf);
             Service.Log.Parent = DMLog;
             Service.OnEvent += onDMServiceEvent;
-            // The new service starts inactive even if the role is already Active; only a later
-            // role change turns it on.
-            Service.Active = false;
+            // The new service takes its Active flag from the role that is already set.
+            Service.Active = role == eRole.Active;
 
             Model = new Model(Service, DiagServer);
             ExportManager.load(Conf);
@@ -369,8 +368,8 @@ namespace TELSAVEL.DM.DMS
 
         private void installPorts()
         {
-            // Every existing port is removed first. If an unbind fails, the same port comes back
-            // from FirstOrDefault and this loop never ends.
+            // Every existing port is removed first. If an unbind fails, removal stops there,
+            // since the same port would come back from FirstOrDefault.
             while(true)
             {
                 var p = Self.Net.AllPorts.FirstOrDefault();
@@ -379,6 +378,7 @@ namespace TELSAVEL.DM.DMS
                 if (Self.Net.unbindPort(p.Path) != eVirtualNetResult.Ok)
                 {
                     SystemLog.write(null, eLogType.Error, $"Ошибка при отключении существующего порта с адресом {p.Path}");
+                    break;
                 }
             }
 
