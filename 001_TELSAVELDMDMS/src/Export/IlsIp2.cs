@@ -107,10 +107,12 @@ namespace TELSAVEL.DM.DMS.Export
 			var g_i = groups[group_index].Value;
 			var order = groups[group_index].Key;
 			var obj = ExportManager.DM.Model.getNode((int)g_i, -1) as Group;
-			// The index is not advanced here, so a group that has left the model is retried on
-			// every slot.
-			if (obj == null)
+			// The index is advanced past a group that has left the model, so the other groups
+			// still get their slots.
+			if (obj == null) {
+				group_index++;
 				return false;
+			}
 			
 			var b = new StringBuilder(1024);
 			
