@@ -126,8 +126,9 @@ namespace TELSAVEL.DM.DMS.Export.Port
 				if (acceptor_task.isRunning())
 					return;
 				if (acceptor_task.IsCompleted) {
-					var connection = acceptor_task.Result;
+					var accepted = acceptor_task;
 					acceptor_task = null;
+					var connection = accepted.Result;
 					// Clients over cMaxConnection are closed right after they are accepted.
 					if (connections.Count >= cMaxConnection) {
 						connection.Close();
