@@ -37,7 +37,8 @@ namespace TELSAVEL.DM.DMS.Nav
             executeAdvice(kitKeeperThinking());
             
             // The rating comes from the controller itself, not from the active kit.
-            ComplexRating = CP.DMRating;
+            if (CP != null)
+                ComplexRating = CP.DMRating;
             KitStateA = calcKitState(rdf_a);
             KitStateB = calcKitState(rdf_b);
         }
