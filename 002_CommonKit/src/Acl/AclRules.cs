@@ -29,6 +29,6 @@ namespace CommonKit.Acl
     RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
 
         public static readonly Regex PasswordRegex = new Regex(PasswordTemplate,
-            RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
+            RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
     }
 }
