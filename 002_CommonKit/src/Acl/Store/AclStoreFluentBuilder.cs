@@ -33,8 +33,8 @@ namespace CommonKit.Acl.Store
         public AclStoreFluentBuilder OpenGroup(string gid, string displayName = null)
         {
             string parent = _groups.Peek();
-            // When displayName is omitted, the group shows its parent's id.
-            _buildActions.Add(() => { _store.GroupSave(new AclStoreGroup() {ParentGroupId = parent, DisplayName = displayName??parent, Name = gid}); });
+            // When displayName is omitted, the group shows its own id.
+            _buildActions.Add(() => { _store.GroupSave(new AclStoreGroup() {ParentGroupId = parent, DisplayName = displayName??gid, Name = gid}); });
             _groups.Push(gid);
             return this;
         }
