@@ -32,9 +32,9 @@ namespace ElbeBex.AttrEditor
         {
             _property = property;
             _instance = _property.CreateValue();
-            // BeginOnUIThread does not wait, so Field may still be null when the constructor
-            // returns and when GetEventItems first runs.
-            Execute.BeginOnUIThread(() =>
+            // OnUIThread waits, so Field is set before the constructor returns and before
+            // GetEventItems first runs.
+            Execute.OnUIThread(() =>
             {
                 using (Application.Current.Dispatcher.DisableProcessing())
                 {
