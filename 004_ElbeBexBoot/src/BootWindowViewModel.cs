@@ -479,19 +479,26 @@ namespace ElbeBex.Boot
         public override void CanClose(Action<bool> callback)
         {
 
-            base.CanClose(callback);
-            // When any device is still working the user must confirm; a "No" answer keeps the
-            // window open.
-            if (Items.Any(v => v.IsInProcess)
-                && !IoC.Get<IWindowManager>().AskUserYesNo(RS.BootWindowViewModel_TryClose_Caption, 
-                               RS.BootWindowViewModel_TryClose_Message))
+            base.CanClose(canClose =>
             {
-                callback(false);
-            }
-            else
-            {
-                callback(true);
-            }
+                if (!canClose)
+                {
+                    callback(false);
+                    return;
+                }
+                // When any device is still working the user must confirm; a "No" answer keeps the
+                // window open.
+                if (Items.Any(v => v.IsInProcess)
+                    && !IoC.Get<IWindowManager>().AskUserYesNo(RS.BootWindowViewModel_TryClose_Caption, 
+                                   RS.BootWindowViewModel_TryClose_Message))
+                {
+                    callback(false);
+                }
+                else
+                {
+                    callback(true);
+                }
+            });
         }
 
         protected override void OnDeactivate(bool close)
