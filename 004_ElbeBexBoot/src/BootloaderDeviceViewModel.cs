@@ -88,14 +88,22 @@ namespace ElbeBex.Boot
     public string DevicePath { get; }
 
     /// <summary>
-    /// async void: exceptions here are not observed by the constructor, and _booty/_boot stay null
+    /// async void: a failure here is logged and shown as the status, and _booty/_boot stay null
     /// until both awaits finish, so steps called earlier would fail on them.
     /// </summary>
     public async void Init()
     {
-      await UpdateDeviceInfo().ConfigureAwait(false);
-      _booty = await _host.GetBooty(DevicePath).ConfigureAwait(false);
-      _boot = await _host.GetBoot(DevicePath).ConfigureAwait(false);
+      try
+      {
+        await UpdateDeviceInfo().ConfigureAwait(false);
+        _booty = await _host.GetBooty(DevicePath).ConfigureAwait(false);
+        _boot = await _host.GetBoot(DevicePath).ConfigureAwait(false);
+      }
+      catch (Exception e)
+      {
+        _logger.Error($"{DevicePath}: init failed: {e}");
+        StatusMessage = e.Message;
+      }
     }
 
     public void CopyLog()
@@ -302,10 +310,10 @@ namespace ElbeBex.Boot
       {
         var sw = new Stopwatch();
         sw.Start();
+        IsInProcess = true;
         // The result is not null-checked here; a null lands in the catch below as a generic error.
         var deviceInfo = await UpdateDeviceInfo().ConfigureAwait(false);
         Progress = 0;
-        IsInProcess = true;
         _logger.Info($"{deviceInfo.DisplayName}[{deviceInfo.VirtualPath}]: Start burning");
         if (!deviceInfo.ImplementIfc.Contains("BOOT"))
         {
