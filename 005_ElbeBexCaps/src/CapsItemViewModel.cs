@@ -78,10 +78,16 @@ namespace ElbeBex.Caps
 		        IconData = keyInfo.Glyph.Code;
 		        if (!string.IsNullOrWhiteSpace(keyInfo.Glyph.Color))
 		        {
-		            var conv = ColorConverter.ConvertFromString(keyInfo.Glyph.Color);
-		            if (conv != null)
+		            try
 		            {
-		                IconColorBrush = new SolidColorBrush((Color)conv);
+		                var conv = ColorConverter.ConvertFromString(keyInfo.Glyph.Color);
+		                if (conv != null)
+		                {
+		                    IconColorBrush = new SolidColorBrush((Color)conv);
+		                }
+		            }
+		            catch (FormatException)
+		            {
 		            }
 		        }
 		    }
