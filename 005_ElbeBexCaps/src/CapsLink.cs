@@ -55,11 +55,20 @@ namespace ElbeBex.Caps
         public bool CanExecute(DeviceInfo deviceInfo) => true;
 
         /// <summary>
-        /// async void: a failure while obtaining the ICaps is not caught here, and no window opens.
+        /// async void: a failure while obtaining the ICaps is caught and logged here, and no window opens.
         /// </summary>
         public async void Execute(DeviceInfo info)
 	    {
-	        var caps = await CapsHelpers.GetCaps(_host, info.VirtualPath, info.Vid);
+	        ICaps caps;
+	        try
+	        {
+	            caps = await CapsHelpers.GetCaps(_host, info.VirtualPath, info.Vid);
+	        }
+	        catch (Exception ex)
+	        {
+	            NLog.LogManager.GetCurrentClassLogger().Error(ex);
+	            return;
+	        }
 	        // Each call builds a new window that owns and later disposes the ICaps.
 	        _windowManager.ShowWindow(new CapsWindowViewModel(caps, _auth));
 	    }
