@@ -50,24 +50,30 @@ namespace ElbeBex.Caps
 	        // Only one list rebuild at a time; a user change arriving mid-rebuild is dropped
 	        // rather than queued.
 	        if (Interlocked.CompareExchange(ref _isUpdateInProgressFlag, 1, 0) != 0) return;
-            // Blocks on the device name; this runs on a background thread from the constructor or
-            // the user-change subscription.
-            SubjectName = UrbNetServiceHelper.GetDeviceFullName(UrbNetService.Instance, _drv.DevicePath).Result;
-	        IsNotLoaded = true;
-	        Items.Clear();
-	        // Private keys are listed only for users with SecureCapsVisiblePermission.
-	        if (_auth.Accept(SecureCapsVisiblePermission.ID))
+	        try
 	        {
-	            Items.AddRange(_drv.GetAvalableKeys().Select((e, i) => new CapsItemViewModel(e, _drv)));
+                // Blocks on the device name; this runs on a background thread from the constructor or
+                // the user-change subscription.
+                SubjectName = UrbNetServiceHelper.GetDeviceFullName(UrbNetService.Instance, _drv.DevicePath).Result;
+	            IsNotLoaded = true;
+	            Items.Clear();
+	            // Private keys are listed only for users with SecureCapsVisiblePermission.
+	            if (_auth.Accept(SecureCapsVisiblePermission.ID))
+	            {
+	                Items.AddRange(_drv.GetAvalableKeys().Select((e, i) => new CapsItemViewModel(e, _drv)));
+	            }
+	            else
+	            {
+	                Items.AddRange(_drv.GetAvalableKeys().Where(e => !e.IsPrivate).Select((e, i) => new CapsItemViewModel(e, _drv)));
+                }
+	            // Reads every value synchronously before the flag is released and loading ends.
+	            UpdateAsync();
 	        }
-	        else
+	        finally
 	        {
-	            Items.AddRange(_drv.GetAvalableKeys().Where(e => !e.IsPrivate).Select((e, i) => new CapsItemViewModel(e, _drv)));
-            }
-	        // Reads every value synchronously before the flag is released and loading ends.
-	        UpdateAsync();
-	        Interlocked.Exchange(ref _isUpdateInProgressFlag, 0);
-	        IsNotLoaded = false;
+	            Interlocked.Exchange(ref _isUpdateInProgressFlag, 0);
+	            IsNotLoaded = false;
+	        }
 	    }
 
         public string SubjectName
@@ -167,7 +173,8 @@ namespace ElbeBex.Caps
             dialog.Filter = "Exel document (.xlsx)|*.xlsx";
 
             // Show save file dialog box
-            var dialogResult = dialog.ShowDialog();
+            bool? dialogResult = null;
+            Execute.OnUIThread(() => dialogResult = dialog.ShowDialog());
             string result = null;
             // Process save file dialog box results
             if (dialogResult != null && dialogResult == true)
