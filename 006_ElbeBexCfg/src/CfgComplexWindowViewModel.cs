@@ -395,6 +395,11 @@ namespace ElbeBex.Cfg
 
         public async void Save()
         {
+            await SaveCore();
+        }
+
+        private async Task SaveCore()
+        {
             try
             {
                 // False means save without a reboot. The prompt appears only when a changed
@@ -404,7 +409,7 @@ namespace ElbeBex.Cfg
                 {
                     reboot = _windowManager.ShowMessageBox(RS.CfgComplexWindowViewModel_Save_NeedReloadCap, RS.CfgComplexWindowViewModel_Save_NeedReloadMsg, MessageBoxIconType.Question,
                         new MessageBoxButton<bool?>(RS.CfgComplexWindowViewModel_Save_ReloadButton, true, true, false),
-                        new MessageBoxButton<bool?>(RS.CfgComplexWindowViewModel_OpenDevice_CancelButton, false, false, true));
+                        new MessageBoxButton<bool?>(RS.CfgComplexWindowViewModel_OpenDevice_CancelButton, null, false, true));
                 }
 
 
@@ -817,9 +822,8 @@ namespace ElbeBex.Cfg
             {
                 if (_windowManager.AskUserYesNo(RS.CfgComplexWindowViewModel_CheckCurrentClosed_Cap, RS.CfgComplexWindowViewModel_CheckCurrentClosed_Msg, MessageBoxIconType.Question))
                 {
-                    // If the user chooses Yes, Save is started but not awaited, so the caller
-                    // continues while the save runs.
-                    Save();
+                    // If the user chooses Yes, the save is awaited before the caller continues.
+                    await SaveCore();
                 }
                 else if (_subject is ICfgComplexDevice)
                 {
