@@ -218,13 +218,12 @@ namespace ElbeBex.Cfg
         }
 
         /// <summary>
-        /// While a backup or restore runs the callback gets false, which is meant to keep the
-        /// window open.
+        /// While a backup or restore runs the callback gets false, which keeps the window open.
         /// </summary>
         public override void CanClose(System.Action<bool> callback)
         {
             _windowManager.BackToShell();
-            if (IsBusy) callback(false);
+            if (IsBusy) { callback(false); return; }
             base.CanClose(callback);
         }
 
