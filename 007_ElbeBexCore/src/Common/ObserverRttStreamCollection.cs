@@ -62,7 +62,10 @@ namespace ElbeBex.Core.Common
         public IRttStream GetStream(string id)
         {
             ObserverRttStream<T> result = null;
-            _streams.TryGetValue(id, out result);
+            lock (this._sync)
+            {
+                _streams.TryGetValue(id, out result);
+            }
             return result;
         }
 
