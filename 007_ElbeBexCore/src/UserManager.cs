@@ -425,6 +425,8 @@ namespace ElbeBex.Core
 				}
 
 				_accounts.Remove(login);
+				if (_currentUser == login)
+					_currentUser = "guest";
 			}
 		}
 
