@@ -267,21 +267,32 @@ namespace ElbeBex.DeviceBrowser
 
 		private async void UpdateExistDevices()
 		{
-			var s = await _mapService.GetDevices();
-			// The clear comes after the await, so the snapshot replaces whatever events added in
-			// the meantime.
+			// The clear comes before the await, so devices that events add in the meantime are
+			// kept and the snapshot adds only the ones not yet listed.
 			Items.Clear();
+			var s = await _mapService.GetDevices();
 			foreach (var o in s)
 			{
-				AddDevice(o);
+				if (!Items.Any(a => a.Info.Equals(o)))
+					AddDevice(o);
 			}
 		}
 
 		public async void RefreshDevices()
 		{
 			IsRefreshing = true;
-			await _mapService.RefeshDevices();
-			IsRefreshing = false;
+			try
+			{
+				await _mapService.RefeshDevices();
+			}
+			catch (Exception ex)
+			{
+				NLog.LogManager.GetCurrentClassLogger().Error(ex);
+			}
+			finally
+			{
+				IsRefreshing = false;
+			}
 		}
 
 		public IDeviceViewModel SelectedDevice
