@@ -49,6 +49,7 @@ namespace ElbeBex.DeviceBrowser
             _infra = UrbNetService.Instance.CreateService<IInfraDeviceMapService>();
             // Any add or remove in either tree recomputes whether there is anything to show.
             Observable.Merge(Observable.Merge(Observable.Merge(_infra.LayoutOnRemove, _infra.LayoutOnAdd), _infra.RestOnAdd), _infra.RestOnRemove)
+                .ObserveOn(new DispatcherSynchronizationContext(Dispatcher.CurrentDispatcher, DispatcherPriority.Background))
                 .Subscribe((m) => IsContainAnyDevices = Layout.Count + Rest.Count != 0, this._cancel.Token);
 
             // Dispatcher.CurrentDispatcher is captured here, so the constructor must run on the UI
@@ -281,8 +282,18 @@ namespace ElbeBex.DeviceBrowser
 
         private async void InternalRefreshDevices()
         {
-            await _infra.RefeshDevices().ConfigureAwait(false);
-            IsRefreshing = false;
+            try
+            {
+                await _infra.RefeshDevices().ConfigureAwait(false);
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e, "Error to refresh infra devices");
+            }
+            finally
+            {
+                IsRefreshing = false;
+            }
         }
 
         public bool IsRefreshing
@@ -344,6 +355,7 @@ namespace ElbeBex.DeviceBrowser
 
         public void Dispose()
         {
+            this._cancel.Cancel();
             this._cancel.Dispose();
             this._onSelectionChanged?.Dispose();
         }
