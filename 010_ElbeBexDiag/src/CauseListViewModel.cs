@@ -341,7 +341,7 @@ namespace ElbeBex.Diag
         {
             // Matches by Id across the whole collection, including rows hidden by the filter. When
             // nothing matches, the selection becomes null.
-            SelectedCause = CauseItems.FirstOrDefault(a => a.Id == message.Cause.Id);
+            SelectedCause = CauseItems.FirstOrDefault(a => a != null && a.Id == message.Cause.Id);
         }
         #region SelectedCause
 
