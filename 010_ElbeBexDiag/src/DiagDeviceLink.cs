@@ -99,6 +99,7 @@ namespace ElbeBex.Diag {
             if (diagDevice == null) return false;
             if (diagDevice.Private && !_auth.Accept("OpenPrivateDiagPermission")) return false;
             var device = _netService.Net.Map.getDevice(new NetPath(deviceInfo.VirtualPath));
+            if (device == null) return false;
 
             return _netService.SymbolLibrary.findAllDiagnosticsSymbol(device.Card).Any();
         }
