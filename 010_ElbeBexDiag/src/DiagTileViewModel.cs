@@ -62,8 +62,9 @@ namespace ElbeBex.Diag
 
             foreach (var lensChild in lens.Childs)
             {
-                // If no child matches by full name, diagChild is null and is passed on as is.
+                // If no child matches by full name, no tile is created for that lens child.
                 var diagChild = diag.Childs.FirstOrDefault(a => a.FullName == lensChild.FullName);
+                if (diagChild == null) continue;
                 var child = new DiagTileViewModel(lensChild, diagChild);
                 ActivateItem(child);
             }
