@@ -158,6 +158,18 @@ namespace ElbeBex.Diag
             });
         }
 
+        /// <summary>
+        ///     Clears the collection and tells the views to re-read it, on the UI thread as Add does.
+        /// </summary>
+        public override void Clear()
+        {
+            Execute.OnUIThread(() =>
+            {
+                base.Clear();
+                FireCollectionReset();
+            });
+        }
+
         #endregion
 
         #region Abstract Methods

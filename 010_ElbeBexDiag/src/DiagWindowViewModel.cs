@@ -130,8 +130,9 @@ namespace ElbeBex.Diag
 
         protected override void InternalPoolTimerChanged (float currentSpeed)
         {
-            // Assumes Open has run; before that _diagService is null.
-            _diagService.TimeMultiplier = currentSpeed;
+            // Before Open has run _diagService is null and there is nothing to adjust.
+            if (_diagService != null)
+                _diagService.TimeMultiplier = currentSpeed;
         }
 
         private void SaveSettings()
@@ -203,6 +204,7 @@ namespace ElbeBex.Diag
         )
         {
             Close ();
+            CauseList.CauseItems.Clear();
 
             IUddbNetService host = _host.IoC.Resolve<IUddbNetService>();
 
