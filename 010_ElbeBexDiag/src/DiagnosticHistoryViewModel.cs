@@ -137,6 +137,7 @@ namespace ElbeBex.Diag
                 if (value == _showDisabledCause) return;
                 _showDisabledCause = value;
                 NotifyOfPropertyChange(() => ShowDisabledCause);
+                ApplyFilter(Filter);
             }
         }
 
@@ -155,6 +156,7 @@ namespace ElbeBex.Diag
         protected override void OnViewLoaded(object view)
         {
             base.OnViewLoaded(view);
+            ApplyFilter(Filter);
             // Runs on the UI thread because the default collection view belongs to the dispatcher.
             // A view that is not a ListCollectionView reports a count of 0.
             Execute.OnUIThread(() =>
@@ -262,7 +264,7 @@ namespace ElbeBex.Diag
         {
             // Selects the first history row whose Id matches. With no match, the selection becomes
             // null and the grid does not scroll.
-            SelectedHistoryItem = DiagnosticItems.FirstOrDefault(a => a.Id == message.Cause.Id);
+            SelectedHistoryItem = DiagnosticItems.FirstOrDefault(a => a != null && a.Id == message.Cause.Id);
         }
 
         public HistoryItemViewModel SelectedHistoryItem
@@ -275,7 +277,7 @@ namespace ElbeBex.Diag
                 NotifyOfPropertyChange(() => SelectedHistoryItem);
 
                 if (value != null)
-                    (GetView() as CauseListView)?.DataGrid.ScrollIntoView(_selectedHistoryItem);
+                    (GetView() as DiagnosticHistoryView)?.DataGrid.ScrollIntoView(_selectedHistoryItem);
             }
         }
 
