@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Caliburn.Micro;
@@ -49,15 +50,15 @@ namespace ElbeBex.Diag
                     Background = (Brush) Application.Current.FindResource("TileStyle_" + style_name + "_Background"),
                     BorderBrush =
                         (Brush) Application.Current.FindResource("TileStyle_" + style_name + "_BorderBrush"),
-                    BorderThickness = (Thickness) (Application.Current.FindResource("TileStyle_" + style_name +
+                    BorderThickness = (Thickness) (Application.Current.TryFindResource("TileStyle_" + style_name +
                                                                                     "_BorderThickness") ??
                                                    new Thickness(1)),
                     BorderCornerRadius =
-                        (double) (Application.Current.FindResource("TileStyle_" + style_name +
+                        (double) (Application.Current.TryFindResource("TileStyle_" + style_name +
                                                                    "_BorderCornerRadius") ??
-                                  0),
+                                  0.0),
                     TextHorizontalAlignment =
-                        (HorizontalAlignment) (Application.Current.FindResource("TileStyle_" + style_name +
+                        (HorizontalAlignment) (Application.Current.TryFindResource("TileStyle_" + style_name +
                                                                                 "_TextHorizontalAlignment") ??
                                                HorizontalAlignment.Stretch)
                 };
@@ -203,6 +204,7 @@ namespace ElbeBex.Diag
                     break;
                 case WellKnownBrushStyles.Hatched:
                     var visualBrush = ((VisualBrush) Application.Current.FindResource("TileHatchedBrush"))?.Clone();
+                    visualBrush.Visual = (Visual) XamlReader.Parse(XamlWriter.Save(visualBrush.Visual));
                     var path = (Path) visualBrush.Visual;
                     path.Stroke = new SolidColorBrush(color.Value);
                     if (color2.HasValue)
