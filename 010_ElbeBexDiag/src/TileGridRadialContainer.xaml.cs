@@ -64,7 +64,7 @@ namespace ElbeBex.Diag {
             if (!(DataContext is TileViewModel dx)) return;
 
             var g = FindChild<Grid>(Root, "TileGrid");
-            if (g == null) return;
+            if (g == null || g.Children.Count == 0) return;
 
             // Max throws on an empty sequence, so the grid must hold at least one tile here; the
             // cast also throws if a child is not a ContentPresenter.
