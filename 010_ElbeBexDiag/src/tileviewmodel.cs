@@ -173,9 +173,9 @@ namespace ElbeBex.Diag
             get { return _state; }
             set
             {
-                // The event carries _prevState, which this class never changes from Unknown, and
-                // not the value being replaced.
+                // The event carries _prevState, which holds the value being replaced.
                 if (value == _state) return;
+                _prevState = _state;
                 _state = value;
                 NotifyOfPropertyChange(() => State);
                 Buble(new TileStateChangedEvent(this, _prevState));
