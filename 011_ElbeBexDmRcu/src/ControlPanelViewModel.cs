@@ -497,8 +497,8 @@ namespace ElbeBex.DmRcu
                 case EGroupControlStatusEnum.EC_OK:
                     IsLockedControlMessage = false;
                     LockedControlMessage = null;
-                    // The On key covers both On1 and On2. When neither key is enabled the code
-                    // still falls through to "off only".
+                    // The On key covers both On1 and On2. When neither key is enabled all
+                    // buttons are disabled.
                     if (value.On_key_enabled && value.Off_key_enabled)
                     {
                         SetAllControlsToAvailable();
@@ -509,7 +509,12 @@ namespace ElbeBex.DmRcu
                         SetOnControlsToAvailable();
                         return;
                     }
-                    SetOffControlToAvailable();
+                    if (value.Off_key_enabled)
+                    {
+                        SetOffControlToAvailable();
+                        return;
+                    }
+                    SetAllControlsToUnavailable();
                     break;
                 case EGroupControlStatusEnum.EC_LockedByPolicy:
                     IsLockedControlMessage = true;
