@@ -154,10 +154,11 @@ namespace ElbeBex.DmRcu
         }
         public void Dispose()
         {
-            // Both sources are cancelled: the map was given Cancel's token, the driver and the rest
-            // _cancel's. Only children that implement IWidget are disposed.
+            // Both sources are cancelled and disposed: the map was given Cancel's token, the driver
+            // and the rest _cancel's. Only children that implement IWidget are disposed.
             _cancel.Cancel();
             Cancel?.Cancel();
+            _cancel.Dispose();
             Cancel?.Dispose();
             foreach (var child in Items)
             {
