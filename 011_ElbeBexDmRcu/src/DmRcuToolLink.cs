@@ -17,6 +17,7 @@ namespace ElbeBex.DmRcu
         private readonly IWindowManager _windowManager;
         private readonly IAuthService _authService;
         private readonly IUrbHost _host;
+        private readonly IDisposable _userChangedSubscription;
 
         #endregion
 
@@ -41,7 +42,7 @@ namespace ElbeBex.DmRcu
             CanExecute = true;
             // Availability is recomputed on every user change; the call below sets it once at
             // start-up.
-            _authService.OnUserChanged.Subscribe(_ => UpdateCanExecute());
+            _userChangedSubscription = _authService.OnUserChanged.Subscribe(_ => UpdateCanExecute());
 
             UpdateCanExecute();
         }
@@ -78,8 +79,8 @@ namespace ElbeBex.DmRcu
 
         public void Dispose()
         {
-            ((IDisposable)_authService)?.Dispose();
-            ((IDisposable)_host)?.Dispose();
+            // The auth service and host are shared and owned by the container; only release our own subscription.
+            _userChangedSubscription?.Dispose();
         }
 
         #endregion
