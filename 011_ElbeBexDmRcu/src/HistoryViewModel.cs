@@ -312,13 +312,14 @@ namespace ElbeBex.DmRcu
             get { return _filter; }
             set
             {
-                // Unlike the date setters, this one does not reapply the local view filter; only
-                // the device query uses the new text.
+                // Like the date setters, this one reapplies the local view filter with the new
+                // text as well as querying the device.
                 if (value == _filter) return;
                 _filter = value;
                 NotifyOfPropertyChange(() => Filter);
                 IsFiltersChanged = true;
                 UpdateHistory();
+                ApplyFilter(value, DateFrom, DateTo);
             }
         }
         /// <summary>
