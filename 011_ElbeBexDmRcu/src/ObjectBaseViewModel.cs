@@ -217,8 +217,8 @@ namespace ElbeBex.DmRcu
                 var cause = new DmCauseViewModel(this, "DeviceMissed",
                     DmsRS.ObjectBaseViewModel_OnNext_DeviceMissed)
                 {
-                    State = value.Device_missed ? StateEnum.Normal : StateEnum.Error,
-                    PrevState = _previousArgs.Device_missed ? StateEnum.Normal : StateEnum.Error
+                    State = value.Device_missed ? StateEnum.Error : StateEnum.Normal,
+                    PrevState = _previousArgs.Device_missed ? StateEnum.Error : StateEnum.Normal
                 };
                 Buble(new ItemStateChangedEvent(cause));
             }
