@@ -53,6 +53,7 @@ namespace ElbeBex.DmRcu
         private bool _isLoading;
         private int _filteredItemsCount;
         private bool _internalChange;
+        private int _updateVersion;
 
         public ProblemHistoryViewModel()
         {
@@ -443,7 +444,12 @@ namespace ElbeBex.DmRcu
             IsLoading = true;
             Execute.OnUIThread(async () =>
             {
+                var version = ++_updateVersion;
                 await UpdateItemsCount();
+                if (version != _updateVersion)
+                {
+                    return;
+                }
                 // If the filtered result shrank so the current page now starts past the end, the
                 // index is clamped to the last page, or to 1 when nothing is left.
                 if ((PageIndex - 1) * PageSize >= FilteredItemsCount)
@@ -453,7 +459,7 @@ namespace ElbeBex.DmRcu
                 }
 
                 var items1 = await QueryHistory(GetHistoryQuery(), (PageIndex - 1) * PageSize, PageSize);
-                if (items1 == null)
+                if (items1 == null || version != _updateVersion)
                 {
                     return;
                 }
