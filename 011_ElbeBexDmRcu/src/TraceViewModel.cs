@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Globalization;
 using System.Linq;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
@@ -27,6 +28,8 @@ namespace ElbeBex.DmRcu
 		private readonly IWindowManager _wm;
 		private readonly Subject<ITraceQueryResult> _traceQuerySubject = new Subject<ITraceQueryResult>();
 		private readonly IDisposable _tarceSubscribe;
+		private readonly SerialDisposable _querySubscribe = new SerialDisposable();
+		private Task _updateTask = Task.FromResult(0);
 		private Net.Services.DmV4.IDmV4 _dm;
 		private int _allItemsCount;
 		private int _filteredItemsCount;
@@ -129,7 +132,13 @@ namespace ElbeBex.DmRcu
 		public void UpdateTrace()
 		{
 			// Runs on its own thread so the paging and count queries do not block the UI.
-			Task.Factory.StartNew(InternalUpdateTrace, TaskCreationOptions.LongRunning);
+			// Updates run one after another.
+			_updateTask = _updateTask.ContinueWith(t => InternalUpdateTrace(), CancellationToken.None, TaskContinuationOptions.LongRunning, TaskScheduler.Default).Unwrap();
+			_updateTask.ContinueWith(t =>
+			{
+				IsLoading = false;
+				_wm.ShowError("Ошибка", t.Exception.GetBaseException().Message);
+			}, TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		protected override void OnViewLoaded(object view)
@@ -281,6 +290,8 @@ namespace ElbeBex.DmRcu
 
 		private async Task InternalUpdateTrace()
 		{
+			// The previous query's pushes end before the list is cleared.
+			_querySubscribe.Disposable = null;
 			Items.Clear();
 			IsLoading = true;
 			var query = new TraceQuery();
@@ -305,9 +316,9 @@ namespace ElbeBex.DmRcu
 			var result = await _dm.QueryTrace(
 				query, (_pageIndex - 1) * PageSize, PageSize).ConfigureAwait(false);
 
-			// The subscription receives later pushes for this query, and the direct call applies
-			// the records it already returned.
-			result.SubscribeWithAutoReply(_traceQuerySubject);
+			// The subscription receives later pushes for this query until the next update, and the
+			// direct call applies the records it already returned.
+			_querySubscribe.Disposable = result.SubscribeWithAutoReply(_traceQuerySubject);
 			OnTraceUpdate(result);
 
 			// Next and Last are offered only while records remain beyond the current page.
@@ -407,6 +418,7 @@ namespace ElbeBex.DmRcu
 		{
 			_cancel?.Cancel(false);
 			_cancel?.Dispose();
+			_querySubscribe?.Dispose();
 			_traceQuerySubject?.Dispose();
 			_tarceSubscribe?.Dispose();
 		}
