@@ -64,14 +64,21 @@ namespace ElbeBex.Events
         }
 
         /// <summary>
-        /// async void: exceptions from ListenDevices are not caught here.
+        /// async void: exceptions from ListenDevices are caught and logged here.
         /// </summary>
         private async void AddExist( object state )
         {
-            var devices = await _eventService.ListenDevices();
-            foreach ( var device in devices )
+            try
             {
-                AddDeviceEvent( device );
+                var devices = await _eventService.ListenDevices();
+                foreach ( var device in devices )
+                {
+                    AddDeviceEvent( device );
+                }
+            }
+            catch ( Exception e )
+            {
+                _logger.Error( e , "Error loading listened devices" );
             }
         }
 
@@ -104,7 +111,6 @@ namespace ElbeBex.Events
             {
                 _logger.Error( e , "Exception occure when remove device for listen events" );
                 _windowManager.ShowError( Properties.Resources.EventSettingsViewModel_RemoveDevice_Removing_Device_Error , Properties.Resources.EventSettingsViewModel_RemoveDevice_Can_not_remove_device_from_list , e );
-                throw;
             }
         }
 
