@@ -130,12 +130,24 @@ namespace ElbeBex.Events
                 return false;
             }
             // The search text is a regular expression, case-insensitive; messages with empty text
-            // always pass the search, and an invalid pattern makes Regex.IsMatch throw.
-            if ( !StringExtensions.IsNullOrWhiteSpace( _searchText ) && !string.IsNullOrWhiteSpace(mes.Text) && !Regex.IsMatch( mes.Text, _searchText, RegexOptions.IgnoreCase ) )
+            // always pass the search, and an invalid pattern filters nothing out.
+            if ( !StringExtensions.IsNullOrWhiteSpace( _searchText ) && !string.IsNullOrWhiteSpace(mes.Text) && !IsSearchMatch( mes.Text, _searchText ) )
             {
                 return false;
             }
             return true;
+        }
+
+        private static bool IsSearchMatch( string text, string pattern )
+        {
+            try
+            {
+                return Regex.IsMatch( text, pattern, RegexOptions.IgnoreCase );
+            }
+            catch ( ArgumentException )
+            {
+                return true;
+            }
         }
 
         public override string DisplayName
