@@ -262,6 +262,7 @@ namespace ElbeBex.Gspn1Rcu
                 return;
             }
             DisposeOnce();
+            _disposeCancel.Cancel();
             _disposeCancel.Dispose();
             _selectedItemChanged.Dispose();
             foreach (var deviceInfoBase in Items)
