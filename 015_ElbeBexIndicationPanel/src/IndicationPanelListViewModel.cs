@@ -36,18 +36,23 @@ namespace ElbeBex.IndicationPanel
         }
 
         /// <summary>
-        /// After saving, the polling handlers are disposed, so the list stops refreshing once
-        /// settings have been saved.
+        /// After saving, even a failed save, the polling handlers are disposed, so the list stops
+        /// refreshing once the settings window has closed.
         /// </summary>
         public async System.Threading.Tasks.Task SaveSettings()
         {
-            var serviceSettings = await _service.SaveSettings();
-
-            IoC.Get<IUserSettingsProvider>().SetAllUserSetting(serviceSettings, false);
-
-            foreach (var disposable in this._handlers)
+            try
             {
-                disposable.Dispose();
+                var serviceSettings = await _service.SaveSettings();
+
+                IoC.Get<IUserSettingsProvider>().SetAllUserSetting(serviceSettings, false);
+            }
+            finally
+            {
+                foreach (var disposable in this._handlers)
+                {
+                    disposable.Dispose();
+                }
             }
         }
 
@@ -81,7 +86,15 @@ namespace ElbeBex.IndicationPanel
         /// </summary>
         private async void UpdateState()
         {
-            var items = await _service.GetItems();
+            IEnumerable<IndicationPanelStateInfo> items;
+            try
+            {
+                items = await _service.GetItems();
+            }
+            catch (Exception)
+            {
+                return;
+            }
 
             foreach (var info in items )
             {
