@@ -96,7 +96,11 @@ namespace ElbeBex.Mds
 
             // A word that never refreshed gives Unknown rather than Failed, because no reading of
             // the bit was obtained.
-            if (!await IsWordUpdatedVor(a => a.Word034.Exist, progress)) return ScriptResult.Unknown;
+            if (!await IsWordUpdatedVor(a => a.Word034.Exist, progress))
+            {
+                await SetSelfTestModeSsm(false, Lib, progress);
+                return ScriptResult.Unknown;
+            }
             var word034 = Param.RruOutputChannel == RruOutputChannel.Channel1
                               ? (await Ascd.Driver.ArincWordsVor()).Channel1.Word034.Word
                               : (await Ascd.Driver.ArincWordsVor()).Channel2.Word034.Word;
@@ -110,7 +114,10 @@ namespace ElbeBex.Mds
                               ? ScriptResult.Passed
                               : ScriptResult.Failed;
             if (result1 == ScriptResult.Failed)
+            {
+                await SetSelfTestModeSsm(false, Lib, progress);
                 return result1;
+            }
 
             // Second phase: drive the input to the fault state and expect the unit to report the
             // failure.
@@ -124,7 +131,11 @@ namespace ElbeBex.Mds
 
             // The word is re-read after the wait so that the value reflects the new input state,
             // not the one from the first phase.
-            if (!await IsWordUpdatedVor(a => a.Word034.Exist, progress)) return ScriptResult.Unknown;
+            if (!await IsWordUpdatedVor(a => a.Word034.Exist, progress))
+            {
+                await SetSelfTestModeSsm(false, Lib, progress);
+                return ScriptResult.Unknown;
+            }
 
             word034 = Param.RruOutputChannel == RruOutputChannel.Channel1
                               ? (await Ascd.Driver.ArincWordsVor()).Channel1.Word034.Word
