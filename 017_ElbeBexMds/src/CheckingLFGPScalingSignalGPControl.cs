@@ -79,9 +79,12 @@ namespace ElbeBex.Mds
             await TektronixDriverHelper.SetPositionParameters(this.Oscilloscope.Driver, ChannelEnum.Ch1, 0.01, 0, 5, 0);
             await MdsHelper.SetOscilloscopeIls(this.Ascd.Driver, EIlsCommutationEnum.ON_3, progress);
 
-            // Unlike the control script, the result of the mode switch is not checked here, so
-            // measurements go ahead even if it failed.
-            await this.SetStandbyMode(progress, CurrDevTypeEnum.GP);
+            // As in the control script, the result of the mode switch is checked here, so
+            // measurements do not go ahead if it failed.
+            if (!await this.SetStandbyMode(progress, CurrDevTypeEnum.GP))
+            {
+                return ScriptResult.Error;
+            }
 
             await this.Wait(2, progress);
             double mean_min = await this.Oscilloscope.Driver.GetMean(ChannelEnum.Ch1);
@@ -106,7 +109,10 @@ namespace ElbeBex.Mds
             // mean would be taken under AC coupling.
             await this.Oscilloscope.Driver.SetCoupling(ChannelEnum.Ch1, CouplingEnum.Dc);
             await this.Oscilloscope.Driver.SetVerticalScale(ChannelEnum.Ch1, 5);
-            await this.SetSelfTestMode(progress, CurrDevTypeEnum.GP);
+            if (!await this.SetSelfTestMode(progress, CurrDevTypeEnum.GP))
+            {
+                return ScriptResult.Error;
+            }
 
             // Longer 5 s settle after entering self-test than the 2 s used in standby.
             await this.Wait(5, progress);
