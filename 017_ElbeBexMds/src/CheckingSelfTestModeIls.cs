@@ -129,7 +129,7 @@ namespace ElbeBex.Mds
             progress.Invoke(
                 $"Глиссада. Прохождение самогиагностики.",
                 null);
-            await CheckSelfTestControl(
+            var glsResult = await CheckSelfTestControl(
                 a => a.Word174.Exist,
                 ssm174Getter,
                 ssm174InstGetter,
@@ -137,6 +137,7 @@ namespace ElbeBex.Mds
                 progress,
                 Self1GKey, Self2GKey, Self3GKey);
             ResultCollection.Add(locResult);
+            ResultCollection.Add(glsResult);
             #endregion
 
             return GetMinResult();
