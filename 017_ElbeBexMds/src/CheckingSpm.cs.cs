@@ -192,11 +192,12 @@ namespace ElbeBex.Mds
                 // means with the DC level blocked.
                 foreach (var commutation in _voltTestCom)
                 {
-                    // Cancellation only records an Unknown result here and does not leave the
-                    // loop, so the remaining rails are still switched and measured.
+                    // Cancellation records an Unknown result here and leaves the loop, so the
+                    // remaining rails are not switched or measured.
                     if (cancel.IsCancellationRequested)
                     {
                         ResultCollection.Add(ScriptResult.Unknown);
+                        break;
                     }
 
                     await VoltageTest(ch, commutation, _voltTestImg[commutation.Key], progress);
@@ -210,6 +211,7 @@ namespace ElbeBex.Mds
                     if (cancel.IsCancellationRequested)
                     {
                         ResultCollection.Add(ScriptResult.Unknown);
+                        break;
                     }
 
                     await PulseLevelTest(ch, commutation, _pulseTestImg[commutation.Key], progress);
