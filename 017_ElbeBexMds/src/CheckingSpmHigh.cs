@@ -149,9 +149,9 @@ namespace ElbeBex.Mds
                 await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, ch, CouplingEnum.Dc, TriggerMode.Auto, 0);
                 foreach (var keyValuePair in _voltTestCom)
                 {
-                    // Cancellation only adds an Unknown result and the loop goes on measuring, so
-                    // all four outputs are still switched in and graded.
-                    if (cancel.IsCancellationRequested) { ResultCollection.Add(ScriptResult.Unknown); }
+                    // Cancellation adds an Unknown result and stops the loop, so the remaining
+                    // outputs are not switched in or graded.
+                    if (cancel.IsCancellationRequested) { ResultCollection.Add(ScriptResult.Unknown); break; }
                     // Iteration follows _voltTestCom, and the key must also be in _voltTestImg or
                     // the indexer throws KeyNotFoundException; both maps are filled with the same
                     // four keys.
@@ -162,7 +162,7 @@ namespace ElbeBex.Mds
                 await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, ch, CouplingEnum.Ac, TriggerMode.Auto, 0);
                 foreach (var keyValuePair in _pulseTestCom)
                 {
-                    if (cancel.IsCancellationRequested) { ResultCollection.Add(ScriptResult.Unknown); }
+                    if (cancel.IsCancellationRequested) { ResultCollection.Add(ScriptResult.Unknown); break; }
                     await PulseLevelTest(ch, keyValuePair, _pulseTestImg[keyValuePair.Key], progress);
                 }
 
