@@ -65,10 +65,17 @@ namespace ElbeBex.Mds.Drivers {
                     return;
                 }
                 // Connecting is awaited on a worker task, so On is published only after the driver
-                // has been obtained. If that fails, State stays Off while _gspnInfo is already
-                // set.
+                // has been obtained. If that fails, State stays Off and the held device is cleared
+                // so a later event can connect again.
                 Task.Factory.StartNew(async () => {
-                    await CreateGspn(deviceMapEvent.NewInfo);
+                    try {
+                        await CreateGspn(deviceMapEvent.NewInfo);
+                    }
+                    catch (Exception) {
+                        _gspnInfo = null;
+                        _driver = null;
+                        return;
+                    }
                     State = ConnectionState.On;
                     _deviceOnState.OnNext(ConnectionState.On);
                 });
@@ -102,7 +109,14 @@ namespace ElbeBex.Mds.Drivers {
                 if (_gspnInfo != null) {
                     return;
                 }
-                await CreateGspn(generators.First());
+                try {
+                    await CreateGspn(generators.First());
+                }
+                catch (Exception) {
+                    _gspnInfo = null;
+                    _driver = null;
+                    return;
+                }
                 State = ConnectionState.On;
                 _deviceOnState.OnNext(ConnectionState.On);
             }
