@@ -134,9 +134,8 @@ namespace ElbeBex.Mds.Drivers
         /// <returns></returns>
         public Task SetVerticalPosition(ChannelEnum ch, double position)
         {
-            // The position is formatted with the current culture, unlike the other setters, so a
-            // comma decimal separator can reach the instrument.
-            return _visa.Write($"{ch.GetDisplayName()}:POSition {position}");
+            // The position is formatted with the invariant culture, like the other setters.
+            return _visa.Write($"{ch.GetDisplayName()}:POSition {position.ToString(CultureInfo.InvariantCulture)}");
         }
 
         /// <summary>
@@ -262,11 +261,10 @@ namespace ElbeBex.Mds.Drivers
         public async Task<ChannelUnitEnum> GetChannelUnit(ChannelEnum ch)
         {
             var resStr = (await _visa.Query($"{ch.GetDisplayName()}:YUNit?")).Replace(NewLine, "");
-            // Unlike the other getters, the prefix here has no leading colon, so a colon-prefixed
-            // reply keeps its header and the unit falls back to Volts.
-            if (resStr.StartsWith($"{ch.GetDisplayName()}:YUNIT ", StringComparison.OrdinalIgnoreCase))
+            // As in the other getters, the prefix here has a leading colon.
+            if (resStr.StartsWith($":{ch.GetDisplayName()}:YUNIT ", StringComparison.OrdinalIgnoreCase))
             {
-                resStr = resStr.Substring($"{ch.GetDisplayName()}:YUNIT ".Length);
+                resStr = resStr.Substring($":{ch.GetDisplayName()}:YUNIT ".Length);
             }
             // The unit comes back quoted, so the quotes are part of the comparison.
             if (@"""V""".Equals(resStr, StringComparison.OrdinalIgnoreCase))
@@ -1077,8 +1075,8 @@ namespace ElbeBex.Mds.Drivers
 
         /// <summary>
         /// Polls BUSY? once a second until it reads 0 or the wall-clock time runs out; returns true
-        /// only for a 0 reading. Query errors are swallowed and polling repeats at once with no
-        /// delay, so a failing link spins until the deadline. With the default 15 s there are at
+        /// only for a 0 reading. Cancellation is rethrown; other query errors are swallowed and
+        /// polling repeats after a one-second pause. With the default 15 s there are at
         /// most about 15 polls when the link is healthy.
         /// </summary>
         private async Task<bool> WaitWhileBusy(uint maxWaitingTime = 15)
@@ -1107,8 +1105,13 @@ namespace ElbeBex.Mds.Drivers
 
                     await Task.Delay(1000);
                 }
+                catch (OperationCanceledException)
+                {
+                    throw;
+                }
                 catch (Exception)
                 {
+                    await Task.Delay(1000);
                 }
             }
 
