@@ -23,6 +23,8 @@ namespace ElbeBex.Mds.Drivers
 
         private readonly CancellationTokenSource _cancel = new CancellationTokenSource();
 
+        private volatile bool _opening;
+
 
         public TektronixOscilloscope(ProgressCallback progress = null)
         {
@@ -62,19 +64,27 @@ namespace ElbeBex.Mds.Drivers
             if (!sample.Value.Any()) return;
 
             // Only the first device found is used. A new driver is created before Open finishes,
-            // so the check poller can already see it.
+            // so the check poller skips its check until Open ends.
             var oscilInfo = sample.Value.First();
+            _opening = true;
             _driver = new TektronixDriver(_cancel.Token);
 
             Task.Factory.StartNew(async () =>
             {
                 // State becomes Connected only after Open completes. If Open throws, the state
                 // stays as it was.
-                await _driver.Open(oscilInfo, _progress);
-                DeviceName = oscilInfo.Vendor + ". " + oscilInfo.Model;
-                State = ConnectionState.Connected;
-                _deviceOnState.OnNext(State);
-                _connectionIndicator.Upgrade();
+                try
+                {
+                    await _driver.Open(oscilInfo, _progress);
+                    DeviceName = oscilInfo.Vendor + ". " + oscilInfo.Model;
+                    State = ConnectionState.Connected;
+                    _deviceOnState.OnNext(State);
+                    _connectionIndicator.Upgrade();
+                }
+                finally
+                {
+                    _opening = false;
+                }
             }, _cancel.Token);
 
         }
@@ -90,6 +100,7 @@ namespace ElbeBex.Mds.Drivers
 
         private void ConnectionCheck(Sample<IEnumerable<string>> resources)
         {
+            if (_opening) return;
             // A missing or empty resource list, or one without this driver's resource name, each
             // count as one downgrade. The indicator is constructed with 3, and the comparison
             // ignores case.
