@@ -202,10 +202,11 @@ namespace ElbeBex.Mds.Drivers
             {
                 progress(str,0.5);
 
+                MessageBasedSession tmpSession = null;
                 try
                 {
                     // Each resource is opened briefly just to read its *IDN? reply.
-                    var tmpSession = (MessageBasedSession)ResourceManager.GetLocalManager().Open(str);
+                    tmpSession = (MessageBasedSession)ResourceManager.GetLocalManager().Open(str);
                     // Takes the first three comma-separated fields as vendor, model and serial; a
                     // reply with fewer fields throws and the device is skipped.
                     var resp = tmpSession.Query("*IDN?").Split(',');
@@ -218,12 +219,13 @@ namespace ElbeBex.Mds.Drivers
                     });
 
                     progress($"Производитель: {resp[0]}. Модель: {resp[1]}. Серийный номер: {resp[2]}", 0.5);
-                    // This runs only on success; a failure earlier in the block leaves the session
-                    // open.
+                    // This runs only on success; on a failure earlier in the block the session is
+                    // disposed in the catch.
                     tmpSession.Dispose();
                 }
                 catch (Exception)
                 {
+                    tmpSession?.Dispose();
                     // ignored
                 }
             }
