@@ -115,11 +115,18 @@ namespace ElbeBex.Mds
 		}
 
 		/// <summary>
-		/// async void: an exception from the driver read is not observed by any caller.
+		/// async void: an exception from the driver read is caught here and leaves _currentInfo null.
 		/// </summary>
 		private async void UpdateAsync()
 		{
-			_currentInfo = await _driver.GetGeneralDeviceData();
+			try
+			{
+				_currentInfo = await _driver.GetGeneralDeviceData();
+			}
+			catch (Exception)
+			{
+				return;
+			}
 
 			// Setting SelectedItem here may raise OnSelected, which writes the same value back to
 			// the device.
