@@ -26,18 +26,25 @@ namespace ElbeBex.Mds
         }
 
         /// <summary>
-        /// async void, because it runs from a button click. An exception from GetGspn1 is not
-        /// caught here.
+        /// async void, because it runs from a button click. An exception from GetGspn1 is
+        /// caught and logged here.
         /// </summary>
         private async void OpenDevice()
         {
-            var device = WindowManagerHelper.ShowOpenDeviceDialog(IoC.Get<IWindowManager>(), "Выберете генератор",
-                            a => a.Vid == Gspn1Helper.GetGspn1DeviceVid(_urb) && a.Cid == Gspn1Helper.GetGspn1DeviceCid(_urb));
-            // If the dialog is cancelled, nothing happens.
-            if (device == null) return;
+            try
+            {
+                var device = WindowManagerHelper.ShowOpenDeviceDialog(IoC.Get<IWindowManager>(), "Выберете генератор",
+                                a => a.Vid == Gspn1Helper.GetGspn1DeviceVid(_urb) && a.Cid == Gspn1Helper.GetGspn1DeviceCid(_urb));
+                // If the dialog is cancelled, nothing happens.
+                if (device == null) return;
 
-            var gen = await Gspn1Helper.GetGspn1(_host, device.VirtualPath);
-            Buble(new GeneratorSelectedEvent(gen, device.DisplayName));
+                var gen = await Gspn1Helper.GetGspn1(_host, device.VirtualPath);
+                Buble(new GeneratorSelectedEvent(gen, device.DisplayName));
+            }
+            catch (Exception ex)
+            {
+                NLog.LogManager.GetCurrentClassLogger().Error(ex);
+            }
         }
 
         #region fields
