@@ -195,6 +195,7 @@ namespace ElbeBex.Mds.ManualMode {
             // of writing.
             if (!_isInit) {
                 _vor.Update(EVorCommutationEnum.ILS);
+                Interlocked.Exchange(ref _requestNotComplete, 0);
                 return;
             }
 
