@@ -207,9 +207,8 @@ namespace ElbeBex.Mds
             ScriptResultsKeyValue[DdmMaxErrMax] = new[] { GetStringValue(max, 2) };
             ScriptResultsKeyValue[ResultKey] = new[] { ScriptResultHalper.GetDisplayName(result) };
             
-            // Returns Passed no matter the outcome. The aggregated verdict is only stored under
-            // ResultKey.
-            return ScriptResult.Passed;
+            // Returns the aggregated verdict, which is also stored under ResultKey.
+            return result;
         }
 
         private async Task<Stats> GetStat(RruOutputChannel channel, double ddm, double period = 10, ProgressCallback progress =null)
