@@ -113,9 +113,9 @@ namespace ElbeBex.Mds
             _freqTo = _freqPrm.FreqTo;
             _isFullRangeFreq = _freqPrm.IsFullFreqGrid;
             ScriptResultsKeyValue[FreqFromKey] =
-                                new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_freqFrom), 2) };
+                                new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_isFullRangeFreq ? avFreq.FirstOrDefault().Value/1E+6 : _freqFrom), 2) };
             ScriptResultsKeyValue[FreqToKey] =
-                                new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_freqTo), 2) };
+                                new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_isFullRangeFreq ? avFreq.LastOrDefault().Value/1E+6 : _freqTo), 2) };
 
             EstimatedTime = CalculateTime(avFreq.Select(__ => __.Value), TimeSpan.FromMinutes(3).Add(TimeSpan.FromSeconds(1)));//Epsilon
             var items1 = avFreq.Select(a => new ComboBoxItemViewModel
@@ -150,14 +150,23 @@ namespace ElbeBex.Mds
                 cmbTo.Items.Clear();
                 // The end list is limited to frequencies at or above the chosen start, so the
                 // range can never be inverted. If the previous end falls outside the new list, the
-                // selection becomes null.
+                // first entry of the new list is selected and stored as the end.
                 cmbTo.Items.AddRange(avFreq.Where(__ => (__.Value / 1E+6) >= _freqFrom)
                                             .Select(__ => new ComboBoxItemViewModel
                                             {
                                                 DisplayName = __.Key,
                                                 Tag = __.Value / 1E+6,
                                             }));
-                cmbTo.SelectedItem = cmbTo.Items.FirstOrDefault(__ => Math.Abs((double)__.Tag - _freqTo) < 0.001);//чтобы не поаться в зацикловку
+                var toItem = cmbTo.Items.FirstOrDefault(__ => Math.Abs((double)__.Tag - _freqTo) < 0.001) ?? cmbTo.Items.FirstOrDefault();
+                cmbTo.SelectedItem = toItem;//чтобы не поаться в зацикловку
+                if (toItem != null && Math.Abs((double)toItem.Tag - _freqTo) >= 0.001)
+                {
+                    _freqTo = (double)toItem.Tag;
+                    _freqPrm.FreqTo = _freqTo;
+                    provider.SetAllUserSetting(_freqPrm);
+                    ScriptResultsKeyValue[FreqToKey] = new[]
+                        {GetStringValue(ArincWord033.ConvertToGpFrequence(_freqTo), 2)};
+                }
                 EstimatedTime = CalculateTime(avFreq.Select(__ => __.Value), TimeSpan.FromMinutes(3).Add(TimeSpan.FromSeconds(1)));//Epsilon
                 Buble(new TotalTimeChanged());
                 _isInternalChange = false;
@@ -180,7 +189,16 @@ namespace ElbeBex.Mds
                                                  DisplayName = __.Key,
                                                  Tag = __.Value / 1E+6,
                                              }));
-                cmbFrom.SelectedItem = cmbFrom.Items.FirstOrDefault(__ => Math.Abs((double) __.Tag - _freqFrom) < 0.001);//чтобы не поаться в зацикловку
+                var fromItem = cmbFrom.Items.FirstOrDefault(__ => Math.Abs((double) __.Tag - _freqFrom) < 0.001) ?? cmbFrom.Items.LastOrDefault();
+                cmbFrom.SelectedItem = fromItem;//чтобы не поаться в зацикловку
+                if (fromItem != null && Math.Abs((double)fromItem.Tag - _freqFrom) >= 0.001)
+                {
+                    _freqFrom = (double)fromItem.Tag;
+                    _freqPrm.FreqFrom = _freqFrom;
+                    provider.SetAllUserSetting(_freqPrm);
+                    ScriptResultsKeyValue[FreqFromKey] = new[]
+                        {GetStringValue(ArincWord033.ConvertToGpFrequence(_freqFrom), 2)};
+                }
                 EstimatedTime = CalculateTime(avFreq.Select(__ => __.Value), TimeSpan.FromMinutes(3).Add(TimeSpan.FromSeconds(1)));//Epsilon
                 Buble(new TotalTimeChanged());
                 _isInternalChange = false;
@@ -253,10 +271,11 @@ namespace ElbeBex.Mds
             ScriptResultsKeyValue.Add(SDURes, a1);
             ScriptResultsKeyValue.Add(ADURes, a2);
             ScriptResultsKeyValue.Add(DURes, a3);
+            var avFreq = ArincWord033.GetAvailableFrequencies();
             ScriptResultsKeyValue[FreqFromKey] =
-                                new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_freqFrom), 2) };
+                                new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_isFullRangeFreq ? avFreq.FirstOrDefault().Value/1E+6 : _freqFrom), 2) };
             ScriptResultsKeyValue[FreqToKey] =
-                                new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_freqTo), 2) };
+                                new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_isFullRangeFreq ? avFreq.LastOrDefault().Value/1E+6 : _freqTo), 2) };
         }
         private int GetIndex(IReadOnlyList<double> data, double value)
         {
