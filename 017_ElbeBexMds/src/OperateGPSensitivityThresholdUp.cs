@@ -196,7 +196,16 @@ namespace ElbeBex.Mds
 			        new[] {GetStringValue(ArincWord033.ConvertToGpFrequence(_freqFrom))};
 
 				// Keeps From <= To: the To list is rebuilt from frequencies at or above the new
-				// start, and the previous end is reselected if it is still there.
+				// start, and the previous end is reselected if it is still there; otherwise the
+				// end moves to the new start.
+				if (_freqTo < _freqFrom)
+				{
+					_freqTo = _freqFrom;
+					_freqPrm.FreqTo = _freqTo;
+					settingsProvider.SetAllUserSetting(_freqPrm);
+					ScriptResultsKeyValue[FreqToKey] =
+						new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_freqTo)) };
+				}
 				_isInternalChange = true;
 				cmbTo.Items.Clear();
 				cmbTo.Items.AddRange(avFreq.Where(__ => __.Value/1000000.0 >= _freqFrom).Select(__ => new ComboBoxItemViewModel
@@ -306,10 +315,11 @@ namespace ElbeBex.Mds
 			ScriptResultsKeyValue.Add(ADURes, r3);
 		    ScriptResultsKeyValue.Add(DURes, r4);
 
+            var avFreq = ArincWord033.GetAvailableFrequencies();
             ScriptResultsKeyValue[FreqFromKey] =
-                new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_freqFrom)) };
+                new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_isFullRangeFreq ? avFreq.FirstOrDefault().Value / 1000000.0 : _freqFrom)) };
             ScriptResultsKeyValue[FreqToKey] =
-                new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_freqTo)) };
+                new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_isFullRangeFreq ? avFreq.LastOrDefault().Value / 1000000.0 : _freqTo)) };
 
         }
 
