@@ -92,7 +92,8 @@ namespace ElbeBex.Mds
             await MdsHelper.SetOscilloscopeIls(Ascd.Driver,
                 EIlsCommutationEnum.Wskz, progress);
             //Установка в ASCD и Авионике МДС соответствующих режимов
-            await SetStandbyMode(progress, CurrDevTypeEnum.Mds);
+            if (!await SetStandbyMode(progress, CurrDevTypeEnum.Mds))
+                return ScriptResult.Error;
 
             //Проверка ЗО режим ожидания
             //Сбор данных от осциллографа уровень ->Loc+
