@@ -158,8 +158,8 @@ namespace ElbeBex.Mds
             _freqTo = _freqPrm.FreqTo;
             _isFullRangeFreq = _freqPrm.IsFullFreqGrid;
 
-            ScriptResultsKeyValue[FreqFromKey] = new[] {GetStringValue(_freqFrom)};
-            ScriptResultsKeyValue[FreqToKey] = new[] {GetStringValue(_freqTo)};
+            ScriptResultsKeyValue[FreqFromKey] = new[] {GetStringValue(_isFullRangeFreq ? avFreq.FirstOrDefault().Value / 1e+6 : _freqFrom)};
+            ScriptResultsKeyValue[FreqToKey] = new[] {GetStringValue(_isFullRangeFreq ? avFreq.LastOrDefault().Value / 1e+6 : _freqTo)};
 
             EstimatedTime = CalculateTime(avFreq.Select(__ => __.Value),
                 TimeSpan.FromMinutes(5).Add(TimeSpan.FromSeconds(7)));
@@ -291,8 +291,9 @@ namespace ElbeBex.Mds
 
             // The defaults are replaced with the current range so that stored results show the
             // bounds even before a run.
-            ScriptResultsKeyValue[FreqFromKey] = new[] {GetStringValue(_freqFrom)};
-            ScriptResultsKeyValue[FreqToKey] = new[] {GetStringValue(_freqTo)};
+            var avFreq = ArincWord033.GetAvailableFrequencies(EIlsWorkModeEnum.Ils);
+            ScriptResultsKeyValue[FreqFromKey] = new[] {GetStringValue(_isFullRangeFreq ? avFreq.FirstOrDefault().Value / 1e+6 : _freqFrom)};
+            ScriptResultsKeyValue[FreqToKey] = new[] {GetStringValue(_isFullRangeFreq ? avFreq.LastOrDefault().Value / 1e+6 : _freqTo)};
         }
 
         private async Task<double> FindStartLevel(double levelFrom, double levelTo, RruOutputChannel ch,
