@@ -223,6 +223,12 @@ namespace ElbeBex.Mds
 
                 _freqFrom = (double) a.Tag;
                 _freqPrm.FreqFrom = _freqFrom;
+                if (_freqTo < _freqFrom)
+                {
+                    _freqTo = _freqFrom;
+                    _freqPrm.FreqTo = _freqTo;
+                    ScriptResultsKeyValue[FreqToKey] = new[] { GetStringValue(_freqTo, 2) };
+                }
 
                 settingsProvider.SetAllUserSetting<LocSensitivityThresholdUpFreqGrid>(_freqPrm);
                 ScriptResultsKeyValue[FreqFromKey] = new[] { GetStringValue(_freqFrom, 2) };
@@ -574,14 +580,14 @@ namespace ElbeBex.Mds
 
             if (await CheckRruTriggered(ch, 2, progress))
             {
-                if (level - levelFrom <= 1)
-                    return levelFrom;
-
                 await Gspn1Helper.SetPowerInuV(Generator.Driver, LevelStart);
 
                 await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
                 await Wait(5);
                 await Gspn1AscdHelper.RfOn(Generator.Driver, progress, PublishGeneratorData);
+
+                if (level - levelFrom <= 1)
+                    return levelFrom;
 
                 return await FindStartLevel(levelFrom, level, ch, progress);
             }
