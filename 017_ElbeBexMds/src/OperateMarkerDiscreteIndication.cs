@@ -139,7 +139,7 @@ namespace ElbeBex.Mds
 
             // The level comes from the configured value, which the configuration widget fills
             // through its setter.
-            await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, _config.LandingLevel, progress,
+            await Gspn1AscdHelper.SetMarkerPower(Generator.Driver, _config.RouteLevel, progress,
                 PublishGeneratorData);
 
             await Generator.Driver.SetModeMarker(EModeMarkerEnum.Work);
