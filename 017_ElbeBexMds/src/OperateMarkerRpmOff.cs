@@ -162,6 +162,8 @@ namespace ElbeBex.Mds
             // From here the ban input is on; every later step runs with it active until the
             // restore block at the end, which must stay before return so the next script starts
             // with the ban off.
+            try
+            {
             selector.RpmBan = ERpmBanEnum.On;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             progress(string.Format("{0}: {1}", selector.RpmBanItemProxyType().Title, InstanceAdapter.GetBitfieldStringValue(selector.RpmBanGetInstance())));
@@ -241,13 +243,16 @@ namespace ElbeBex.Mds
                 ScriptResultsKeyValue[SpanMarkerResultKey] = new[] { ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
                 progress("'Запрет РПМ'. Нет входного слова 222");
             }
-
+            }
+            finally
+            {
             // Restore runs on every path that reaches here. RpmSensitivity is rewritten with the
             // same value set at the start, so the written selector matches the initial state.
             selector.RpmBan = ERpmBanEnum.Off;
             selector.RpmSensitivity = ERpmSensitivityEnum.Dependent_per_incident;
             await Ascd.Driver.SetVorOutputSelector(a => a.GetInstance().copyFrom(selector.GetInstance()));
             progress(string.Format("{0}: {1}", selector.RpmBanItemProxyType().Title, InstanceAdapter.GetBitfieldStringValue(selector.RpmBanGetInstance())));
+            }
             await GeneratorOff(progress);
             // GetMinResult is taken over all entries in ResultCollection, so the worst single
             // check decides both the stored and the returned result.
