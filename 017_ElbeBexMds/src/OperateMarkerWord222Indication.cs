@@ -191,8 +191,8 @@ namespace ElbeBex.Mds
                     ? (await Ascd.Driver.ArincWordsVor()).Channel1
                     : (await Ascd.Driver.ArincWordsVor()).Channel2;
                 var word222 = words.Word222.Word;
-                // Each tone expects its own marker state: 3000 Hz must read In, 1300 Hz Out, and
-                // 400 Hz Near. Step order and these pairings must stay matched.
+                // Each tone expects its own marker state: 3000 Hz must read In, 1300 Hz Near, and
+                // 400 Hz Out. Step order and these pairings must stay matched.
                 ResultCollection.Add((word222.SpanMarker == ESpanMarkerEnum.In)
                     ? ScriptResult.Passed : ScriptResult.Error);
                 progress($"{word222.SpanMarkerItemProxyType().Title}: {word222.SpanMarkerGetInstance().GetBitfieldStringValue()}");
@@ -227,9 +227,9 @@ namespace ElbeBex.Mds
                     ? (await Ascd.Driver.ArincWordsVor()).Channel1
                     : (await Ascd.Driver.ArincWordsVor()).Channel2;
                 var word222 = words.Word222.Word;
-                // The 1300 Hz tone is checked against Out. The generator keeps its power and RF
+                // The 1300 Hz tone is checked against Near. The generator keeps its power and RF
                 // state; only the modulation frequency changed.
-                ResultCollection.Add((word222.SpanMarker == ESpanMarkerEnum.Out)
+                ResultCollection.Add((word222.SpanMarker == ESpanMarkerEnum.Near)
                     ? ScriptResult.Passed : ScriptResult.Error);
                 progress($"{word222.SpanMarkerItemProxyType().Title}: {word222.SpanMarkerGetInstance().GetBitfieldStringValue()}");
             }
@@ -261,8 +261,8 @@ namespace ElbeBex.Mds
                     ? (await Ascd.Driver.ArincWordsVor()).Channel1
                     : (await Ascd.Driver.ArincWordsVor()).Channel2;
                 var word222 = words.Word222.Word;
-                // The 400 Hz tone is checked against Near.
-                ResultCollection.Add((word222.SpanMarker == (ESpanMarkerEnum.Near))
+                // The 400 Hz tone is checked against Out.
+                ResultCollection.Add((word222.SpanMarker == (ESpanMarkerEnum.Out))
                     ? ScriptResult.Passed : ScriptResult.Error);
                 progress($"{word222.SpanMarkerItemProxyType().Title}: {word222.SpanMarkerGetInstance().GetBitfieldStringValue()}");
             }
