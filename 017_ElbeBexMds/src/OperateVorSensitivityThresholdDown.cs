@@ -854,7 +854,7 @@ namespace ElbeBex.Mds
                 }
             }
 
-            return Math.Abs(result.MaxErr) <= 0.8;
+            return poluchenoCounter >= 2 && Math.Abs(result.MaxErr) <= 0.8;
         }
 
         #endregion
