@@ -166,6 +166,13 @@ namespace ElbeBex.Mds
 
                 _freqFrom = (double)a.Tag;
 
+                if (_freqTo < _freqFrom)
+                {
+                    _freqTo = _freqFrom;
+
+                    _freqPrm.FreqTo = _freqTo;
+                }
+
                 _freqPrm.FreqFrom = _freqFrom;
 
                 provider.SetAllUserSetting(_freqPrm);
@@ -744,7 +751,7 @@ namespace ElbeBex.Mds
                 else
                 {
                     progress("Состояние БРП: Неизвестно", null);
-                    return false;
+                    return true;
                 }
             } while (DateTime.Now <= outTime);
 
@@ -896,7 +903,7 @@ namespace ElbeBex.Mds
 
             }
 
-            return Math.Abs(result.MaxErr) <= 0.8;
+            return poluchenoCounter >= 2 && Math.Abs(result.MaxErr) <= 0.8;
         }
         #endregion
     }
