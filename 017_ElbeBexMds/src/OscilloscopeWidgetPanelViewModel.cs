@@ -28,19 +28,28 @@ namespace ElbeBex.Mds
 		{
 			// A resource name already opened is ignored, so selecting the same device twice adds
 			// no second pair of widgets.
-			if (!_openResources.Add(message.Info.ResourceName))
-				return;
+			lock (_openResources)
+				if (!_openResources.Add(message.Info.ResourceName))
+					return;
 
 			// All drivers share one token source, so cancelling it stops every opened device at
 			// once.
 			var driver = new TektronixDriver(_cancel.Token);
 			Task.Factory.StartNew(async () =>
 			{
-				await driver.Open(message.Info, null);
-				// Widgets are added only after Open completes; the resource name stays in
-				// _openResources even if Open throws.
-				ActivateItem(new OscilloscopeWidgetViewModel(driver, message.Info));
-				ActivateItem(new GeneralDeviceDataWidgetViewModel(driver, message.Info));
+				try
+				{
+					await driver.Open(message.Info, null);
+					// Widgets are added only after Open completes; the resource name is
+					// released if Open throws, so the device can be selected again.
+					ActivateItem(new OscilloscopeWidgetViewModel(driver, message.Info));
+					ActivateItem(new GeneralDeviceDataWidgetViewModel(driver, message.Info));
+				}
+				catch (Exception)
+				{
+					lock (_openResources)
+						_openResources.Remove(message.Info.ResourceName);
+				}
 			}, TaskCreationOptions.LongRunning);
 		}
 	}
