@@ -205,7 +205,12 @@ namespace ElbeBex.Mds
         private void ApplySorting(string value, ListSortDirection sortDir)
         {
             if (value.IsNullOrWhiteSpace()) return;
-            Execute.OnUIThread(() => CollectionViewSource.GetDefaultView(Items).SortDescriptions.Add(new SortDescription(value, sortDir)));
+            Execute.OnUIThread(() =>
+            {
+                var sortDescriptions = CollectionViewSource.GetDefaultView(Items).SortDescriptions;
+                sortDescriptions.Clear();
+                sortDescriptions.Add(new SortDescription(value, sortDir));
+            });
         }
 
 
