@@ -389,6 +389,7 @@ namespace ElbeBex.Mds.VOR.SendWords
             {
                 _packet.TypeSend = sendType;
                 _packet.Param.Send = sendType == EArincTypeSendEnum.Single ? ESendEnum.Stop : ESendEnum.Start;
+                UpdateItems(_packet.TypeSend);
             }
             finally
             {
@@ -397,8 +398,8 @@ namespace ElbeBex.Mds.VOR.SendWords
         }
 
         /// <summary>
-        /// The packet is marked cyclic and started before the send. If the send throws, TypeSend is
-        /// restored but Send stays Start.
+        /// The packet is marked cyclic and started before the send. If the send throws, the previous
+        /// mode and Send state are restored.
         /// </summary>
         private async void ActivateCyclicSending(bool isInternal = false)
         {
@@ -420,6 +421,8 @@ namespace ElbeBex.Mds.VOR.SendWords
             catch (Exception)
             {
                 _packet.TypeSend = sendType;
+                _packet.Param.Send = sendType == EArincTypeSendEnum.Single ? ESendEnum.Stop : ESendEnum.Start;
+                UpdateItems(_packet.TypeSend);
             }
             finally
             {
@@ -428,8 +431,8 @@ namespace ElbeBex.Mds.VOR.SendWords
         }
 
         /// <summary>
-        /// No catch here: an exception from the driver is thrown inside an async void method. The
-        /// finally block still re-enables the view.
+        /// An exception from the driver is caught here so it does not escape the async void method.
+        /// The finally block still re-enables the view.
         /// </summary>
         private async void SendCurrentPacket()
         {
@@ -439,6 +442,10 @@ namespace ElbeBex.Mds.VOR.SendWords
             {
                 LoadWordToPacket();
                 await _driver.SendCustomArincWords(a => a.Packet.GetInstance().copyFrom(_packet.GetInstance()));
+            }
+            catch (Exception)
+            {
+                // ignored
             }
             finally
             {
