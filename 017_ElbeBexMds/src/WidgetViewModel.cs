@@ -36,6 +36,7 @@ namespace ElbeBex.Mds
 		private string _statusText;
 		private bool _isUnavalabale;
 		private Brush _statusIconBrush;
+		private CancellationTokenRegistration _cancelRegistration;
 		protected CancellationToken Cancel => LocalCancel.Token;
 
 		
@@ -101,7 +102,8 @@ namespace ElbeBex.Mds
         /// </summary>
         public virtual Task<bool> Init(CancellationToken cancelToken)
         {
-            cancelToken.Register(() => LocalCancel?.Cancel(false));
+            _cancelRegistration.Dispose();
+            _cancelRegistration = cancelToken.Register(() => LocalCancel?.Cancel(false));
             IsInit = true;
             return Task.FromResult(true);
         }
@@ -265,6 +267,7 @@ namespace ElbeBex.Mds
 		/// </summary>
 		public virtual void Dispose()
 		{
+			_cancelRegistration.Dispose();
 			_onVisible?.Dispose();
 			LocalCancel?.Cancel(false);
 			LocalCancel?.Dispose();
