@@ -116,7 +116,7 @@ namespace ElbeBex.Mds.Wizard
             // A reset makes the result unknown again without reading Result, so Result itself
             // keeps its previous value.
             _subscriptions.Add(Script.Script.OnScriptReset.Subscribe(_ => IsResultKnown = false));
-            _subscriptions.Add(Script.Script.OnScriptResultChanged.Subscribe(a => IsResultKnown = a != ScriptResult.Unknown));
+            _subscriptions.Add(Script.Script.OnScriptResultChanged.Subscribe(a => { Result = a; IsResultKnown = a != ScriptResult.Unknown; }));
             // Only availability status updates reach this panel, and all other status types are
             // filtered out.
             _subscriptions.Add(Script.Script.OnScriptStatusChanged
