@@ -40,7 +40,11 @@ namespace ElbeBex.PacketViewer
 			    {
 			        if (a.Action == NotifyCollectionChangedAction.Add)
 			            if (ExpressionSourceHistory.Count > HistoryLength)
-			                ExpressionSourceHistory.RemoveAt(0);
+			                Execute.BeginOnUIThread(() =>
+			                    {
+			                        while (ExpressionSourceHistory.Count > HistoryLength)
+			                            ExpressionSourceHistory.RemoveAt(0);
+			                    });
 			    };
 			ExceptionHelper = _engine.GetService<ExceptionOperations>();
 		}
