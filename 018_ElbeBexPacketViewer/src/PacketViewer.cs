@@ -248,13 +248,22 @@ namespace ElbeBex.PacketViewer
         /// </summary>
         private async void AddTracer(string destination)
         {
-            var tracer = await UrbNetHelper.GetPacketTracer(UrbNetService.Instance)
-                .CreatePacketTracer(destination);
-            _tracers.Add(tracer);
-            // Statistics are fed before the pause check, so traffic is still counted while paused
-            // and only the list stops growing. ObserveOnDispatcher moves ActivateItem onto the UI
-            // thread because it changes Items and scrolls the view.
-            tracer.Do(UpdateStat).Where((_) => !IsPause).ObserveOnDispatcher().Subscribe(a => ActivateItem(new PacketViewModel(a)));
+            try
+            {
+                var tracer = await UrbNetHelper.GetPacketTracer(UrbNetService.Instance)
+                    .CreatePacketTracer(destination);
+                _tracers.Add(tracer);
+                // Statistics are fed before the pause check, so traffic is still counted while paused
+                // and only the list stops growing. ObserveOnDispatcher moves ActivateItem onto the UI
+                // thread because it changes Items and scrolls the view.
+                tracer.Do(UpdateStat).Where((_) => !IsPause).ObserveOnDispatcher().Subscribe(a => ActivateItem(new PacketViewModel(a)));
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, "Error to AddTracer");
+                _windowManager.ShowError("Ошибка добавления",
+                    "Произошла ошибка добавления новой точки подключения\nВозможно сетевой сервис не инициализирован.\nПодробности в логах программы.");
+            }
         }
 
         public void RemoveTracer()
