@@ -168,6 +168,7 @@ namespace ElbeBex.PacketViewer
             base.OnInitialize();
             _filterSubscribe = FilterView.OnFilterChanged.Subscribe(a => Filter = a);
             _classSubscribe = ClassifierView.OnClassifierChanged.Subscribe(a => Classifier = a);
+            ((IActivate)Stat).Activate();
             // The current filter is applied at once, instead of waiting for the first change
             // notification.
             Filter = FilterView.CurrentFilter;
@@ -181,12 +182,13 @@ namespace ElbeBex.PacketViewer
         {
             if (close)
             {
-                // Closing disposes every attached tracer and both command-line subscriptions.
-                // Deactivating without closing keeps them running.
+                // Closing disposes every attached tracer and both command-line subscriptions,
+                // and closes the statistics. Deactivating without closing keeps them running.
                 foreach (var tracer in _tracers)
                     tracer.Dispose();
                 _filterSubscribe.Dispose();
                 _classSubscribe.Dispose();
+                ((IDeactivate)Stat).Deactivate(true);
             }
             base.OnDeactivate(close);
         }

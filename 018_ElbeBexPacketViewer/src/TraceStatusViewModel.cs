@@ -48,6 +48,17 @@ namespace ElbeBex.PacketViewer
         private IDisposable _tickSubscribe;
 
         /// <summary>
+        /// The owning trace screen activates this one and closes it with itself; only a close
+        /// stops the refresh timer.
+        /// </summary>
+        protected override void OnDeactivate(bool close)
+        {
+            if (close)
+                _tickSubscribe.Dispose();
+            base.OnDeactivate(close);
+        }
+
+        /// <summary>
         /// Runs on the dispatcher thread every 30 ms and measures the real elapsed time rather than
         /// trusting the timer period.
         /// </summary>
