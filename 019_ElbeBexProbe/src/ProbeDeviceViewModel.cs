@@ -476,13 +476,13 @@ namespace ElbeBex.Probe
 
         public void Dispose()
         {
-            // Close is only queued on a background task; the stream and subscriptions are disposed
-            // right away without waiting for it.
-            Disconnect();
+            // Close starts here without the shared token; the stream is disposed only after it ends.
             _messageSubscribe?.Dispose();
-            _probe?.Dispose();
             _statusSubscribe?.Dispose();
             _errorSubscribe?.Dispose();
+            var probe = _probe;
+            if (probe == null) return;
+            DisconnectAsync().ContinueWith(t => probe.Dispose(), TaskScheduler.Default);
         }
 
         /// <summary>
