@@ -80,8 +80,8 @@ namespace ElbeBex.Rcu
                 // InitRtt runs before InitRightPanel; setting SelectedIndex there starts the first
                 // config refresh for kit 1.
                 InitRtt(_dme);
-                // InitRightPanel is async void and is not awaited, so a failure in KitStat.Init
-                // after its first await is not caught by the catch block below.
+                // InitRightPanel is async void and is not awaited, so it shows a failure in
+                // KitStat.Init itself.
                 InitRightPanel(_rcu);
 
 
@@ -141,7 +141,15 @@ namespace ElbeBex.Rcu
             KitStat = new KitStatViewModel();
             // KitStat.Init returns a handle that is kept in Handlers, so its resources are
             // released together with the subscriptions.
-            Handlers.Add(await KitStat.Init(_virtualPath));
+            try
+            {
+                Handlers.Add(await KitStat.Init(_virtualPath));
+            }
+            catch (Exception e)
+            {
+                WindowManager.ShowError("Ошибка подключения", "Ошибка при подключении к устройству", e);
+                StopProcess("Ошибка при подключении к устройству", true);
+            }
         }
 
         public KitStatViewModel KitStat
