@@ -75,7 +75,7 @@ namespace ElbeBex.Rcu
                 _selectedIndex = value;
                 // Indices past the end are stored but activate nothing; this also covers selection
                 // before Init.
-                if (Items != null && Items.Count > _selectedIndex)
+                if (Items != null && _selectedIndex >= 0 && Items.Count > _selectedIndex)
                     Items[_selectedIndex].Activate();
                 NotifyOfPropertyChange(() => SelectedIndex);
             }
