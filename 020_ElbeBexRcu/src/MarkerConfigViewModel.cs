@@ -319,7 +319,8 @@ namespace ElbeBex.Rcu
             {
                 IoC.Get<IWindowManager>().ShowError("Ошибка", "Не удалось сохранить параметры в устройство", ex);
                 // Clears the form after a failure. UpdateParam below then refills it from the
-                // cached config.
+                // device.
+                _configModel = null;
                 SetToDefault();
             }
 
