@@ -411,10 +411,17 @@ namespace ElbeBex.Rcu
             if (_deviceAppLink == null)
                 return;
 
-            var service = UrbNetService.Instance;
-            var deviceInfo = await service.GetMap().GetDevice(_rcuDriver.DevicePath);
+            try
+            {
+                var service = UrbNetService.Instance;
+                var deviceInfo = await service.GetMap().GetDevice(_rcuDriver.DevicePath);
 
-            CanRunSettings = _deviceAppLink.CheckDevice(deviceInfo) && _deviceAppLink.CanExecute(deviceInfo);
+                CanRunSettings = _deviceAppLink.CheckDevice(deviceInfo) && _deviceAppLink.CanExecute(deviceInfo);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, "Error checking settings availability");
+            }
         }
 
         private bool _canRunSettings;
