@@ -225,8 +225,8 @@ namespace ElbeBex.Rcu
             VorModUInput = value.Uinput;
             VorModU11V = value.U11V;
             VorModU5V = value.U5V;
-            // NoData is not reset here, so once any stream has sent null the flag stays set after
-            // data returns.
+            // NoData is reset here, so the flag clears once data returns.
+            NoData = false;
             HasError = false;
         }
 
@@ -345,6 +345,7 @@ namespace ElbeBex.Rcu
             VorAmpAdc5V = value.Adc5V;
             VorAmpAdc3_3V = value.Adc3_3V;
             VorAmpAdc1_9V = value.Adc1_9V;
+            NoData = false;
             HasError = false;
         }
 
@@ -375,6 +376,7 @@ namespace ElbeBex.Rcu
             Kchm.OnNext(value.Kchm);
             Azimuth.OnNext(value.Azimuth);
             MagCarrDb.OnNext(value.MagCarrDb);
+            NoData = false;
             HasError = false;
         }
 
@@ -553,27 +555,35 @@ namespace ElbeBex.Rcu
 
         /// <summary>
         /// Reads the full limit set from the device, changes one channel and writes the whole set
-        /// back, so the other channels are sent back with the values just read. An async void
-        /// method, so the caller cannot await it or catch a failure from ReadBounds or WriteBounds.
+        /// back, so the other channels are sent back with the values just read. A failure of
+        /// ReadBounds or WriteBounds is shown in Error.
         /// </summary>
         public async void Edit(Func<VorChLimit, BoundValue> getter, Action<VorChLimit,BoundValue> setter)
         {
-            var src = await _vor.ReadBounds();
-            var val = getter(src);
-            var limits = IoC.Get<IWindowManager>().ShowEditLimitDialog( "Пороги", "Введите пороги", new RttLimits(val.Min, val.Avg, val.Max) );
-            // A null result from the dialog means the operator cancelled; nothing is written and
-            // the displayed limits stay unchanged.
-            if (limits == null) return;
-            // The dialog result is copied into a new BoundValue, keeping the device record's type
-            // separate from the dialog's RttLimits.
-            setter(src, new BoundValue(){Avg=limits.Avg, Max=limits.Max, Min=limits.Min});
-            // The screen shows the new limits before WriteBounds finishes, so a failed write
-            // leaves the edited values on display.
-            Value.OnNext(src);
-            await _vor.WriteBounds(src);
-            // Set only after the write completes; a cancelled dialog or a throwing read or write
-            // leaves the flag as it was.
-            NeedUpdateBounds = true;
+            try
+            {
+                var src = await _vor.ReadBounds();
+                var val = getter(src);
+                var limits = IoC.Get<IWindowManager>().ShowEditLimitDialog( "Пороги", "Введите пороги", new RttLimits(val.Min, val.Avg, val.Max) );
+                // A null result from the dialog means the operator cancelled; nothing is written and
+                // the displayed limits stay unchanged.
+                if (limits == null) return;
+                // The dialog result is copied into a new BoundValue, keeping the device record's type
+                // separate from the dialog's RttLimits.
+                setter(src, new BoundValue(){Avg=limits.Avg, Max=limits.Max, Min=limits.Min});
+                // The screen shows the new limits before WriteBounds finishes, so a failed write
+                // leaves the edited values on display.
+                Value.OnNext(src);
+                await _vor.WriteBounds(src);
+                // Set only after the write completes; a cancelled dialog or a throwing read or write
+                // leaves the flag as it was.
+                NeedUpdateBounds = true;
+            }
+            catch (Exception ex)
+            {
+                Error = ex.Message;
+                HasError = true;
+            }
         }
     }
 }
