@@ -273,6 +273,7 @@ namespace ElbeBex.RcuV2
                 return;
             }
 
+            this._cancel?.Cancel();
             this._rttSampler?.Dispose();
             this._cancel?.Dispose();
         }
