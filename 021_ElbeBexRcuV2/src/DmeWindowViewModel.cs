@@ -81,11 +81,21 @@ namespace ElbeBex.RcuV2
         {
             this.IsBusy = true;
             this.StateMessage = RS.RcuV2_Create_A_Report;
-            // _dme is assigned only in CreateDriver. This method therefore needs the driver to
-            // exist already.
-            await PrintHelper.DmeGenerateTelemetryReport(this._settings, this._host, this._dme.DevicePath);
-            this.IsBusy = false;
-            this.StateMessage = null;
+            try
+            {
+                // _dme is assigned only in CreateDriver. This method therefore needs the driver to
+                // exist already.
+                await PrintHelper.DmeGenerateTelemetryReport(this._settings, this._host, this._dme.DevicePath);
+            }
+            catch (Exception error)
+            {
+                this._logger.Error(error, $"Error export telemetry report:{error.Message}");
+            }
+            finally
+            {
+                this.IsBusy = false;
+                this.StateMessage = null;
+            }
         }
 
         private async void ExportCmm()
