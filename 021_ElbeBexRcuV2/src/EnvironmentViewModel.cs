@@ -38,9 +38,9 @@ namespace ElbeBex.RcuV2
       // A true AC flag is shown as Normal and false as Error, so true is read as power present.
       this[RS.EnvironmentViewModel_EsACFail1].Set(v.Status.EsACFail1 ? StateEnum.Normal : StateEnum.Error);
       this[RS.EnvironmentViewModel_EsACFail2].Set(v.Status.EsACFail2 ? StateEnum.Normal : StateEnum.Error);
-      // Smoke and movement follow the same rule: a true flag is Normal, false is Error.
-      this[RS.EnvironmentViewModel_EsSmokeSensor].Set(v.Status.EsSmokeSensor ? RS.EnvironmentViewModel_EsSmokeSensor_Fire : RS.EnvironmentViewModel_EsSmokeSensor_Norm, v.Status.EsSmokeSensor ? StateEnum.Normal : StateEnum.Error);
-      this[RS.EnvironmentViewModel_EsMovementSensor].Set(v.Status.EsMovementSensor ? RS.EnvironmentViewModel_EsMovementSensor_Fail : RS.EnvironmentViewModel_EsMovementSensor_Norm, v.Status.EsMovementSensor ? StateEnum.Normal : StateEnum.Error);
+      // Smoke and movement follow the opposite rule: a true flag is Error, false is Normal.
+      this[RS.EnvironmentViewModel_EsSmokeSensor].Set(v.Status.EsSmokeSensor ? RS.EnvironmentViewModel_EsSmokeSensor_Fire : RS.EnvironmentViewModel_EsSmokeSensor_Norm, v.Status.EsSmokeSensor ? StateEnum.Error : StateEnum.Normal);
+      this[RS.EnvironmentViewModel_EsMovementSensor].Set(v.Status.EsMovementSensor ? RS.EnvironmentViewModel_EsMovementSensor_Fail : RS.EnvironmentViewModel_EsMovementSensor_Norm, v.Status.EsMovementSensor ? StateEnum.Error : StateEnum.Normal);
       // The four cases cover every enable/failed pair, so exactly one light-barrier text is set
       // per sample.
       if (v.Status.EsLightBarrierEnable && v.Status.EsLightBarrierFailed)
