@@ -39,12 +39,20 @@ namespace ElbeBex.RcuV2
             self.Update();
         }
 
+        private INotifyCollectionChanged _subscribedCollection;
+        private NotifyCollectionChangedEventHandler _collectionChangedHandler;
+
         /// <summary>
-        /// Runs on every change of Columns; each call subscribes a new handler and adds all columns
-        /// again.
+        /// Runs on every change of Columns; each call drops the previous columns and handler, then
+        /// subscribes to the new collection and adds its columns.
         /// </summary>
         private void Update()
         {
+            if (_subscribedCollection != null)
+                _subscribedCollection.CollectionChanged -= _collectionChangedHandler;
+            _subscribedCollection = null;
+            DataGrid.Columns.Clear();
+
             var collection = Columns as INotifyCollectionChanged;
             // A plain enumerable is ignored, so only observable collections feed the grid.
             if (collection == null)
@@ -52,7 +60,9 @@ namespace ElbeBex.RcuV2
 
             // Collection changes may come from any thread; the DataGrid must be changed on the UI
             // thread.
-            collection.CollectionChanged += (sender, args) => Execute.OnUIThread(() => Collection_CollectionChanged(sender, args));
+            _collectionChangedHandler = (sender, args) => Execute.OnUIThread(() => Collection_CollectionChanged(sender, args));
+            collection.CollectionChanged += _collectionChangedHandler;
+            _subscribedCollection = collection;
             Execute.OnUIThread(() =>
             {
                 foreach (DataGridColumn item in Columns)
