@@ -359,18 +359,13 @@ namespace ElbeBex.RcuV2
         public virtual void Save(IProfile profile)
         {
 
-            // Column and row layout is saved only while the grid is visible; a hidden grid stores
-            // just its visibility, so on the next load columns and rows keep their defaults.
-            var result = IsVisible
-                ? new ExtendedGridProfile()
+            // Column and row layout is saved together with the visibility, whether or not the
+            // grid is visible.
+            var result = new ExtendedGridProfile()
                 {
                     Common = Save(),
                     Columns = Columns.ToDictionary(c => c.Id, c=>c.Save()),
                     Rows = Items.ToDictionary(c => c.Id, c => c.Save()),
-                }
-                : new ExtendedGridProfile()
-                {
-                    Common = Save(),
                 };
 
             profile.Set(_profileKey, result);
