@@ -104,10 +104,10 @@ namespace ElbeBex.RcuV2
             }
             catch (Exception e)
             {
-                // If _beacon is still null because the driver was not created, this handler itself
-                // throws inside the catch.
+                // If _beacon is still null because the driver was not created, the device id is
+                // left out of the log.
                 _logger.Error(e,
-                    $"{_map.GetDeviceId(_beacon.DevicePath)}: Exception occure when reboot device:{e.Message}");
+                    $"{(_beacon == null ? (object)null : _map.GetDeviceId(_beacon.DevicePath))}: Exception occure when reboot device:{e.Message}");
                 IoC.Get<IWindowManager>().ShowError(RS.FfmWindowViewModel_RebootDevice_ErrorCaption, e.Message);
             }
         }
@@ -121,31 +121,51 @@ namespace ElbeBex.RcuV2
             catch (Exception e)
             {
                 _logger.Error(e,
-                    $"{_map.GetDeviceId(_beacon.DevicePath)}: Exception occure when reboot device:{e.Message}");
+                    $"{(_beacon == null ? (object)null : _map.GetDeviceId(_beacon.DevicePath))}: Exception occure when reboot device:{e.Message}");
                 IoC.Get<IWindowManager>().ShowError(RS.FfmWindowViewModel_ClearStatistic_ErrorCaption, e.Message);
             }
         }
 
         /// <summary>
-        /// IsBusy and StateMessage are reset only on success; an exception leaves the window marked
-        /// busy.
+        /// IsBusy and StateMessage are reset whether the report succeeds or fails; failures are
+        /// logged.
         /// </summary>
         private async void ExportTelem()
         {
             IsBusy = true;
             StateMessage = RS.RcuV2_Create_A_Report;
-            await PrintHelper.FfmGenerateTelemetryReport(_settings, _host, _beacon.DevicePath);
-            IsBusy = false;
-            StateMessage = null;
+            try
+            {
+                await PrintHelper.FfmGenerateTelemetryReport(_settings, _host, _beacon.DevicePath);
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e, $"Exception occure when create telemetry report:{e.Message}");
+            }
+            finally
+            {
+                IsBusy = false;
+                StateMessage = null;
+            }
         }
 
         private async void ExportCmm()
         {
             IsBusy = true;
             StateMessage = RS.RcuV2_Create_A_Report;
-            await PrintHelper.FfmGenerateControlModesMap(_settings, _host, _beacon.DevicePath);
-            IsBusy = false;
-            StateMessage = null;
+            try
+            {
+                await PrintHelper.FfmGenerateControlModesMap(_settings, _host, _beacon.DevicePath);
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e, $"Exception occure when create control modes report:{e.Message}");
+            }
+            finally
+            {
+                IsBusy = false;
+                StateMessage = null;
+            }
         }
 
         /// <summary>
