@@ -292,7 +292,10 @@ namespace ElbeBex.RcuV2
             {
                 _logger.Error(e, "Error to save glide modulator settings");
                 IoC.Get<IWindowManager>().ShowError(RS.GlideModPowerViewModel_InternalSave_Caption, RS.GlideModPowerViewModel_InternalSave_Message, e);
+                _internalChange = true;
                 SetToUnknown();
+                _internalChange = false;
+                CanSave = false;
             }
             finally
             {
