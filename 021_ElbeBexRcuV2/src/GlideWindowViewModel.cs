@@ -105,9 +105,19 @@ namespace ElbeBex.RcuV2
             // awaited.
             IsBusy = true;
             StateMessage = RS.RcuV2_Create_A_Report;
-            await PrintHelper.GlideGenerateTelemetryReport(_settings, _host, _glide.DevicePath);
-            IsBusy = false;
-            StateMessage = null;
+            try
+            {
+                await PrintHelper.GlideGenerateTelemetryReport(_settings, _host, _glide.DevicePath);
+            }
+            catch (Exception e)
+            {
+                _logger.Warn(e, string.Format("Error to create telemetry report:{0}", e.Message));
+            }
+            finally
+            {
+                IsBusy = false;
+                StateMessage = null;
+            }
         }
         
         private async void ExportCmm()
