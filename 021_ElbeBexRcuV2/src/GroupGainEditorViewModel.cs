@@ -246,6 +246,7 @@ namespace ElbeBex.RcuV2
             // Cancels any earlier run before replacing the source.
             this._cancel?.Cancel();
             this._cancel = new CancellationTokenSource();
+            var token = this._cancel.Token;
             this.IsInProgress = true;
 
             // A failed reset is shown to the user but does not stop calibration.
@@ -255,8 +256,8 @@ namespace ElbeBex.RcuV2
             // batches of MaxParallelTasks. For example, 20 groups with 8 parallel tasks give
             // batches of 8, 8 and 4. Each batch waits for its slowest group. MaxParallelTasks must
             // be positive, because zero throws DivideByZeroException when the query is enumerated.
-            // Both MaxParallelTasks and _cancel.Token are read lazily, so a Start during the run
-            // affects later batches.
+            // MaxParallelTasks is read lazily, so a change during the run affects later batches.
+            // The token belongs to this run only.
             foreach (var tasks in this.Items
                 .GroupBy(c => c.Cell.AutoConfigGroup)
                 .Select(
@@ -264,7 +265,7 @@ namespace ElbeBex.RcuV2
                     new
                     {
                         group = i / this.MaxParallelTasks,
-                        task = new Func<Task>(() => this.RunOneByOne(v, config, this._cancel.Token))
+                        task = new Func<Task>(() => this.RunOneByOne(v, config, token))
                     })
                 .GroupBy(c => c.group))
             {
@@ -274,7 +275,16 @@ namespace ElbeBex.RcuV2
             }
             // Apply and the success message follow every run, whatever the individual cell
             // statuses, including after cancellation.
-            await this._apply();
+            try
+            {
+                await this._apply();
+            }
+            catch (Exception error)
+            {
+                this.IsInProgress = false;
+                IoC.Get<IWindowManager>().ShowError(this.DisplayName, error.Message, error);
+                return;
+            }
             this.IsInProgress = false;
             IoC.Get<IWindowManager>().ShowInfo(
                 RS.GroupGainEditorViewModel_InternalStart_SuccessCaption,
