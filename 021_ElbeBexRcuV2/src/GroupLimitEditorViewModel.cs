@@ -59,7 +59,7 @@ namespace ElbeBex.RcuV2
                 RoundingDecimals =1
             };
             // A new token source is made for every run. Cancel before the first Start finds no
-            // source and throws.
+            // source and does nothing.
             _cancel=new CancellationTokenSource();
             IsInProgress = true;
             ProgressCount=_groupEditCells.Length;
@@ -74,7 +74,15 @@ namespace ElbeBex.RcuV2
                 // and the first true result stops the retries.
                 while (attept < MaxConfigAttempt)
                 {
-                    var result = await cell.AutoConfig(config, _cancel.Token);
+                    bool result;
+                    try
+                    {
+                        result = await cell.AutoConfig(config, _cancel.Token);
+                    }
+                    catch (Exception)
+                    {
+                        result = false;
+                    }
                     if (result)
                         break;
                     attept++;
@@ -228,7 +236,7 @@ namespace ElbeBex.RcuV2
         {
             // Passing false lets every cancellation callback run before any exception is thrown
             // from them.
-            _cancel.Cancel(false);
+            _cancel?.Cancel(false);
         }
     }
 }
