@@ -41,8 +41,8 @@ namespace ElbeBex.RcuV2
       IsUnknown = false;
       // TotalHours keeps days in the hour count, e.g. 2 days 3 h 15 min gives 51 hours and 15
       // minutes.
-      Kit1Value = string.Format(RS.KitStatisticViewModel_TimeFormat, value.Value.Kit1.TotalHours, value.Value.Kit1.Minutes);
-      Kit2Value = string.Format(RS.KitStatisticViewModel_TimeFormat, value.Value.Kit2.TotalHours, value.Value.Kit2.Minutes);
+      Kit1Value = string.Format(RS.KitStatisticViewModel_TimeFormat, (int)value.Value.Kit1.TotalHours, value.Value.Kit1.Minutes);
+      Kit2Value = string.Format(RS.KitStatisticViewModel_TimeFormat, (int)value.Value.Kit2.TotalHours, value.Value.Kit2.Minutes);
     }
 
     private bool _isNormal;
@@ -153,6 +153,7 @@ namespace ElbeBex.RcuV2
       }
       catch (Exception e)
       {
+        CanResetStatistic = true;
         IoC.Get<IWindowManager>().ShowError(RS.KitStatisticViewModel_ResetStatistic_Caption, RS.KitStatisticViewModel_ResetStatistic_Message, e);
       }
     }
