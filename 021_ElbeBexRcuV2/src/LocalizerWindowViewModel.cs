@@ -68,26 +68,46 @@ namespace ElbeBex.RcuV2
 
 
         /// <summary>
-        /// async void: an exception from the report generation is not observed by the caller, and
-        /// IsBusy then stays true.
+        /// async void: an exception from the report generation is not observed by the caller, so it
+        /// is logged here and IsBusy is cleared.
         /// </summary>
         private async void ExportTelem()
         {
-            IsBusy = true;
-            StateMessage = RS.RcuV2_Create_A_Report;
-            // _loc is only set by CreateDriver, so exporting before the driver is created fails.
-            await PrintHelper.LocGenerateTelemetryReport(_settings, _host, _loc.DevicePath);
-            IsBusy = false;
-            StateMessage = null;
+            try
+            {
+                IsBusy = true;
+                StateMessage = RS.RcuV2_Create_A_Report;
+                // _loc is only set by CreateDriver, so exporting before the driver is created fails.
+                await PrintHelper.LocGenerateTelemetryReport(_settings, _host, _loc.DevicePath);
+            }
+            catch (Exception e)
+            {
+                _logger.Warn(e, $"Error to create report:{e.Message}");
+            }
+            finally
+            {
+                IsBusy = false;
+                StateMessage = null;
+            }
         }
 
         private async void ExportCmm()
         {
-            IsBusy = true;
-            StateMessage = RS.RcuV2_Create_A_Report;
-            await PrintHelper.LocGenerateControlModesMap(_settings, _host, _loc.DevicePath);
-            IsBusy = false;
-            StateMessage = null;
+            try
+            {
+                IsBusy = true;
+                StateMessage = RS.RcuV2_Create_A_Report;
+                await PrintHelper.LocGenerateControlModesMap(_settings, _host, _loc.DevicePath);
+            }
+            catch (Exception e)
+            {
+                _logger.Warn(e, $"Error to create report:{e.Message}");
+            }
+            finally
+            {
+                IsBusy = false;
+                StateMessage = null;
+            }
         }
 
         /// <summary>
