@@ -77,6 +77,7 @@ namespace ElbeBex.RcuV2
         public async void Init(IBeacon driver)
         {
             var c = await driver.Rcu.GetCard();
+            if (Volatile.Read(ref _isDisposed) != 0) return;
             ComplexStatus.Init(c);
             // All subscriptions share one token, so cancelling it in Dispose ends all of them
             // together.
