@@ -38,8 +38,9 @@ namespace ElbeBex.RcuV2
     {
       UpdateGainTextBox();
       // Cleared after the write-back; while IsEditing is still true, UpdateText skips the box, so
-      // the text is refreshed by the next property change rather than this one.
+      // the text is refreshed explicitly once editing ends.
       IsEditing = false;
+      UpdateText();
     }
 
     private void UpdateGainTextBox()
