@@ -43,9 +43,9 @@ namespace ElbeBex.RcuV2
     {
       double viewedValue;
 
-      // Parses with the current UI culture, so the decimal separator depends on the UI language;
+      // Parses with the current culture, the same one the text is formatted with;
       // unparseable text sets EditedValue to null.
-      if (double.TryParse(EditedValueTextBox.Text, NumberStyles.Any, CultureInfo.CurrentUICulture, out viewedValue))
+      if (double.TryParse(EditedValueTextBox.Text, NumberStyles.Any, CultureInfo.CurrentCulture, out viewedValue))
         EditedValue = viewedValue;
       else
         EditedValue = null;
