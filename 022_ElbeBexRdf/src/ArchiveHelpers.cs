@@ -90,9 +90,9 @@ namespace ElbeBex.Rdf
             }
             LogManager.Configuration.AddTarget(_uniqName, _fileTarget);
             LogManager.Configuration.LoggingRules.Add(_logginRule);
-            // Reload applies the added target and rule so the logger returned below writes to the
-            // new file.
-            LogManager.Configuration.Reload();
+            // Reconfiguring existing loggers applies the added target and rule so the logger
+            // returned below writes to the new file.
+            LogManager.ReconfigExistingLoggers();
             _logger = LogManager.GetLogger(loggerName);
         }
 
