@@ -66,7 +66,8 @@ namespace ElbeBex.Rdf
             // fit, the frame is dropped and logged instead of being sent in part.
             if (st.BytesToWrite < 5)
             {
-                Logger.write(this, eLogType.Warn, "Сообщение пеленгатора потеряно из за переполнения передающего буфера ");
+                if (Logger != null)
+                    Logger.write(this, eLogType.Warn, "Сообщение пеленгатора потеряно из за переполнения передающего буфера ");
                 return;
             }
 
