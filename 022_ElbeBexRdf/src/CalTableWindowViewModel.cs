@@ -137,8 +137,8 @@ namespace ElbeBex.Rdf
                 if (Equals(value, _selectedItem)) return;
                 _selectedItem = value;
 
-                // This throws when the selection is cleared to null.
-                _selectedItem.Update();
+                // Nothing is updated when the selection is cleared to null.
+                _selectedItem?.Update();
                 NotifyOfPropertyChange(() => SelectedItem);
             }
         }
@@ -170,19 +170,17 @@ namespace ElbeBex.Rdf
                     this.Items.Clear();
                 }
 
-                // Reopening the file that is already loaded returns here. By then the items may
-                // already have been cleared after the save prompt, and the title already shows the
-                // new name.
-                if (_driver != null && filePath == _driver.GetPath()) return;
+                // Reopening the file that is already loaded returns here while its tables are still
+                // shown. If they were cleared after the save prompt, the file is read again.
+                if (_driver != null && filePath == _driver.GetPath() && Items.Any()) return;
 
                 _driver = CalibTableHelper.GetRdf734CalibrationFromFile(_host, filePath, version: TableFormatVersion.Auto);
                 await UpdateTables();
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
-                // Rethrowing the inner exception loses its original stack trace. In an async void
-                // method it ends up on the dispatcher as an unhandled exception.
-                throw ex.InnerException;
+                WindowTitle = CalibrationRS.CalTableWindowViewModel_WinpdowTitle_CalibrationTables;
+                IoC.Get<IWindowManager>().ShowError(CalibrationRS.CalTableWindowViewModel_OpenDevice_TablesLoadedError, ex.Message, ex);
             }
         }
 
@@ -301,15 +299,21 @@ namespace ElbeBex.Rdf
             progressView.SetMessage(CalibrationRS.CalTableWindowViewModel_UpdateTables_PreReading);
             await Task.Factory.StartNew(() =>
             {
-                UpdateTablesAsync((freq, index, tableNumber, size) =>
+                try
                 {
-                    progressView.SetMessage(string.Format(CalibrationRS.CalTableWindowViewModel_ReadTableMessage, tableNumber, freq));
-                    progressView.SetProgress(index);
-                    progressView.Maximum = size;
+                    UpdateTablesAsync((freq, index, tableNumber, size) =>
+                    {
+                        progressView.SetMessage(string.Format(CalibrationRS.CalTableWindowViewModel_ReadTableMessage, tableNumber, freq));
+                        progressView.SetProgress(index);
+                        progressView.Maximum = size;
 
-                    ProgressMessage = string.Format(CalibrationRS.CalTableWindowViewModel_ReadTableMessage, tableNumber, freq);
-                }).Wait();
-                progressView.CloseAsync();
+                        ProgressMessage = string.Format(CalibrationRS.CalTableWindowViewModel_ReadTableMessage, tableNumber, freq);
+                    }).Wait();
+                }
+                finally
+                {
+                    progressView.CloseAsync();
+                }
             }, TaskCreationOptions.LongRunning);
         }
         /// <summary>
@@ -338,8 +342,9 @@ namespace ElbeBex.Rdf
                 // slots that need rewriting.
                 SetValueToFalse(ref this._isChanged);
                 // Empty or unreadable slots are queued in order. When a non-empty table turns up
-                // after one, both its own slot and the oldest queued slot are marked changed,
-                // because tables are listed compactly and the file's numbering no longer matches.
+                // after one, both its own slot and the oldest queued slot are marked changed, and
+                // its own slot is queued in turn, because tables are listed compactly and the
+                // file's numbering no longer matches.
                 Queue<int> emptyTableIndex = new Queue<int>();
                 for (var i = 0; i < count; i++)
                 {
@@ -362,6 +367,7 @@ namespace ElbeBex.Rdf
                                 _isChanged[i] = true;
                                 var pos = emptyTableIndex.Dequeue();
                                 _isChanged[pos] = true;
+                                emptyTableIndex.Enqueue(i);
                                 HasChanges = true;
                             }
                             // The view model is numbered by Items.Count, not by slot i. If slots 0
@@ -472,16 +478,21 @@ namespace ElbeBex.Rdf
                 }
 
                 var progressView = await DialogManager.ShowProgressAsync(_wnd, CalibrationRS.CalTableWindowViewModel_ExportToFile_Write, "");
-                await CalibTableHelper.UnloadTables(destDataSource, tables,
-                    (freq, index, tableNumber, size) =>
-                    {
-                        progressView.SetMessage(string.Format(CalibrationRS.CalTableWindowViewModel_SaveTablesForFreq,
-                            tableNumber, freq));
-                        progressView.SetProgress(index);
-                        progressView.Maximum = size;
-                    });
-
-                await progressView.CloseAsync();
+                try
+                {
+                    await CalibTableHelper.UnloadTables(destDataSource, tables,
+                        (freq, index, tableNumber, size) =>
+                        {
+                            progressView.SetMessage(string.Format(CalibrationRS.CalTableWindowViewModel_SaveTablesForFreq,
+                                tableNumber, freq));
+                            progressView.SetProgress(index);
+                            progressView.Maximum = size;
+                        });
+                }
+                finally
+                {
+                    await progressView.CloseAsync();
+                }
 
                 // Change flags are cleared only when the export went to the active source. A copy
                 // to another file leaves the editor's unsaved state unchanged.
@@ -532,20 +543,34 @@ namespace ElbeBex.Rdf
             if (dest != null)
             {
                 var progressView = await DialogManager.ShowProgressAsync(_wnd, CalibrationRS.CalTableWindowViewModel_ProgressViewTitle_Save, "");
-                await Task.Factory.StartNew(() =>
+                try
                 {
-                    // ExportToDeviceAsync resolves the device a second time. For the current
-                    // device it gets a fresh driver rather than _driver.
-                    ExportToDeviceAsync(tables, descDevice, (freq, index, tableNumber, size) =>
+                    await Task.Factory.StartNew(() =>
                     {
-                        progressView.SetMessage(string.Format(CalibrationRS.CalTableWindowViewModel_SaveTablesForFreq,
-                            tableNumber, freq));
-                        progressView.SetProgress(index);
-                        progressView.Maximum = size;
+                        try
+                        {
+                            // ExportToDeviceAsync resolves the device a second time. For the current
+                            // device it gets a fresh driver rather than _driver.
+                            ExportToDeviceAsync(tables, descDevice, (freq, index, tableNumber, size) =>
+                            {
+                                progressView.SetMessage(string.Format(CalibrationRS.CalTableWindowViewModel_SaveTablesForFreq,
+                                    tableNumber, freq));
+                                progressView.SetProgress(index);
+                                progressView.Maximum = size;
 
-                    }).Wait();
-                    progressView.CloseAsync();
-                }, TaskCreationOptions.LongRunning);
+                            }).Wait();
+                        }
+                        finally
+                        {
+                            progressView.CloseAsync();
+                        }
+                    }, TaskCreationOptions.LongRunning);
+                }
+                catch (Exception ex)
+                {
+                    IoC.Get<IWindowManager>().ShowError("", ex.GetBaseException().Message, ex);
+                    return;
+                }
             }
             else
             {
