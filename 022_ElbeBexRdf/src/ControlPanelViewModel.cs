@@ -67,7 +67,7 @@ namespace ElbeBex.Rdf
 
             // OnNext sets bound properties, so status updates are moved to the dispatcher that is
             // current when the constructor runs.
-            _statusSubscribe = _driver.Status.ObserveOnDispatcher().Subscribe(OnNext);
+            _statusSubscribe = _driver.Status.ObserveOnDispatcher().Subscribe(OnNext, OnError);
         }
 
         private bool _canOn;
@@ -112,18 +112,21 @@ namespace ElbeBex.Rdf
                 // error dialog appears.
                 await LogUserAction(ECommandEnum.On);
 
-                // IsInProgress and IsOnAction stay set after this returns. Only a SwitchedOn or
-                // SwitchingOff status clears them.
+                // IsInProgress and IsOnAction stay set after this returns normally. Only a SwitchedOn
+                // or SwitchingOff status clears them; a failed command clears them below.
                 await _driver.Switch(SwitchCommand.SwitchOn1, false);
             }
             catch (NullReferenceException)
             {
+                IsInProgress = IsOnAction = false;
             }
             catch (TimeoutException)
             {
+                IsInProgress = IsOnAction = false;
             }
             catch (Exception exception)
             {
+                IsInProgress = IsOnAction = false;
                 // Null-reference and timeout exceptions never reach this dialog; those two end the
                 // command silently.
                 _windowManager.ShowError("Ошибка", "Ошибка при выполнении команды: включение комплекта", exception);
