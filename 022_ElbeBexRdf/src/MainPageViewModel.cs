@@ -51,7 +51,7 @@ namespace ElbeBex.Rdf
             // Frames from channels not selected in ChannelFilter are dropped before buffering, so
             // a filter change takes effect on the next frame.
             _handlers.Push(driver.OnFrameAdd
-                .Where(d => ChannelFilter.IsSelected(d.ChannelNumber))
+                .Where(d => ChannelFilter != null && ChannelFilter.IsSelected(d.ChannelNumber))
                 .Buffer(_sampleTime)
                 .SelectMany(buff => from d in buff group d by d.ChannelNumber into d select d.Last())
                 .Subscribe((d) =>
