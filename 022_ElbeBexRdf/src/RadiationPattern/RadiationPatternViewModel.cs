@@ -200,7 +200,7 @@ namespace ElbeBex.Rdf.RadiationPattern
       {
         CurrentChannel = null;
       }
-      else if (CurrentChannel == null)
+      else if (CurrentChannel == null || !Channels.Contains(CurrentChannel))
       {
         CurrentChannel = Channels[0];
       }
