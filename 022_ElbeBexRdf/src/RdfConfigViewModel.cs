@@ -201,17 +201,24 @@ namespace ElbeBex.Rdf
 		/// </summary>
 		public async void CorrTable()
 		{
-			bool isSupportTableData =
-				await CalibTableHelper.IsSupportCalibrationDataSource(_host, _device.VirtualPath);
-			if (isSupportTableData)
+			try
 			{
-				var wnd = IoC.Get<CalTableWindowViewModel>();
-				await wnd.Init(_device.VirtualPath, _device.Vid);
-				IoC.Get<IWindowManager>().ShowWindow(wnd);
+				bool isSupportTableData =
+					await CalibTableHelper.IsSupportCalibrationDataSource(_host, _device.VirtualPath);
+				if (isSupportTableData)
+				{
+					var wnd = IoC.Get<CalTableWindowViewModel>();
+					await wnd.Init(_device.VirtualPath, _device.Vid);
+					IoC.Get<IWindowManager>().ShowWindow(wnd);
+				}
+				else
+				{
+					UploadFile();
+				}
 			}
-			else
+			catch (Exception ex)
 			{
-				UploadFile();
+				IoC.Get<IWindowManager>().ShowError("Ошибка", ex.Message, ex);
 			}
 		}
 		
@@ -304,13 +311,18 @@ namespace ElbeBex.Rdf
 			}
 			catch (FailException e)
 			{
-				// Only the read-only passport-mode failure is reported. Every other FailException
-				// is caught here and ends silently before the reload.
+				// The read-only passport-mode failure gets its own message; every other
+				// FailException is reported with the general write error before the reload.
 				if (e.ResultCode.getAsOuroborosCode() == eURBResultCode.UrbResult_PasportOnlyReadMode_Error)
 				{
 					IoC.Get<IWindowManager>().ShowError(
 						"Ошибка записи параметров",
 						"В данном режиме работы запись параметров невозможна", e);
+				}
+				else
+				{
+					IoC.Get<IWindowManager>()
+						.ShowError("Ошибка записи параметров", "Ошибка записи параметров пеленгатора", e);
 				}
 			}
 			catch (Exception ex)
