@@ -316,7 +316,7 @@ namespace ElbeBex.Rdf
 						//l4 does not support loader
 						if (_interfaceVersion.Major <= 1)
 						{
-							return null;
+							return Task.FromResult<IRdfFileUpload>(null);
 						}
 						_fileUploadIfc = new RdfFileUpload(_urb);
 						ToDisposeStack(_fileUploadIfc);
@@ -338,6 +338,7 @@ namespace ElbeBex.Rdf
 
 		public async Task DisposeAsync()
 		{
+			Thread.VolatileWrite(ref _disposeFlag, (byte)1);
 			// A ConcurrentStack enumerates last-pushed first, so items are disposed in the reverse
 			// order of registration, and one failed Dispose does not stop the rest.
 			foreach (var d in _handlers)
