@@ -106,10 +106,10 @@ namespace ElbeBex.Rdf
         public RdfExportService()
         {
             _logList = new NLogLoggerList(System.IO.Path.Combine(IoC.Get<IAppInfo>().AppDataFolder, "logs"));
-            // Both timers read the exporter list without taking _sync, so they can run while
+            // Both timers read the exporter list under _sync, so they do not run while
             // exporters are added or removed.
-            _timer = Observable.Interval(TimeSpan.FromSeconds(1)).Subscribe(_ => _exporters.ForEach(__ => __.SecondTick(_)));
-            _timer2 = Observable.Interval(TimeSpan.FromMilliseconds(100)).TimeInterval().Subscribe(_ => _exporters.ForEach(__ => __.Tick(_.Interval)));
+            _timer = Observable.Interval(TimeSpan.FromSeconds(1)).Subscribe(_ => { lock (_sync) _exporters.ForEach(__ => __.SecondTick(_)); });
+            _timer2 = Observable.Interval(TimeSpan.FromMilliseconds(100)).TimeInterval().Subscribe(_ => { lock (_sync) _exporters.ForEach(__ => __.Tick(_.Interval)); });
 
             // Frames are collected in one-second windows and only the last frame per device and
             // channel is logged, which caps log volume at one line per channel per second.
