@@ -25,6 +25,7 @@ namespace ElbeBex.Rdf
         private RdfAntennViewModelBase _antenna;
         private AntennTypeEnum _antennType;
         private bool _isVisible;
+        private int _running;
 
         public SelfControlWindowViewModel(IRdfDriver driver)
         {
@@ -109,7 +110,7 @@ namespace ElbeBex.Rdf
         public async Task Run()
         {
             // A second Start while a test is in progress is ignored.
-            if(IsBusy) return;
+            if(Interlocked.CompareExchange(ref _running, 1, 0) != 0) return;
 
             try
             {
@@ -161,6 +162,7 @@ namespace ElbeBex.Rdf
                 CanClose = true;
                 IsBusy = false;
                 CanStart = true;
+                Interlocked.Exchange(ref _running, 0);
             }
         }
         private void UpdateState(IRdfSelfControlData state)
