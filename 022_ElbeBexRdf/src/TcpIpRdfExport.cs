@@ -168,7 +168,9 @@ namespace ElbeBex.Rdf
             IsConnected = false;
             lock (_sync)
             {
-                // Clients are removed from the list but their connections are not closed here.
+                // Clients are closed and removed from the list.
+                foreach (var client in _clients)
+                    client.Close();
                 _clients.Clear();
                 if (_waitClientCancelToken != null)
                 {
