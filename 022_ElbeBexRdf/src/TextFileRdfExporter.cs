@@ -36,7 +36,7 @@ namespace ElbeBex.Rdf
             LogManager.Configuration.LoggingRules.Add(_logginRule);
             // The target is removed before it is added again, because two targets with the same
             // name cannot both be configured.
-            LogManager.Configuration.Reload();
+            LogManager.ReconfigExistingLoggers();
         }
 
         private void DisableLogger()
