@@ -239,7 +239,13 @@ namespace ElbeBex.UrbNet
         /// </summary>
         public Task Write(string id, Instance value)
         {
-            var res = Task.Factory.StartNew(() => _values[id] = value);
+            var res = Task.Factory.StartNew(() =>
+            {
+                lock (_lock)
+                {
+                    _values[id] = value;
+                }
+            });
             return res;
         }
 
