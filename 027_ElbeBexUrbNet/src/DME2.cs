@@ -280,7 +280,7 @@ namespace ElbeBex.UrbNet
         public bool IsDisposed { get; set; }
 
         /// <summary>
-        /// Only _kit1 is disposed; _kit2 is not touched here. IsDisposed becomes true even when
+        /// Both _kit1 and _kit2 are disposed. IsDisposed becomes true even when
         /// Init never ran and _kit1 is null.
         /// </summary>
         public async Task DisposeAsync()
@@ -288,6 +288,11 @@ namespace ElbeBex.UrbNet
             if (_kit1 != null)
             {
                 await _kit1.DisposeAsync();
+            }
+
+            if (_kit2 != null)
+            {
+                await _kit2.DisposeAsync();
             }
 
             IsDisposed = true;
