@@ -63,12 +63,11 @@ namespace ElbeBex.UrbNet
 
         private void AddNewStream(List<RttStream> streams, double absoluteMin, double absoluteMax, string title, string id, string limitFormatString, string valueFormatString, double min, double max, Func<Description, double> getter)
         {
-            // The middle limit is half the span, not the midpoint: for min 2 and max 10 it is 4,
-            // not 6.
-            var powerPum = new RttStream(absoluteMin, absoluteMax, null, title, id, limitFormatString, valueFormatString, new RttLimits(min, (max - min)/2, max));
-            // A getter that throws here ends this stream's subscription on the subject, so that
-            // reading stops updating.
-            _rtt.Where(a => a != null).Select(getter).Subscribe(powerPum.UpdateValue);
+            // The middle limit is the midpoint: for min 2 and max 10 it is 6.
+            var powerPum = new RttStream(absoluteMin, absoluteMax, null, title, id, limitFormatString, valueFormatString, new RttLimits(min, (min + max)/2, max));
+            // A getter that throws here marks this reading unknown for that snapshot; the
+            // subscription stays active.
+            _rtt.Where(a => a != null).Subscribe(a => { double v; try { v = getter(a); } catch (Exception) { powerPum.SetUnknownState(); return; } powerPum.UpdateValue(v); });
             _rtt.Where(a => a == null).Subscribe(_ => powerPum.SetUnknownState());
             streams.Add(powerPum);
         }
