@@ -51,7 +51,7 @@ namespace ElbeBex.UrbNet
     public void Dispose()
     {
       // Every cached member must be IDisposable, or the cast throws.
-      foreach (IDisposable obj in Members.Cast<IDisposable>())
+      foreach (IDisposable obj in Members.Values.Cast<IDisposable>())
       {
         obj.Dispose();
       }
