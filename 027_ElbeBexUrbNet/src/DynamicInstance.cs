@@ -101,7 +101,25 @@ namespace ElbeBex.UrbNet
             {
                 Instance item = ((ArrayInstance)_instance).getItem(index);
                 if (item == null) return base.TryGetIndex(binder, indexes, out result);
-                // Array elements are cached under their index as text, e.g. element 3 under "3",
+                switch (item.Class.MetaType)
+                {
+                    case eMetaType.Void:
+                        result = null;
+                        return true;
+                    case eMetaType.Integer:
+                        result = ((IntegerInstance) item).IntegerValue;
+                        return true;
+                    case eMetaType.Real:
+                        result = ((RealInstance) item).RealValue;
+                        return true;
+                    case eMetaType.String:
+                        result = ((StringInstance) item).StringValue;
+                        return true;
+                    case eMetaType.Enum:
+                        result = ((EnumInstance) item).EnumName;
+                        return true;
+                }
+                // Composite array elements are cached under their index as text, e.g. element 3 under "3",
                 // in the same dictionary as named members.
                 result = GetOrCreateItem(item, index.ToString());
                 return true;
