@@ -125,7 +125,10 @@ namespace ElbeBex.UrbNet
 
         public void ClearBuffer()
         {
-            _messages.Clear();
+            lock (_sync)
+            {
+                _messages.Clear();
+            }
         }
 
         public long MessageCount()
