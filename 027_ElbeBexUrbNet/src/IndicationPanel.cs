@@ -193,10 +193,10 @@ namespace ElbeBex.UrbNet
             try
             {
                 _currentInfo.Direction1Path = devicePath;
-                // The old driver is disposed but the field is kept until replaced, so GetState may
-                // still read it if this fails.
+                // The old driver is disposed but the field is kept until replaced or cleared by a
+                // null path, so GetState may still read it if this fails.
                 if (_rcu1 != null) await _rcu1.DisposeAsync();
-                if (devicePath == null) return;
+                if (devicePath == null) { _rcu1 = null; return; }
                 var di = await UrbNetHelper.GetMap(UrbNetService.Instance).GetDevice(devicePath);
                 _currentInfo.Direction1DeviceTitle = di.DisplayName;
                 _rcu1 = UrbNetHelper.GetRcu(UrbNetService.Instance);
@@ -288,6 +288,7 @@ namespace ElbeBex.UrbNet
         {
             _sendTimer.Dispose();
             _soundTimer.Dispose ();
+            if (_port != null) _port.Dispose();
 
             if (_rcu1 != null) await _rcu1.DisposeAsync();
             if (_rcu2 != null) await _rcu2.DisposeAsync();
@@ -308,7 +309,7 @@ namespace ElbeBex.UrbNet
             {
                 _currentInfo.Direction2Path = devicePath;
                 if (_rcu2 != null) await _rcu2.DisposeAsync();
-                if (devicePath == null) return;
+                if (devicePath == null) { _rcu2 = null; return; }
                 var di = await UrbNetHelper.GetMap(UrbNetService.Instance).GetDevice(devicePath);
                 _currentInfo.Direction2DeviceTitle = di.DisplayName;
                 _rcu2 = UrbNetHelper.GetRcu(UrbNetService.Instance);
