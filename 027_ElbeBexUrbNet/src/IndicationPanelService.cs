@@ -136,12 +136,13 @@ namespace ElbeBex.UrbNet {
     ///   Безопасные высвобождение ресурсов
     /// </summary>
     public Task DisposeAsync() {
-      // This runs on a pool thread, outside the dispatcher, and does not dispose the panels
-      // themselves.
+      // This runs on a pool thread, outside the dispatcher, and disposes the panels before the
+      // list is cleared.
       return Task.Factory.StartNew(() => {
         _itemAddSubject.Dispose();
         _itemRemoveSubject.Dispose();
         _itemUpdateSubject.Dispose();
+        foreach (var item in _items) item.Dispose();
         _items.Clear();
 
         IsDisposed = true;
