@@ -41,6 +41,7 @@ namespace ElbeBex.UrbNet
             {
                 Version = MarkerVersion.MarkerVer3;
                 await _urb.Init(virtualPath, "MarkerVer3");
+                CanReadWriteUserConfig = true;
             }
         }
 
@@ -65,8 +66,7 @@ namespace ElbeBex.UrbNet
                     new System.Collections.Generic.KeyValuePair<MarkerWorkModeEnum, string>(MarkerWorkModeEnum.FarMarker,
                         "Внешний (дальний) маркер"),
                 };
-            // CanReadWriteUserConfig is only turned on here. User config access therefore depends
-            // on this list having been requested for a Ver3 device.
+            // CanReadWriteUserConfig is also turned on when a Ver3 device is connected.
             if (Version == MarkerVersion.MarkerVer3)
             {
                 result.Add(new System.Collections.Generic.KeyValuePair<MarkerWorkModeEnum, string>(MarkerWorkModeEnum.UserType,
@@ -86,7 +86,7 @@ namespace ElbeBex.UrbNet
         public Task<ModulationManipulationConfig> ReadUserConfig()
         {
             if (!CanReadWriteUserConfig)
-                return null;
+                throw new InvalidOperationException("User config is not supported by this device");
 
             return _urb.Property("mmConfig").Read<ModulationManipulationConfig>();
         }
@@ -94,7 +94,7 @@ namespace ElbeBex.UrbNet
         public Task WriteUserConfig(ModulationManipulationConfig value)
         {
             if (!CanReadWriteUserConfig)
-                return null;
+                throw new InvalidOperationException("User config is not supported by this device");
 
             return _urb.Property("mmConfig").Write(value);
         }
@@ -117,7 +117,8 @@ namespace ElbeBex.UrbNet
         /// </summary>
         public async Task DisposeAsync()
         {
-            await _urb.DisposeAsync();
+            if (_urb != null)
+                await _urb.DisposeAsync();
 
             IsDisposed = true;
         }
