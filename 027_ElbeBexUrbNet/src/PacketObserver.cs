@@ -47,6 +47,7 @@ namespace ElbeBex.UrbNet
         /// </summary>
         public void Dispose()
         {
+            _cancel.Cancel();
             _cancel.Dispose();
             _onMessage.OnCompleted();
         }
