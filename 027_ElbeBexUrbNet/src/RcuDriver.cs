@@ -192,7 +192,7 @@ namespace ElbeBex.UrbNet
                                 break;
                             }
                         }
-                        Thread.Sleep(2000);
+                        await Task.Delay(2000);
                     }
                     catch (TimeoutException)
                     {}
@@ -203,13 +203,14 @@ namespace ElbeBex.UrbNet
 
         public bool IsDisposed { get; set; }
         /// <summary>
-        /// IsDisposed is set only at the end. Until then, ticks already running may still reach the
-        /// subjects.
+        /// IsDisposed is set before the subjects are disposed, so ticks already running stop
+        /// publishing.
         /// </summary>
         public async Task DisposeAsync()
         {
             _logger.Trace(string.Format("{0} disposing async", this));
 
+            IsDisposed = true;
             _statusSubject.Dispose();
             _connSubject.Dispose();
             _kitStatSubject.Dispose();
