@@ -52,9 +52,9 @@ namespace ElbeBex.UrbNet
                 _logger.Trace("{0} dispose async", this);
                 IsDisposed = true;
                 // Cached entries can be null when the interface lacked the name; such an entry
-                // would throw here.
-                _methods.ForEach(a => a.Value.Dispose());
-                _props.ForEach(a => a.Value.Dispose());
+                // is skipped here.
+                _methods.ForEach(a => a.Value?.Dispose());
+                _props.ForEach(a => a.Value?.Dispose());
             }).Task;
         }
 
@@ -149,21 +149,24 @@ namespace ElbeBex.UrbNet
                 throw new ArgumentNullException(nameof(name));
             }
 
-            lock (_sync)
+            // Synchronous Invoke; the lock is taken only on the dispatcher thread: a caller
+            // already on the dispatcher thread runs inline, a caller on another thread blocks
+            // until the dispatcher is free.
+            return Dispatcher.Invoke(() =>
             {
-                // A null result is cached too, so a missing name is not looked up again and later
-                // calls also return null.
-                if (!_methods.TryGetValue(name, out IUrbMethod ret))
+                lock (_sync)
                 {
-                    // Synchronous Invoke while holding the lock: a caller already on the
-                    // dispatcher thread runs inline, a caller on another thread blocks until the
-                    // dispatcher is free.
-                    ret = (IUrbMethod)Dispatcher.Invoke(new Func<string, IUrbMethod>(InternalCreateMethod), name);
-                    _methods.Add(name, ret);
-                }
+                    // A null result is cached too, so a missing name is not looked up again and later
+                    // calls also return null.
+                    if (!_methods.TryGetValue(name, out IUrbMethod ret))
+                    {
+                        ret = InternalCreateMethod(name);
+                        _methods.Add(name, ret);
+                    }
 
-                return ret;
-            }
+                    return ret;
+                }
+            });
         }
 
         /// <summary>
@@ -192,16 +195,19 @@ namespace ElbeBex.UrbNet
                 throw new ArgumentNullException(nameof(name));
             }
 
-            lock (_sync)
+            return Dispatcher.Invoke(() =>
             {
-                if (!_props.TryGetValue(name, out IUrbProperty ret))
+                lock (_sync)
                 {
-                    ret = (IUrbProperty)Dispatcher.Invoke(new Func<string, IUrbProperty>(InternalCreateProperty), name);
-                    _props.Add(name, ret);
-                }
+                    if (!_props.TryGetValue(name, out IUrbProperty ret))
+                    {
+                        ret = InternalCreateProperty(name);
+                        _props.Add(name, ret);
+                    }
 
-                return ret;
-            }
+                    return ret;
+                }
+            });
         }
 
         /// <summary>
