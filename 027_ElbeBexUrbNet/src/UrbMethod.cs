@@ -25,6 +25,7 @@ namespace ElbeBex.UrbNet
         private Instance _lastResult;
         private bool _isLastError;
         private Exception _lastError;
+        private int _running;
 
         public UrbMethod(iMethodRequest call)
         {
@@ -49,9 +50,9 @@ namespace ElbeBex.UrbNet
         {
             if (IsDisposed)
                 throw new ObjectDisposedException("Доступ к ликвидированному методу невозможен");
-            // IsBusy is checked here and set later on a worker thread, so two callers racing past
-            // this check can both start.
-            if (IsBusy)
+            // The running flag is taken atomically here and released when the worker finishes,
+            // so only one caller can start.
+            if (Interlocked.CompareExchange(ref _running, 1, 0) != 0)
                 throw new BusyOperationException("Couldn't call {0}. Wait until the previous operation complete.".FormatWith(this));
         }
 
@@ -71,10 +72,11 @@ namespace ElbeBex.UrbNet
                 // Copying arguments and sending go through the dispatcher because the request
                 // object belongs to its thread.
                 Dispatcher.Invoke(() => InternalCopyArgs(args));
+                _syncEvent.Reset();
                 Dispatcher.Invoke(() => _call.send(TimeOutOperation,null));
-                // If the wait runs out with no callback, the result fields keep the previous
-                // operation's values and those are returned.
-                _syncEvent.WaitOne(TimeOutOperation);
+                // If the wait runs out with no callback, the call fails with a timeout.
+                if (!_syncEvent.WaitOne(TimeOutOperation))
+                    throw new TimeoutException("Timeout to call {0}".FormatWith(this));
                 IsBusy = false;
                 // Rethrowing the stored exception replaces its stack trace with this one.
                 if (_isLastError) throw _lastError;
@@ -83,6 +85,7 @@ namespace ElbeBex.UrbNet
             finally
             {
                 IsBusy = false;
+                Interlocked.Exchange(ref _running, 0);
             }
         }
 
