@@ -66,7 +66,7 @@ namespace ElbeBex.UrbNet
             // The flag is set before the driver is disposed, so it reads true even when disposal
             // fails or is still pending.
             IsDisposed = true;
-            return _cfgIfc.DisposeAsync();
+            return _cfgIfc?.DisposeAsync() ?? Task.FromResult(0);
 
         }
 
@@ -78,16 +78,16 @@ namespace ElbeBex.UrbNet
             _cfgIfc = UrbNetHelper.GetUrb(UrbNetService.Instance);
             await _cfgIfc.Init(virtualPath, "CFG");
              this.Card = await UrbMethodHelper.CallWithArgs<CfgRepoCardResult>(_cfgIfc.Method("getRepositoryCard"), 0);
-            // Validity is checked before the result code, so an invalid card is reported as an
-            // internal error even when the result code is UnknownFolder.
-            if (!Card.Card.Valid)
-             { throw new CfgInternalDeviceException("Internal device error. Repository is invalid");}
-
             // An unknown folder means no repository exists for this device; it gets the same
             // exception type as an identity or hash mismatch, so callers can treat all three as
             // "no matching store" and fall back to CreateNew.
             if (Card.ResultCode.Value == ResultCodeV2Enum.UnknownFolder)
             { throw new CfgWrongRepoHashException("Complex folder not exist"); }
+
+            // Validity is checked after the unknown-folder result code, so a missing repository
+            // is not reported as an internal error.
+            if (!Card.Card.Valid)
+             { throw new CfgInternalDeviceException("Internal device error. Repository is invalid");}
 
 
             if (Card.ResultCode.Value != ResultCodeV2Enum.Ok)
