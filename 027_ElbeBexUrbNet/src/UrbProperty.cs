@@ -26,6 +26,7 @@ namespace ElbeBex.UrbNet
         private Instance _lastResult;
         private bool _isLastError;
         private Exception _lastError;
+        private int _busyFlag;
 
         public UrbProperty(iPropertyRequest get, iPropertyRequest set)
         {
@@ -58,6 +59,13 @@ namespace ElbeBex.UrbNet
                 throw new BusyOperationException("Couldn't {0} {1}. Wait until the previous operation complete.".FormatWith(action, this));
         }
 
+        private void EnterOperation(string action)
+        {
+            CheckBusy(action);
+            if (Interlocked.CompareExchange(ref _busyFlag, 1, 0) != 0)
+                throw new BusyOperationException("Couldn't {0} {1}. Wait until the previous operation complete.".FormatWith(action, this));
+        }
+
         #region Implementation of IPropertyInterface
 
         public PropertyInfo Info { get; private set; }
@@ -73,14 +81,15 @@ namespace ElbeBex.UrbNet
 
         private Instance InternalRead()
         {
-            CheckBusy("read");
+            EnterOperation("read");
             try
             {
                 IsBusy = true;
+                _syncEvent.Reset();
                 Dispatcher.Invoke(() => _get.send(TimeOutOperation,null));
-                // A timed-out wait leaves the previous result and error fields in place, so a
-                // stale result may be returned.
-                _syncEvent.WaitOne(TimeOutOperation);
+                // A timed-out wait raises a TimeoutException instead of returning old results.
+                if (!_syncEvent.WaitOne(TimeOutOperation))
+                    throw new TimeoutException("Timeout to read {0}.".FormatWith(this));
                 if (_isLastError) throw _lastError;
                 IsBusy = false;
                 return _lastResult;
@@ -92,6 +101,7 @@ namespace ElbeBex.UrbNet
             finally
             {
                 IsBusy = false;
+                Interlocked.Exchange(ref _busyFlag, 0);
             }
         }
 
@@ -142,16 +152,19 @@ namespace ElbeBex.UrbNet
 
         private Instance InternalWrite(Instance value)
         {
-            CheckBusy("write");
+            EnterOperation("write");
             try
             {
                 IsBusy = true;
-                // A failed copy records an ArgumentException and signals the handle, but the send
-                // still follows and its callback overwrites the stored outcome.
+                _syncEvent.Reset();
+                _isLastError = false;
+                // A failed copy records an ArgumentException, which is thrown before any send.
                 Dispatcher.Invoke(() => InternalCopyArgs(value));
+                if (_isLastError) throw _lastError;
                 // Write returns nothing useful; the reply's value is only stored in _lastResult.
                 Dispatcher.Invoke(() => _set.send(TimeOutOperation,null));
-                _syncEvent.WaitOne(TimeOutOperation);
+                if (!_syncEvent.WaitOne(TimeOutOperation))
+                    throw new TimeoutException("Timeout to write {0}.".FormatWith(this));
                 if (_isLastError) throw _lastError;
                 IsBusy = false;
                 return _lastResult;
@@ -159,6 +172,7 @@ namespace ElbeBex.UrbNet
             finally
             {
                 IsBusy = false;
+                Interlocked.Exchange(ref _busyFlag, 0);
             }
         }
 
@@ -173,7 +187,7 @@ namespace ElbeBex.UrbNet
                 _isLastError = true;
                 _lastResult = null;
                 _lastError = new ArgumentException($"Exception occured, when copy instance to write property {this}. Property instance:{value}. Input instance:{_set.Value}", exc);
-                // Set here leaves the handle signalled, so the following wait returns at once.
+                // Set here leaves the handle signalled; the next operation resets it before sending.
                 _syncEvent.Set();
             }
         }
