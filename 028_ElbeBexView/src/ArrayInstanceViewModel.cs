@@ -102,7 +102,7 @@ namespace ElbeBex.View
                 }
             });
 
-            CanRemoveItem = Items.Count > 0;
+            CanRemoveItem = Items.Count > 0 && !FixedLength;
             ItemCount = Items.Count;
         }
 
@@ -133,7 +133,7 @@ namespace ElbeBex.View
 
         private void RemoveVisualItem()
         {
-            if(CanRemoveItem)
+            if(Items.Count > 0)
                 Items.RemoveAt(Items.Count - 1);
         }
 
