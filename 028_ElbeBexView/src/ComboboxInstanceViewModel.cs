@@ -51,12 +51,12 @@ namespace ElbeBex.View
         }
 
         /// <summary>
-        /// Raises the change explicitly because the setter ignores null and would otherwise leave
-        /// the view showing the old item.
+        /// Resets the instance to its type default directly because the setter ignores null, then
+        /// raises the change so the view stops showing the old item.
         /// </summary>
         private void SetToUnknown()
         {
-            SelectedItem = null;
+            _instance.resetToDefault();
             NotifyOfPropertyChange(() => SelectedItem);
         }
 
@@ -90,8 +90,7 @@ namespace ElbeBex.View
 
         public EnumItem SelectedItem
         {
-            // Returns null when EnumName matches no item, for example after SetToUnknown or an
-            // unlisted value.
+            // Returns null when EnumName matches no item, for example an unlisted value.
             get { return Items.FirstOrDefault(a => a.Name == _instance.EnumName); }
             set
             {
