@@ -22,6 +22,7 @@ namespace ElbeBex.View
         private string _toolTip;
         private RttLimits _lastLimit;
         private double _lastValue;
+        private bool _valueKnown;
         private string _title;
         private string _description;
         
@@ -55,13 +56,15 @@ namespace ElbeBex.View
                         ? rttLimits.Max.ToString(CultureInfo.InvariantCulture)
                         : string.Format(LimitFormatString, rttLimits.Max);
 
-            // Re-judged against the last stored value, so a limit change alone can move the state.
-            UpdateState(_lastValue, _lastLimit);
+            // Re-judged against the last known value, so a limit change alone can move the state.
+            if (_valueKnown)
+                UpdateState(_lastValue, _lastLimit);
         }
 
         private void UpdateValue(double value)
         {
             _lastValue = value;
+            _valueKnown = true;
 
             Value = ValueFormatString.IsEmpty()
                         ? value.ToString(CultureInfo.InvariantCulture)
@@ -228,6 +231,7 @@ namespace ElbeBex.View
         private void SetValueUnknown()
         {
             // The stored number is kept; only the display and the states become unknown.
+            _valueKnown = false;
             Value = UnknownFormatString;
             MaxOverflow = OverflowState.Unknown;
             MinOverflow = OverflowState.Unknown;
