@@ -164,7 +164,7 @@ namespace ElbeBex.View
                 {
                     ValueState = ValueOverflowState.Normal;
                 }
-                if (LastValue.Value < LastLimits.WarningMin && LastValue.Value > LastLimits.ErrorMin)
+                if (LastValue.Value <= LastLimits.WarningMin && LastValue.Value > LastLimits.ErrorMin)
                 {
                     ValueState = ValueOverflowState.MinWarning;
                 }
