@@ -291,12 +291,13 @@ namespace Tormeno.UDDB
         }
 
         /// <summary>
-        /// Clears records and context but not dup_map or langs, so counts and language masks build
+        /// Clears records, duplicate counts and context but not langs, so language masks build
         /// up across runs.
         /// </summary>
         void iAnalyzerCollector.start()
         {
             records.Clear();
+            dup_map.Clear();
             types.Clear();
             selected_interface = null;
             selected_device = null;
