@@ -247,12 +247,16 @@ namespace Tormeno.UDDB
 
         /// <summary>
         /// Writes the count byte only for variable arrays, mirroring the binary deserialize. A
-        /// count above 255 would be truncated by the byte cast.
+        /// count above 255 does not fit the count byte, so nothing is written and false is returned.
         /// </summary>
         public override bool serialize(BinaryStream st, Instance inst)
         {
             if (this.length == 0)
+            {
+                if (inst.ItemCount > 255)
+                    return false;
                 st.push_byte((byte)inst.ItemCount);
+            }
 
             for (int i = 0; i < inst.ItemCount; i++)
                 inst[i].serialize(st);
