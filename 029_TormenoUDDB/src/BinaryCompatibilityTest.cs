@@ -562,12 +562,12 @@ namespace Tormeno.UDDB
         }
 
         /// <summary>
-        /// Arguments are matched by position. Indexing a with reference indices assumes a has at
-        /// least as many arguments; a different count is NotEqual either way.
+        /// Arguments are matched by position. Only positions present in both lists are
+        /// compared; a different count is NotEqual either way.
         /// </summary>
         private static void compareArgs(ArgumentList reference, ArgumentList a, Report rep, CompareOptions op)
         {
-            for (int x = 0; x < reference.Count; x++)
+            for (int x = 0; x < reference.Count && x < a.Count; x++)
             {
                 string name = reference.getName(x);
                 Tormeno.UDDB.Type fat = reference.getType(x);
