@@ -199,13 +199,12 @@ namespace Tormeno.UDDB
                         }
                         if (tok.check(IfcTokens.UpBracket) == false)
                         {
-                            // With optional args, a token other than '(' leaves state on Colon and
-                            // returns Ok, so that token is consumed and never seen by Colon; "node
-                            // x" works only when the line end comes next.
+                            // With optional args, a token other than '(' is handed on to Colon
+                            // without being consumed.
                             if (OptionalArgs)
                             {
                                 state = State.Colon;
-                                break;
+                                goto case State.Colon;
                             }
                             Host.error(getPath(), "Хочу символ '(', а вижу " + tok.ToString(), tok.Line);
                             return PushResult.Error;
