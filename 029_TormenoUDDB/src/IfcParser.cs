@@ -175,9 +175,11 @@ namespace Tormeno.UDDB
                             {
                                 // Peeks one byte for a signed number and then steps back. At end
                                 // of stream ReadByte returns -1, which the cast turns into 255, so
-                                // that case is not a digit.
-                                byte digit_tst = (byte)file.ReadByte();
-                                file.Position -= 1;
+                                // that case is not a digit and there is no byte to step back over.
+                                int peeked = file.ReadByte();
+                                byte digit_tst = (byte)peeked;
+                                if (peeked != -1)
+                                    file.Position -= 1;
                                 if (Char.IsDigit((char)digit_tst))
                                 {
                                     buff.Append((char)ch);
@@ -285,6 +287,8 @@ namespace Tormeno.UDDB
                     case State.Comment:
                         if (ch == '\n' || ch == '\r')
                         {
+                            if (ch == '\n')
+                                ++line;
                             state = State.Wait;
                             return new IfcToken(IfcTokens.NewLine);
                         }
@@ -327,7 +331,9 @@ namespace Tormeno.UDDB
                         else
                         // simple comment
                         {
-                            byte old = 0;
+                            byte old = ch;
+                            if (ch == '\n')
+                                ++line;
                             while (file.Position < file.Length)
                             {
                                 byte b = (byte)file.ReadByte();
@@ -347,6 +353,8 @@ namespace Tormeno.UDDB
                         // newline itself is consumed. No NewLine token is emitted for that line.
                         if (ch == '\n' || ch == '\r')
                         {
+                            if (ch == '\n')
+                                ++line;
                             state = State.Wait;
                             return new IfcToken(IfcTokens.Attr, enc1251.GetString(byte_array, 0, count));
                         }
