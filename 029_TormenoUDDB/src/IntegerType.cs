@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using Tormeno.UDDB.Libs;
 
@@ -213,9 +214,14 @@ namespace Tormeno.UDDB
             if(tok_type == Libs.StringStream.Token.IntegerDigit ||
                 tok_type == Libs.StringStream.Token.RealDigit)
             {
-                // Goes through the String setter, so a real-number token that long.TryParse
-                // rejects resets the instance to its default.
-                inst.String = tok;
+                // Integer tokens go through the String setter; real-number tokens go through the
+                // Real setter, which truncates them.
+                double real;
+                if(tok_type == Libs.StringStream.Token.RealDigit &&
+                    double.TryParse(tok, NumberStyles.Float, CultureInfo.InvariantCulture, out real))
+                    inst.Real = real;
+                else
+                    inst.String = tok;
                 return true;
             }
 
