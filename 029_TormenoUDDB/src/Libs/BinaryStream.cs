@@ -49,11 +49,14 @@ namespace Tormeno.UDDB.Libs
         }
         public void pop(BinaryStream dest)
         {
-            pop(dest.pool, dest.WritePosition, Length);
+            int n = Length;
+            pop(dest.pool, dest.WritePosition, n);
+            dest.rw_inx += n;
         }
         public void pop(BinaryStream dest, int count)
         {
             pop(dest.pool, dest.WritePosition, count);
+            dest.rw_inx += count;
         }
         public byte pop_byte()
         {
