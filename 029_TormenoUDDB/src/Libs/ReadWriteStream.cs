@@ -139,7 +139,7 @@ namespace Tormeno.UDDB.Libs
             {
                 if (n.Name == "file")
                 {
-                    name = n.Attributes["name"].Value + ": " + name.Substring(1);
+                    name = n.Attributes["name"].Value + ": " + (name.Length > 0 ? name.Substring(1) : name);
                     break;
                 }
 
@@ -162,7 +162,7 @@ namespace Tormeno.UDDB.Libs
         /// </summary>
         public int read_getLineNumber()
         {
-            if (rnode == null)
+            if (rnode == null || rnode.Attributes == null)
             {
                 return -1;
             }
