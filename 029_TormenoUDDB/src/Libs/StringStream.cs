@@ -395,9 +395,9 @@ namespace Tormeno.UDDB.Libs
                 }
 
                 // A trailing '.' with no digits after it is given back so it can be read as a Dot
-                // token; "5." yields IntegerDigit "5" then Dot. If the loop ended on the last
-                // character this check sees that character.
-                if (c == '.')
+                // token; "5." yields IntegerDigit "5" then Dot. The check looks at the last
+                // character taken into the number.
+                if (buff[rd_inx - 1] == '.')
                 {
                     rd_inx--;
                     real_digit = false;
@@ -664,6 +664,11 @@ namespace Tormeno.UDDB.Libs
             Token t = pop_token(out string s);
             if (t == Token.IntegerDigit || t == Token.Token)
             {
+                while (t == Token.IntegerDigit && rd_inx < rw_inx && HexChar2Int(buff[rd_inx]) != -1)
+                {
+                    s += buff[rd_inx++];
+                    rollback_count++;
+                }
                 return parseHex(s, out value);
             }
 
@@ -1047,7 +1052,7 @@ namespace Tormeno.UDDB.Libs
             }
             if (length < 0)
             {
-                length = rw_inx - rd_inx;
+                length = rw_inx - start;
             }
 
             if ((length <= 0) || (start >= rw_inx))
