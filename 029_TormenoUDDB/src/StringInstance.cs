@@ -66,11 +66,11 @@ namespace Tormeno.UDDB
                     return 0;
                 }
             }
-            // Integer and Real setters write this.value directly, bypassing the fixed-width
-            // truncation in String.
+            // Integer and Real setters go through String, so the fixed-width
+            // truncation applies to them as well.
             set
             {
-                this.value = value.ToString();
+                String = value.ToString();
             }
         }
 
@@ -90,7 +90,7 @@ namespace Tormeno.UDDB
             }
             set
             {
-                this.value = value.ToString();
+                String = value.ToString();
             }
         }
 
