@@ -73,6 +73,7 @@ namespace Tormeno.UDDB
                 } else if( length < 0 || length > 255) {
                     Type.error(this, st.src_line, "Значение параметра 'length' должно быть в диапазане [0, 255].");
                 }
+                size = length;
             }
 
             if (st.max != null)
@@ -121,6 +122,7 @@ namespace Tormeno.UDDB
             StringType b = (StringType)base_type;
             base.copyFrom(b);
             length = b.length;
+            def = b.def;
         }
         #endregion
 
