@@ -135,7 +135,7 @@ namespace Tormeno.UDDB.Libs
         public string read_getPosition()
         {
             string name = String.Empty;
-            for (var n = rnode; n != null; n = n.ParentNode)
+            for (var n = rnode; n != null && n.Attributes != null; n = n.ParentNode)
             {
                 if (n.Name == "file")
                 {
