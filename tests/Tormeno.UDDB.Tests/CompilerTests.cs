@@ -92,6 +92,18 @@ namespace Tormeno.UDDB.Tests
         }
 
         [Fact]
+        public void Comments_keep_the_line_count_and_an_empty_block_comment_closes()
+        {
+            File.WriteAllText(Path.Combine(src, "bad.ifc"),
+                "interface Bad\n{\n    // note\n    /*\n    */\n    id = 5 /**/\n    propertee u8 x\n}\n");
+            var log = new Log();
+
+            uddbc(log, "/c", "/s:" + src, "/b:" + bin, "/l:ru");
+
+            Assert.Contains(log.Lines, l => l.Contains("строке: 7") && l.Contains("propertee"));
+        }
+
+        [Fact]
         public void Validation_fails_on_a_file_that_is_not_an_image()
         {
             File.WriteAllText(UDDB.getImageName(bin, "ru"), "not an image");
