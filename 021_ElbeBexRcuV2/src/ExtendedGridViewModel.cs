@@ -375,8 +375,8 @@ namespace ElbeBex.RcuV2
         {
             // The sampler is disposed first so no poll starts on rows that are being disposed.
             _rttSampler?.Dispose();
-            // Disposing the source does not cancel it, so the menu subscriptions tied to its token
-            // are not ended here.
+            // Cancelling ends the menu subscriptions tied to the token before the source is disposed.
+            CloseWindowCancel.Cancel();
             CloseWindowCancel.Dispose();
             foreach (var row in Items)
                 row.Dispose();
