@@ -29,8 +29,8 @@ namespace ElbeBex.RcuV2
         private readonly IAuthService _authService;
         private readonly TormenoTracer _consoleTracer;
         /// <summary>
-        /// Cancelled by nothing shown here; every subscription and handler registration below is
-        /// tied to this token so cancelling it detaches them all at once.
+        /// Cancelled in Dispose; every subscription and handler registration below is tied to this
+        /// token so cancelling it detaches them all at once.
         /// </summary>
         protected CancellationTokenSource Cancel = new CancellationTokenSource();
         private IBeacon _driver;
@@ -462,6 +462,7 @@ namespace ElbeBex.RcuV2
         {
             _logger.Trace("Dispose current RCU window {0}", ProfileType);
 
+            Cancel.Cancel();
             RightPanel?.Dispose();
             // Widgets are disposed after the right panel and before the driver they may use.
             Items.ForEach(c => c.Dispose());
