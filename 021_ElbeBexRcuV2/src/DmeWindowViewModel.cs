@@ -102,9 +102,19 @@ namespace ElbeBex.RcuV2
         {
             this.IsBusy = true;
             this.StateMessage = RS.RcuV2_Create_A_Report;
-            await PrintHelper.DmeGenerateControlModesMap(this._settings, this._host, this._dme.DevicePath);
-            this.IsBusy = false;
-            this.StateMessage = null;
+            try
+            {
+                await PrintHelper.DmeGenerateControlModesMap(this._settings, this._host, this._dme.DevicePath);
+            }
+            catch (Exception error)
+            {
+                this._logger.Error(error, $"Error export control modes report:{error.Message}");
+            }
+            finally
+            {
+                this.IsBusy = false;
+                this.StateMessage = null;
+            }
         }
 
         /// <summary>
