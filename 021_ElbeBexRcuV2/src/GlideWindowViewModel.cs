@@ -124,9 +124,19 @@ namespace ElbeBex.RcuV2
         {
             IsBusy = true;
             StateMessage = RS.RcuV2_Create_A_Report;
-            await PrintHelper.GlideGenerateControlModesMap(_settings, _host, _glide.DevicePath);
-            IsBusy = false;
-            StateMessage = null;
+            try
+            {
+                await PrintHelper.GlideGenerateControlModesMap(_settings, _host, _glide.DevicePath);
+            }
+            catch (Exception e)
+            {
+                _logger.Warn(e, string.Format("Error to create control modes report:{0}", e.Message));
+            }
+            finally
+            {
+                IsBusy = false;
+                StateMessage = null;
+            }
         }
         
         private void ResetStatistic()
