@@ -46,6 +46,31 @@ namespace ElbeBex.RcuV2.Tests
     }
 
     [Fact]
+    public void The_environment_shows_a_tripped_smoke_or_movement_sensor_as_an_error()
+    {
+      var vm = new EnvironmentViewModel();
+      var status = new ComplexStatus();
+      status.Env.Status.EsSmokeSensor = true;
+
+      vm.OnNext(new Sample<ComplexStatus>(status));
+
+      Assert.Equal(RS.EnvironmentViewModel_EsSmokeSensor_Fire, vm[RS.EnvironmentViewModel_EsSmokeSensor].Value);
+      Assert.Equal(StateEnum.Error, vm[RS.EnvironmentViewModel_EsSmokeSensor].State);
+      Assert.Equal(StateEnum.Normal, vm[RS.EnvironmentViewModel_EsMovementSensor].State);
+    }
+
+    [Fact]
+    public void The_kit_work_time_shows_whole_hours_and_minutes()
+    {
+      var vm = new KitStatisticViewModel(new TestAuth());
+
+      vm.OnNext(new Sample<KitStat>(new KitStat(new TimeSpan(2, 45, 0), new TimeSpan(1, 2, 10, 0))));
+
+      Assert.Equal(string.Format(RS.KitStatisticViewModel_TimeFormat, 2, 45), vm.Kit1Value);
+      Assert.Equal(string.Format(RS.KitStatisticViewModel_TimeFormat, 26, 10), vm.Kit2Value);
+    }
+
+    [Fact]
     public void Auto_limits_set_the_average_plus_minus_the_deltas_rounded()
     {
       var own = net.Loc.getInterface("LocV2");
