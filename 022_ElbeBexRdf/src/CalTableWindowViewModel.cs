@@ -118,7 +118,17 @@ namespace ElbeBex.Rdf
                 _driver = driver;
                 // Loading needs the window to be shown for the progress dialog, so it is deferred
                 // until OnViewReady runs the queued actions.
-                _executeWhenViewLoaded.Push(async () => await UpdateTables());
+                _executeWhenViewLoaded.Push(async () =>
+                {
+                    try
+                    {
+                        await UpdateTables();
+                    }
+                    catch (Exception ex)
+                    {
+                        IoC.Get<IWindowManager>().ShowError(CalibrationRS.CalTableWindowViewModel_Init_TablesEditorLoadedError, ex.Message, ex);
+                    }
+                });
             }
             catch (Exception ex)
             {
@@ -202,7 +212,7 @@ namespace ElbeBex.Rdf
                     this.Items.Clear();
                 }
 
-                if (_driver != null && device.VirtualPath == _driver.GetPath()) return;
+                if (_driver != null && device.VirtualPath == _driver.GetPath() && Items.Any()) return;
 
                 var driver = await CalibTableHelper.GetRdf734CalibrationFromDevice(_host, device.VirtualPath);
 
