@@ -163,9 +163,11 @@ namespace ElbeBex.Rdf
             }
             catch (TimeoutException)
             {
+                IsInProgress = IsOffAction = false;
             }
             catch (Exception exception)
             {
+                IsInProgress = IsOffAction = false;
                 // Only timeouts are silenced on this path.
                 _windowManager.ShowError("Ошибка", "Ошибка при выполнении команды: выключение комплекта", exception);
             }
