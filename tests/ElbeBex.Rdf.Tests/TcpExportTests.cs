@@ -39,5 +39,32 @@ namespace ElbeBex.Rdf.Tests
         Assert.EndsWith("}\r", text);
       }
     }
+
+    /// <summary>
+    /// Disposing the exporter closes its clients' connections: a connected client reads the end of
+    /// the stream instead of waiting on a socket that stays open.
+    /// </summary>
+    [Fact]
+    public void DisposeClosesConnectedClients()
+    {
+      var settings = TcpIpRdfSettings.GetDefaultSettings();
+      settings.LocalAddress = "127.0.0.1";
+      settings.LocalPort = 16202;
+      var exporter = new TcpIpRdfExporter(new RdfExportSettings
+      {
+        Type = RdfExportType.TcpIp, Id = Guid.NewGuid(), DevicePath = "1.2", Custom = settings.Save()
+      });
+      using (var client = new TcpClient("127.0.0.1", 16202))
+      {
+        client.ReceiveTimeout = 5000;
+        var deadline = DateTime.Now.AddSeconds(5);
+        while (exporter.GetInfo().Description?.EndsWith(": 1") != true && DateTime.Now < deadline)
+          Thread.Sleep(50);
+
+        exporter.Dispose();
+
+        Assert.Equal(0, client.GetStream().Read(new byte[16], 0, 16));
+      }
+    }
   }
 }
