@@ -66,6 +66,8 @@ namespace CommonKit.Tests
                 var bad = Assert.Throws<AclArgumentException>(() => acl.CreateUser(Admin, new AclUserCreate("1bob", "users", "Bob", "Secret1")));
                 Assert.Equal("Uid", bad.FieldName);
                 Assert.Throws<AclArgumentException>(() => acl.CreateUser(Admin, new AclUserCreate("bob", "users", "Bob", "weak")));
+                // A password needs an upper-case letter too.
+                Assert.Throws<AclArgumentException>(() => acl.CreateUser(Admin, new AclUserCreate("bob", "users", "Bob", "secret1")));
                 Assert.Throws<AclAccessForbiddenException>(() => acl.CreateUser("root", new AclUserCreate("eve", "users", "Eve", "Secret1")));
             }
         }

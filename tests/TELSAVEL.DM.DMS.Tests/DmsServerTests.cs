@@ -52,6 +52,19 @@ namespace TELSAVEL.DM.DMS.Tests
         }
 
         [Fact]
+        public void Control_is_answered_while_the_configuration_failed_to_load()
+        {
+            using (var loop = new DmsLoop(fx))
+            {
+                loop.configure(("objA1", v => { v.enabled = 1; v.path = "x"; }));
+                Assert.Equal(eDMState.ConfigurationFailed, loop.Host.DM.State);
+
+                int h = Handle.makeGroup(0).Value, cmd = (int)eCommand.On1;
+                Assert.Equal((int)eControlResultCode.UnknownHandle, (int)loop.call("control", a => { a["h"].Value = h; a["cmd"].Value = cmd; a["safe_code"].Value = code(h, cmd); }).RetValue.Value);
+            }
+        }
+
+        [Fact]
         public void Group_state_change_reaches_the_ils_telegram_on_a_tcp_client()
         {
             using (var loop = new DmsLoop(fx))
