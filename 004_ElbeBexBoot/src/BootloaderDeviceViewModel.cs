@@ -254,11 +254,11 @@ namespace ElbeBex.Boot
       {
         var sw = new Stopwatch();
         sw.Start();
+        IsInProcess = true;
         var deviceInfo = await UpdateDeviceInfo();
         if (deviceInfo == null)
           throw new Exception(RS.BootloaderDeviceViewModel_UpdateDeviceInfoError);
         Progress = 0;
-        IsInProcess = true;
         // When the format option is off, the image is removed only if the device reports it exists
         // (Rc OK); otherwise nothing is erased and the step still succeeds.
         if (burnOptions.FormatStroage)
@@ -491,10 +491,10 @@ namespace ElbeBex.Boot
       {
         var sw = new Stopwatch();
         sw.Start();
+        IsInProcess = true;
         var deviceInfo = await UpdateDeviceInfo().ConfigureAwait(false);
         if (deviceInfo == null)
           throw new Exception(RS.BootloaderDeviceViewModel_UpdateDeviceInfoError);
-        IsInProcess = true;
         Progress = 0;
 
         if (deviceInfo.ImplementIfc.Contains("BOOT"))
