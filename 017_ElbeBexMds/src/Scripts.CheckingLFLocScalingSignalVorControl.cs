@@ -60,9 +60,9 @@ namespace ElbeBex.Mds
             await TektronixDriverHelper.SetCommonParameters(Oscilloscope.Driver, ChannelEnum.Ch1, CouplingEnum.Dc, TriggerMode.Auto, 0);
             await TektronixDriverHelper.SetPositionParameters(Oscilloscope.Driver, ChannelEnum.Ch1, 0.010, 0, 5, 0);
             await MdsHelper.SetOscilloscopeVor(Ascd.Driver, EVorCommutationEnum.CourseAndMark, progress);
-            // Unlike the control-signal script, a failed mode change here does not stop the
-            // script, so readings are taken in whatever mode the unit is actually in.
-            await SetStandbyMode(progress);
+            // A failed mode change stops the script before any reading is taken.
+            if (!await SetStandbyMode(progress))
+                return ScriptResult.Error;
             await Wait(2, progress);
 
             // The standby level is treated as the minimum and the self-test level as the maximum.
@@ -87,7 +87,8 @@ namespace ElbeBex.Mds
             // otherwise the mean would be taken with AC coupling at 0.2 V/div.
             await Oscilloscope.Driver.SetCoupling(ChannelEnum.Ch1, CouplingEnum.Dc);
             await Oscilloscope.Driver.SetVerticalScale(ChannelEnum.Ch1, 5);
-            await SetSelfTestMode(progress);
+            if (!await SetSelfTestMode(progress))
+                return ScriptResult.Error;
             await Wait(5, progress);
             var mean_max = await Oscilloscope.Driver.GetMean(ChannelEnum.Ch1);
             progress(string.Format("НЧ нормирующий Курсовой. Уровень, макс.: {0}", GetStringValue(mean_max, 2)));
