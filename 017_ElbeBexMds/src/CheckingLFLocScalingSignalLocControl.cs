@@ -69,7 +69,8 @@ namespace ElbeBex.Mds
             // The oscilloscope must be switched to the LF line before any reading, or channel 1
             // measures whatever was routed before.
             await MdsHelper.SetOscilloscopeIls(Ascd.Driver, Net.Services.ASCD.EIlsCommutationEnum.nch, progress);
-            await SetStandbyMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Loc);
+            if (!await SetStandbyMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Loc))
+                return ScriptResult.Error;
 
             // Lets the output and the scope settle after the mode change before the first mean is
             // taken.
@@ -98,7 +99,8 @@ namespace ElbeBex.Mds
             await Oscilloscope.Driver.SetCoupling(ChannelEnum.Ch1, CouplingEnum.Dc);
             await Oscilloscope.Driver.SetVerticalScale(ChannelEnum.Ch1, 5);
 
-            await SetSelfTestMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Loc);
+            if (!await SetSelfTestMode(progress, Net.Services.Gspn1.Cuba.CurrDevTypeEnum.Loc))
+                return ScriptResult.Error;
 
             // Waits longer than in standby, as self-test needs more time to bring the output to
             // its level.
