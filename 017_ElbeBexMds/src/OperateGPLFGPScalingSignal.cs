@@ -69,7 +69,8 @@ namespace ElbeBex.Mds
 
             // Standby mode with the generator on the standby commutation gives the "min" baseline
             // level.
-            await SetStandbyMode(progress, CurrDevTypeEnum.Gp);
+            if (!await SetStandbyMode(progress, CurrDevTypeEnum.Gp))
+                return ScriptResult.Error;
             await Wait(2, progress);
             var mean_min = await Oscilloscope.Driver.GetMean(Drivers.ChannelEnum.Ch1, true);
             progress(string.Format("НЧ нормирующий Глиссадный. Уровень, мин.: {0}", GetStringValue(mean_min, 2)), null);
