@@ -78,7 +78,8 @@ namespace ElbeBex.Mds
 			//Включаем режим ответчика от ВОР маяка. Устанавливаем основной вход 
 			//(здесь можно В ПРИНИПЕ НИЧЕГО НЕ НАСТРАИВАТЬ В ГСПН1, просто не трогать его установки)
 			//Включаем режим "Работа" в ГСПН1
-			await this.SetStandbyMode(progress, CurrDevTypeEnum.CYBA_VOR);
+			if (!await this.SetStandbyMode(progress, CurrDevTypeEnum.CYBA_VOR))
+				return ScriptResult.Error;
 			// The output settles for two seconds in standby before the no-signal level is read.
 			await this.Wait(2, progress);
 
