@@ -146,9 +146,9 @@ namespace ElbeBex.Mds
                 // Проверка выходных напряжений вторичных источников питания
                 foreach (var tmp in _voltTestCom)
                 {
-                    // Cancellation only records Unknown; the loop still runs the measurement, and
-                    // the Unknown then pulls GetMinResult down.
-                    if (cancel.IsCancellationRequested) ResultCollection.Add(ScriptResult.Unknown);
+                    // Cancellation records Unknown and stops the loop; the Unknown then pulls
+                    // GetMinResult down.
+                    if (cancel.IsCancellationRequested) { ResultCollection.Add(ScriptResult.Unknown); break; }
                     
                     await VoltageTest(channel, tmp, _voltTestImg[tmp.Key], progress);
                 }
@@ -164,7 +164,7 @@ namespace ElbeBex.Mds
 
                 foreach (var tmp in _pulseTestCom)
                 {
-                    if (cancel.IsCancellationRequested) ResultCollection.Add(ScriptResult.Unknown);
+                    if (cancel.IsCancellationRequested) { ResultCollection.Add(ScriptResult.Unknown); break; }
 
                     await PulseLevelTest(channel, tmp, _pulseTestImg[tmp.Key], progress);
                 }
