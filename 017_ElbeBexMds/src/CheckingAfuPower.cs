@@ -101,10 +101,11 @@ namespace ElbeBex.Mds
 
                 await Oscilloscope.Driver.SetCommonParameters(ch, CouplingEnum.Dc, TriggerMode.Auto);
 
-                // Cancellation only records an Unknown result. The test still goes on to measure.
+                // Cancellation records an Unknown result in place of the measurement.
                 if (cancel.IsCancellationRequested)
                     ResultCollection.Add(ScriptResult.Unknown);
-                await VoltageTest(ch, _voltTestCom, progress);
+                else
+                    await VoltageTest(ch, _voltTestCom, progress);
 
                 #endregion
 
@@ -118,7 +119,8 @@ namespace ElbeBex.Mds
 
                 if (cancel.IsCancellationRequested)
                     ResultCollection.Add(ScriptResult.Unknown);
-                await PulseLevelTest(ch, _pulseTestCom, progress);
+                else
+                    await PulseLevelTest(ch, _pulseTestCom, progress);
 
                 #endregion
 
@@ -132,8 +134,8 @@ namespace ElbeBex.Mds
                 throw;
             }
 
-            // The overall result is computed from ResultCollection, which holds one entry per test
-            // plus any Unknown added on cancellation.
+            // The overall result is computed from ResultCollection, which holds one entry per test,
+            // or an Unknown in its place on cancellation.
             var result = GetMinResult();
 
             ScriptResultsKeyValue[ResultKey] = new[] {result.GetDisplayName()};
