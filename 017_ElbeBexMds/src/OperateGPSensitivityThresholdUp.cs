@@ -670,16 +670,16 @@ namespace ElbeBex.Mds
 			await Wait(2);
 			if (await CheckRruTriggered(ch, 2, progress))
 			{
+				await Gspn1Helper.SetPowerInuV(Generator.Driver, 0.5);
+				await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
+				await Wait(5);
+				await Gspn1AscdHelper.RfOn(Generator.Driver, progress, PublishGeneratorData);
 				// At this width, levelFrom is returned as the start; the stepping loops then
 				// refine upward from it.
 				if (level - levelFrom <= 1)
 				{
 					return levelFrom;
 				}
-				await Gspn1Helper.SetPowerInuV(Generator.Driver, 0.5);
-				await Gspn1AscdHelper.RfOff(Generator.Driver, progress, PublishGeneratorData);
-				await Wait(5);
-				await Gspn1AscdHelper.RfOn(Generator.Driver, progress, PublishGeneratorData);
 				return await FindStartLevel(levelFrom, level, ch, progress);
 			}
 			else
