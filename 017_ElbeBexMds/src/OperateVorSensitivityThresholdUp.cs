@@ -617,11 +617,6 @@ namespace ElbeBex.Mds
 
             if (await CheckRruTriggered(ch, 2, progress))
             {
-                if (level - levelFrom <= 1)
-                {
-                    return levelFrom;
-                }
-
                 // After a detection, RF is dropped to the start level and cycled off and on. This
                 // makes the receiver lose the signal before the next, lower probe.
                 await Generator.Driver.SetPowerInuV(LevelStart);
@@ -631,6 +626,11 @@ namespace ElbeBex.Mds
                 await Wait(5);
 
                 await Gspn1AscdHelper.RfOn(Generator.Driver, progress, PublishGeneratorData);
+
+                if (level - levelFrom <= 1)
+                {
+                    return levelFrom;
+                }
 
                 return await FindStartLevel(levelFrom, level, ch, progress);
             }
