@@ -602,9 +602,8 @@ namespace ElbeBex.Mds
 		}
 
 		/// <summary>
-		/// Inverse check. Failure, Nd or NoComputedData at any poll returns true at once, and a
-		/// missing word returns false. Only a FunctionalTest SSM held for the whole period gives
-		/// false.
+		/// Inverse check. Failure, Nd or NoComputedData at any poll returns true at once, and so
+		/// does a missing word. Only a FunctionalTest SSM held for the whole period gives false.
 		/// </summary>
 		protected async Task<bool> CheckRruNotTriggered(RruOutputChannel channel, double period = 3, ProgressCallback progress = null)
 		{
@@ -645,7 +644,7 @@ namespace ElbeBex.Mds
 				else
 				{
 					progress($"Состояние БРП: Неизвестно");
-					return false;
+					return true;
 				}
 			} while (outTime >= DateTime.Now);
 
