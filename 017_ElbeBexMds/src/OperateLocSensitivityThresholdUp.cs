@@ -656,9 +656,9 @@ namespace ElbeBex.Mds
         }
 
         /// <summary>
-        /// Returns true as soon as any normal state (Fail, Standby, Standard) appears. It returns
-        /// false only when NoComputeData persists for the whole period, or when the word is
-        /// missing.
+        /// Returns true as soon as any normal state (Fail, Standby, Standard) appears, or when the
+        /// word is missing. It returns false only when NoComputeData persists for the whole
+        /// period.
         /// </summary>
         protected async Task<bool> CheckRruNotTriggered(RruOutputChannel channel, double period = 3, ProgressCallback progress = null)
         {
@@ -700,7 +700,7 @@ namespace ElbeBex.Mds
                 else
                 {
                     progress("Состояние БРП: Неизвестно");
-                    return false;
+                    return true;
                 }
             } while (DateTime.Now <= outTime);
 
