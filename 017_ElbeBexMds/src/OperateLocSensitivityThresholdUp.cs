@@ -346,8 +346,9 @@ namespace ElbeBex.Mds
 
             // Bounds are overwritten with the current range right after being set to dashes, so
             // the report always shows the configured range.
-            ScriptResultsKeyValue[FreqFromKey] = new[] { GetStringValue(_freqFrom, 2) };
-            ScriptResultsKeyValue[FreqToKey] = new[] { GetStringValue(_freqTo, 2) };
+            var avFreq = ArincWord033.GetAvailableFrequencies(EIlsWorkModeEnum.Работа);
+            ScriptResultsKeyValue[FreqFromKey] = new[] { GetStringValue(_isFullRangeFreq ? avFreq.FirstOrDefault().Value / 1e6 : _freqFrom, 2) };
+            ScriptResultsKeyValue[FreqToKey] = new[] { GetStringValue(_isFullRangeFreq ? avFreq.LastOrDefault().Value / 1e6 : _freqTo, 2) };
         }
 
         /// <summary>
