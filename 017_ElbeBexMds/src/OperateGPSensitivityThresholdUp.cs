@@ -228,6 +228,13 @@ namespace ElbeBex.Mds
 				}
 				_freqTo = (double) a.Tag;
                 _freqPrm.FreqTo = _freqTo;
+				if (_freqFrom > _freqTo)
+				{
+					_freqFrom = _freqTo;
+					_freqPrm.FreqFrom = _freqFrom;
+					ScriptResultsKeyValue[FreqFromKey] =
+						new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_freqFrom)) };
+				}
                 settingsProvider.SetAllUserSetting(_freqPrm);
                 ScriptResultsKeyValue[FreqToKey] =
 				new[] { GetStringValue(ArincWord033.ConvertToGpFrequence(_freqTo)) };
