@@ -264,6 +264,12 @@ namespace ElbeBex.Mds
 
                 _freqTo = (double) a.Tag;
                 _freqPrm.FreqTo = _freqTo;
+                if (_freqFrom > _freqTo)
+                {
+                    _freqFrom = _freqTo;
+                    _freqPrm.FreqFrom = _freqFrom;
+                    ScriptResultsKeyValue[FreqFromKey] = new[] { GetStringValue(_freqFrom, 2) };
+                }
 
                 settingsProvider.SetAllUserSetting<LocSensitivityThresholdUpFreqGrid>(_freqPrm);
                 ScriptResultsKeyValue[FreqToKey] = new[] { GetStringValue(_freqTo, 2) };
