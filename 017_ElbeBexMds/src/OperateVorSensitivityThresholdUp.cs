@@ -202,6 +202,13 @@ namespace ElbeBex.Mds
 
                 _freqTo = (double)a.Tag;
 
+                if (_freqFrom > _freqTo)
+                {
+                    _freqFrom = _freqTo;
+
+                    _freqPrm.FreqFrom = _freqFrom;
+                }
+
                 _freqPrm.FreqTo = _freqTo;
 
                 provider.SetAllUserSetting(_freqPrm);
