@@ -185,6 +185,12 @@ namespace ElbeBex.Mds
 
                 _freqFrom = (double) a.Tag;
                 _freqPrm.FreqFrom = _freqFrom;
+                if (_freqTo < _freqFrom)
+                {
+                    _freqTo = _freqFrom;
+                    _freqPrm.FreqTo = _freqTo;
+                    ScriptResultsKeyValue[FreqToKey] = new[] {GetStringValue(_freqTo)};
+                }
                 prm.SetAllUserSetting(_freqPrm);
                 ScriptResultsKeyValue[FreqFromKey] = new[] {GetStringValue(_freqFrom)};
 
@@ -214,6 +220,12 @@ namespace ElbeBex.Mds
 
                 _freqTo = (double) a.Tag;
                 _freqPrm.FreqTo = _freqTo;
+                if (_freqFrom > _freqTo)
+                {
+                    _freqFrom = _freqTo;
+                    _freqPrm.FreqFrom = _freqFrom;
+                    ScriptResultsKeyValue[FreqFromKey] = new[] {GetStringValue(_freqFrom)};
+                }
                 prm.SetAllUserSetting(_freqPrm);
                 ScriptResultsKeyValue[FreqToKey] = new[] {GetStringValue(_freqTo)};
 
