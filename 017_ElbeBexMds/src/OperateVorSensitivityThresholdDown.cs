@@ -205,6 +205,11 @@ namespace ElbeBex.Mds
 
                 _freqFrom = (double)a.Tag;
                 _freqPrm.FreqFrom = _freqFrom;
+                if (_freqTo < _freqFrom)
+                {
+                    _freqTo = _freqFrom;
+                    _freqPrm.FreqTo = _freqTo;
+                }
                 userSetting.SetAllUserSetting(_freqPrm);
 
                 _isInternalChange = true;
@@ -232,6 +237,11 @@ namespace ElbeBex.Mds
 
                 _freqTo = (double)a.Tag;
                 _freqPrm.FreqTo = _freqTo;
+                if (_freqFrom > _freqTo)
+                {
+                    _freqFrom = _freqTo;
+                    _freqPrm.FreqFrom = _freqFrom;
+                }
                 userSetting.SetAllUserSetting(_freqPrm);
                 _isInternalChange = true;
 
