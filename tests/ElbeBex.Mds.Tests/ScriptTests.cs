@@ -26,20 +26,21 @@ namespace ElbeBex.Mds.Tests
     /// <summary>
     /// Runs the script; the telephone output carries <paramref name="tone"/> Hz at 8 V (16 V peak to
     /// peak) from the moment the script announces <paramref name="toneOn"/>, and is silent before.
+    /// The unit's status word carries <paramref name="ssm"/>.
     /// </summary>
-    async Task<ScriptBase> Run(EConnectedBlocksEnum block, System.Func<IAscdComplexService, ScriptBase> create, string toneOn, double tone)
+    async Task<ScriptBase> Run(EConnectedBlocksEnum block, System.Func<IAscdComplexService, ScriptBase> create, string toneOn, double tone, int ssm = 1)
     {
       var phone = bench.Scope.Signals[0];
       phone.Amplitude = 0;
       phone.Frequency = tone;
       // The unit under test is in its work mode: its status word on output channel 1 (173 of ILS,
-      // 222 of VOR) comes in with SSM "no computed data".
+      // 222 of VOR) comes in with SSM "no computed data" (1) unless told otherwise.
       var word = block == EConnectedBlocksEnum.Ils ? "Word173" : "Word222";
       var blockName = block == EConnectedBlocksEnum.Ils ? "Ils" : "Vor";
       await bench.Net.Factory.StartNew(() =>
       {
         Assert.True(bench.Net.Own(bench.Net.Ascd).set("ArincWordIntervalStatistics" + blockName, "{Channel1:{" + word + ":{Exist:1}}}"));
-        Assert.True(bench.Net.Own(bench.Net.Ascd).set("ArincWords" + blockName, "{Channel1:{" + word + ":{Word:{Ssm:1}}}}"));
+        Assert.True(bench.Net.Own(bench.Net.Ascd).set("ArincWords" + blockName, "{Channel1:{" + word + ":{Word:{Ssm:" + ssm + "}}}}"));
       });
       var service = await bench.Open(block);
       using (service)
@@ -73,6 +74,15 @@ namespace ElbeBex.Mds.Tests
       Assert.Equal(new[] { "16.00", ScriptResult.Passed.GetDisplayName() }, vor.ScriptResultsKeyValue["TLFw_on"]);
       Assert.Equal(new[] { "1500.00", ScriptResult.Failed.GetDisplayName() }, vor.ScriptResultsKeyValue["TLFw_frq"]);
       Assert.Equal(new[] { ScriptResult.Failed.GetDisplayName() }, vor.ScriptResultsKeyValue["TLFw_r"]);
+    }
+
+    [Fact]
+    public async Task The_loc_scaling_signal_is_not_measured_when_the_unit_cannot_be_brought_to_work_mode()
+    {
+      // The unit reports a failure (SSM 0) and stays so through the power cycle.
+      var loc = await Run(EConnectedBlocksEnum.Ils, a => new OperateLocLFLocScalingSignal(a, bench.Net.Lib, 1, null), "", 0, ssm: 0);
+      Assert.Equal(ScriptResult.Error, loc.Result);
+      Assert.Equal(new[] { "n/a" }, loc.ScriptResultsKeyValue["LFnLw_mn"]);
     }
   }
 }
