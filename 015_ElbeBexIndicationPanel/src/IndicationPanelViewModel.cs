@@ -102,12 +102,19 @@ namespace ElbeBex.IndicationPanel
         }
 
         /// <summary>
-        /// This is fire-and-forget from the property setter, so a failure is not reported back to
-        /// the binding.
+        /// This is fire-and-forget from the property setter, so a failure is only logged and not
+        /// reported back to the binding.
         /// </summary>
         private async void SetNewPort()
         {
-            await _service.SetSerialPort(_info.Id, SelectedPort);
+            try
+            {
+                await _service.SetSerialPort(_info.Id, SelectedPort);
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e, "Error to set serial port");
+            }
         }
 
         public bool CanTest
