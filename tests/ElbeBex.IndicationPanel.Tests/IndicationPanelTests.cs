@@ -49,6 +49,19 @@ namespace ElbeBex.IndicationPanel.Tests
             Assert.True(vm.HasErrors);
             Assert.Equal(2, calls.Count);
         }
+
+        [Fact]
+        public void A_port_the_service_fails_to_set_leaves_the_row_working()
+        {
+            var service = Double.Create<IIndicationPanelService>((name, args) =>
+                name == "GetAvalablePorts" ? new[] { "COM1" } : (object)Task.FromException(new TimeoutException("no answer")));
+            var vm = new IndicationPanelViewModel(service);
+            vm.Info = new IndicationPanelStateInfo { Id = "p1" };
+
+            vm.SelectedPort = "COM1";
+
+            Assert.Equal("COM1", vm.SelectedPort);
+        }
     }
 
     /// <summary>
