@@ -14,7 +14,8 @@ namespace ElbeBex.UrbNet
         private readonly Logger _logger = LogManager.GetCurrentClassLogger();
         private IUrbDriver _rtc;
         /// <summary>
-        /// Must complete before any other member is used, because _rtc is only assigned here.
+        /// Must complete before any other member but DisposeAsync is used, because _rtc is only
+        /// assigned here.
         /// </summary>
         public async Task Init(string devicePath)
         {
@@ -63,7 +64,8 @@ namespace ElbeBex.UrbNet
         public async Task DisposeAsync()
         {
             _logger.Trace("{0} disposing async", this);
-            await _rtc.DisposeAsync();
+            if (_rtc != null)
+                await _rtc.DisposeAsync();
             IsDisposed = true;
         }
 
