@@ -39,7 +39,8 @@ namespace ElbeBex.UrbNet
 
         public async Task DisposeAsync()
         {
-            await _cpx.DisposeAsync();
+            if (_cpx != null)
+                await _cpx.DisposeAsync();
             IsDisposed = true;
         }
 
