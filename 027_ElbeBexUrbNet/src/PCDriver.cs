@@ -21,7 +21,9 @@ namespace ElbeBex.UrbNet {
                 return;
             }
 
-            await _pcUrbDriver.DisposeAsync();
+            if (_pcUrbDriver != null) {
+                await _pcUrbDriver.DisposeAsync();
+            }
             IsDisposed = true;
         }
 
