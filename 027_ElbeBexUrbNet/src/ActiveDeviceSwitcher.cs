@@ -93,8 +93,10 @@ namespace ElbeBex.UrbNet
 
         public async Task DisposeAsync()
         {
-            await _firstKit.DisposeAsync();
-            await _secondKit.DisposeAsync();
+            if (_firstKit != null)
+                await _firstKit.DisposeAsync();
+            if (_secondKit != null)
+                await _secondKit.DisposeAsync();
             IsDisposed = true;
         }
     }
