@@ -27,7 +27,7 @@ namespace ElbeBex.View
                 var item = Permissions.FirstOrDefault(a => a.PermissionName == permission);
                 if (item == null)
                 {
-                    break;
+                    continue;
                 }
                 item.IsChecked = true;
             }
