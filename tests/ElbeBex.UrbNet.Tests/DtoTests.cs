@@ -190,5 +190,18 @@ namespace ElbeBex.UrbNet.Tests
             Assert.Equal(ResultCodeV2Enum.UnknownFolder, rc.Value);
             Assert.Throws<System.ArgumentOutOfRangeException>(() => new Mode().DeserializeFrom(mode));
         }
+
+        [Fact]
+        public void A_script_reads_an_integer_array_element_as_a_number_like_a_member()
+        {
+            var card = db.Create("CFG.StoreCard");
+            var list = (ArrayInstance)card.getItem("repo_list");
+            list.Length = 2;
+            list.getItem(1).Value = 15;
+            dynamic script = new DynamicInstance(card);
+
+            long repoId = script.repo_list[1];
+            Assert.Equal(15, repoId);
+        }
     }
 }
