@@ -61,12 +61,12 @@ namespace ElbeBex.UrbNet
         }
 
         /// <summary>
-        /// Every member forwards to the driver chosen in Init, so calling any of them before Init
-        /// completes throws NullReferenceException.
+        /// Every other member forwards to the driver chosen in Init, so calling any of them before
+        /// Init completes throws NullReferenceException; this one then has nothing to dispose.
         /// </summary>
         public Task DisposeAsync()
         {
-            return _driver.DisposeAsync();
+            return _driver?.DisposeAsync() ?? Task.FromResult(0);
         }
 
         public async Task Init(string virtualPath, ICfgComplex cfg)
