@@ -87,7 +87,7 @@ namespace ElbeBex.Rcu
         InitRightPanel(Rcu);
         InitRttChannels(ILS);
         // InitKitStat is async void and not awaited, so Init may finish before KitStat has
-        // subscribed, and its errors do not reach the catch below.
+        // subscribed; it shows its own errors, which do not reach the catch below.
         InitKitStat(info.VirtualPath);
         await UpdateChannelsLimits();
         StopProcess(RS.ILSWindowViewModelBase_Init_ProcessStop, false);
@@ -303,7 +303,17 @@ namespace ElbeBex.Rcu
     {
       KitStat = new KitStatViewModel();
 
-      Handlers.Add(await KitStat.Init(pcVirtualPath));
+      try
+      {
+        Handlers.Add(await KitStat.Init(pcVirtualPath));
+      }
+      catch (Exception ex)
+      {
+        WindowManager.ShowError(RS.ILSWindowViewModelBase_Init_ErrorCaption,
+                                RS.ILSWindowViewModelBase_Init_ErrorMessage,
+                                ex);
+        StopProcess(RS.ILSWindowViewModelBase_Init_ErrorProcess, true);
+      }
     }
     private void InitRightPanel(IRcuDriver rcu)
     {
