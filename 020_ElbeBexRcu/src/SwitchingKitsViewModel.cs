@@ -446,10 +446,17 @@ namespace ElbeBex.Rcu
             if (_deviceAppLink == null)
                 return;
 
-            var service = UrbNetService.Instance;
-            var deviceInfo = await service.GetMap().GetDevice(_rcuDriver.DevicePath);
+            try
+            {
+                var service = UrbNetService.Instance;
+                var deviceInfo = await service.GetMap().GetDevice(_rcuDriver.DevicePath);
 
-            _deviceAppLink.Execute(deviceInfo);
+                _deviceAppLink.Execute(deviceInfo);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, "Error run settings");
+            }
         }
 
         public void OnNext(ComplexStatus value)
