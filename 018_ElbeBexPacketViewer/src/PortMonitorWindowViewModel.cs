@@ -17,5 +17,21 @@ namespace ElbeBex.PacketViewer
         }
 
         public PortStatisticViewModel Stat { get; set; }
+
+        /// <summary>
+        /// Stat is shown by this window but not conducted, so the window activates and closes it;
+        /// its polling ends when the window closes.
+        /// </summary>
+        protected override void OnActivate()
+        {
+            base.OnActivate();
+            ((IActivate)Stat).Activate();
+        }
+
+        protected override void OnDeactivate(bool close)
+        {
+            ((IDeactivate)Stat).Deactivate(close);
+            base.OnDeactivate(close);
+        }
     }
 }
