@@ -54,6 +54,7 @@ namespace ElbeBex.DmRcu
         /// </summary>
         private const int MaxHistorySize = 100;
         private int _pageIndex;
+        private int _updateVersion;
         private IDmV4 _dm;
         private readonly IDisposable _userChangeSubscription;
         private bool _clearHistoryIsVisibility;
@@ -411,8 +412,10 @@ namespace ElbeBex.DmRcu
             // yields, not when loading finishes.
             Execute.OnUIThread(async () =>
             {
+                var version = ++_updateVersion;
                 // Counts must be current before the page clamp below uses FilteredItemsCount.
                 await UpdateItemsCount();
+                if (version != _updateVersion) return;
 
                 // If the page starts past the filtered total, it is clamped to the last page, and
                 // to page 1 when nothing matches.
@@ -423,7 +426,7 @@ namespace ElbeBex.DmRcu
                 }
 
                 var r = await QueryHistory(GetHistoryQuery(), (_pageIndex - 1) * PageSize, PageSize);
-                if (r == null) return;
+                if (r == null || version != _updateVersion) return;
 
                 UpdateProblemList(r.Items);
 
