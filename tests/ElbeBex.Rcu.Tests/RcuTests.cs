@@ -124,5 +124,19 @@ namespace ElbeBex.Rcu.Tests
             Assert.Equal(OverflowState.Error, sdm.Narrow.MinOverflow);
             Assert.Equal(OverflowState.Error, sdm.Wide.MinOverflow);
         }
+
+        [Fact]
+        public void Vor_signal_leaves_no_data_when_the_modulator_sends_again()
+        {
+            var rtt = new VorRtt();
+
+            rtt.OnNext((VorModRtt)null);
+            Assert.True(rtt.NoData);
+            Assert.Null(rtt.PoutSB1);
+
+            rtt.OnNext(new VorModRtt { PoutSB1 = 12.5 });
+            Assert.Equal(12.5, rtt.PoutSB1);
+            Assert.False(rtt.NoData);
+        }
     }
 }
