@@ -273,7 +273,7 @@ namespace Net.Services.DmV4
     int Filtered { get; }
     Tormeno.Net.iExceptionLog<Exception> Exception { get; }
 
-    /// <summary>Sends this result, then every later result of the same query (records stored since), until disposed.</summary>
+    /// <summary>Sends the records of the same query stored since this result, until disposed.</summary>
     IDisposable SubscribeWithAutoReply(IObserver<ITraceQueryResult> observer);
   }
 

@@ -615,11 +615,12 @@ namespace Net.Services.DmV4
 
       public IDisposable SubscribeWithAutoReply(IObserver<ITraceQueryResult> observer)
       {
+        // The caller applies this result itself; only records stored since are sent.
         var stop = new CancellationTokenSource();
-        observer.OnNext(this);
         Task.Run(async () =>
         {
           int all = All;
+          var sent = new List<TraceRecord>(Records);
           while (!stop.IsCancellationRequested)
           {
             await Task.Delay(1000, stop.Token);
@@ -627,6 +628,8 @@ namespace Net.Services.DmV4
             if (next.All != all && !stop.IsCancellationRequested)
             {
               all = next.All;
+              next.Records.RemoveAll(r => sent.Exists(s => s.Created == r.Created && s.Text == r.Text));
+              sent.AddRange(next.Records);
               observer.OnNext(next);
             }
           }
