@@ -68,7 +68,8 @@ namespace ElbeBex.Cfg.Tests
             var back = await service.LoadDumpFromFile(file);
 
             Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(dump), Newtonsoft.Json.JsonConvert.SerializeObject(back));
-            Assert.DoesNotContain("KIT1", File.ReadAllText(file));
+            // Quoted, as the plain JSON holds it: base64 has no quote, so a random IV cannot spell it.
+            Assert.DoesNotContain("\"KIT1\"", File.ReadAllText(file));
         }
     }
 }
