@@ -77,8 +77,8 @@ namespace Tormeno.UDDB
         public override bool init(Typedef st, TypeManager tm)
         {
             base.init(st, tm);
-            // Every open must be matched by closeCompoundType; the early returns below on a bad
-            // parent skip the close.
+            // Every open must be matched by closeCompoundType, including on the early returns
+            // below for a bad parent.
             Analyzer.Collector.openCompoundType(this);
             IsUnion = AttributeHelper.isUnion(Attr);
             if (LexicalScope != null)
@@ -96,12 +96,14 @@ namespace Tormeno.UDDB
                 if (type_t == null)
                 {
                     Type.error(this, st.src_line, error);
+                    Analyzer.Collector.closeCompoundType();
                     return false;
                 }
                 base_type = type_t as StructType;
                 if (base_type == null)
                 {
                     Type.error(this, st.src_line, "Наследование возможно только от типа struct.");
+                    Analyzer.Collector.closeCompoundType();
                     return false;
                 }
                 // Inherited fields are added before the struct's own ones, so a field redeclared
