@@ -304,6 +304,7 @@ namespace Tormeno.UDDB
             }
 
             if(st.def != null) {
+                def = null;
                 // The default is matched by name over all items, inherited ones included. The
                 // first match wins.
                 foreach(EnumItem ei in variants) {
