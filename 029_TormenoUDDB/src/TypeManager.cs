@@ -20,7 +20,7 @@ namespace Tormeno.UDDB
 			this.host = host;
 			internal_types = new Dictionary<string, Type>();
 			typedefs = new List<Typedef>();
-			external_resolved_type_name = null;
+			external_resolved_type_names = new HashSet<string>();
 		}
 
 		/// <summary>
@@ -203,13 +203,18 @@ namespace Tormeno.UDDB
 			err = null;
 			var t = this[type_name];
 			if (t == null) {
-				// A match here means the name is already being resolved from another interface,
+				// A match here means the name is already being built on demand by this manager,
 				// which signals a cycle of dependencies.
-				if (external_resolved_type_name == type_name) {
+				if (external_resolved_type_names.Contains(type_name)) {
 					err = "Обнаружена циклическая зависимость для типа '" + type_name + "' в интерфейсе " + host.Name;
 					return null;
 				}
-				t = createType(type_name, out err);
+				external_resolved_type_names.Add(type_name);
+				try {
+					t = createType(type_name, out err);
+				} finally {
+					external_resolved_type_names.Remove(type_name);
+				}
 				if (t == null) {
 					return null;
 				}
@@ -318,11 +323,9 @@ namespace Tormeno.UDDB
 					}
 					interf = dev.PrivateInterface;
 				}
-				// Marks the name as in flight so that external_resolve can detect a cycle. It is
-				// reset straight after the call.
-				external_resolved_type_name = names[1];
+				// The target manager marks the name as in flight so that external_resolve can
+				// detect a cycle.
 				new_t = interf.TypeManager.external_resolve(names[1], host, out err_msg);
-				external_resolved_type_name = null;
 
 				if (new_t != null) {
 					return new_t;
@@ -525,7 +528,7 @@ namespace Tormeno.UDDB
 		#endregion
 
 
-		private string external_resolved_type_name;	//Имя типа для identify. Необходимо для определения ошибочных зависимостей.
+		private HashSet<string> external_resolved_type_names;	//Имена типов, которые строятся по запросу. Необходимо для определения ошибочных зависимостей.
 
 		private Interface host;
 		private Dictionary<string, Type> internal_types;
