@@ -1090,7 +1090,19 @@ namespace Tormeno.UDDB
             foreach (KeyValuePair<string, string> pair in items)
             {
                 st.open(pair.Key);
-                st.Node.Data.push(pair.Value);
+                string val = pair.Value;
+                if (MacroProcessor.isMacro(pair.Value))
+                {
+                    if (!MacroProcessor.expand(pair.Value, out val))
+                        val = pair.Value;
+                }
+                else if (pair.Value.Trim().StartsWith("$"))
+                {
+                    Define def = this.Parent.getDefine(pair.Value.Substring(1));
+                    if (def != null && def.Instance != null)
+                        val = def.Instance.String;
+                }
+                st.Node.Data.push(val);
                 st.close();
             }
             st.close();
