@@ -981,7 +981,7 @@ namespace Tormeno.UDDB
             t.Title = "fp13";
             el.addType(t);
 
-            t = new FixedPointType("fp62", 8, 2, 3, 32768.9999, -32767.00001);
+            t = new FixedPointType("fp62", 8, 2, 3, 140737488355327.9999, -140737488355328.9999);
             t.Title = "fp62";
             el.addType(t);
 
