@@ -284,12 +284,9 @@ namespace Tormeno.UDDB
 				}
 				int i = index.Peek();
 				index.Pop();
-				// Offsets of the items before the target are added as if they were laid out in
-				// sequence. This is the item order the walker reports for a path into a union.
-				for(int j = 0; j < i; j++)
-				{
-					items[j]._offset_walker(builder, null);
-				}
+				// The item index byte comes next. Only the selected item follows it, so the
+				// other items add nothing to the offset.
+				builder.const_offset(1);
 				if (index.Count != 0)
 				{
 					return items[i]._offset_walker(builder, index);
