@@ -90,9 +90,9 @@ namespace Tormeno.Net.Desc
 
         /// <summary>
         /// Copies item by item into this array's own instances rather than sharing the source
-        /// items. If the source is shorter, the tail is truncated first, even on a fixed array. If
-        /// the source is longer, a fixed array copies only its own length, while a variable array
-        /// grows to match.
+        /// items. If the source is shorter, a variable array's tail is truncated first, while a
+        /// fixed array keeps its length. If the source is longer, a fixed array copies only its
+        /// own length, while a variable array grows to match.
         /// </summary>
         public override void copyFrom(Instance ot)
         {
@@ -103,7 +103,8 @@ namespace Tormeno.Net.Desc
             if (end > ai.Length)
             {
                 end = ai.Length;
-                array.RemoveRange(end, array.Count - end);
+                if (!FixedLength)
+                    array.RemoveRange(end, array.Count - end);
             }
             else
                 if (!FixedLength)
