@@ -34,7 +34,7 @@ namespace Tormeno.Net.Desc.Attribute {
             string start3;
             if (attr.tryGetArg("opacity", out start3)) {
                 double start4;
-                if (double.TryParse(start3, out start4)) {
+                if (double.TryParse(start3, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out start4)) {
                     // Values up to 1.0 are read as a fraction and anything higher as a percent:
                     // 0.5 gives 127, 50 gives 127, and values over 100 are clamped to 100, giving
                     // 255. Negative values become 0.
