@@ -115,12 +115,12 @@ namespace Tormeno.Net.Desc
       public AttributeList Attributes { get; set; }
 
       /// <summary>
-      /// Byte size of the field. This is one more than BitSize/8, so 8 bits give 2 and 3 bits give
-      /// 1.
+      /// Byte size of the field. This is BitSize/8 rounded up, so 8 bits give 1 and 9 bits give
+      /// 2.
       /// </summary>
       public int Size
       {
-              get { return BitSize/8 + 1; }
+              get { return (BitSize + 7)/8; }
               set { }
       }
 
