@@ -222,7 +222,11 @@ namespace Tormeno.Net.Desc.DSL.Scheme
 
         void load()
         {
-            if (Description.Attributes == null) return;
+            if (Description.Attributes == null)
+            {
+                PreciseType = TypeRef.make(null, null, Description.Type, Scheme.InterfaceDescription, Scheme.Library.Library);
+                return;
+            }
 
             foreach (Tormeno.UDDB.Attribute a in Description.Attributes.Enumerate())
             {
@@ -310,6 +314,7 @@ namespace Tormeno.Net.Desc.DSL.Scheme
         }
         public override void validate(SchemeValidationContext context, iExceptionLog<SchemeValidationException> dst)
         {
+            base.validate(context, dst);
         }
 
         /// <summary>
