@@ -49,6 +49,7 @@ namespace Tormeno.Net.Desc.DSL.Symbol
         public T instantiate(iSymbol sym, IEnumerable<KeyValuePair<String, String>> args = null)
         {
             node_count = 0;
+            tasks.Clear();
             var result = make(sym);
             // Referenced symbols are expanded through this stack instead of recursion, so nested
             // references queue up as tasks.
