@@ -39,9 +39,9 @@ namespace Tormeno.Net.Desc.Profile {
         }
         public ComplexProfile getByCID(int cid) {
             Manager.lazyUpdate();
-            // Returns the first match, or null if no profile has that CID. A profile that failed
-            // to parse throws from its CID getter during the search.
-            return profiles.Find((item) => { return item.CID == cid; });
+            // Returns the first match, or null if no profile has that CID. Profiles that failed
+            // to parse are skipped during the search.
+            return profiles.Find((item) => { return item.ParseException == null && item.CID == cid; });
         }
 
         private bool test(iDefine def) {
