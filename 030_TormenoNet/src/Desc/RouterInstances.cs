@@ -320,13 +320,12 @@ namespace Tormeno.Net.Desc {
 			}
 		}
 
-		static SerialStream dummy_stream = new SerialStream(1 << 12);
 		public static int sizeOf(this Instance self)
 		{
-			// Shares one static stream and reads its length after saving, so the result depends on
-			// what is already in that stream, and concurrent calls interfere.
-			self.save(dummy_stream);
-			int r = dummy_stream.Length;
+			// Saves into a fresh stream of the same capacity and reads its length after saving.
+			SerialStream st = new SerialStream(1 << 12);
+			self.save(st);
+			int r = st.Length;
 			return r;
 		}
 
