@@ -64,10 +64,11 @@ namespace Tormeno.Net.Desc {
 		}
 		public override void save(SerialStream st) {
 			if (!type.FixedLength) {
-				// The length prefix is a single byte; the cast keeps only the low 8 bits, so a
-				// 300-char string writes 44 while the full text is still pushed.
-				st.push_byte((byte)Length);
-				st.push_data(StringValue);
+				// The length prefix is a single byte, so text beyond 255 chars is not written and
+				// the prefix always matches the data that follows.
+				int l=Length>255?255:Length;
+				st.push_byte((byte)l);
+				st.push_data(StringValue.Substring(0,l));
 			} else {
 				// Fixed-length fields always occupy type.Length bytes in the stream, whatever the
 				// actual string length.
