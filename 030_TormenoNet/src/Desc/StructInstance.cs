@@ -109,10 +109,9 @@ namespace Tormeno.Net.Desc {
 				throw new InstanceSerializationException(ex,getItem(i).Name,ex.Message);
 			}}
 			if (this.type.Polymorphous) {
-				// Stored size counts the prefix byte plus the field bytes; ReadPosition minus
-				// start is one larger than the encoded count, so the comparison matches only when
-				// the difference lines up with the stored value.
-				if (build_size!=(st.ReadPosition-start_pos)) throw new InstanceSerializationException("Несовпадение полиморфных типов");   
+				// Stored size counts the field bytes only; ReadPosition minus start also includes
+				// the prefix byte, so one is taken off before comparing with the stored value.
+				if (build_size!=(st.ReadPosition-start_pos-1)) throw new InstanceSerializationException("Несовпадение полиморфных типов");   
 			}
 		}
 		public override bool update(SerialStream st) {
@@ -127,7 +126,7 @@ namespace Tormeno.Net.Desc {
 			// the stream.
 			for(int i=0;i<ItemsCount;i++) if (getItem(i).update(st)) u=true;
 			if (this.type.Polymorphous) {
-				if (build_size!=(st.ReadPosition-start_pos)) throw new InstanceSerializationException("Несовпадение полиморфных типов");   
+				if (build_size!=(st.ReadPosition-start_pos-1)) throw new InstanceSerializationException("Несовпадение полиморфных типов");   
 			}
 			return u;
 		}
