@@ -212,7 +212,7 @@ namespace Tormeno.Net.Desc
             st.push('{');
             st.push(this.ItemName);
             st.push(':');
-            this.ItemValue.render(st);
+            this.ItemValue.save(st);
             st.push('}');
         }
 
