@@ -261,9 +261,10 @@ namespace Tormeno.Net.Desc
 
         public override bool TryConvert(ConvertBinder binder, out object result) {
             if (binder.ReturnType == typeof(byte[])) {
-                // The SerialStream itself is returned for a byte[] conversion, not a copy of its
-                // bytes.
-                result = buff; return true;
+                // A copy of the stored bytes is returned for a byte[] conversion.
+                byte[] bytes = new byte[Length];
+                copyTo(bytes, 0);
+                result = bytes; return true;
             }
             else if (binder.ReturnType == typeof(string)) {
                 result = ToString(); return true;
