@@ -16,6 +16,7 @@ namespace Tormeno.Net.Desc
         public Device(iDeviceLibrary lib)
         {
             this.host = lib;
+            this.Library = lib;
             this.Description = null;
             this.Attributes = new AttributeList();
             this.ilist = new iInterface[256];
