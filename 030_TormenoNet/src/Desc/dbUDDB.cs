@@ -58,12 +58,16 @@ namespace Tormeno.Net.Desc
         public DeviceLibrary(iUDDB db) : this()
         {
             this.UDDB = db;
-            // Late binding runs per device right after it is added, so references to devices added
-            // later may go through the resolver.
+            // Late binding runs once every device has been added, so references between devices
+            // in the database resolve regardless of their order.
+            var added = new List<Device>();
             foreach (var d in this.UDDB.enumDevices) {
                 var device = new Device(this, d);
                 this._add(device);
-                device.startLateBinding();
+                added.Add(device);
+            }
+            foreach (var dev in added) {
+                dev.startLateBinding();
             }
             this.abstract_device = this.getDevice(WellKnownStuff.getDeviceVid(WellKnownDevice.AbstractDevice));
             // With no abstract device in the database, one is built from every interface in the
