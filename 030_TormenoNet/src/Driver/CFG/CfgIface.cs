@@ -22,7 +22,7 @@ namespace Tormeno.Net.Driver.CFG
         public Descriptor(int addr, int map, string name) {
             Address = addr & 0xff;
             Map = map & 0xffff;
-            this.Name = name.Length > 8 ? name.Substring(8) : name;
+            this.Name = name.Length > 8 ? name.Substring(0, 8) : name;
         }
 
         public Descriptor() { }
