@@ -305,14 +305,14 @@ namespace Tormeno.Net.Driver.CFG
 					h.Method.reply(h);
 				};
 
-			// Only Repository is null-checked here. A null DefaultFolder still throws when the
-			// hash is read.
+			// Without a repository or a default folder, hash, records and capacity are left
+			// untouched.
 			Server.Properties.getItem("RepositoryCard").Get = h =>
 				{
 					h.Value.Value.simple_mode = true;
 					h.Value.Value.valid = Repository != null;
 
-					if(Repository != null)
+					if(Repository != null && Repository.DefaultFolder != null)
 					{
 						h.Value.Value.hash = Repository.DefaultFolder.getHash();
 						h.Value.Value.records = Repository.DefaultFolder.Count;
