@@ -32,7 +32,7 @@ namespace Tormeno.Net.Driver.EVENT
                 echo = host.Net.MasterHub.Echo.createSubscriber();
             }
 
-            public NetPath SenderPath { get { return ((MailAddress)event_interface.Address).Path; } }
+            public NetPath SenderPath { get { return event_interface.Address.IsMail ? ((MailAddress)event_interface.Address).Path : null; } }
             public Action<iRemoteClientInterface, Message> Listener { get; private set; }
 
             public void init(iRemoteClientInterface ifc, Action<iRemoteClientInterface, Message> action, IDisposable dep)
@@ -226,7 +226,7 @@ namespace Tormeno.Net.Driver.EVENT
         {
             // Returns the first subscriptor whose sender path equals the given path; with several
             // on the same path, later ones are not found.
-            return subscriptors.findFirst((item) => item.SenderPath.Equals(virtual_path));
+            return subscriptors.findFirst((item) => item.SenderPath != null && item.SenderPath.Equals(virtual_path));
         }
 
         #region Утилиты
