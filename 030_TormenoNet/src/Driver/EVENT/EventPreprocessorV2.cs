@@ -66,7 +66,7 @@ namespace Tormeno.Net.Driver.EVENT
 
 			public NetPath Path
 			{
-				get { return ((MailAddress)event_interface.Address).Path; }
+				get { return event_interface.Address.IsMail ? ((MailAddress)event_interface.Address).Path : null; }
 			}
 
 			public string Name { get; set; }
@@ -320,7 +320,7 @@ namespace Tormeno.Net.Driver.EVENT
 
 		public EventSource getSource(NetPath virtual_path)
 		{
-			return sources.findFirst(item => item.Path.Equals(virtual_path));
+			return sources.findFirst(item => item.Path != null && item.Path.Equals(virtual_path));
 		}
 
 		public EventSource getSource(string name)
