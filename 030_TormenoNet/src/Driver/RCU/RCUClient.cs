@@ -87,6 +87,10 @@ namespace Tormeno.Net.Driver.RCU
                         WellKnownStuff.getInterfaceID(WellKnownInterface.Urb),
                         user
                     );
+            if (iface == null) {
+                Logger.write(this, eLogType.Error, "Ошибка при создании удаленного интерфейса с адресом " + addr.ToString());
+                return false;
+            }
             // The result of this call is not checked; when getDevCard stays null, update simply
             // skips the device card request.
             getDevCard = iface.call("getDevCard", getDevCardReply, methodFail);
