@@ -66,11 +66,15 @@ namespace Tormeno.Net
         {
             if (Input != null)
             {
-                if (fifo.copyFrom(Input) != 0)
+                bool received = fifo.copyFrom(Input) != 0;
+                // The idle timer restarts when new bytes arrive or while the receive queue is
+                // full; tick() resets the detector after ResetTimeout ms of silence.
+                if (received || rx_que.Count == RxCapacity)
                 {
-                    // The idle timer restarts only when new bytes arrive; tick() resets the
-                    // detector after ResetTimeout ms of silence.
                     timer = 0;
+                }
+                if (received || (fifo.Length > 0 && rx_que.Count < RxCapacity))
+                {
                     switch (state)
                     {
                         case State.Search:
