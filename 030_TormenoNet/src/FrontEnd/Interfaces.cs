@@ -390,14 +390,14 @@ namespace Tormeno.Net.FrontEnd
 
       public void Dispose()
       {
-        // Each listener is removed one by one; when the last goes, the remove accessor is not used
-        // here, so the server subscription is kept.
+        // Each listener is removed one by one through the remove accessor, so the server
+        // subscription is dropped when the last one goes.
         if (eve != null)
           foreach (Delegate x in eve.GetInvocationList())
-            eve -= (EventListener)x;
+            Listen -= (EventListener)x;
         if (eve2 != null)
           foreach (Delegate x in eve2.GetInvocationList())
-            eve2 -= (EventListenerEx)x;
+            ListenEx -= (EventListenerEx)x;
       }
     }
 
@@ -513,6 +513,8 @@ namespace Tormeno.Net.FrontEnd
 
     public void Dispose()
     {
+      if (Interface != null)
+        Interface.Point = null;
       Interface = null;
       foreach (var x in events)
         x.Dispose();
