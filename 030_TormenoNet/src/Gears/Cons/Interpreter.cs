@@ -76,6 +76,7 @@ namespace Tormeno.Net.Gears.Cons {
 
 			Tuple args = null;
 			if (command.Args == null || command.Args.Count == 0) {
+				st.skip_char(')');
 				if (st.isLineEnd() == false) {
 					return eInterpreterResultCode.RedudantArgs;
 				}
