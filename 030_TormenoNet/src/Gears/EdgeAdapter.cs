@@ -20,7 +20,9 @@ namespace Tormeno.Net.Gears {
 		}
 
 		public void die() {
-			this.unbind(this.socket);
+			if (this.socket != null) {
+				this.unbind(this.socket);
+			}
 		}
 
 		/// <summary>
