@@ -142,10 +142,14 @@ namespace Tormeno.Net.Gears.Script {
                         throw new Exception("Число фактических аргументов фунции " +
                             met.Name + " не равно задекларированному.");
                     }
-                    // Popping puts the arguments in reverse order: the last argument is added
-                    // first.
+                    // Popping yields the arguments last-first, so they are collected from the end
+                    // and added in their written order.
+                    var args = new iNode<T>[stepsToTop];
+                    for (int i = stepsToTop - 1; i >= 0; i--) {
+                        args[i] = result_stack.Pop();
+                    }
                     for (int i = 0; i < stepsToTop; i++) {
-                        op.addArg(result_stack.Pop());
+                        op.addArg(args[i]);
                     }
                     break;
                 case eNodeType.Open:
