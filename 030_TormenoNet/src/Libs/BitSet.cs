@@ -142,8 +142,8 @@ namespace Tormeno.Net.Libs {
 			return new BitSet<E>(a.Data & b.Data);
 		}
 		public static BitSet<E> operator ~(BitSet<E> a) {
-			// All 64 bits are inverted, so bits above Capacity become set and Full stays false.
-			return new BitSet<E>(~a.Data);
+			// Only the bits below Capacity are inverted; bits above Capacity stay clear.
+			return new BitSet<E>(~a.Data & (a.capacity >= 64 ? ulong.MaxValue : ((ulong)1 << a.capacity) - 1));
 		}
 
 		public static implicit operator BitSet<E>(E v) {
