@@ -22,7 +22,7 @@ namespace Tormeno.Net.Libs
 
         public static HSV toHSV(this RGB rgb)
         {
-            return toHSV(rgb.R, rgb.G, rgb.B, rgb.A);
+            return toHSV(rgb.getR(), rgb.getG(), rgb.getB(), rgb.A);
         }
 
         public static HSV toHSV(this iColor rgb)
@@ -314,7 +314,7 @@ namespace Tormeno.Net.Libs
 
         public RGB(HSV v)
         {
-            rgba = ColorExtension.toRgb(v).RGBA;
+            rgba = v.RGBA;
         }
 
         #region impl iColor
@@ -352,14 +352,14 @@ namespace Tormeno.Net.Libs
         public HSV(int h, int s, int v, int a)
         {
             hsva = ((uint)(ColorExtension.clamp(a) << 24)) | ((uint)(ColorExtension.clamp(v) << 16)) | ((uint)(ColorExtension.clamp(s) << 8)) | ((uint)(ColorExtension.clamp(h)));
-            rgba = ColorExtension.toRgb(h / 256.0f, s / 256.0f, v / 256.0f, a / 256.0f).RGBA;
+            rgba = ColorExtension.toRgb(h * 360 / 256.0f, s / 256.0f, v / 256.0f, a / 256.0f).RGBA;
         }
 
         public HSV(float h, float s, float v, float a)
         {
-            // The float inputs are fractions, but clamp limits them to 0 to 255 before scaling by
-            // 256. Values of 1 or more therefore overflow their byte into the next field.
-            hsva = ((uint)(ColorExtension.clamp(a) * 256) << 24) | ((uint)(ColorExtension.clamp(v) * 256) << 16) | ((uint)(ColorExtension.clamp(s) * 256) << 8) | ((uint)(ColorExtension.clamp(h) * 256));
+            // The hue is in degrees and the other float inputs are fractions. Each is scaled to one
+            // byte and clamped to 0 to 255, so no field overflows into the next.
+            hsva = ((uint)ColorExtension.clamp((int)(a * 256)) << 24) | ((uint)ColorExtension.clamp((int)(v * 256)) << 16) | ((uint)ColorExtension.clamp((int)(s * 256)) << 8) | ((uint)ColorExtension.clamp((int)(h * 256 / 360)));
             rgba = ColorExtension.toRgb(h, s, v, a).RGBA;
         }
 
