@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.IO;
@@ -37,14 +38,14 @@ namespace Tormeno.Net.Libs.JSON
         public void pushInteger (string name, long v)
         {
             writeField(name);
-            // Numbers are written with the TextWriter's format provider, so a culture with comma
-            // decimals produces text that is not valid JSON.
+            // Integers are written with the TextWriter's format provider; reals use the invariant
+            // culture so the decimal separator is always a dot.
             Stream.Write(v);
         }
         public void pushReal (string name,  double v)
         {
             writeField(name);
-            Stream.Write(v);
+            Stream.Write(v.ToString(CultureInfo.InvariantCulture));
         }
         public void pushString(string name, string v)
         {
@@ -76,8 +77,9 @@ namespace Tormeno.Net.Libs.JSON
         public void closeObject()
         {
             if (Pretty) { unindent(cCloseObjectBrace); } else { Stream.Write(cCloseObjectBrace); }
-            // need_comma stays true, so the closed container counts as a value and the next
+            // need_comma is set to true, so the closed container counts as a value and the next
             // sibling gets a comma.
+            need_comma = true;
             stack = stack >> 1; // pop object flag from 'stack'
         }
 
@@ -91,6 +93,7 @@ namespace Tormeno.Net.Libs.JSON
         public void closeArray()
         {
             Stream.Write(']');
+            need_comma = true;
             stack = stack >> 1; // pop array flag from `stack`
         }
         /// <summary>
