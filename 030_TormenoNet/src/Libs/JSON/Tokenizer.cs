@@ -376,7 +376,7 @@ namespace Tormeno.Net.Libs.JSON
                     }
                     has_x = true;
                 }
-                else if ((raw == 'e') || (raw == 'E'))
+                else if (!has_x && ((raw == 'e') || (raw == 'E')))
                 {
                     if (has_e)
                     {
