@@ -89,7 +89,7 @@ namespace Tormeno.Net.Libs {
 				for(int n=0; n<count-count_h; n++) buff[head++] = src[offset++];
 				// When the data overruns the old bytes, tail is moved next to head and the oldest
 				// data is lost.
-				if(ln+count > capacity) tail = (head-1) % capacity;
+				if(ln+count >= capacity) tail = (head+1) % capacity;
 			}
 			return count;
 		}
