@@ -48,8 +48,8 @@ namespace Tormeno.Net.Libs {
 		}
 
 		/// <summary>
-		/// When id is absent, returns the index after the last probed element, or -1 if that runs
-		/// past the end; for IDs 10,20,30 and id 15 the last probe is 10 at index 0, so it returns
+		/// When id is absent, returns the index of the first element with a greater ID, or -1 if
+		/// there is none; for IDs 10,20,30 and id 15 the last probe is 10 at index 0, so it returns
 		/// 1.
 		/// </summary>
 		public static int binarySearchGE<T>(this IReadOnlyList<T> list, int id) where T:iUnique {
@@ -65,7 +65,8 @@ namespace Tormeno.Net.Libs {
 				if (obj.ID == id)
 					return m;
 				if (lm == m) {
-					m++;
+					if (obj.ID < id)
+						m++;
 					if (m >= list.Count)
 						return -1;
 					return m;
