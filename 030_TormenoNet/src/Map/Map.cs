@@ -220,12 +220,15 @@ namespace Tormeno.Net.Map
                 return;
             }
 
+            int pos = outList.Count;
+            outList.Add(node);
             for (int i = 0; i < 16; i++)
             {
                 if (i == src_dir) continue; // пропускаем наш путь 
                 if (node[i].Pair == null) continue;
                 getAllSubNodes(node[i].Pair.Parent as T, node[i].Pair.ID, outList);
             }
+            outList.RemoveAt(pos);
             outList.Add(node);
         }
 
