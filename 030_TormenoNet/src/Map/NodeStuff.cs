@@ -162,18 +162,19 @@ namespace Tormeno.Net.Map
         }
 
         /// <summary>
-        /// Reads a back path from its last step to its first, starting at self.
+        /// Walks a back path from its first step to its last, starting at self, and returns the
+        /// forward path that leads back to self.
         /// </summary>
         public static NetPath b2fPath(this Node self, NetPath bp)
         {
             NetPath recode_path = new NetPath();
             Node current_node = self;
-            for (int i = bp.Length - 1; i >= 0; i--)
+            for (int i = 0; i < bp.Length; i++)
             {
                 var len = bp[i];
                 var next_node = current_node.getNode(len);
                 if (next_node == null) return null;
-                recode_path.push_back(current_node[len].Pair.ID);
+                recode_path.push_front(current_node[len].Pair.ID);
                 current_node = next_node;
             }
             return recode_path;
