@@ -110,20 +110,28 @@ namespace Tormeno.Net
             {
                 return;
             }
-            // Any exception thrown while building the event or running a receiver is swallowed.
-            // One failing receiver therefore stops delivery to the filters after it, without the
-            // sender seeing an error.
+            // Any exception thrown while building the event or running a receiver is written to
+            // the device's log. One failing receiver does not stop delivery to the filters after it.
+            Event e;
             try
             {
-                var e = new Event( Host.Net.Library, pkt);
-                foreach(var flt in filters)
+                e = new Event( Host.Net.Library, pkt);
+            }
+            catch (Exception ex)
+            {
+                Host.Logger.write(this, eLogType.Error, ex.ToString());
+                return;
+            }
+            foreach(var flt in filters)
+            {
+                try
                 {
                     flt.filter(e);
                 }
-            }
-            catch
-            {
-                ;
+                catch (Exception ex)
+                {
+                    Host.Logger.write(this, eLogType.Error, ex.ToString());
+                }
             }
         }
 
