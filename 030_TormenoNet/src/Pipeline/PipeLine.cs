@@ -468,6 +468,7 @@ namespace Tormeno.Net.Pipeline {
                 data = null;
             } else {
                 if (code != eSendResult.Ok) {
+                    waitack_que.remove(data);
                     confirm(data, code);
                     Host.Logger.write(this, eLogType.Warn, "send error:" + code.HumanFriendlyName());
                 }
