@@ -47,6 +47,7 @@ namespace Tormeno.Net.Ports
             return true;
         }
         public void close() {
+            async_address_resolve_state=false;
             if(udp!=null) { udp.Dispose(); udp=null; }
             State=ePortState.Closed;
         }
