@@ -150,9 +150,9 @@ namespace Tormeno.Net.Service.DM
             if (startupTimer > 0)
             {
                 startupTimer -= dt;
-                // The test is a strict less-than, so a timer that lands exactly on zero stops the
-                // countdown without raising the trouble.
-                if (startupTimer < 0 && Online == false)
+                // The test includes zero, so a timer that lands exactly on zero also raises the
+                // trouble.
+                if (startupTimer <= 0 && Online == false)
                     device_missed_trouble.Active = true;
             }
 
@@ -216,8 +216,8 @@ namespace Tormeno.Net.Service.DM
             Mode.Title = "Mode";
             Mode.TroubleAdapter = new ModeValue(Mode, eTroubleID.ComplexNonRemoteMode, DMRating.Alarm);
 
-            // RC is a failure flag that counts as a fault when it is true, so the handler is given
-            // the inverted value.
+            // RC is a good-state flag (remote control available) that counts as a fault when it is
+            // false, so the handler is given the inverted value; the trouble adapter inverts it too.
             RC = new Leaf<bool>(this, "RC", handler: (_, news) => NodeStuff.BoolHandler(!news, FailAction.Alarm));
             RC.Title = "RC";
             RC.TroubleAdapter = new BoolValue(RC, eTroubleID.ComplexRCFail,
@@ -556,7 +556,7 @@ namespace Tormeno.Net.Service.DM
 
         public override string getValue()
         {
-            return state.ToString();
+            return this.DMRating.ToString();
         }
 
         public override void tick(int dt)
@@ -740,7 +740,7 @@ namespace Tormeno.Net.Service.DM
 
         public override string getValue()
         {
-            return state.ToString();
+            return rating.ToString();
         }
 
         public override void tick(int dt)
@@ -751,6 +751,7 @@ namespace Tormeno.Net.Service.DM
         {
             KitState.reset2Unknown();
 
+            rating = Rating.Unknown;
             this.DMRating = DMRating.Unknown;
         }
     }
