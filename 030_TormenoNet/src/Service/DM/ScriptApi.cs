@@ -98,10 +98,10 @@ namespace Tormeno.Net.Service.DM {
 
       public iNode<Rating> invoke(IList<iNode<Rating>> args)
       {
-        // Starting from Ok makes best of any argument list Ok, since no rating is better than Ok.
-        var res = Rating.Ok;
-        foreach(var arg in args) {
-          res = Rating.Best(res, arg.evaluate());
+        // Starting from the first argument; best() of no arguments is Ok.
+        var res = args.Count > 0 ? args[0].evaluate() : Rating.Ok;
+        for (int i = 1; i < args.Count; i++) {
+          res = Rating.Best(res, args[i].evaluate());
         }
 
         return new ValueNode<Rating>(res);
