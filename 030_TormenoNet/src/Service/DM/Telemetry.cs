@@ -12,7 +12,7 @@ namespace Tormeno.Net.Service.DM
 	public class TelemetryList: IDisposable
 	{
 		/// <summary>
-		/// Kit1 | Kit2 equals Both, so the bit tests in Telemetry.tick work for combined values.
+		/// Kit1 | Kit2 equals Both, so the ORs in Telemetry.setup give Both when both suffixes are set.
 		/// </summary>
 		[Flags]
 		public enum eBindedKit { Unknown = 0, Kit1 = 1, Kit2 = 2, Both = 3 }
@@ -60,8 +60,8 @@ namespace Tormeno.Net.Service.DM
 					this.timer -= dt;
 					if (this.timer < 0)
 					{
-						// When bound to both kits, the Kit1 path is preferred.
-						var path_addr = (this.Kit & eBindedKit.Kit1) != 0 ? this.Path2Kit1 : this.Path2Kit2;
+						// The path of the device's active kit is used.
+						var path_addr = this.Device.ActiveKit == Device.eActiveKit.Kit2 ? this.Path2Kit2 : this.Path2Kit1;
 						if (net.request(path_addr, this.Conf.PropertyName, this.reply, this.fail))
 						{
 							this.wait_reply = true;
