@@ -29,7 +29,12 @@ namespace Tormeno.Net.Service.Diag
         public      DiagSymbol(SymbolLibrary symbol_lib, Library diag_lib, iSymbol symbol, string path_origin):this(symbol_lib, diag_lib)
         {
             NetPathOrigin = path_origin;
-            load(symbol);
+            try {
+                load(symbol);
+            } catch {
+                NetManager.Instance.Ticker.TickEvent -= onTick;
+                throw;
+            }
         }
 
         public void Dispose()
