@@ -77,8 +77,8 @@ namespace Tormeno.Net.Service.Diag.Server
       // success.
       if (history.CommitCount == 0)
         return true;
-      // False means the commit has been dropped from the fixed-length history or was never issued,
-      // so the client must enumerate again.
+      // False means the commit has been dropped from the fixed-length history, was never issued,
+      // or its changes did not all fit, so the client must enumerate again.
       if (!history.hasCommit(commit_id))
         return false;
       // The buffer is sized to the whole history so that one pull can return every address pushed
@@ -95,7 +95,7 @@ namespace Tormeno.Net.Service.Diag.Server
         if (!cs.filter(include_attr_filter, exclude_attr_filter))
           continue;
         if (!observer.cause(cs))
-          break;
+          return false;
       }
       return true;
     }
