@@ -46,7 +46,8 @@ namespace Tormeno.Net.Service.Infra {
 			this.isComplex = false;
             // While a request is in flight the whole branch is skipped, including the profile
             // lookup. isComplex stays false until a reply or profile updates it.
-            if (dev.Description != null && dev.Description.getInterface(WellKnownStuff.getInterfaceID(WellKnownInterface.Cpx))!=null && !in_request) {
+            if (dev.Description != null && dev.Description.getInterface(WellKnownStuff.getInterfaceID(WellKnownInterface.Cpx))!=null) {
+                if (in_request) return;
                 var client = ((iRemoteDevice)dev).getClientInterface(
                         WellKnownStuff.getInterfaceID(WellKnownInterface.Cpx),
                         (iLocalDevice)dev.Map.Net.MasterHub,
