@@ -229,9 +229,11 @@ namespace Tormeno.Net.Service.Push.Client {
                     continue;
                 } else if (code == 0xFD) {
                     Listener.complete(this, eSubscriptionCloseReason.Eof);
+                    State = eSubscriptionState.Closed;
                     Logger.write(null, eLogType.Warn, "Closed by remote EOF signal");
                 } else if (code == 0xFC) {
                     Listener.complete(this, eSubscriptionCloseReason.RemotePublisherClosed);
+                    State = eSubscriptionState.Closed;
                     Logger.write(null, eLogType.Warn, "Closed by remote");
                 } else throw new Exception(string.Format("Неизвестный код сигнала '{0}'", code));
             }
