@@ -368,11 +368,12 @@ namespace Tormeno.Net
                 
                 if(refresh_request_count == 0)
                 {
-                    foreach(var onComplete in refresh_completer_list)
+                    var completers = new List<TopologyRefreshCompleter>(refresh_completer_list);
+                    refresh_completer_list.Clear();
+                    foreach(var onComplete in completers)
                     {
                         onComplete( this );
                     }
-                    refresh_completer_list.Clear();
 
                     fireEvent(null, eTopologyEvent.RefreshComplete, 0);
                 }
