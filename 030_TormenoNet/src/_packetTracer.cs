@@ -30,6 +30,7 @@ namespace Tormeno.Net
         public PacketView View { get; private set; }
         public eDirection Direction { get; private set; }
 
+        public bool reply { get { return View.reply; } }
         public string pid { get { return View.pid; } }
         public string sender { get { return View.sender; } }
         public string recipient { get { return View.recipient; } }
