@@ -38,9 +38,9 @@ namespace TELSAVEL.Net.Services.Probe
 
                 if (dev == null) throw new ArgumentException("В базе данных нет описания телеметрии для устройства с VID:" + VID);
 
-                // Names may be separated by spaces or commas; consecutive separators give an empty
-                // name, which must also resolve as a topic or this throws.
-                foreach (var q in TopicsList.Split(new char[] { ' ', ',' }))
+                // Names may be separated by spaces or commas; empty names between consecutive
+                // separators are skipped.
+                foreach (var q in TopicsList.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     var topic = dev.Topics.getTopic(q);
 
