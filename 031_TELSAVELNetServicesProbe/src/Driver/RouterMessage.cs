@@ -55,6 +55,7 @@ namespace TELSAVEL.Net.Services.Probe.Driver
         /// </summary>
         public bool save(SerialStream st)
         {
+            if (Data != null && Data.Length > 255) return false;
             st.push_ushort(VID);
             st.push_uint(SN);
             st.push_ulong(Time);
@@ -63,8 +64,8 @@ namespace TELSAVEL.Net.Services.Probe.Driver
             st.push_uint(ProbeTags);
             st.push_uint(Topics);
             
-            // The length is cast to byte, so a payload longer than 255 bytes is stored with a
-            // wrapped length, for example 300 becomes 44, while all 300 bytes are still written.
+            // The length is cast to byte; a payload longer than 255 bytes was rejected above
+            // before anything was written.
             st.push_byte(Data == null ? (byte)0 : (byte)Data.Length);
             if(Data!=null)
             {
