@@ -234,6 +234,7 @@ namespace TELSAVEL.Net.Services.Probe
             foreach (var q in msg.Topics) sb.Append(q.Name).Append(' ');
             sb.Append("} mtag {");
 
+            if (msg.MessageTags != null)
             foreach (var q in msg.MessageTags)
                 sb.Append(q.Key.Name).Append(':').Append(q.Value.ToString()).Append(' ');
             sb.Append("}");
