@@ -57,9 +57,8 @@ namespace TELSAVEL.Net.Services.Probe.Model
         public override string ToString()
         {
             StringBuilder sb = new StringBuilder();
-            // No constructor sets Device, so it must be assigned before ToString, or this line
-            // throws.
-            sb.Append("Устройство " + this.Device.Name + " ");
+            // No constructor sets Device, so it is omitted here when it has not been assigned.
+            sb.Append(this.Device == null ? string.Empty : ("Устройство " + this.Device.Name + " "));
             sb.Append(this.SourceDesc == null ? string.Empty : (this.SourceDesc.Name + " id:" + this.SourceDesc.Value + " "));
             sb.Append(this.Message).Append(" ");
             sb.Append(this.Hint == null ? string.Empty : this.Hint);
