@@ -110,14 +110,13 @@ namespace TELSAVEL.Net.Services.Probe.Model
 
         public void addProbe(Probe p)
         {
-            // Device is set before the inserts. If the name is already taken, Add throws
-            // ArgumentException, which is not a ProbeException, and the probe keeps the device
-            // link while not being registered.
+            // A taken name or id is reported as ProbeException before any change, so the probe
+            // gets no device link and both indexes stay in step.
             if (p == null) throw new ArgumentNullException("probe");
+            if (probes_by_name.ContainsKey(p.Name) || probes_by_id.ContainsKey(p.ID))
+                throw new ProbeException("Проба с таким именем или идентификатором уже существует: " + p.Name);
             //запишем в пробу ссылку на указанное устройство
             p.Device = this;
-            // If the name is new but the id is taken, the probe stays in probes_by_name only, so
-            // the two indexes no longer match.
             probes_by_name.Add(p.Name, p);
             probes_by_id.Add(p.ID, p);
         }
