@@ -236,6 +236,7 @@ namespace TELSAVEL.Net.Services.Probe
             checker.asyncTestResult(rc.Ok);
             if (rc.Ok)
             {
+                fail_count = 0;
                 ServiceStatus = new ServiceStatus(status);
                 // State becomes Online only if connect accepts the reported vid; on failure
                 // connect has already set the reason state.
@@ -297,6 +298,7 @@ namespace TELSAVEL.Net.Services.Probe
             if (DeviceDescription == null)
             {
                 Logger.write(null, eLogType.Error, "Ошибка при подключении к устройству. В библиотеке описаний нет устройства с vid:" + vid);
+                ProbeDescription = null;
                 State = eState.UnsuportedDevice;
                 return false;
             }
@@ -305,6 +307,7 @@ namespace TELSAVEL.Net.Services.Probe
             if (inter == null)
             {
                 Logger.write(null, eLogType.Error, "Ошибка при подключении к устройству. Устройство с vid:" + vid + " не имеет интерфейса Probe.");
+                ProbeDescription = null;
                 State = eState.UnsuportedDevice;
                 return false;
             }
