@@ -164,8 +164,8 @@ namespace TELSAVEL.Net.Services.Probe {
 						// right away.
 						if ((Profile == null) || (!Profile.Online)) {
 							// Profile is null when the first branch of the condition holds, so the
-							// log line dereferences null there.
-							Logger.write(null, eLogType.Info, "Закрыт профиль " + Profile.ToString());
+							// log line must not dereference it there.
+							Logger.write(null, eLogType.Info, "Закрыт профиль " + Profile?.ToString());
 							reopening = true;
 							State = eState.Offline;
 							timer = RecoveryTimeout;
