@@ -83,8 +83,7 @@ namespace Tormeno.UDDB
 
             int total_length = 0;
 
-            // Every path through init must reach closeCompoundType. The early returns below skip
-            // it, leaving the compound type open.
+            // Every path through init must reach closeCompoundType, the early returns below too.
             Analyzer.Collector.openCompoundType(this);
 
 
@@ -97,6 +96,7 @@ namespace Tormeno.UDDB
                 if (bt == null)
                 {
                     error(this, st.src_line, err);
+                    Analyzer.Collector.closeCompoundType();
                     return false;
                 }
 
@@ -105,6 +105,7 @@ namespace Tormeno.UDDB
                 if (this.base_type == null)
                 {
                     error(this, st.src_line, "Наследование возможно только от типа bitfield.");
+                    Analyzer.Collector.closeCompoundType();
                     return false;
                 }
 
@@ -160,6 +161,7 @@ namespace Tormeno.UDDB
                 if (ct == null)
                 {
                     error(this, st.src_line, err);
+                    Analyzer.Collector.closeCompoundType();
                     return false;
                 }
                 else this.type = ct as IntegerType;
@@ -167,6 +169,7 @@ namespace Tormeno.UDDB
                 if (type == null)
                 {
                     error(this, st.src_line, "Встроенный тип битового поля должен быть типа integer");
+                    Analyzer.Collector.closeCompoundType();
                     return false;
                 }
 
