@@ -255,11 +255,13 @@ namespace Tormeno.UDDB
                 Type aux = tm.resolve(st.parent, out message);
                 if(aux == null) {
                     error(this, st.src_line, message);
+                    Analyzer.Collector.closeCompoundType();
                     return(false);
                 }
                 base_type = aux as EnumType;
                 if(base_type == null) {
                     error(this, st.src_line, "Наследование возможно только от типа перечисления (enum).");
+                    Analyzer.Collector.closeCompoundType();
                     return(false);
                 }
                 // Replaces the resolved parent with the one imported through importSuperType. The
@@ -326,11 +328,13 @@ namespace Tormeno.UDDB
                 Type aux = tm.import(st.type, out message);
                 if(aux == null) {
                     error(this, st.src_line, message);
+                    Analyzer.Collector.closeCompoundType();
                     return(false);
                 }
                 type = aux as IntegerType;
                 if(type == null) {
                     error(this, st.src_line, "Встроенный тип перечисления должен быть типа integer");
+                    Analyzer.Collector.closeCompoundType();
                     return(false);
                 }
 
