@@ -80,6 +80,22 @@ namespace Tormeno.UDDB.Tests
         }
 
         [Fact]
+        public void Type_named_with_its_own_interface_and_define_set_from_a_define_load_back()
+        {
+            // limits.ifc: "typedef Limits.Base Level" comes before Base, and "start" is set to "$limit".
+            foreach (var f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Sources")))
+                File.Copy(f, Path.Combine(src, Path.GetFileName(f)));
+            var log = new Log();
+
+            Assert.Equal(0, uddbc(log, "/c", "/s:" + src, "/b:" + bin, "/l:ru"));
+            Assert.Equal(0, uddbc(log, "/v", "/b:" + bin, "/l:ru"));
+
+            var db = new UDDB();
+            db.load(bin, "ru");
+            Assert.Equal(300, db.getInterface("Station.Limits").getDefine("start").Instance.Integer);
+        }
+
+        [Fact]
         public void Source_error_is_reported_with_its_line_and_writes_no_image()
         {
             File.WriteAllText(Path.Combine(src, "bad.ifc"), "interface Bad\n{\n    id = 5\n    propertee u8 x\n}\n");
