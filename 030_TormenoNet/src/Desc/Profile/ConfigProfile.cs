@@ -326,9 +326,8 @@ namespace Tormeno.Net.Desc.Profile
         public ConfigProfile getByCID(int cid)
         {
             Manager.lazyUpdate();
-            // Find calls CID on each profile in list order, so a failed profile met before a match
-            // throws its parse error here instead of being skipped.
-            return profiles.Find((item) => item.CID == cid);
+            // Profiles that failed to parse are skipped during the search.
+            return profiles.Find((item) => item.ParseException == null && item.CID == cid);
         }
 
         /// <summary>
@@ -345,7 +344,7 @@ namespace Tormeno.Net.Desc.Profile
             foreach (var pr in profiles)
             {
                 // Negative values act as wildcards, so -1 or any other negative number matches
-                // every id. As with getByCID, failed profiles throw when CID or RID is read.
+                // every id. Failed profiles throw when CID or RID is read.
                 if (cid >= 0 && pr.CID != cid) continue;
                 if (rid >= 0 && pr.RID != rid) continue;
                 outp.Add(pr);
