@@ -1,3 +1,4 @@
+using Tormeno.Net.Desc;
 using Tormeno.Net.Libs;
 using Tormeno.Net.Pkt;
 using Xunit;
@@ -5,7 +6,7 @@ using Xunit;
 namespace Tormeno.Net.Tests
 {
     /// <summary>
-    /// The byte layer: SerialStreamStuff push/pop round trips and the packet's CRC16.
+    /// The byte layer: SerialStreamStuff push/pop round trips, instances' binary forms and the packet's CRC16.
     /// </summary>
     [Collection("net")]
     public class WireTests
@@ -34,6 +35,32 @@ namespace Tormeno.Net.Tests
             st.skip_read_segment(rseg);
             Assert.Equal(0x7E, st.pop_byte());
             Assert.Throws<SerialStreamOverflowException>(() => st.pop_byte());
+        }
+
+        [Fact]
+        public void Instances_read_back_as_written()
+        {
+            // A polymorphic struct: size byte, then its fields.
+            var poly = new StructType { Name = "P", Polymorphous = true };
+            poly.addItem(new StructTypeItem("a", Types.u16));
+            var s = poly.instantiate();
+            s.getItem(0).Value = 0x1234;
+            var st = new SerialStream(16);
+            s.save(st);
+            var back = poly.instantiate();
+            back.load(st);
+            Assert.Equal(0x1234, ((IntegerInstance)back.getItem(0)).IntegerValue);
+
+            // A fixed array given a shorter array keeps its slots.
+            var fixed3 = new ArrayType { ItemType = Types.u8, Length = 3, FixedLength = true }.instantiate();
+            var one = (ArrayInstance)new ArrayType { ItemType = Types.u8 }.instantiate();
+            one.add().Value = 7;
+            fixed3.Value = one;
+            st = new SerialStream(16);
+            fixed3.save(st);
+            Assert.Equal(3, st.Length);
+
+            Assert.Equal(new byte[] { 1, 2 }, (byte[])(dynamic)new VariantInstance().append(1).append(2));
         }
 
         static Packet request()
