@@ -68,6 +68,14 @@ namespace Tormeno.Net.Tests
             Assert.Contains("Map:A", outA.ToString());
         }
 
+        [Fact]
+        public void A_command_without_arguments_takes_empty_parentheses()
+        {
+            var shell = new Tormeno.Net.Gears.Cons.Interpreter();
+            shell.registerCommand(new Tormeno.Net.Gears.Cons.Command("map") { Executor = (c, a, r, cc) => true });
+            Assert.Equal(Tormeno.Net.Gears.Cons.eInterpreterResultCode.Ok, shell.execute("map()", null));
+        }
+
         /// <summary>
         /// Starts NetConsole on the test image; with output given, stdout is collected there as it comes.
         /// </summary>

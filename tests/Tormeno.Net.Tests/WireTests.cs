@@ -95,5 +95,37 @@ namespace Tormeno.Net.Tests
             bytes[bytes.Length - 3] ^= 0x10;
             Assert.False(new Packet().deserializePacket(new SerialStream(bytes, 0, bytes.Length)));
         }
+
+        /// <summary>A byte pipe standing for a serial line.</summary>
+        class Line : iBufferedFlow
+        {
+            readonly System.Collections.Generic.Queue<byte> q = new();
+            public int BytesToRead => q.Count;
+            public int BytesToWrite => 0;
+            public bool WriteComplete => true;
+            public int copyFrom(iFlow src, int cnt = -1) { var b = new byte[cnt < 0 ? 1024 : cnt]; return write(b, 0, src.read(b, 0, b.Length)); }
+            public int read(byte[] dest, int off, int count) { int n = 0; for (; n < count && q.Count > 0; n++) dest[off + n] = q.Dequeue(); return n; }
+            public int write(byte[] src, int off, int count) { for (int n = 0; n < count; n++) q.Enqueue(src[off + n]); return count; }
+        }
+
+        [Fact]
+        public void Frames_beyond_the_receive_queue_in_one_chunk_come_out_on_the_next_tick()
+        {
+            var line = new Line();
+            var tx = new FrameDetector(20, 20, null) { Input = line };
+            for (int i = 0; i < 20; i++)
+                Assert.True(tx.send(request()));
+            tx.tick_tx();
+
+            // The ports' framer holds 15 frames; the port drains it after each tick_rx.
+            var rx = new FrameDetector(15, 5, null) { Input = line };
+            int got = 0;
+            for (int t = 0; t < 2; t++)
+            {
+                rx.tick_rx();
+                while (rx.recv() != null) got++;
+            }
+            Assert.Equal(20, got);
+        }
     }
 }
