@@ -84,6 +84,19 @@ namespace Tormeno.Net.Tests
             }
             finally { NetManager.Instance.removeNet("diag"); }
         }
+
+        record Id(int ID) : Libs.iUnique;
+
+        [Fact]
+        public void Diag_cause_search_from_an_absent_id_finds_the_next_cause()
+        {
+            // The server resumes an enumeration at the first cause whose id is at least the asked one.
+            var causes = new[] { new Id(10), new Id(20), new Id(30) };
+            Assert.Equal(0, Libs.UniqueExtension.binarySearchGE(causes, 5));
+            Assert.Equal(1, Libs.UniqueExtension.binarySearchGE(causes, 15));
+            Assert.Equal(-1, Libs.UniqueExtension.binarySearchGE(causes, 35));
+            Assert.Equal(0, Libs.UniqueExtension.binarySearchGE(new[] { new Id(10) }, 5));
+        }
     
         [Fact]
         public void Trace_record_sent_by_a_device_reaches_the_collector()
