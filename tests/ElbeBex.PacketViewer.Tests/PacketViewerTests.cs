@@ -56,6 +56,14 @@ namespace ElbeBex.PacketViewer.Tests
         }
 
         [Fact]
+        public void Default_classifier_pairs_a_request_with_its_reply()
+        {
+            var classifier = new ClassifierCmdLineViewModel(null).CurrentClassifier;
+            var request = new PacketTraceInfo(new PacketView { pid = "7", sender = "a", recipient = "b" }, PacketTraceInfo.eDirection.Tx);
+            Assert.True(classifier(request, new PacketTraceInfo(new PacketView { pid = "7", sender = "b", recipient = "a", reply = true }, PacketTraceInfo.eDirection.Rx)));
+        }
+
+        [Fact]
         public void Statistics_count_rx_and_tx_bytes_per_step_over_the_window()
         {
             var updates = new List<(bool rx, bool tx)>();

@@ -46,6 +46,20 @@ namespace Tormeno.Net.Tests
         }
 
         [Fact]
+        public void Refresh_started_by_a_refresh_completer_completes_too()
+        {
+            var net = NetManager.Instance.createNet("topo");
+            try
+            {
+                bindConsole(net, "4", 4004);
+                int done = 0;
+                net.Map.refresh(map => { done++; map.refresh(_ => done++); });
+                Assert.True(NetFixture.run(() => done == 2));
+            }
+            finally { NetManager.Instance.removeNet("topo"); }
+        }
+
+        [Fact]
         public void Property_and_method_of_a_device_in_the_same_net()
         {
             var net = NetManager.Instance.createNet("mem");
