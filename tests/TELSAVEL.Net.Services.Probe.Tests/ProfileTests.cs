@@ -70,6 +70,13 @@ namespace TELSAVEL.Net.Services.Probe.Tests
         }
 
         [Fact]
+        public void A_device_is_added_with_its_topics_listed_with_a_comma_and_a_space()
+        {
+            Assert.True(collector.add(new DMProbeDeviceConf { Path = "21", VID = ProbeFixture.cGateVid, TopicsList = "Power, Modes" }));
+            Assert.Equal(0x5u, ((GeneralProfileWizard)keeper.ProfileWizard).ProfileConf.topics);
+        }
+
+        [Fact]
         public void A_wrong_profile_password_comes_back_as_its_result_code()
         {
             link.Gate.set("openProfile", "{rc: " + (int)eProfileResultCode.WrongPassword + "}");
