@@ -1,86 +1,50 @@
+using System;
 using ElbeBex.Core.Common;
 
 namespace ElbeBex.Core
 {
-	/// <summary>
-	/// Разрешение доступа на определенную функциональность
-	/// </summary>
-	public class AccessPermission
-	{
-		/// <summary>
-		/// Идентификатор разрешения
-		/// </summary>
-		public string ID { get; private set; }
+    /// <summary>
+    /// Manages accounts and permissions and the signed-in user; OnAccountChanged reports account
+    /// changes.
+    /// </summary>
+    public interface IUserManager : IDisposable
+    {
+        UserAccount CurrentUser { get; }
+        IObservable<Changes<UserAccount>> OnAccountChanged { get; }
 
-		/// <summary>
-		/// Группа, к которой принадлежит разрешение
-		/// </summary>
-		public string Group { get; private set; }
+        /// <summary>
+        /// ChangeUser checks the password; ForceChangeUser switches without it, so callers must
+        /// restrict its use.
+        /// </summary>
+        void ChangeUser(string login, string password);
+        void ForceChangeUser(string login);
 
-		/// <summary>
-		/// Краткое название разрешения
-		/// </summary>
-		public string Title { get; private set; }
+        AccessPermission[] GetAllPermissions();
+        /// <summary>
+        /// A permission must be registered before accounts can be granted it or checked against it.
+        /// </summary>
+        void RegisterPermission(AccessPermission permission);
 
-		/// <summary>
-		/// Описание разрешения
-		/// </summary>
-		public string Description { get; private set; }
+        bool CheckCurrentUserAccess(string permissionId);
+        bool CheckUserAccess(string login, string permissionId);
+        AccessPermission[] GetAccountPermissions(string login);
+        void AddAccountPermission(string login, string permissionId);
+        void RemoveAccountPermission(string login, string permissionId);
 
-		/// <summary>
-		/// Конструктор
-		/// </summary>
-		/// <param name="id">Идентификатор разрешения</param>
-		/// <param name="group">Группа, к которой принадлежит разрешение</param>
-		/// <param name="title">Краткое название разрешения</param>
-		/// <param name="description">Описание разрешения</param>
-		public AccessPermission(string id, string group, string title, string description)
-		{
-			this.ID = id;
-			this.Group = group;
-			this.Title = title;
-			this.Description = description;
-		}
-	}
+        UserAccount[] GetAllUserAccounts();
+        void ChangeUserAccountInfo(UserAccount newAccountInfo); 
+        void AddUserAccount(UserAccount account, string password);
+        void ChangeUserPassword(string login, string oldPassword, string newPassword);
+        void RemoveUserAccount(string login);
+    }
 
-	/// <summary>
-	/// Аккаунт (имя) пользователя
-	/// </summary>
-	public class UserAccount
-	{
-		/// <summary>
-		/// Группа, к которой принадлежит пользователь
-		/// </summary>
-		public string GroupTitle { get; private set; }
-
-		/// <summary>
-		/// Логин пользователя
-		/// </summary>
-		public string Login { get; private set; }
-
-		/// <summary>
-		/// Отображаемое имя пользователя
-		/// </summary>
-		public string Name { get; private set; }
-
-		/// <summary>
-		/// Информация о пользователе
-		/// </summary>
-		public string Info { get; private set; }
-
-		/// <summary>
-		/// Конструктор
-		/// </summary>
-		/// <param name="login">Логин пользователя</param>
-		/// <param name="name">Отображаемое имя пользователя</param>
-		/// <param name="info">Информация о пользователе</param>
-		/// <param name="groupTitle"> Группа, к которой принадлежит пользователь</param>
-		public UserAccount(string login, string name, string info, string groupTitle)
-		{
-			Login = login;
-			Name = name;
-			Info = info;
-			GroupTitle = groupTitle;
-		}
-	}
+    /// <summary>
+    /// Reserved logins; code that compares logins relies on these exact lowercase strings.
+    /// </summary>
+    public static class SpecialUsers
+    {
+        public const string RootLogin = "root";
+        public const string GuestLogin = "guest";
+        public const string AdminLogin = "admin";
+    }
 }
