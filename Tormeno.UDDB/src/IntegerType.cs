@@ -267,7 +267,7 @@ namespace Tormeno.UDDB
         public long MinValue
         {
             get { return signed ?
-                    (-(long)((long)1 << (size*8 - 1))) :
+                    (-((long)1 << (size*8 - 1))) :
                     ((long)0 ); 
             }
         }

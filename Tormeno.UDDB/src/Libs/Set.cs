@@ -67,7 +67,7 @@ namespace Tormeno.UDDB.Libs
             }
             set
             {
-                var t = (int)en.ToInt32(null);
+                var t = en.ToInt32(null);
                 if(value)
                     map |= ((uint)1 << t);
                 else
@@ -149,7 +149,7 @@ namespace Tormeno.UDDB.Libs
             for(int i = 0; i < e.Length; i++)
             {
                 var fi = (int)e.GetValue(i);
-                if(((ulong)map & (ulong)((ulong)1 << fi)) != 0)
+                if(((ulong)map & ((ulong)1 << fi)) != 0)
                 {
                     r.Append(s[i]);
                     if((i+1) != e.Length)
