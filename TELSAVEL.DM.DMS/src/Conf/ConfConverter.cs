@@ -362,16 +362,16 @@ namespace TELSAVEL.DM.DMS.Conf
             #region VID
             // Zero means the field is not set, so the Device keeps its own default for VID. The
             // same applies to CID and the overrides below.
-            setup_if((int)data.Value.vid, (v)=>{ obj.VID = (int)v; });
+            setup_if((int)data.Value.vid, (v)=>{ obj.VID = v; });
             #endregion
             #region CID
-            setup_if((int)data.Value.cid, (v) => { obj.CID = (int)v; });
+            setup_if((int)data.Value.cid, (v) => { obj.CID = v; });
             #endregion
             obj.NetPath = data.Value.path;
             #region OverrideRefreshTimeMs
             // The override is stored in seconds. For example, 2 gives 2000 ms, and 0 leaves the
             // global refresh time in effect.
-            setup_if((int)data.Value.overrideRefreshTimeMs, (v) => { obj.OverrideRefreshTimeMs = (UInt32)(1000 * (int)v); });
+            setup_if((int)data.Value.overrideRefreshTimeMs, (v) => { obj.OverrideRefreshTimeMs = (UInt32)(1000 * v); });
             #endregion
             #region link degradation thresold
             setup_if((int)data.Value.overrideLinkDegradationThresold, (v) => { obj.OverrideLinkDegradationThresold = (UInt32)v; });
