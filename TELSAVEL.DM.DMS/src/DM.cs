@@ -508,8 +508,7 @@ namespace TELSAVEL.DM.DMS
             relative.concat(NetPath.make(obj.NetPath));
             // The object's path is relative to the DMS device, so it is resolved to a route from
             // the console device's position.
-            var path = console_device.Net.Map.findPath(console_device.VirtualPath, relative);
-            return path;
+            return console_device.Net.Map.findPath(console_device.VirtualPath, relative);
         }
     }
 }
