@@ -150,7 +150,7 @@ namespace TELSAVEL.Net.Services.Probe.Model
             EnumType et = ifc.Types.getItem(enume) as EnumType;
             if (et == null) throw new ProbeException(en, item, "Не найдено перечисление " + enume +" указанное в качестве списка событий в атрибуте EventProbe");
 
-            Enumeration = (et as EnumType);
+            Enumeration = et;
             //не является перечислением? - нельзя использовать произвольный тип, так как они могут быть определены
             //по ходу разбора.
             if (Enumeration == null) throw new ProbeException(en, item, "Тип " + enume + " указанный в качестве списка событий в атрибуте EventProbe должен быть перечислением (enum), а не " + et.MetaType.ToString());
