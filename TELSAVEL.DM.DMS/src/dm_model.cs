@@ -516,7 +516,7 @@ namespace TELSAVEL.DM.DMS // dm.model
         /// <summary>
         /// Second dimension is cObjectInGroupCount.
         /// </summary>
-        Object[,] objects = new Object[cGroupCount, 8];
+        Object[,] objects = new Object[cGroupCount, cObjectInGroupCount];
         DelayTimer timer1s = new DelayTimer();
 
         /// <summary>

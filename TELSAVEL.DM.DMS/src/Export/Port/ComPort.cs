@@ -41,7 +41,7 @@ namespace TELSAVEL.DM.DMS.Export.Port
 			tx_queue       		= new Queue<byte[]>(tx_queue_cap);
 			// Starts near the open timeout so the first open attempt comes about 500 ms after
 			// ticking begins.
-			timer				= 5000 - 500;
+			timer				= cPortOpenTimeout - 500;
 			try {
 				string p; int b;
 				RS232Port.parsePortOption(Conf.Option, out p, out b);
