@@ -212,7 +212,7 @@ namespace CommonKit.Acl
 
             // The root is level 0, so at most 101 levels (0 through 100) are accepted. A group at
             // level 101 throws even when there is no cycle.
-            const int maxLevel = 100;
+            const int maxLevel = MaxGroupNestingLevel;
             if (level > maxLevel)
             {
                 Log.Error($"{nameof(ValidateGroupConnectivityRecursive)}: maximum nesting level of '{maxLevel}' reached for group '{group}'");
