@@ -55,10 +55,10 @@ namespace CommonKit.Acl
         public void Print( StringWriter wrt, int level)
         {
             // A negative level throws from Enumerable.Range.
-            string stagre = new string(Enumerable.Range(0, level).Select(_ => ' ').ToArray());
-            string stageru = new string(Enumerable.Range(0, level + 1).Select(_ => ' ').ToArray());
+            string groupIndent = new string(Enumerable.Range(0, level).Select(_ => ' ').ToArray());
+            string userIndent = new string(Enumerable.Range(0, level + 1).Select(_ => ' ').ToArray());
 
-            wrt.Write(stagre);
+            wrt.Write(groupIndent);
             wrt.Write(Id);
             wrt.Write('[');
             wrt.Write(CanEdit ? 'w' : '-');
@@ -73,7 +73,7 @@ namespace CommonKit.Acl
             if (Users != null)
                 foreach (AclUser user in Users)
                 {
-                    wrt.Write(stageru);
+                    wrt.Write(userIndent);
                     wrt.WriteLine(user);
                 }
         }
