@@ -12,7 +12,7 @@ namespace Tormeno.UDDB
     /// </summary>
     public class UDDB : iUDDB
     {
-        private static string qq = "MAGIC_WORD_PLACEHOLDER";
+        private static string magic_word = "MAGIC_WORD_PLACEHOLDER";
 
         /// <summary>
         /// The shared database instance; every proxy works on the same Ouroboros.Instance.
@@ -39,7 +39,7 @@ namespace Tormeno.UDDB
             }
             transcoder = new EntropyStream(null);
             // Files are encoded with this word; load and getFileInfo must use the same one.
-            transcoder.MagicWord = qq;
+            transcoder.MagicWord = magic_word;
         }
         /// <summary>
         /// Текущий экземпляр базы данных
@@ -209,7 +209,7 @@ namespace Tormeno.UDDB
         public static UDDBInfo getFileInfo(Stream src)
         {
             EntropyStream transcoder = new EntropyStream(null);
-            transcoder.MagicWord = qq;
+            transcoder.MagicWord = magic_word;
             transcoder.Carrier = src;
             XReadStream reader = new XReadStream();
             reader.load(transcoder);

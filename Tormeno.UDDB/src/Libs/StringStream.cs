@@ -213,14 +213,14 @@ namespace Tormeno.UDDB.Libs
         /// </summary>
         public static string formatDouble(double b, int precision)
         {
-            var destroyer_of_worlds = 5 / Math.Pow(10, precision + 1);
+            var rounding_offset = 5 / Math.Pow(10, precision + 1);
 
-            if( Math.Abs(b) < destroyer_of_worlds )
+            if( Math.Abs(b) < rounding_offset )
             {
                 return "0";
             }
 
-            b += destroyer_of_worlds * Math.Sign(b);
+            b += rounding_offset * Math.Sign(b);
             // Numbers formatted in exponent form such as "1E-05" have no '.' and are returned
             // whole, unrounded in length.
             string res = b.ToString(NumberFormat);
