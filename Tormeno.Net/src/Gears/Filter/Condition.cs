@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 
 namespace Tormeno.Net.Gears.Filter {
-	// iCondition<in T> is declared once, in iFilter.2.cs.
+	// iCondition<in T> is declared once, in iFilter.cs.
 
 	/// <summary>
 	/// Wraps a delegate as a condition; a null checker always fails the test.

@@ -1,7 +1,7 @@
 using System;
 
 namespace Tormeno.Net.Gears.Filter {
-	// iFilter<T> is declared once, in iFilter.2.cs (with Condition and Action).
+	// iFilter<T> is declared once, in iFilter.cs (with Condition and Action).
 
 	/// <summary>
 	/// Runs Action on the values that match Condition; both must be set before filter is called.
