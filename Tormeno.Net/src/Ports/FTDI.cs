@@ -108,7 +108,7 @@ namespace Tormeno.Net.Ports
             public byte SerNumEnableR;
             public byte InvertTXD;
             public byte InvertRXD;
-            public byte InvertTELSAVEL;
+            public byte InvertRTS;
             public byte InvertCTS;
             public byte InvertDTR;
             public byte InvertDSR;
@@ -159,10 +159,10 @@ namespace Tormeno.Net.Ports
         private static extern Status FT_ClrDtr(uint ftHandle);
 
         [DllImport("FTD2XX.dll", CallingConvention = CallingConvention.Winapi)]
-        private static extern Status FT_SetTelsavel(uint ftHandle);
+        private static extern Status FT_SetRts(uint ftHandle);
 
         [DllImport("FTD2XX.dll", CallingConvention = CallingConvention.Winapi)]
-        private static extern Status FT_ClrTelsavel(uint ftHandle);
+        private static extern Status FT_ClrRts(uint ftHandle);
 
         [DllImport("FTD2XX.dll", CallingConvention = CallingConvention.Winapi)]       
         private static extern Status FT_GetModemStatus(uint ftHandle, ref uint lpdwModemStatus);
@@ -240,7 +240,7 @@ namespace Tormeno.Net.Ports
         public enum FlowControl : int
         {
             None            = 0x0000,
-            TELSAVEL_CTS         = 0x0100,
+            RTS_CTS         = 0x0100,
             DTR_DSR         = 0x0200,
             XON_XOFF        = 0x0400,
         }
@@ -566,14 +566,14 @@ namespace Tormeno.Net.Ports
             }
         }
 
-        public bool TELSAVEL
+        public bool RTS
         {
             set
             {
                 if (value)
-                    FT_SetTelsavel(port_handle);
+                    FT_SetRts(port_handle);
                 else
-                    FT_ClrTelsavel(port_handle);
+                    FT_ClrRts(port_handle);
             }
         }
 
