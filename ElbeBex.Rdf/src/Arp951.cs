@@ -5,7 +5,6 @@ using System.IO.Ports;
 using Tormeno.Net.Desc;
 using Tormeno.Net.Libs;
 using Tormeno.Net.Log;
-using Tormeno.Net.Ports;
 using NLog;
 
 namespace ElbeBex.Rdf
@@ -226,7 +225,7 @@ namespace ElbeBex.Rdf
 
             port.ReadTimeout = 0;
             port.WriteTimeout = 100;
-            port.TelsavelEnable = true;
+            port.RtsEnable = true;
             port.DtrEnable = true;
         }
         /// <summary>

@@ -2,7 +2,6 @@ using Tormeno.Net;
 using Tormeno.Net.Desc;
 using Tormeno.Net.Libs;
 using Tormeno.Net.Log;
-using Tormeno.Net.Ports;
 
 namespace ElbeBex.Rdf
 {
@@ -112,7 +111,7 @@ namespace ElbeBex.Rdf
 
             port.ReadTimeout = 0;
             port.WriteTimeout = 10;
-            port.TelsavelEnable = true;
+            port.RtsEnable = true;
             port.DtrEnable = true;
         }
         public void Start(iBufferedFlow port, Instance param)

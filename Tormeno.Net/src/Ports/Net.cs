@@ -791,7 +791,7 @@ namespace Tormeno.Net.Ports {
             port.WriteTimeout = -1;
             port.BaudRate = BaudRate;
             port.DtrEnable = true;
-            port.TelsavelEnable = true;
+            port.RtsEnable = true;
 
 
             // The open is only started here. Success or failure shows up later through tick, so

@@ -150,7 +150,7 @@ namespace TELSAVEL.DM.DMS.Export.Port
 			port.ReadTimeout	= 0;
 			port.WriteTimeout	= -1;
 			port.BaudRate		= Baudrate;
-			port.TelsavelEnable		= true;
+			port.RtsEnable		= true;
 			port.DtrEnable		= true;
 			try {
 				port.Open();
