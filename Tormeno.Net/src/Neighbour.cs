@@ -30,12 +30,12 @@ namespace Tormeno.Net
                     this.Bus = nodeIID != 0;
                     // Sent on failure too, so a failed node test still lets the clock and echo
                     // reads happen.
-                    net_getNetClock.send(1000);
+                    net_getNetClock.send(NetSendTimeout);
                 },
                 (h, side, rc, tag) =>
                 {
                     host.Logger.write(this.DirectionID, eLogType.Warn, "nodeTest failed: " + rc);
-                    net_getNetClock.send(1000);
+                    net_getNetClock.send(NetSendTimeout);
                 });
             net_testNode.Address = addr;
 
@@ -49,12 +49,12 @@ namespace Tormeno.Net
                          (byte)(int)v.Value.getItem("distance").Value);
                      // The echo read follows even when the clock read fails, so the chain always
                      // reaches the step that returns the state to Idle.
-                     net_getEchos.send(1000);
+                     net_getEchos.send(NetSendTimeout);
                  },
                  (h, side, rc, tag) =>
                  {
                      host.Logger.write(this.DirectionID, eLogType.Warn, "get NetClock failed: " + rc);
-                     net_getEchos.send(1000);
+                     net_getEchos.send(NetSendTimeout);
                  });
             net_getNetClock.Address = addr;
 
