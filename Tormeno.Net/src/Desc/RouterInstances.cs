@@ -325,8 +325,7 @@ namespace Tormeno.Net.Desc {
 			// Saves into a fresh stream of the same capacity and reads its length after saving.
 			SerialStream st = new SerialStream(1 << 12);
 			self.save(st);
-			int r = st.Length;
-			return r;
+			return st.Length;
 		}
 
 		public static VariantInstance asVariant(this Instance self)
