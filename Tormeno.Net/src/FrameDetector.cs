@@ -226,7 +226,7 @@ namespace Tormeno.Net
                         // The CRC spans the length byte and payload, matching the receive side.
                         ushort crc = CRC16.calc(tx_stream.Host, start_pos, frame_length);
                         tx_stream.push((byte)crc);
-                        tx_stream.push((byte)((ushort)crc >> 8));
+                        tx_stream.push((byte)(crc >> 8));
                         Input.copyFrom(tx_stream);
                     }
                     catch (Exception ex)

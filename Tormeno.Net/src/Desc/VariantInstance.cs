@@ -182,7 +182,7 @@ namespace Tormeno.Net.Desc
             // The length prefix is a single byte, so a value of 300 bytes is written with prefix
             // 44.
             byte count = (byte)buff.Length;
-            st.push((byte)count);
+            st.push(count);
             if (st.copyFrom(buff, count) != count)
                 throw new InstanceSerializationException();
         }

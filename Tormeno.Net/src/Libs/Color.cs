@@ -294,7 +294,7 @@ namespace Tormeno.Net.Libs
 
         public RGB(iColor c)
         {
-            rgba = (uint)c.RGBA;
+            rgba = c.RGBA;
         }
 
         public RGB(int rgb)
@@ -367,8 +367,8 @@ namespace Tormeno.Net.Libs
 
         public HSV(HSV c)
         {
-            rgba = ((uint)c.RGBA);
-            hsva = ((uint)c.HSVA);
+            rgba = c.RGBA;
+            hsva = c.HSVA;
         }
 
         public HSV(RGB c) : this(ColorExtension.toHSV(c)) { }

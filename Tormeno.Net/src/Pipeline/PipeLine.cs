@@ -202,7 +202,7 @@ namespace Tormeno.Net.Pipeline {
             var to = (host.State == ChannelLayer.eState.Unpluged) ? host.Timing.CHANNEL_UNPLUGED_HEARTBEAT_TIMEOUT : host.Timing.CHANNEL_HEARTBEAT_TIMEOUT;
             // The last PID's low four bits add 0 to 150 ms of spread, so that peers' heartbeats do
             // not stay in step.
-            to += ((int)(pid & 0x0F)) * 10;
+            to += (pid & 0x0F) * 10;
 
             if ((timer > to) && host.trySendHeartbeat(out pid)) {
                 timer = 0;

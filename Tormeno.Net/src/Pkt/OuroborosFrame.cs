@@ -109,7 +109,7 @@ namespace Tormeno.Net.Pkt
             ReplyFlag = (header & 8) != 0;
             Level = (UDDB.AccessLevel.eLevel)((header >> 4) & 3);
             Cmd = (eURBCommand)(header & 7);
-            DeviceID = (ushort)SerialStreamStuff.pop_ushort(src);
+            DeviceID = SerialStreamStuff.pop_ushort(src);
             InterfaceID = SerialStreamStuff.pop_byte(src);
             ElementID = SerialStreamStuff.pop_byte(src);
             Data.clear();

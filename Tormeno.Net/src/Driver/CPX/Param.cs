@@ -67,11 +67,11 @@ namespace Tormeno.Net.Driver.CPX
 		/// </summary>
 		public void save(Instance v)
 		{
-			v.Value.first_ksp_delay = (uint)after_ksp_state_delay;
-			v.Value.unknow_state_delay = (uint)first_after_ksp_state_delay;
-			v.Value.last_wish_delay = (uint)last_wish_delay;
-			v.Value.not_ready_delay = (uint)not_ready_delay;
-			v.Value.power_on_delay = (uint)power_on_delay;
+			v.Value.first_ksp_delay = after_ksp_state_delay;
+			v.Value.unknow_state_delay = first_after_ksp_state_delay;
+			v.Value.last_wish_delay = last_wish_delay;
+			v.Value.not_ready_delay = not_ready_delay;
+			v.Value.power_on_delay = power_on_delay;
 			v.Value.reserve = (int)reserve;
 			v.Value.reuse_failed_kit = reuse_failed_kit ? 1 : 0;
 		}

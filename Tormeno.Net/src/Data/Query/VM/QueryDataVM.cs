@@ -56,7 +56,7 @@ namespace Tormeno.Net.Data.Query.VM
             if (byte_offset >= Data.Length)
                 throw new QueryRuntimeException(eRuntimeErrors.WrongDataAccess);
 
-            return (Byte)Data[byte_offset];
+            return Data[byte_offset];
         }
 
 
@@ -99,7 +99,7 @@ namespace Tormeno.Net.Data.Query.VM
 
             // Each byte is widened to UInt64 before shifting, because int shifts of 32 or more
             // would wrap the shift count.
-            UInt64 unsigned_64_value = (UInt64)(
+            UInt64 unsigned_64_value = (
                 (UInt64)Data[byte_offset++] +
                 ((UInt64)Data[byte_offset++] << 8) +
                 ((UInt64)Data[byte_offset++] << 16) +

@@ -342,11 +342,11 @@ namespace Tormeno.Net.Service.Trace.Entities
         public MessageOption makeOption()
         {
             MessageOption op = new MessageOption() { MID=MID, Timestamp=Timestamp!=0 };
-            op.SubjectOption = (eSubjectOption)(Subject?.ItemType ?? 0);
-            op.NamespaceOption = (eNamespaceOption)(Namespace?.ItemType ?? 0);
-            op.UserOption = (eUserStatus)(User?.ItemType ?? 0);
-            op.ActionOption = (eActionOption)(Action?.ItemType ?? 0);
-            op.ObjectOption = (eObjectOption)(Object?.ItemType ?? 0);
+            op.SubjectOption = Subject?.ItemType ?? 0;
+            op.NamespaceOption = Namespace?.ItemType ?? 0;
+            op.UserOption = User?.ItemType ?? 0;
+            op.ActionOption = Action?.ItemType ?? 0;
+            op.ObjectOption = Object?.ItemType ?? 0;
 
             return op;
         }
