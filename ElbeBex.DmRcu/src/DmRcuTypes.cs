@@ -7,7 +7,7 @@ using Net.Services.DmV4;
 
 namespace ElbeBex.DmRcu
 {
-    /// <summary>The state a tile, cause or value is shown with (as 021/017 StateEnum).</summary>
+    /// <summary>The state a tile, cause or value is shown with (as the StateEnum of ElbeBex.RcuV2 and ElbeBex.Mds).</summary>
     public enum StateEnum
     {
         Unknown,
@@ -17,7 +17,7 @@ namespace ElbeBex.DmRcu
         None
     }
 
-    /// <summary>A filter learns values from messages and produces a predicate for the list (as 026 IFilter).</summary>
+    /// <summary>A filter learns values from messages and produces a predicate for the list (as ElbeBex.TraceViewer's IFilter).</summary>
     public interface IFilter
     {
         void OnMessage(TraceEventViewModel info);

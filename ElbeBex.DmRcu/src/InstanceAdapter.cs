@@ -4,7 +4,7 @@ using Tormeno.Net.Desc;
 namespace ElbeBex.DmRcu
 {
     /// <summary>
-    /// Text of a description value (as 017 ElbeBex.Mds.InstanceAdapter): the title of the item of
+    /// Text of a description value (as ElbeBex.Mds.InstanceAdapter): the title of the item of
     /// the enum a bitfield field is associated with.
     /// </summary>
     public static class InstanceAdapter
