@@ -12,7 +12,7 @@ namespace ElbeBex.UrbNet
         /// </summary>
         public ComplexType(ComplexProfile profile, iVirtualNet defaultNet)
         {
-            DisplayName = ((iEntity)defaultNet.Library.getDevice(profile.CID)).Title;
+            DisplayName = defaultNet.Library.getDevice(profile.CID).Title;
             Cid = profile.CID;
             Default = new ComplexInfo();
             Default.DeserializeFromProfile(profile);

@@ -16,10 +16,10 @@ namespace ElbeBex.UrbNet
         {
             // Fields are resolved at run time through dynamic binding, so a missing or renamed
             // member in the record fails only when this runs, not at compile time.
-            PulseWidth = (inst.Value as dynamic).pulseWidth.Value.current;
-            PulseRising = (inst.Value as dynamic).pulseRising.Value.current;
-            PulseFalling = (inst.Value as dynamic).pulseFalling.Value.current;
-            SpanReply = (inst.Value as dynamic).spanReply.Value.current;
+            PulseWidth = inst.Value.pulseWidth.Value.current;
+            PulseRising = inst.Value.pulseRising.Value.current;
+            PulseFalling = inst.Value.pulseFalling.Value.current;
+            SpanReply = inst.Value.spanReply.Value.current;
         }
     }
 

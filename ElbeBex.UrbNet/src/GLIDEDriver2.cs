@@ -97,7 +97,7 @@ namespace ElbeBex.UrbNet
 
         public async Task<ChannelLimitsData> ReadLimits(int antId)
         {
-            var instGlant = await ((ICfgComplex) _cfg).Read(GLIDEChannelPrefix + antId);
+            var instGlant = await _cfg.Read(GLIDEChannelPrefix + antId);
             var data = new ChannelLimitsData();
             data.DeserializeFrom(instGlant);
             return data;
@@ -123,7 +123,7 @@ namespace ElbeBex.UrbNet
             // correctly shaped value.
             var instData = info.ValueType.instantiate();
             data.SerializeTo(instData);
-            await ((ICfgComplex)_cfg).Write(info.Id, instData);
+            await _cfg.Write(info.Id, instData);
             // Every write is saved at once, so writing all antennas saves the config once per
             // antenna.
             await _cfg.Save();

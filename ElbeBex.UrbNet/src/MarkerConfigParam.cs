@@ -23,10 +23,10 @@ namespace ElbeBex.UrbNet
             AvgPower = inst.Value.wattPower;
             MarkerWorkMode mode = new MarkerWorkMode();
             mode.DeserializeFrom(inst.Value.mode);
-            WorkMode = (MarkerWorkModeEnum)mode.Value;
+            WorkMode = mode.Value;
             MarkerCompatibility compat = new MarkerCompatibility();
             compat.DeserializeFrom(inst.Value.compatibility);
-            Compatibility = (MarkerCompatibilityEnum)compat.Value;
+            Compatibility = compat.Value;
             // Only the exact text "On" gives true. "Off", null, other casing or any other text all
             // give false, so the "_Off" in the field name does not invert the flag.
             Modulation = (string)inst.Value.modul_Off == "On" ? true : false;
