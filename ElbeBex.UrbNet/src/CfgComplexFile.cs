@@ -263,16 +263,14 @@ namespace ElbeBex.UrbNet
 
             var target = desc.ValueType.instantiate();
             value.SerializeTo(target);
-            var res = Write(id, target);
-            return res;
+            return Write(id, target);
         }
 
 
         public Task<Instance> Read(string id)
         {
             // A missing id faults the task with KeyNotFoundException.
-            var res = Task.Factory.StartNew(() => _values[id]);
-            return res;
+            return Task.Factory.StartNew(() => _values[id]);
         }
 
         public async Task<T> Read<T>(string id) where T : IUrbDeserializable, new()
