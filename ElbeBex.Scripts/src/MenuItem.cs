@@ -1,4 +1,4 @@
-// The shell's main-menu entry: the maker's menu-item view model (the same class stands in 010 and 021).
+// The shell's main-menu entry: the maker's menu-item view model (the same class stands in ElbeBex.Diag and ElbeBex.RcuV2).
 using System;
 using System.Collections.Generic;
 using Caliburn.Micro;
