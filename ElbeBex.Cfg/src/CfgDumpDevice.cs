@@ -192,9 +192,9 @@ namespace ElbeBex.Cfg
         {
             _device = info;
 
-            var iddd = UrbNetService.Instance.CreateService<IInfraDeviceMapService>();
+            var deviceMapService = UrbNetService.Instance.CreateService<IInfraDeviceMapService>();
             // Blocks on the lookup result; a null path falls back to the device's display name.
-            var path = iddd.GetDeviceFullName(info.VirtualPath).Result;
+            var path = deviceMapService.GetDeviceFullName(info.VirtualPath).Result;
 
             // Path elements are joined with dots, e.g. ["a","b","c"] gives "a.b.c".
             var nm = path == null ? info.DisplayName : string.Join(".", path);
