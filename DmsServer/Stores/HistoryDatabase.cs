@@ -55,7 +55,7 @@ namespace DmsServer.Stores
                 Records = page,
                 AllRecordsCount = (uint)records.Count,
                 FilteredCount = (uint)filtered.Count,
-                SkipedCount = (uint)Math.Min(skip, (uint)filtered.Count),
+                SkipedCount = Math.Min(skip, (uint)filtered.Count),
                 TakedCount = (uint)page.Count,
             });
         }
