@@ -10,8 +10,7 @@ namespace MahApps.Metro.Controls.Dialogs
         {
             return window.Dispatcher.InvokeAsync(() =>
             {
-                var dialog = new ProgressDialogController(window, title, message);
-                return dialog;
+                return new ProgressDialogController(window, title, message);
             }).Task;
         }
     }
