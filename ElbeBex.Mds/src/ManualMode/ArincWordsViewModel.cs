@@ -1,178 +1,241 @@
-#region using
-
 using System;
 using System.Linq;
-using System.Reactive;
 using System.Reactive.Linq;
-using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Media;
 using Caliburn.Micro;
 using Tormeno.Net.Desc;
 using Net.Services.ASCD;
+using Net.Services.Mds;
+using CommonKit;
 using ElbeBex.View;
-
-#endregion
 
 namespace ElbeBex.Mds.ManualMode
 {
-    /// <summary>
-    /// Bubbled up the parent chain when the operator picks a different output channel for sent
-    /// words.
-    /// </summary>
-    public class ArincChannelChangeEvent
-    {
-        public ArincChannelChangeEvent(EArincChannelEnum arincChannel)
-        {
-            ArincChannel = arincChannel;
-        }
+  /// <summary>
+  /// ARINC-429 panel: input/output selector, statistics for two channels, and the ILS and VOR word
+  /// sets, only one of which gets change events.
+  /// </summary>
+  public class ArincWordsViewModel : WidgetViewModel, IObserver<Sample<BIlsOutputSelector>>, IObserver<Sample<BVorOutputSelector>>, IActivatable, IEventHanlde<SourceIdChangeEvent>, IEventHanlde<ArincChannelChangeEvent>, IEventHanlde<CommonSendingTypeChangeEvent>
+  {
+    private readonly IWindowManager _windowManager;
+    private readonly iDeviceLibrary _lib;
+    private ConnectionState _connectionState;
 
-        public EArincChannelEnum ArincChannel { get; }
+    private bool _isPolling;
+    private IWordsSetViewModel _wordsSet;
+
+    public InputOutputSelectorViewModel InputOutputSelector { get; set; }
+    public TechnicalStatisticsViewModel TechnStatCh1 { get; }
+    public TechnicalStatisticsViewModel TechnStatCh2 { get; }
+
+    private IlsWordsSetViewModel _ilsWordsSet;
+    public IlsWordsSetViewModel IlsWordsSet
+    {
+      get { return _ilsWordsSet; }
+      private set
+      {
+        if (Equals(value, _ilsWordsSet)) return;
+        _ilsWordsSet = value;
+        NotifyOfPropertyChange(() => IlsWordsSet);
+      }
     }
 
-    /// <summary>
-    /// Groups the destination, output channel, cyclic-sending switch and statistics reset; nothing
-    /// reaches the device until Init wires the subscriptions.
-    /// </summary>
-    public class AscdSelectorViewModel :
-        ControlsGroupViewModel, IEventHanlde<SendTypeChangedEvent>
+    private VorWordsSetViewModel _vorWordsSet;
+    public VorWordsSetViewModel VorWordsSet
     {
-        private readonly IWindowManager _windowManager;
-        private readonly ComboBoxViewModel<ESourceIDEnum> _destination;
-        private readonly ComboBoxViewModel<EArincChannelEnum> _output;
-
-        public AscdSelectorViewModel(IWindowManager windowManager, iDeviceLibrary lib)
-        {
-            DisplayName = "АСКД";
-            _windowManager = windowManager;
-            // Destination choices come from the bitfield of the source ID field, each item's Tag
-            // holding the enum key.
-            var destItems = new BArincWord024(lib).SourceIDGetInstance()
-                .GetBitfieldKeyValue()
-                .Select(a => new ComboBoxItemViewModel { DisplayName = a.Value, Tag = a.Key });
-            _destination = new ComboBoxViewModel<ESourceIDEnum>(
-                _ => "Получатель",
-                a => (int) a);
-            _destination.Items.AddRange(destItems);
-            // Изначальное значение
-            _destination.SelectedItem = _destination.Items
-                .FirstOrDefault(a => (ESourceIDEnum) a.Tag == ESourceIDEnum.NorthRoute);
-
-            var outItems = new SArincWordSendParam(lib).ChannelGetInstance()
-                .GetEnumKeyValue()
-                .Select(a => new ComboBoxItemViewModel { DisplayName = a.Value, Tag = a.Key });
-            _output = new ComboBoxViewModel<EArincChannelEnum>(
-                _ => "Выход",
-                a => (int) a);
-            _output.Items.AddRange(outItems);
-
-            // Изначальное значение
-            _output.SelectedItem = _output.Items
-                .FirstOrDefault(a => (EArincChannelEnum) a.Tag == EArincChannelEnum.Arinc1);
-
-            // Children are activated before Update so their state is set while they are part of
-            // the conductor.
-            ActivateItem(_destination);
-            ActivateItem(_output);
-
-            // Update sets the shown value before Init subscribes, so this initial choice is not
-            // bubbled as an operator change.
-            _destination.Update(ESourceIDEnum.NorthRoute);
-            _output.Update(EArincChannelEnum.Arinc1);
-
-            ResetStat = new SwitchButtonViewModel
-            {
-                DisplayName = "Cтатитистика",
-                Button = { DisplayName = "Сброс" },
-                Parent = this
-            };
-
-            // The slider shows on only for Cyclic; every other send type reads as off.
-            CyclicSending = new SliderViewModel<EArincTypeSendEnum>(a => "Циклическая", 
-                a => a == EArincTypeSendEnum.Cyclic)
-            {
-                Parent = this
-            };
-            CyclicSending.Update(EArincTypeSendEnum.Common);
-        }
-
-        public SliderViewModel<EArincTypeSendEnum> CyclicSending { get; }
-        public SwitchButtonViewModel ResetStat { get; }
-
-        /// <summary>
-        /// Subscriptions end when cancel is signalled; calling Init twice would bubble every change
-        /// twice.
-        /// </summary>
-        public void Init(Net.Services.Mds.IAscd driver, CancellationToken cancel)
-        {
-            _destination.OnSelected.Subscribe(a => this.Buble(new SourceIdChangeEvent((ESourceIDEnum) a.Tag)), cancel);
-            _output.OnSelected.Subscribe(a => this.Buble(new ArincChannelChangeEvent((EArincChannelEnum) a.Tag)), cancel);
-            // The switch maps back to only two send types: on is Cyclic, off is Common.
-            CyclicSending.OnSwitchChanged.Subscribe(a => this.Buble(new CommonSendingTypeChangeEvent(a ? EArincTypeSendEnum.Cyclic : EArincTypeSendEnum.Common)), cancel);
-            ResetStat.Button.OnClick.Select(_ => Unit.Default)
-                .Subscribe(_ =>
-                {
-                    // The reset runs off the caller's thread so a slow device call does not block
-                    // the click handler.
-                    Task.Factory.StartNew(() => ResetStatAsync(driver), TaskCreationOptions.LongRunning);
-                }, cancel);
-        }
-
-        /// <summary>
-        /// async void: failures are caught here and shown, because no caller can observe them.
-        /// </summary>
-        private async void ResetStatAsync(Net.Services.Mds.IAscd driver)
-        {
-            // The button stays disabled until the reset finishes or fails, which blocks
-            // overlapping resets.
-            ResetStat.Button.IsEnabled = false;
-            try
-            {
-                await driver.Driver.ResetStatistics();
-            }
-            catch (Exception ex)
-            {
-                _windowManager.ShowError("Ошибка", "Ошибка, при сбросе статистики", ex);
-            }
-            finally
-            {
-                ResetStat.Button.IsEnabled = true;
-            }            
-        }
-
-        /// <summary>
-        /// Only a switch back to Common is mirrored; a Cyclic notice leaves the slider as the
-        /// operator set it.
-        /// </summary>
-        public void Hanlde(SendTypeChangedEvent message)
-        {
-            if(message.SendType == EArincTypeSendEnum.Common)
-                CyclicSending.Update(message.SendType);
-        }
+      get { return _vorWordsSet; }
+      private set
+      {
+        if (Equals(value, _vorWordsSet)) return;
+        _vorWordsSet = value;
+        NotifyOfPropertyChange(() => VorWordsSet);
+      }
     }
 
-    /// <summary>
-    /// Bubbled when the operator toggles cyclic sending; TypeSend is Cyclic or Common.
-    /// </summary>
-    public class CommonSendingTypeChangeEvent
+    protected override void OnViewLoaded(object view)
     {
-        public CommonSendingTypeChangeEvent(EArincTypeSendEnum typeSend)
-        {
-            TypeSend = typeSend;
-        }
-
-        public EArincTypeSendEnum TypeSend { get; }
+      UpdatePanelTemaplte(WidgetPanelType.StackPanelHorizontal);
+      base.OnViewLoaded(view);
     }
 
-    /// <summary>
-    /// Bubbled when the operator picks a different destination for sent words.
-    /// </summary>
-    public class SourceIdChangeEvent
+    public ArincWordsViewModel(IWindowManager windowManager, iDeviceLibrary lib)
     {
-        public SourceIdChangeEvent(ESourceIDEnum sourceId)
-        {
-            SourceId = sourceId;
-        }
+      DisplayName = "Слова ARINC-429";
+      _windowManager = windowManager;
+      _lib = lib;
 
-        public ESourceIDEnum SourceId { get; }
+      ActivateItem(InputOutputSelector = new InputOutputSelectorViewModel(windowManager, lib));
+
+      ActivateItem(TechnStatCh1 = new TechnicalStatisticsViewModel(a => a.Channel1ItemProxyType().Title, a => a.Channel1));
+      ActivateItem(TechnStatCh2 = new TechnicalStatisticsViewModel(a => a.Channel2ItemProxyType().Title, a => a.Channel2));
     }
+
+    private readonly TimeSpan _period = TimeSpan.FromMilliseconds(750);
+
+    /// <summary>
+    /// async void: exceptions thrown here are not seen by the caller.
+    /// </summary>
+    public async void Init(IAscd driver)
+    {
+      InputOutputSelector.Init(driver, Cancel);
+
+      // Statistics are polled every 750 ms after a 100 ms start; while polling is off the callback
+      // yields null without asking the driver.
+      var techStatSampler = new CallbackSampler<SArincTechStatsChannels>(TimeSpan.FromMilliseconds(100), _period,
+        () => _isPolling ? driver.Driver.ArincTechStatsChannels() : Task.FromResult<SArincTechStatsChannels>(null), Cancel);
+
+      Cancel.Register(() => { techStatSampler?.Dispose(); });
+
+      // Samples also pass only while polling and visible, so a reply arriving after deactivation
+      // is dropped.
+      techStatSampler
+        .Where(_ => _isPolling && IsVisible)
+        .Subscribe(TechnStatCh1, Cancel);
+
+      techStatSampler
+        .Where(_ => _isPolling && IsVisible)
+        .Subscribe(TechnStatCh2, Cancel);
+
+      // Both word sets are always built and kept alive; WordSetUpdate only chooses which of them
+      // receives change events.
+      IlsWordsSet = new IlsWordsSetViewModel(driver, _lib);
+      IlsWordsSet.Init(Cancel);
+      IlsWordsSet.OnNext(driver.BlocksConnected.Value);
+
+      VorWordsSet = new VorWordsSetViewModel(driver, _lib);
+      VorWordsSet.Init(Cancel);
+      VorWordsSet.OnNext(driver.BlocksConnected.Value);
+
+      driver.BlocksConnected.Subscribe(WordSetUpdate, Cancel);
+      driver.Connection.Subscribe(UpdateConnectionState, Cancel);
+
+      // The current block is applied once by hand, since the subscription above covers only later
+      // changes.
+      WordSetUpdate(driver.BlocksConnected.Value);
+
+      // Polling of statistics and word sets follows the panel's visibility.
+      OnVisible.Subscribe(a =>
+      {
+        if (a)
+        {
+          Activate();
+        }
+        else
+        {
+          Deactivate();
+        }
+      });
+    }
+
+    private void WordSetUpdate(EConnectedBlocksEnum value)
+    {
+      switch (value)
+      {
+        case EConnectedBlocksEnum.UrbA:
+        case EConnectedBlocksEnum.UrbArinc:
+          // Blocks with no word set here get null, so source ID, channel and sending type events
+          // are dropped for them.
+          _wordsSet = null;
+          break;
+        case EConnectedBlocksEnum.AscdDpmvvvd:
+          _wordsSet = IlsWordsSet;
+          break;
+        case EConnectedBlocksEnum.Vor:
+          _wordsSet = VorWordsSet;
+          break;
+        case EConnectedBlocksEnum.AscdDmi:
+          _wordsSet = null;
+          break;
+        default:
+          throw new ArgumentOutOfRangeException();
+      }
+    }
+
+    public void UpdateConnectionState(ConnectionState value)
+    {
+      _connectionState = value;
+      IsUnavalabale = value == ConnectionState.Disconnected;
+
+      switch (_connectionState)
+      {
+        case ConnectionState.Disconnected:
+          SetUnavalable("Нет подключения", "lan_disconnect", null, Brushes.Red);
+          break;
+        case ConnectionState.Connected:
+          SetAvalable();
+          break;
+        case ConnectionState.Connecting:
+          // Connecting leaves the current available or unavailable state as it is.
+          break;
+        default:
+          // Any other state is shown by its enum name.
+          SetUnavalable(_connectionState.ToString("G"), "lan_disconnect", null, Brushes.Red);
+          break;
+      }
+    }
+
+    public override System.Threading.Tasks.Task<bool> Init(System.Threading.CancellationToken cancelToken)
+    {
+      IsVisible = true;
+      return base.Init(cancelToken);
+    }
+
+    public void OnNext(Sample<BIlsOutputSelector> value)
+    {
+      // Samples are passed on only to child items that observe this sample type; other items are
+      // skipped.
+      foreach (var observer in Items.Select(a => a as IObserver<Sample<BIlsOutputSelector>>).IgnoreNulls())
+      {
+        observer.OnNext(value);
+      }
+    }
+
+    public void OnNext(Sample<BVorOutputSelector> value)
+    {
+      foreach (var observer in Items.Select(a => a as IObserver<Sample<BVorOutputSelector>>).IgnoreNulls())
+      {
+        observer.OnNext(value);
+      }
+    }
+
+    public void OnError(Exception error)
+    {
+    }
+
+    public void OnCompleted()
+    {
+    }
+
+    public void Activate()
+    {
+      _isPolling = true;
+      // Activate is reached only from the visibility subscription set up in Init, after both word
+      // sets exist.
+      IlsWordsSet.Activate();
+      VorWordsSet.Activate();
+    }
+
+    public void Deactivate()
+    {
+      _isPolling = false;
+      IlsWordsSet.Deactivate();
+      VorWordsSet.Deactivate();
+    }
+
+    public void Hanlde(SourceIdChangeEvent message)
+    {
+      _wordsSet?.Update(message.SourceId);
+    }
+
+    public void Hanlde(ArincChannelChangeEvent message)
+    {
+      _wordsSet?.Update(message.ArincChannel);
+    }
+
+    public void Hanlde(CommonSendingTypeChangeEvent message)
+    {
+      _wordsSet?.Update(message.TypeSend);
+    }
+  }
 }
