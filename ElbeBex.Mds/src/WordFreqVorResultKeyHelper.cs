@@ -78,16 +78,16 @@ namespace ElbeBex.Mds
                     Convert.ToString(address, 8).PadLeft(3, '0');
             // When no member matches, FirstOrDefault returns default(WordFreqVorResultKey), the
             // member with value 0. The caller gets a real key rather than an error.
-            var min = (WordFreqVorResultKey)Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameMin, StringComparison.OrdinalIgnoreCase));
+            var min = Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameMin, StringComparison.OrdinalIgnoreCase));
             var nameMax = "Max" + (input == EInputSelectionEnum.Вход_1 ? "1" : "2") +
                 (output == RruOutputChannel.Channel1 || output == RruOutputChannel.Both ? "1" : "2") +
                     Convert.ToString(address, 8).PadLeft(3, '0');
-            var max = (WordFreqVorResultKey)Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameMax, StringComparison.OrdinalIgnoreCase));
+            var max = Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameMax, StringComparison.OrdinalIgnoreCase));
             // The result key uses the prefix "R", as in "R12034".
             var nameRes = "R" + (input == EInputSelectionEnum.Вход_1 ? "1" : "2") +
                 (output == RruOutputChannel.Channel1 || output == RruOutputChannel.Both ? "1" : "2") +
                     Convert.ToString(address, 8).PadLeft(3, '0');
-            var result = (WordFreqVorResultKey)Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameRes, StringComparison.OrdinalIgnoreCase));
+            var result = Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameRes, StringComparison.OrdinalIgnoreCase));
             return new WordIntervalVorStruct(min, max, result);
         }
         /// <summary>
@@ -101,13 +101,13 @@ namespace ElbeBex.Mds
         {
             var nameMin = "Min" + (input == EInputSelectionEnum.Вход_1 ? "1" : "2") +
                 (output == RruOutputChannel.Channel1 || output == RruOutputChannel.Both ? "1" : "2") + addrStr;
-            var min = (WordFreqVorResultKey)Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameMin, StringComparison.OrdinalIgnoreCase));
+            var min = Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameMin, StringComparison.OrdinalIgnoreCase));
             var nameMax = "Max" + (input == EInputSelectionEnum.Вход_1 ? "1" : "2") +
                 (output == RruOutputChannel.Channel1 || output == RruOutputChannel.Both ? "1" : "2") + addrStr;
-            var max = (WordFreqVorResultKey)Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameMax, StringComparison.OrdinalIgnoreCase));
+            var max = Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameMax, StringComparison.OrdinalIgnoreCase));
             var nameRes = "R" + (input == EInputSelectionEnum.Вход_1 ? "1" : "2") +
                 (output == RruOutputChannel.Channel1 || output == RruOutputChannel.Both ? "1" : "2") + addrStr;
-            var result = (WordFreqVorResultKey)Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameRes, StringComparison.OrdinalIgnoreCase));
+            var result = Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameRes, StringComparison.OrdinalIgnoreCase));
             return new WordIntervalVorStruct(min, max, result);
         }
 
@@ -120,15 +120,15 @@ namespace ElbeBex.Mds
             var nameTotal = "Out" + (output == RruOutputChannel.Channel1 || output == RruOutputChannel.Both ? "1" : "2") +
                 "Total" + (input == EInputSelectionEnum.Вход_1 ? "1" : "2");
             // A missing name falls back to the member with value 0, just as in GetWordKey.
-            var total = (WordFreqVorResultKey)Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameTotal, StringComparison.OrdinalIgnoreCase));
+            var total = Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameTotal, StringComparison.OrdinalIgnoreCase));
             var nameError = "Out" + (output == RruOutputChannel.Channel1 || output == RruOutputChannel.Both ? "1" : "2") +
                 "Err" + (input == EInputSelectionEnum.Вход_1 ? "1" : "2");
-            var error = (WordFreqVorResultKey)Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameError, StringComparison.OrdinalIgnoreCase));
+            var error = Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameError, StringComparison.OrdinalIgnoreCase));
             // The error percentage uses the fragment "Errp", so its name is distinct from "Err"
             // and does not match it ignoring case.
             var nameErrorPerc = "Out" + (output == RruOutputChannel.Channel1 || output == RruOutputChannel.Both ? "1" : "2") +
                 "Errp" + (input == EInputSelectionEnum.Вход_1 ? "1" : "2");
-            var errorPerc = (WordFreqVorResultKey)Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameErrorPerc, StringComparison.OrdinalIgnoreCase));
+            var errorPerc = Enum.GetValues(typeof(WordFreqVorResultKey)).Cast<WordFreqVorResultKey>().FirstOrDefault(a => a.ToString("G").Equals(nameErrorPerc, StringComparison.OrdinalIgnoreCase));
             return new WordTechnVorStruct(total, error, errorPerc);
         }
 
