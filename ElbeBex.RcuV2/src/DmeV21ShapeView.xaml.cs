@@ -19,7 +19,7 @@ namespace ElbeBex.RcuV2
     /// </summary>
     private void CartesianChart_PreviewMouseDown(object sender, MouseButtonEventArgs e)
     {
-      var item = ItemsControl.ContainerFromElement((ListBox)this.ListBox, (DependencyObject)e.OriginalSource) as ListBoxItem;
+      var item = ItemsControl.ContainerFromElement(this.ListBox, (DependencyObject)e.OriginalSource) as ListBoxItem;
       if (item == null)
       {
         return;
