@@ -192,7 +192,7 @@ namespace ElbeBex.Rdf
 			// The int operand is sign-extended to long before the OR, so a negative channel number
 			// fills the high bits and overrides the pelengator part. Channel 3 on pelengator 2
 			// gives 0x0000000200000003.
-			var key = ((int)channelNumber) | ((long)pelengatorNumber << 32);
+			var key = channelNumber | ((long)pelengatorNumber << 32);
 			lock (_sync)
 			{
 				if (_settings.TryGetValue(key, out var value))
@@ -204,7 +204,7 @@ namespace ElbeBex.Rdf
 		}
 		public static void SetBrushKey(int channelNumber, int pelengatorNumber, string channelBrushKey)
 		{
-			var key = ((int)channelNumber) | ((long)pelengatorNumber << 32);
+			var key = channelNumber | ((long)pelengatorNumber << 32);
 			// An unknown key stores a default pair, so GetBrush later returns null for this
 			// channel rather than the default colour.
 			var bv = AvalableBrushes.FirstOrDefault(d=>d.Key == channelBrushKey);
@@ -223,7 +223,7 @@ namespace ElbeBex.Rdf
 
 		public static string GetBrushKey(int channelNumber, int pelengatorNumber)
 		{
-			var key = ((int)channelNumber) | ((long)pelengatorNumber << 32);
+			var key = channelNumber | ((long)pelengatorNumber << 32);
 			lock (_sync)
 			{
 				if (_settings.TryGetValue(key, out var value))

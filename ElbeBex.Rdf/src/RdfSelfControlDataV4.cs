@@ -34,53 +34,53 @@ namespace ElbeBex.Rdf
         public void DeserializeFrom(Instance inst)
         {
             AntennType =
-                CountAntHelper.DeserializeFrom(((dynamic) inst.Value).antennCount);
+                CountAntHelper.DeserializeFrom(inst.Value.antennCount);
             // Ready only when selfControlResult is exactly "escrReady"; any other value, including
             // a missing one, gives false.
-            IsSelfControlResultReady = (string) ((dynamic) inst.Value).selfControlResult == "escrReady";
+            IsSelfControlResultReady = (string) inst.Value.selfControlResult == "escrReady";
 
             // One RdfAlarmState is reused for every field; each Value is copied out right after
             // its DeserializeFrom, so reading alarmState.Value later would give only the last
             // field read (deviceState).
             var alarmState = new RdfAlarmState();
-            alarmState.DeserializeFrom(((dynamic) inst.Value).refChan);
+            alarmState.DeserializeFrom(inst.Value.refChan);
             RefChan = alarmState.Value;
-            alarmState.DeserializeFrom(((dynamic) inst.Value).compChan);
+            alarmState.DeserializeFrom(inst.Value.compChan);
             CompChan = alarmState.Value;
 
-            alarmState.DeserializeFrom(((dynamic) inst.Value).antenns);
+            alarmState.DeserializeFrom(inst.Value.antenns);
             Antenns = alarmState.Value;
 
-            alarmState.DeserializeFrom(((dynamic) inst.Value).antenna1);
+            alarmState.DeserializeFrom(inst.Value.antenna1);
             A1 = alarmState.Value;
 
-            alarmState.DeserializeFrom(((dynamic) inst.Value).antenna2);
+            alarmState.DeserializeFrom(inst.Value.antenna2);
             A2 = alarmState.Value;
 
-            alarmState.DeserializeFrom(((dynamic) inst.Value).antenna3);
+            alarmState.DeserializeFrom(inst.Value.antenna3);
             A3 = alarmState.Value;
 
-            alarmState.DeserializeFrom(((dynamic) inst.Value).antenna4);
+            alarmState.DeserializeFrom(inst.Value.antenna4);
             A4 = alarmState.Value;
 
-            alarmState.DeserializeFrom(((dynamic) inst.Value).antenna5);
+            alarmState.DeserializeFrom(inst.Value.antenna5);
             A5 = alarmState.Value;
 
-            alarmState.DeserializeFrom(((dynamic) inst.Value).antenna6);
+            alarmState.DeserializeFrom(inst.Value.antenna6);
             A6 = alarmState.Value;
 
-            alarmState.DeserializeFrom(((dynamic) inst.Value).antenna7);
+            alarmState.DeserializeFrom(inst.Value.antenna7);
             A7 = alarmState.Value;
 
-            alarmState.DeserializeFrom(((dynamic) inst.Value).antenna8);
+            alarmState.DeserializeFrom(inst.Value.antenna8);
             A8 = alarmState.Value;
 
-            alarmState.DeserializeFrom(((dynamic) inst.Value).antenna9);
+            alarmState.DeserializeFrom(inst.Value.antenna9);
             A9 = alarmState.Value;
 
             // deviceState is stored in RdfUkError, which counts toward the channel/device result
             // below.
-            alarmState.DeserializeFrom(((dynamic) inst.Value).deviceState);
+            alarmState.DeserializeFrom(inst.Value.deviceState);
             RdfUkError = alarmState.Value;
 
 

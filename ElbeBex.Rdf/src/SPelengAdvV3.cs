@@ -94,26 +94,26 @@ namespace ElbeBex.Rdf
         {
             // Reads the enum on every access, so an unknown stored name throws here rather than at
             // construction.
-            get { return (EAlarmStateEnum)EAlarmStateHelper.DeserializeFrom((EnumInstance)_instance.getItem("integralEvaluation")); }
+            get { return EAlarmStateHelper.DeserializeFrom((EnumInstance)_instance.getItem("integralEvaluation")); }
             set { EAlarmStateHelper.SerializeTo((EnumInstance)_instance.getItem("integralEvaluation"), value); }
         }
 
         public ESwitchStateEnum SwitchState
         {
-            get { return (ESwitchStateEnum)ESwitchStateHelper.DeserializeFrom((EnumInstance)_instance.getItem("switchState")); }
+            get { return ESwitchStateHelper.DeserializeFrom((EnumInstance)_instance.getItem("switchState")); }
             set { ESwitchStateHelper.SerializeTo((EnumInstance)_instance.getItem("switchState"), value); }
         }
 
         public EUrbMuDuEnum MuDu
         {
-            get { return (EUrbMuDuEnum)EUrbMuDuHelper.DeserializeFrom((EnumInstance)_instance.getItem("MuDu")); }
+            get { return EUrbMuDuHelper.DeserializeFrom((EnumInstance)_instance.getItem("MuDu")); }
             set { EUrbMuDuHelper.SerializeTo((EnumInstance)_instance.getItem("MuDu"), value); }
         }
 
 
         public SelfControlStateEnum SelfControlState
         {
-            get { return (SelfControlStateEnum) SelfControlStateHelper.DeserializeFrom((EnumInstance) _instance.getItem("selfControlState")); }
+            get { return SelfControlStateHelper.DeserializeFrom((EnumInstance) _instance.getItem("selfControlState")); }
             set { SelfControlStateHelper.SerializeTo((EnumInstance)_instance.getItem("selfControlState"),value); }
         }
 

@@ -28,7 +28,7 @@ namespace ElbeBex.Rdf
       // Image resources must be loaded before FindResource, which throws if the "table-edit" key
       // is not yet in the application resources.
       ImageResourceLoader.EnsureImageLoaded();
-      this.Icon = (object) System.Windows.Application.Current.FindResource((object) "table-edit");
+      this.Icon = System.Windows.Application.Current.FindResource((object) "table-edit");
       // Availability is recomputed whenever the signed-in user changes, and once more right away
       // for the current user.
       this._authService.OnUserChanged.Subscribe<UserInfo>((System.Action<UserInfo>) (_ => this.UpdateCanExecute()));
