@@ -136,9 +136,9 @@ namespace ElbeBex.Mds
 			// DC coupling is set above, so this mean is the standing offset of the output with the
 			// generator still off. It passes only strictly inside ±0.1 V; exactly 0.1 fails.
 			double u0RouteDCOffvalue = await Oscilloscope.Driver.GetMean(channel, true);
-			// Results are cast from 3 (pass) and 1 (fail). GetMinResult at the end picks the
+			// Results are Passed (3) or Failed (1). GetMinResult at the end picks the
 			// lowest, so one failing measurement fails the whole script.
-			ResultCollection.Add((ScriptResult) ((u0RouteDCOffvalue < 0.1) && (u0RouteDCOffvalue > -0.1) ? 3 : 1));
+			ResultCollection.Add((u0RouteDCOffvalue < 0.1) && (u0RouteDCOffvalue > -0.1) ? ScriptResult.Passed : ScriptResult.Failed);
 			// Each report entry pairs the measured value with the verdict just added, so it must
 			// read ResultCollection.Last() before anything else is appended.
 			ScriptResultsKeyValue[LOffResultKey] = new[] { GetStringValue(u0RouteDCOffvalue), ScriptResultHalper.GetDisplayName(ResultCollection.Last())};
@@ -156,7 +156,7 @@ namespace ElbeBex.Mds
 			var u0RouteACValueoff = await Oscilloscope.Driver.GetPkPk(channel, true);
 
 			// Quiet-output limit: the no-input swing must stay strictly under 4.5 V peak to peak.
-			ResultCollection.Add((ScriptResult) (u0RouteACValueoff < 4.5 ? 3 : 1));
+			ResultCollection.Add(u0RouteACValueoff < 4.5 ? ScriptResult.Passed : ScriptResult.Failed);
             ScriptResultsKeyValue[AOffResultKey] = new[] { GetStringValue(u0RouteACValueoff), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 
 			progress($"'Телефон РПМ'. Амплитуда, генератор отключен: {GetStringValue(u0RouteACValueoff)} В ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
@@ -202,13 +202,13 @@ namespace ElbeBex.Mds
 
 			// Amplitude window is 9..15 V peak to peak, inclusive at both ends. The same limits
 			// apply to all three tones.
-			ResultCollection.Add((ScriptResult) ((u0RouteACValue0[MeasType.PK2PK] <= 15) && (u0RouteACValue0[MeasType.PK2PK] >= 9) ? 3 : 1));
+			ResultCollection.Add((u0RouteACValue0[MeasType.PK2PK] <= 15) && (u0RouteACValue0[MeasType.PK2PK] >= 9) ? ScriptResult.Passed : ScriptResult.Failed);
             ScriptResultsKeyValue[A30ResultKey] = new[] { GetStringValue(u0RouteACValue0[MeasType.PK2PK]), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 
 			progress($"'Телефон РПМ'. Амплитуда 3000 Гц: {GetStringValue(u0RouteACValue0[MeasType.PK2PK])} В ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
 
 			// Frequency window is ±5 % of nominal: 3000 Hz gives 2850..3150 Hz.
-			ResultCollection.Add((ScriptResult) ((u0RouteACValue0[MeasType.FREQUENCY] >= 2850) && (u0RouteACValue0[MeasType.FREQUENCY] <= 3150) ? 3 : 1));
+			ResultCollection.Add((u0RouteACValue0[MeasType.FREQUENCY] >= 2850) && (u0RouteACValue0[MeasType.FREQUENCY] <= 3150) ? ScriptResult.Passed : ScriptResult.Failed);
             ScriptResultsKeyValue[F30ResultKey] = new[] { GetStringValue(u0RouteACValue0[MeasType.FREQUENCY]), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 
 			progress($"'Телефон РПМ'. Частота 3000 Гц: {GetStringValue(u0RouteACValue0[MeasType.FREQUENCY])} Гц ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
@@ -240,14 +240,14 @@ namespace ElbeBex.Mds
 			var u0RouteACValue13 = await Oscilloscope.Driver.GetMeasurment(channel,
 				new[] { MeasType.PK2PK, MeasType.FREQUENCY }, true);
 
-			ResultCollection.Add((ScriptResult) ((u0RouteACValue13[MeasType.PK2PK] <= 15) && (u0RouteACValue13[MeasType.PK2PK] >= 9) ? 3 : 1));
+			ResultCollection.Add((u0RouteACValue13[MeasType.PK2PK] <= 15) && (u0RouteACValue13[MeasType.PK2PK] >= 9) ? ScriptResult.Passed : ScriptResult.Failed);
             ScriptResultsKeyValue[A13ResultKey] = new[] { GetStringValue(u0RouteACValue13[MeasType.PK2PK]), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 
 			progress($"'Телефон РПМ'. Амплитуда 1300 Гц: {GetStringValue(u0RouteACValue13[MeasType.PK2PK])} В ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
 
 			// The 1300 Hz window is ±100 Hz, about ±7.7 %, which is wider in relative terms than
 			// the ±5 % used for the other two tones.
-			ResultCollection.Add((ScriptResult) ((u0RouteACValue13[MeasType.FREQUENCY] >= 1200) && (u0RouteACValue13[MeasType.FREQUENCY] <= 1400) ? 3 : 1));
+			ResultCollection.Add((u0RouteACValue13[MeasType.FREQUENCY] >= 1200) && (u0RouteACValue13[MeasType.FREQUENCY] <= 1400) ? ScriptResult.Passed : ScriptResult.Failed);
             ScriptResultsKeyValue[F13ResultKey] = new[] { GetStringValue(u0RouteACValue13[MeasType.FREQUENCY]), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 
 			progress($"'Телефон РПМ'. Частота 1300 Гц: {GetStringValue(u0RouteACValue13[MeasType.FREQUENCY])} Гц ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
@@ -276,13 +276,13 @@ namespace ElbeBex.Mds
 			var u0RouteACValue04 = await Oscilloscope.Driver.GetMeasurment(channel,
 				new[] { MeasType.PK2PK, MeasType.FREQUENCY }, true);
 
-			ResultCollection.Add((ScriptResult) ((u0RouteACValue04[MeasType.PK2PK] <= 15) && (u0RouteACValue04[MeasType.PK2PK] >= 9) ? 3 : 1));
+			ResultCollection.Add((u0RouteACValue04[MeasType.PK2PK] <= 15) && (u0RouteACValue04[MeasType.PK2PK] >= 9) ? ScriptResult.Passed : ScriptResult.Failed);
             ScriptResultsKeyValue[A04ResultKey] = new[] { GetStringValue(u0RouteACValue04[MeasType.PK2PK]), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 
 			progress($"'Телефон РПМ'. Амплитуда 400 Гц: {GetStringValue(u0RouteACValue04[MeasType.PK2PK])} В ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
 
 			// The 400 Hz window is 350..450 Hz, ±12.5 %.
-			ResultCollection.Add((ScriptResult) ((u0RouteACValue04[MeasType.FREQUENCY] >= 350) && (u0RouteACValue04[MeasType.FREQUENCY] <= 450) ? 3 : 1));
+			ResultCollection.Add((u0RouteACValue04[MeasType.FREQUENCY] >= 350) && (u0RouteACValue04[MeasType.FREQUENCY] <= 450) ? ScriptResult.Passed : ScriptResult.Failed);
             ScriptResultsKeyValue[F04ResultKey] = new[] { GetStringValue(u0RouteACValue04[MeasType.FREQUENCY]), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 
 			progress($"'Телефон РПМ'. Частота 400 Гц: {GetStringValue(u0RouteACValue04[MeasType.FREQUENCY])} Гц ({ScriptResultHalper.GetDisplayName(ResultCollection.Last())})");
