@@ -134,11 +134,11 @@ namespace ElbeBex.Mds
             // receiver first sees the configured route level.
             await Gspn1AscdHelper.RfOn(Generator.Driver, progress, PublishGeneratorData);
             await Wait(3, progress);
-            var cfr = Generator.Driver.BeaconType;
-            var typ = await Generator.Driver.GetModulation();
-            var all = await Generator.Driver.GetConfig();
-            var fdr = new GeneratorPack(cfr, typ, all.TurnPower == ETurnOnOffEnum.On ? true : false);
-            PublishGeneratorData(fdr);
+            var modType = Generator.Driver.BeaconType;
+            var waveForm = await Generator.Driver.GetModulation();
+            var cfg = await Generator.Driver.GetConfig();
+            var genpack = new GeneratorPack(modType, waveForm, cfg.TurnPower == ETurnOnOffEnum.On ? true : false);
+            PublishGeneratorData(genpack);
 
             // Baseline check with ban off: the marker receiver must report only the 3000 Hz tone.
             // Any 400 Hz or 1300 Hz indication, or no 3000 Hz indication, means the bench is not
