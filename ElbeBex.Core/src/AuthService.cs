@@ -142,7 +142,7 @@ namespace ElbeBex.Core
 
         public void AddUser(UserInfo info, string password)
         {
-            if (_repository.Exist(info.UserName))
+            if (_repository.Exist(info.UserName.ToLower()))
                 throw new ArgumentException(string.Format(RS.AuthService_AddUser_User___0___already_exists, info.UserName));
             info.UserName = info.UserName.ToLower();
             ValidateUserName(info.UserName);

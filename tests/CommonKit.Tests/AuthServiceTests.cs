@@ -45,6 +45,8 @@ namespace CommonKit.Tests
                 Assert.Throws<AuthenticationException>(() => auth.Login("bob", "secret1"));
                 var unknown = Assert.Throws<ArgumentException>(() => auth.Login("nobody", "Secret1"));
                 Assert.Equal("User 'nobody' can't login", unknown.Message);
+                var twin = Assert.Throws<ArgumentException>(() => auth.AddUser(new UserInfo(new UserData { UserName = "BOB", DisplayName = "Bob" }), "Secret2"));
+                Assert.Equal("User 'BOB' already exists.", twin.Message);
 
                 auth.Login("bob", "Secret1");
                 Assert.Equal("bob", auth.CurrentUser.UserName);
