@@ -63,7 +63,7 @@ namespace ElbeBex.Gspn1Rcu
 
         private void UpdateCanExecute()
         {
-            IsAvalable = true;
+            IsAvalable = _auth.Accept(OpenGspn1RcuPermission.ID);
         }
 
         public override void Execute()
