@@ -164,16 +164,24 @@ namespace ElbeBex.Infra
 
         public void Init(DeviceInfo info)
         {
-            // Runs the device read off the UI thread; InitAsync is async void, so its errors
-            // before Update are not observed.
+            // Runs the device read off the UI thread; InitAsync is async void, so it shows its own
+            // errors, as Update does.
             Task.Factory.StartNew(() => this.InitAsync(info), TaskCreationOptions.LongRunning);
         }
 
         private async void InitAsync(DeviceInfo info)
         {
-            _path = info.VirtualPath;
-            this._infra = await UrbNetService.Instance.CreateAndInitInfra(_path);
-            _map = UrbNetService.Instance.GetMap();
+            try
+            {
+                _path = info.VirtualPath;
+                this._infra = await UrbNetService.Instance.CreateAndInitInfra(_path);
+                _map = UrbNetService.Instance.GetMap();
+            }
+            catch (Exception e)
+            {
+                this._windowManager.ShowError(RS.InfraWindowViewModel_Update_Caption_UpdateError, RS.InfraWindowViewModel_Update_Message_UpdateError, e);
+                return;
+            }
             await Update();
         }
 
