@@ -71,7 +71,7 @@ namespace ElbeBex.RcuV2
 
             public string Property { get; }
             internal Func<bool> IsWrong { get; private set; } = () => false;
-            internal string Text { get; private set; }
+            internal Func<string> Text { get; private set; } = () => null;
 
             public ValidationRule Condition(Func<bool> isWrong)
             {
@@ -80,7 +80,7 @@ namespace ElbeBex.RcuV2
                 return this;
             }
 
-            public ValidationRule Message(string text)
+            public ValidationRule Message(Func<string> text)
             {
                 Text = text;
                 return this;
@@ -100,12 +100,12 @@ namespace ElbeBex.RcuV2
 
         public string this[string columnName]
         {
-            get { return _rules.Where(r => r.Property == columnName && r.IsWrong()).Select(r => r.Text).FirstOrDefault(); }
+            get { return _rules.Where(r => r.Property == columnName && r.IsWrong()).Select(r => r.Text()).FirstOrDefault(); }
         }
 
         public string Error
         {
-            get { return _rules.Where(r => r.IsWrong()).Select(r => r.Text).FirstOrDefault(); }
+            get { return _rules.Where(r => r.IsWrong()).Select(r => r.Text()).FirstOrDefault(); }
         }
     }
 

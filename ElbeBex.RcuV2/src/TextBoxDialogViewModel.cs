@@ -23,10 +23,9 @@ namespace ElbeBex.RcuV2
             CancelButtonText = RS.TextBoxDialogViewModel_CancelBtnText;
             if (validationCallback != null)
             {
-                // The message is computed once here from the initial Value, not on each
-                // validation.
+                // The message is the callback's for the current Value.
                 AddValidationRule(() => Value).Condition(() => validationCallback(Value) != null)
-                    .Message(validationCallback(Value));
+                    .Message(() => validationCallback(Value));
             }
         }
 

@@ -71,6 +71,17 @@ namespace ElbeBex.RcuV2.Tests
     }
 
     [Fact]
+    public void The_value_dialog_shows_the_callbacks_message_for_the_typed_value()
+    {
+      var vm = new TextBoxDialogViewModel<int>(v => v > 10 ? "too big: " + v : null);
+
+      vm.Value = 12;
+
+      Assert.Equal("too big: 12", vm["Value"]);
+      Assert.False(vm.CanSave);
+    }
+
+    [Fact]
     public void Auto_limits_set_the_average_plus_minus_the_deltas_rounded()
     {
       var own = net.Loc.getInterface("LocV2");
