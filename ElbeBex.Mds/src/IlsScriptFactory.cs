@@ -25,10 +25,8 @@ namespace ElbeBex.Mds
             var checkingSpm = new CheckingSpm(service, lib, sn++); _scripts.Add(checkingSpm);
             var checkingSpmLow = new CheckingSpmLow(service, lib, sn++); _scripts.Add(checkingSpmLow);
             var checkingSpmHigh = new CheckingSpmHigh(service, lib, sn++); _scripts.Add(checkingSpmHigh);
-            // The low and high SPM checks list each other as dependencies, so each one sees the
-            // other's result. This makes a two-way cycle, and any code that orders scripts by
-            // dependency must tolerate it.
-            checkingSpmLow.Dependencies = new[] {checkingSpmHigh};
+            // Each SPM check depends on the one before it, which runs first.
+            checkingSpmLow.Dependencies = new[] {checkingSpm};
             checkingSpmHigh.Dependencies = new[] {checkingSpmLow};
 
             // channelScripts fills up as the lines below run, and each script gets the same list

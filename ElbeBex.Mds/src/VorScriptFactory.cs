@@ -26,9 +26,8 @@ namespace ElbeBex.Mds
             var tScripCheckingSpm = new CheckingSpm(service, lib, itemNumber++);
             var tScripCheckingSpmLow = new CheckingSpmLow(service, lib, itemNumber++);
             var tScripCheckingSpmHigh = new CheckingSpmHigh(service, lib, itemNumber++);
-            // These two tests are made dependencies of each other, not a one-way chain, so neither
-            // depends on the other running first.
-            tScripCheckingSpmLow.Dependencies = new[] {tScripCheckingSpmHigh};
+            // Each SPM test depends on the one before it, which runs first.
+            tScripCheckingSpmLow.Dependencies = new[] {tScripCheckingSpm};
             tScripCheckingSpmHigh.Dependencies = new[] {tScripCheckingSpmLow};
             var tScripCheckingAfuPower = new CheckingAfuPower(service, lib, itemNumber++);
 
