@@ -36,8 +36,6 @@ namespace ElbeBex.Mds
 				DisplayName = ""
 			};
 			selectButton.Button.DisplayName = "Выбрать";
-			// Fills the list once at startup, without waiting for the Refresh button.
-			Task.Factory.StartNew(RefreshDeviceListAsync, TaskCreationOptions.LongRunning);
 
 			selectButton.Button.OnClick.Subscribe(_ =>
 			{
@@ -52,6 +50,8 @@ namespace ElbeBex.Mds
 			ActivateItem(refreshButton);
 			ActivateItem(_deviceList);
 			ActivateItem(selectButton);
+			// Fills the list once at startup, without waiting for the Refresh button.
+			Task.Factory.StartNew(RefreshDeviceListAsync, TaskCreationOptions.LongRunning);
 		}
 
 		private void RefreshDeviceList()
