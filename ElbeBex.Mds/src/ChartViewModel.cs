@@ -139,12 +139,12 @@ public class ChartViewModel : ScreenWithEvents, ICanDisable
     }
 
     /// <summary>
-    /// The file is created, or overwritten, before rendering; if rendering fails, the file can be
-    /// left empty.
+    /// The image is encoded in memory and the file is created, or overwritten, only after
+    /// rendering succeeds; if rendering fails, no file is written.
     /// </summary>
     public Task SaveDataToJpegFile(DeviceWaveFormDataArgs arg, string fileName) => Execute.OnUIThreadAsync(() =>
     {
-        using (var fs = new FileStream(fileName, FileMode.Create))
+        using (var fs = new MemoryStream())
         {
             var encoder = new JpegBitmapEncoder
             {
@@ -155,6 +155,7 @@ public class ChartViewModel : ScreenWithEvents, ICanDisable
             };
 
             SaveDataToFile(arg, encoder, fs);
+            File.WriteAllBytes(fileName, fs.ToArray());
         }
     });
 
