@@ -185,7 +185,7 @@ namespace ElbeBex.Mds
             var dpm = await Oscilloscope.Driver.GetWaveFormData();
             PublishWaveData(dpm);
 
-            progress(string.Format("'Запрет РПМ'. Сигнал {0}", ResultCollection.Last() == ScriptResult.Passed ? "отсутствует" : "присутствует"));
+            progress(string.Format("'Запрет РПМ'. Сигнал {0}", ResultCollection.Last() == ScriptResult.Passed ? "присутствует" : "отсутствует"));
             ScriptResultsKeyValue[ROnResultKey] = new[] { ScriptResultHalper.GetDisplayName(ResultCollection.Last()), ScriptResultHalper.GetDisplayName(ResultCollection.Last()) };
 
             // Values below 6 V fail and exactly 6 V passes. For example, a pkpk of 5.9 is Failed,
