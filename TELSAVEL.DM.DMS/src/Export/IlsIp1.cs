@@ -20,9 +20,9 @@ namespace TELSAVEL.DM.DMS.Export
 			Port        = port;
 			ExportManager       = mgr;
 			
-			Reason      = IPReason.Offline;
 			Diagnostic  = this.ExportManager.DM.DiagServer.Map.getCause("dcExport", "IP" + conf.ID);
 			Diagnostic.Disabled = false;
+			Reason      = IPReason.Offline;
 		}
 		
 		public   void  Dispose()
