@@ -74,6 +74,8 @@ namespace TELSAVEL.DM.DMS.Tests
                     ("groupA", v => v.display_name = "A"),
                     ("objA1", v => { v.enabled = 1; v.path = "3"; }),
                     ("export1", v => { v.port.type = (int)ePortType.TcpServer; v.port.option = "127.0.0.1:" + loop.TcpPort; v.dir_a = 0; v.time = 200; }));
+                // No client yet: the export reports its port offline from the start.
+                Assert.Equal(Tormeno.Net.Service.Diag.eCauseState.Alarm, loop.Host.DM.DiagServer.Map.getCause("dcExport", "IPEx1").State);
                 using (var client = loop.connect(loop.TcpPort))
                 {
                     Assert.True(loop.read(client, t => t == "GroupState:{group:\"A\",order:0,state:norm}"));

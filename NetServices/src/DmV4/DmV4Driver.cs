@@ -153,7 +153,7 @@ namespace Net.Services.DmV4
           var export = new Dm734Export { Title = ec.Type.Title, Directions = new KeyValuePair<string, string>[0], State = state };
           _exports.Add(export);
           _exportCauses[ec.Type.Name] = export;
-          // An export's cause stays Unknown, its reason not yet sent, until its link first changes.
+          // An export's cause is Unknown, with no reason, until the DMS starts the export and reports its link.
           Bind(ec, c => state.OnNext(Reason(c.Online && c.State != eCauseState.Unknown ? (IPReasonEnum)IntegerOf(c.Value) : IPReasonEnum.NotResponding)));
         }
       }

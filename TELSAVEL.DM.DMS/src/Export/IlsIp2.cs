@@ -35,9 +35,9 @@ namespace TELSAVEL.DM.DMS.Export
 			Port        = port;
 			ExportManager       = emgr;
 			
-			Reason      = IPReason.Offline;
 			Diagnostic  = ExportManager.DM.DiagServer.Map.getCause("dcExport", string.Format("IPEx{0}", conf.ID));
 			Diagnostic.Disabled = false;
+			Reason      = IPReason.Offline;
 			load();
 		}
 		

@@ -42,9 +42,9 @@ namespace TELSAVEL.DM.DMS.Export
 			// number separator.
 			NumberFormat.CurrencyDecimalSeparator = ".";
 			
-			Reason = IPReason.Offline;
 			Diagnostic = ExportManager.DM.DiagServer.Map.getCause("dcExport", string.Format("RDFIP{0}", conf.ID));
 			Diagnostic.Disabled = false;
+			Reason = IPReason.Offline;
 		}
 		
 		public void  Dispose() {
