@@ -215,12 +215,11 @@ namespace TELSAVEL.DM.DMS // dm.model
         /// Вычисляет аргумент диагностики на основании состояния DM-конфигурации
         /// </summary>
         /// <returns></returns>
-        private int getArg()
+        private long getArg()
         {
             BitStream data = new BitStream();
             // Field order and widths form the argument layout that the diagnostic description
-            // decodes; changing either shifts every later field. The widths add up to 57 bits,
-            // while the result is cast to int.
+            // decodes; changing either shifts every later field. The widths add up to 57 bits.
             data.push((int)Device.ComplexRating.DMRating.Value, 2);
             data.push((int)Device.ComplexState.Value.Value, 3);
             // Only bit 1 of the mode value is kept, as a single bit.
@@ -252,7 +251,7 @@ namespace TELSAVEL.DM.DMS // dm.model
             data.push((int)Device.Supply2.BatteryLow.DMRating.Value, 2);
             data.push((int)Device.Supply2.DCLow.DMRating.Value, 2);
 
-            return (int)data.Value;
+            return (long)data.Value;
         }
 
         /// <summary>

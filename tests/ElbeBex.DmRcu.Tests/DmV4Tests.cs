@@ -19,6 +19,10 @@ namespace ElbeBex.DmRcu.Tests
         var obj = group.Items.First();
         Assert.True(net.WaitFor(() => obj.State.Value.State == EComplexStateEnum.On && obj.State.Value.Kit1_state == EKitStateEnum.On));
 
+        // The temperature lies past bit 32 of the object's argument.
+        net.Invoke(() => { net.Object.Status.env.temperature = -5; return 0; });
+        Assert.True(net.WaitFor(() => obj.State.Value.Env_temp_value == -5));
+
         net.Invoke(() => { net.Object.Status.state = Tormeno.Net.Driver.RCU.ComplexStatus.eComplexState.Off; return 0; });
         Assert.True(net.WaitFor(() => obj.State.Value.State == EComplexStateEnum.Off));
         Assert.Null(DmsNet.Wait(group.Control(EObjectCommandEnum.On1).ContinueWith(t => t.Exception)));

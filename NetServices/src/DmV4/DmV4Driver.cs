@@ -583,7 +583,17 @@ namespace Net.Services.DmV4
           Env_movement_sensor = (EDMRatingEnum)Field(v, "movement"),
           Env_AC1 = (EDMRatingEnum)Field(v, "ac1"),
           Env_AC2 = (EDMRatingEnum)Field(v, "ac2"),
-          Env_light = (ELightRatingEnum)Field(v, "light")
+          Env_light = (ELightRatingEnum)Field(v, "light"),
+          Env_temp_sensor = (EDMRatingEnum)Field(v, "temp_sensor"),
+          Env_temp_value = (sbyte)Field(v, "temperature"),
+          Sup1_ac_fail = (EDMRatingEnum)Field(v, "sup1_ac_fail"),
+          Sup1_24v_fail = (EDMRatingEnum)Field(v, "sup1_24v_fail"),
+          Sup1_battery_low = (EDMRatingEnum)Field(v, "sup1_battery_low"),
+          Sup1_dc_low = (EDMRatingEnum)Field(v, "sup1_dc_low"),
+          Sup2_ac_fail = (EDMRatingEnum)Field(v, "sup2_ac_fail"),
+          Sup2_24v_fail = (EDMRatingEnum)Field(v, "sup2_24v_fail"),
+          Sup2_battery_low = (EDMRatingEnum)Field(v, "sup2_battery_low"),
+          Sup2_dc_low = (EDMRatingEnum)Field(v, "sup2_dc_low")
         });
         _status.OnNext(StatusOf(c));
       }
