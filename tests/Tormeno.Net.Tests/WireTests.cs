@@ -127,5 +127,40 @@ namespace Tormeno.Net.Tests
             }
             Assert.Equal(20, got);
         }
+
+        /// <summary>An edge that hands the socket the frames queued in In and takes all it sends.</summary>
+        class Edge : Graph.iEdge
+        {
+            public readonly System.Collections.Generic.Queue<iPacket> In = new();
+            public void die() { }
+            public bool bind(Graph.iSocket sock) => true;
+            public bool unbind(Graph.iSocket sock) => true;
+            public Graph.iSocket getOppositeSide(Graph.iSocket self) => null;
+            public bool Connected => true;
+            public bool Local => false;
+            public bool Ok => true;
+            public iPacket recv(Graph.iSocket side) => In.Count > 0 ? In.Dequeue() : null;
+            public bool send(Graph.iSocket side, iPacket pkt) => true;
+        }
+
+        [Fact]
+        public void A_repeat_of_the_first_packet_received_is_not_delivered_again()
+        {
+            var pipe = new Pipeline.Pipeline();
+            pipe.factory(new Pipeline.ChannelLayer(10));
+            var edge = new Edge();
+            pipe.Socket.Edge = edge;
+
+            // The peer's packet arrives, its ack is lost, and the peer sends it again as Repeate.
+            var sent = request();
+            var again = new Packet(sent);
+            again.CHN.Cmd = ChannelFrame.eCommand.Repeate;
+            edge.In.Enqueue(sent);
+            edge.In.Enqueue(again);
+            pipe.tick_rx();
+
+            Assert.NotNull(pipe.recv());
+            Assert.Null(pipe.recv());
+        }
     }
 }

@@ -511,7 +511,7 @@ namespace Tormeno.Net.Pipeline {
                 case ChannelFrame.eCommand.Repeate:
                     // A repeat already in rx_history was delivered before, so it is only acked
                     // again and not queued a second time.
-                    if (rx_history.find(pid) > 0) {
+                    if (rx_history.find(pid) >= 0) {
                         say(pid, ChannelFrame.eCommand.Ack);
                         break;
                     }
