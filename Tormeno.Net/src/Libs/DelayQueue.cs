@@ -63,8 +63,8 @@ namespace Tormeno.Net.Libs {
 		}
 
 		/// <summary>
-		/// When full, frees one place: with all slots waiting it moves the entry with the least
-		/// time left to ready (dropping the oldest ready one); otherwise it drops one ready item.
+		/// When full, frees one place: with all slots waiting (ready is then empty) it drops the
+		/// entry with the least time left; otherwise it drops the oldest ready item.
 		/// </summary>
 		public void forced_push(T o, int timeout) { // Входит в перегрузке метода, пытается перетащить как можно больше в ready_que
 			if (Length >= Capacity) {

@@ -45,8 +45,8 @@ namespace Tormeno.Net.Pkt {
 		}
 
 		/// <summary>
-		/// Turns a forward request into a backward Confirmation that carries code. Note that it
-		/// returns false even on success.
+		/// Turns a forward request into a backward Confirmation that carries code. Returns true on
+		/// success, false (and self left empty) when source is empty or already backward.
 		/// </summary>
 		public static bool confirm (this TransportFrame self, TransportFrame source, eTransportResultCode code) {
 			if(!self.reply(source)) return false;
