@@ -97,6 +97,19 @@ namespace Tormeno.Net.Tests
             Assert.Equal(-1, Libs.UniqueExtension.binarySearchGE(causes, 35));
             Assert.Equal(0, Libs.UniqueExtension.binarySearchGE(new[] { new Id(10) }, 5));
         }
+
+        [Fact]
+        public void Diag_client_filter_picks_an_alarm_by_its_own_state_bit_as_the_server_does()
+        {
+            // The server's Cause.Attr: Ok 1, Warning 2, Alarm 4, Unknown 8, disabled 16.
+            var cause = Service.Diag.Map.make(new Library(NetManager.Instance.DeviceLibrary), TestVid).getCause("dcPower", "Fan");
+            var reason = new Libs.SerialStream(4);
+            reason.push(0);
+            cause.update(eCauseState.Alarm, false, reason, 1);
+            Assert.True(cause.filter(0xFFFF, 1));
+            Assert.False(cause.filter(1 | 2, 0));
+            Assert.True(cause.filter(4, 0));
+        }
     
         [Fact]
         public void Trace_record_sent_by_a_device_reaches_the_collector()

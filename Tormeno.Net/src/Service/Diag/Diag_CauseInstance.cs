@@ -54,7 +54,7 @@ namespace Tormeno.Net.Service.Diag
 
         public bool filter(UInt16 include_attr, UInt16 exclude_attr)
         {
-            // Maps the state to a bit, Ok 1, Warning 2, Alarm 3 (bits 1 and 2 both), Unknown 8,
+            // Maps the state to a bit, Ok 1, Warning 2, Alarm 4, Unknown 8 (as Server.Cause.Attr),
             // and adds 16 when disabled; exclusion is checked before inclusion, so any shared bit
             // with exclude_attr rejects the cause.
             int state_attr = 0;
@@ -62,7 +62,7 @@ namespace Tormeno.Net.Service.Diag
             {
                 case eCauseState.Ok: state_attr = 1; break;
                 case eCauseState.Warning: state_attr = 2; break;
-                case eCauseState.Alarm: state_attr = 3; break;
+                case eCauseState.Alarm: state_attr = 4; break;
                 case eCauseState.Unknown: state_attr = 8; break;
                 default: throw new ArgumentOutOfRangeException();
             }
