@@ -110,6 +110,16 @@ namespace Tormeno.Net.Tests
             Assert.False(cause.filter(1 | 2, 0));
             Assert.True(cause.filter(4, 0));
         }
+
+        [Fact]
+        public void Diag_attribute_item_lists_each_link_of_its_description_once()
+        {
+            var desc = new Desc.BitfieldTypeItem { Name = "critical", BitSize = 1 };
+            var link = new Tormeno.UDDB.Attribute("DIAG", "link");
+            link.addArg(null, "manual.pdf");
+            desc.Attributes.add(link);
+            Assert.Equal(new[] { "manual.pdf" }, new Attributes.Item(null, desc).Links);
+        }
     
         [Fact]
         public void Trace_record_sent_by_a_device_reaches_the_collector()

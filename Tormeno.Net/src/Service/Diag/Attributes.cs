@@ -55,7 +55,6 @@ namespace Tormeno.Net.Service.Diag
         {
             public Item(Attributes attr, BitfieldTypeItem item):base(item)
             {
-                load(item);
                 Attributes = attr;
                 Description = item;
                 // The item ID is the bit offset in the attribute word, which AttrSet uses as a
