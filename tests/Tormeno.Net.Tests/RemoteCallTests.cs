@@ -59,6 +59,22 @@ namespace Tormeno.Net.Tests
             finally { NetManager.Instance.removeNet("topo"); }
         }
 
+        class Spot : Map.Node
+        {
+            public override void onPlaced() { }
+            public override void onLink(int direction_id) { }
+            public override void onUnlink(int direction_id) { }
+            public override void onDroped() { }
+        }
+
+        [Fact]
+        public void Map_built_from_a_root_node_adds_no_node_without_one_given()
+        {
+            var map = new Map.Map<Spot>(new Spot());
+            Assert.Null(map.addNode(new NetPath("2"), 1));
+            Assert.Single(map.getAllNode());
+        }
+
         [Fact]
         public void Property_and_method_of_a_device_in_the_same_net()
         {

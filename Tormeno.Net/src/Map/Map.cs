@@ -64,7 +64,7 @@ namespace Tormeno.Net.Map
         /// <summary>
         /// The last step of the path is the parent's direction toward the new node; backDirectionID
         /// is the new node's direction back to the parent. The factory is called only after the
-        /// checks pass, but is null when the map was built from a root node.
+        /// checks pass; a map built from a root node has none, so null is returned.
         /// </summary>
         public T addNode(NetPath path, int backDirectionID)
         {
@@ -72,7 +72,7 @@ namespace Tormeno.Net.Map
             if (parent == null) return null;
             if (path.Length < 1) return null;
             if (!parent.isFreeDirection(path.Back)) return null;
-            return addNode(path, factory(), backDirectionID);
+            return addNode(path, factory?.Invoke(), backDirectionID);
         }
 
         public T addNode(NetPath path, T new_node, int backDirectionID)
