@@ -188,9 +188,10 @@ namespace Tormeno.UDDB
 
         public override bool serialize(StringStream st, Instance inst)
         {
-            // Text output always quotes the value; the content itself is pushed as is.
+            // Text output always quotes the value; a quote inside it is doubled, as StringStream
+            // reads it back.
             st.push('"');
-            st.push(inst.String);
+            st.push(inst.String?.Replace("\"", "\"\""));
             st.push('"');
             return true;
         }

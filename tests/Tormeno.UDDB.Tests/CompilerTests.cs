@@ -96,6 +96,20 @@ namespace Tormeno.UDDB.Tests
         }
 
         [Fact]
+        public void String_with_a_quote_reads_back_from_its_text_form()
+        {
+            var type = new StringType();
+            var value = type.instantiate();
+            value.String = "say \"hi\"";
+            var text = new Tormeno.UDDB.Libs.StringStream();
+            Assert.True(type.serialize(text, value));
+
+            var back = type.instantiate();
+            Assert.True(type.deserialize(back, new Tormeno.UDDB.Libs.StringStream(text.ToString(), null)));
+            Assert.Equal("say \"hi\"", back.String);
+        }
+
+        [Fact]
         public void Source_error_is_reported_with_its_line_and_writes_no_image()
         {
             File.WriteAllText(Path.Combine(src, "bad.ifc"), "interface Bad\n{\n    id = 5\n    propertee u8 x\n}\n");

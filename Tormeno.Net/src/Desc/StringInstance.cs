@@ -53,8 +53,9 @@ namespace Tormeno.Net.Desc {
 			else StringValue=value;
 		}
 		public override void render(StringStream dest) {
+			// A quote inside the value is doubled, as StringStream reads it back.
 			dest.push('"');
-			dest.push(StringValue);
+			dest.push(StringValue?.Replace("\"","\"\""));
 			dest.push('"');
 		}
 		public override void resetToDefault() {
@@ -104,7 +105,7 @@ namespace Tormeno.Net.Desc {
 		}
 		public override void save(StringStream st) {
 			st.push('"');
-			st.push(StringValue);
+			st.push(StringValue?.Replace("\"","\"\""));
 			st.push('"');
 		}
 		public override void load(StringStream st) {

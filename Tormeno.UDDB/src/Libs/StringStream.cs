@@ -454,8 +454,8 @@ namespace Tormeno.UDDB.Libs
             }
 
 
-            // No escape sequences: the string ends at the first following '"', so a string cannot
-            // contain a double quote.
+            // A doubled quote ("") inside stands for one double quote; the string ends at the
+            // first following '"' that is not doubled.
             if (c == '"')
             {
                 int start = rd_inx;
@@ -466,9 +466,13 @@ namespace Tormeno.UDDB.Libs
                     {
                         rd_inx++;
                     }
+                    else if (rd_inx + 1 < rw_inx && buff[rd_inx + 1] == '\"')
+                    {
+                        rd_inx += 2;
+                    }
                     else
                     {
-                        text = buff.ToString(start, rd_inx - start);
+                        text = buff.ToString(start, rd_inx - start).Replace("\"\"", "\"");
                         t0 = Token.String;
                         rd_inx++;
                         break;
@@ -481,9 +485,9 @@ namespace Tormeno.UDDB.Libs
                 }
                 else
                 {
-                    // Plus 2 for the two quote characters, so rollback lands back on the opening
-                    // quote.
-                    rollback_count = text.Length + 2;
+                    // The body as written plus the two quote characters, so rollback lands back on
+                    // the opening quote.
+                    rollback_count = rd_inx - start + 1;
                 }
                 return t0;
             }
