@@ -329,18 +329,15 @@ namespace Tormeno.UDDB
             r.Object = o;
             r.Param = p;
 
-            // Device and interface records return early. They skip duplicate counting and are
-            // never added to records.
+            // Device and interface records take their location from themselves alone.
             if (o.MetaType == MetaType.Device)
             {
                 r.Device = o.Name;
-                return;
             }
             else if (o.MetaType == MetaType.Interface)
             {
                 if (o.Parent != null) r.Device = o.Parent.Name;
                 r.Interface = o.Name;
-                return;
             }
             else if (o.MetaType == MetaType.Property
                   || o.MetaType == MetaType.Method
@@ -363,10 +360,13 @@ namespace Tormeno.UDDB
                 r.Type = o.Name;
             }
 
-            // When Parent is null this needs an open interface, and likewise an open device for
-            // the next line; otherwise it throws.
-            r.Interface = (o.Parent != null) ? o.Parent.Name : selected_interface.Name;
-            r.Device = (o.Parent != null && o.Parent.Parent != null) ? o.Parent.Parent.Name : selected_device.Name;
+            if (o.MetaType != MetaType.Device && o.MetaType != MetaType.Interface)
+            {
+                // When Parent is null this needs an open interface, and likewise an open device for
+                // the next line; otherwise it throws.
+                r.Interface = (o.Parent != null) ? o.Parent.Name : selected_interface.Name;
+                r.Device = (o.Parent != null && o.Parent.Parent != null) ? o.Parent.Parent.Name : selected_device.Name;
+            }
 
 
             string k = r.ToString();

@@ -110,6 +110,28 @@ namespace Tormeno.UDDB.Tests
         }
 
         [Fact]
+        public void Equal_title_and_description_of_a_device_is_collected()
+        {
+            File.WriteAllText(Path.Combine(src, "pad.dev"),
+                "device Pad\n{\n    id = 3\n    version = 1\n    title = \"Pad\"\n    desc = \"Pad\"\n}\n");
+            var collector = new AnalyzerCollector();
+            Analyzer.registerCollector(collector);
+            try
+            {
+                Assert.Equal(0, uddbc(new Log(), "/c", "/s:" + src, "/b:" + bin, "/l:ru"));
+            }
+            finally
+            {
+                Analyzer.registerCollector(null);
+            }
+
+            var records = new List<AnalyzerCollector.Record>();
+            foreach (var d in collector.RecordsByDevice)
+                records.AddRange(d.Value);
+            Assert.Contains(records, r => r.Action == AnalyzerCollector.eAction.TitleAndDescEqual && r.Meta == MetaType.Device && r.Device == "Pad");
+        }
+
+        [Fact]
         public void Source_error_is_reported_with_its_line_and_writes_no_image()
         {
             File.WriteAllText(Path.Combine(src, "bad.ifc"), "interface Bad\n{\n    id = 5\n    propertee u8 x\n}\n");
