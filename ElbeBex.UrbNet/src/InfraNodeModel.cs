@@ -82,10 +82,9 @@ namespace ElbeBex.UrbNet
         {
             if (ReferenceEquals(null, other)) return false;
             if (ReferenceEquals(this, other)) return true;
-            // DeviceInfo is compared with Equals. The shown DeviceInfo does not override Equals,
-            // so this compares references, and a rebuilt DeviceInfo makes the node count as
-            // changed.
-            return Equals(DeviceInfo, other.DeviceInfo)
+            // DeviceInfo does not override Equals, so it is compared by its JSON form (every
+            // public property); a rebuilt DeviceInfo of the same device counts as unchanged.
+            return Equals(DeviceInfo?.ToString(), other.DeviceInfo?.ToString())
                    && LinkState == other.LinkState && Id == other.Id && ParentId == other.ParentId && NodeType == other.NodeType && string.Equals(DisplayName, other.DisplayName) && string.Equals(Text, other.Text) && string.Equals(Name, other.Name) && string.Equals(FullName, other.FullName) && Level == other.Level;
         }
 
@@ -103,7 +102,7 @@ namespace ElbeBex.UrbNet
             {
                 // The hash mixes the same fields that Equals compares, using multiply-by-397 then
                 // xor, and unchecked lets the multiplication wrap.
-                var hashCode = (DeviceInfo != null ? DeviceInfo.GetHashCode() : 0);
+                var hashCode = (DeviceInfo != null ? DeviceInfo.ToString().GetHashCode() : 0);
                 hashCode = (hashCode*397) ^ (int) LinkState;
                 hashCode = (hashCode*397) ^ Id.GetHashCode();
                 hashCode = (hashCode*397) ^ ParentId.GetHashCode();

@@ -1,4 +1,6 @@
 using System.Linq;
+using Tests.Shared;
+using Tormeno.Net;
 using Tormeno.Net.Service.Infra;
 using Xunit;
 
@@ -32,6 +34,50 @@ namespace ElbeBex.UrbNet.Tests
             Assert.Equal(before.Id, after.Id);
             Assert.NotEqual(before, after);
             Assert.Equal(after, new InfraNodeModel(unit, InfraModelNodeType.Group, 1));
+        }
+    }
+
+    /// <summary>
+    /// The map's nodes over a net on the compiled descriptions: a described device bound into the
+    /// net and sorted into the infrastructure tree. In the "uddb" collection, as NetManager's start
+    /// registers the configuration profiles again.
+    /// </summary>
+    [Collection("uddb")]
+    public class InfraNetMapTests
+    {
+        readonly UddbFixture db;
+
+        public InfraNetMapTests(UddbFixture db)
+        {
+            this.db = db;
+        }
+
+        [Fact]
+        public void An_unchanged_instance_with_a_device_is_the_same_node_unchanged()
+        {
+            var ticker = new StepTicker();
+            NetManager.Instance.init(db.Library.UDDB, ticker);
+            try
+            {
+                var net = NetManager.Instance.createNet("infra");
+                TestNet.client(net, 402, "2");
+                var infra = new Infrastructure(net);
+                var done = false;
+                infra.refresh(_ => done = true);
+                Assert.True(ticker.run(() => done && infra.getInstance(new NetPath("2")) != null));
+                var instance = (Instance)infra.getInstance(new NetPath("2"));
+
+                var before = new InfraNodeModel(instance, InfraModelNodeType.Device, 1);
+                var after = new InfraNodeModel(instance, InfraModelNodeType.Device, 1);
+
+                Assert.NotNull(before.DeviceInfo);
+                Assert.Equal(before, after);
+                Assert.Equal(before.GetHashCode(), after.GetHashCode());
+            }
+            finally
+            {
+                NetManager.Instance.removeNet("infra");
+            }
         }
     }
 }
