@@ -60,6 +60,8 @@ namespace ElbeBex.View
         {
             this._windowManager = windowManager;
             _authService = authService;
+            // The section is available to whoever may open the settings it belongs to.
+            IsAvalable = _authService.Accept(OpenSettingsPermission.ID);
             // The list is loaded once here; every later save or delete reloads it, so Items
             // follows the auth service.
             RefreshUserList();

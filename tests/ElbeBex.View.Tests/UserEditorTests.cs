@@ -25,6 +25,14 @@ namespace ElbeBex.View.Tests
             Assert.Equal(new[] { "Control" }, saved.Permissions);
         }
 
+        [Fact]
+        public void The_user_manager_section_is_available_to_a_user_who_may_open_the_settings()
+        {
+            var section = new UserManagerViewModel(new Auth(), null);
+
+            Assert.True(section.IsAvalable);
+        }
+
         class Auth : IAuthService
         {
             public UserInfo CurrentUser => null;
