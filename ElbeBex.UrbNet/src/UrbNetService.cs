@@ -126,6 +126,10 @@ namespace ElbeBex.UrbNet
 
       await Dispatcher.InvokeAsync(() => InternalLoadUddb(set, infoCallback));
 
+      // A load after a successful one is rejected whole: the loaded net and its ports stay.
+      if (IsLoad)
+        return;
+
       await Dispatcher.InvokeAsync(() => InternalLoadNet(set));
 
       // Set before binding ports because InternalAddPort rejects calls until the service counts as
