@@ -158,9 +158,9 @@ namespace ElbeBex.Rdf
 
         public void State(EExportState state)
         {
-            // The flag is true exactly when the state is Ok, and that value goes into bit 5 of
+            // The flag is true exactly when the state is not Ok, and that value goes into bit 5 of
             // every frame.
-            _alarmState = state == EExportState.Ok;
+            _alarmState = state != EExportState.Ok;
         }
 
 

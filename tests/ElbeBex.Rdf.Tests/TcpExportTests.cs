@@ -66,5 +66,38 @@ namespace ElbeBex.Rdf.Tests
         Assert.Equal(0, client.GetStream().Read(new byte[16], 0, 16));
       }
     }
+
+    /// <summary>A byte pipe standing for the export's serial line.</summary>
+    class Line : Tormeno.Net.Libs.iBufferedFlow
+    {
+      public readonly System.Collections.Generic.List<byte> Sent = new();
+      public int BytesToRead => 0;
+      public int BytesToWrite => 4096;
+      public bool WriteComplete => true;
+      public int copyFrom(Tormeno.Net.Libs.iFlow src, int cnt = -1) => 0;
+      public int read(byte[] dest, int off, int count) => 0;
+      public int write(byte[] src, int off, int count) { Sent.AddRange(new ArraySegment<byte>(src, off, count)); return count; }
+    }
+
+    /// <summary>
+    /// ARP-95 No. 2 sets the alarm bit (bit 5 of the channel byte) while the station is faulted and
+    /// clears it while the station is Ok.
+    /// </summary>
+    [Fact]
+    public void Arp952SetsTheAlarmBitOnlyWhileFaulted()
+    {
+      var line = new Line();
+      var arp = new Arp952();
+      arp.Start(line, null);
+
+      arp.State(EExportState.Alarm);
+      arp.Data(90, 0, 1, ExportDataEventEnum.Begin);
+      arp.State(EExportState.Ok);
+      arp.Data(90, 0, 2, ExportDataEventEnum.Begin);
+
+      Assert.Equal(10, line.Sent.Count);
+      Assert.Equal(32, line.Sent[1] & 32);
+      Assert.Equal(0, line.Sent[6] & 32);
+    }
   }
 }
