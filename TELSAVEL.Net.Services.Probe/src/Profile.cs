@@ -104,9 +104,9 @@ namespace TELSAVEL.Net.Services.Probe {
         /// Если была получена подписка, то профиль может быть переоткрыт в последующем указав ту же подписку.
         /// </summary>
         public void close(Action<ProbeResultCode> callback = null) {
-            // Marks the profile closed and raises ConnectionLost without sending anything remote;
-            // the callback is never invoked.
-            dropConnection(eProfileConnectionLostReason.LocalUser, skipRemoteSync: true);
+            // Sends Goodbye (paDispose), marks the profile closed and raises ConnectionLost; the
+            // callback gets the reply.
+            dropConnection(eProfileConnectionLostReason.LocalUser, callback: callback);
         }
 
         /// <summary>
@@ -243,11 +243,11 @@ namespace TELSAVEL.Net.Services.Probe {
         /// Runs once; later calls return at once. closed is set after the remote command is issued,
         /// so a synchronous failing reply re-enters here and sends a second notification.
         /// </summary>
-        void dropConnection(eProfileConnectionLostReason rs, bool skipRemoteSync = false, bool force = false) {
+        void dropConnection(eProfileConnectionLostReason rs, bool skipRemoteSync = false, bool force = false, Action<ProbeResultCode> callback = null) {
             if (closed)
                 return;
             if (!skipRemoteSync)
-                control(force ? eProfileAction.paKill : eProfileAction.paDispose);
+                control(force ? eProfileAction.paKill : eProfileAction.paDispose, 0, callback);
             closed = true;
             if (onException != null)
                 onException(this, new ConnectionLost(this, rs));
