@@ -117,8 +117,8 @@ namespace TELSAVEL.Net.Services.Probe {
         /// так как обработчик терминации удаляет подписку.
         /// </summary>	
         public void terminate(Action<ProbeResultCode> callback = null) {
-            // Sends paKill instead of paDispose; the callback is ignored here as well.
-            dropConnection(eProfileConnectionLostReason.LocalUser, force: true);
+            // Sends paKill instead of paDispose; the callback gets the reply.
+            dropConnection(eProfileConnectionLostReason.LocalUser, force: true, callback: callback);
         }
 
         /// <summary>

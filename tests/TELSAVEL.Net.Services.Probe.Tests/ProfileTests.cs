@@ -83,6 +83,19 @@ namespace TELSAVEL.Net.Services.Probe.Tests
         }
 
         [Fact]
+        public void A_profile_terminated_by_its_user_reports_the_reply()
+        {
+            Assert.True(collector.add(ProbeLink.GatePath, ProbeFixture.cGateVid));
+            Assert.True(f.Ticker.run(online, 10000));
+
+            ProbeResultCode rc = null;
+            ((Profile)keeper.Profile).terminate(r => rc = r);
+            Assert.True(f.Ticker.run(() => rc != null));
+            Assert.True(rc.Ok);
+            Assert.Contains(eProfileAction.paKill, link.Actions);
+        }
+
+        [Fact]
         public void A_device_is_added_with_its_topics_listed_with_a_comma_and_a_space()
         {
             Assert.True(collector.add(new DMProbeDeviceConf { Path = "21", VID = ProbeFixture.cGateVid, TopicsList = "Power, Modes" }));
