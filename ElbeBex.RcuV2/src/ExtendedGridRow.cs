@@ -126,13 +126,12 @@ namespace ElbeBex.RcuV2
             Sample<TRtt> sample = null;
             try
             {
+                IsDataRefreshing = true;
                 var sw = new Stopwatch();
                 var sampleValue = await InternalReadRtt().ConfigureAwait(false);
                 sw.Stop();
                 OnRttUpdate(sw.Elapsed);
                 sample = sampleValue == null ? new Sample<TRtt>(new Exception(RS.ControlChannelRowViewModel_UpdateValues_BeaconIsOnOffState)) : new Sample<TRtt>(sampleValue);
-
-                IsDataRefreshing = true;
 
             }
             catch (Exception ex)

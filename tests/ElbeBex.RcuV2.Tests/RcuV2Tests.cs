@@ -167,6 +167,30 @@ namespace ElbeBex.RcuV2.Tests
         File.Delete(file);
       }
     }
+
+    [Fact]
+    public void A_grid_row_shows_its_refresh_indicator_while_the_live_reading_is_read()
+    {
+      var row = new PendingRow();
+
+      var update = row.UpdateRtt();
+      Assert.True(row.IsDataRefreshing);
+
+      row.Rtt.SetResult(new object());
+      Assert.True(update.Wait(5000));
+      Assert.False(row.IsDataRefreshing);
+    }
+  }
+
+  /// <summary>
+  /// A grid row whose live reading comes when the test gives it.
+  /// </summary>
+  class PendingRow : ExtendedGridRow<object, object>
+  {
+    public readonly System.Threading.Tasks.TaskCompletionSource<object> Rtt = new System.Threading.Tasks.TaskCompletionSource<object>();
+    public PendingRow() : base("row") { }
+    protected override System.Threading.Tasks.Task<object> InternalReadCfg() => System.Threading.Tasks.Task.FromResult<object>(null);
+    protected override System.Threading.Tasks.Task<object> InternalReadRtt() => Rtt.Task;
   }
 
   /// <summary>
