@@ -183,7 +183,7 @@ namespace ElbeBex.Rcu
             {
                 Rtt2.HasError = Rtt.HasError = true;
                 Rtt2.Error = Rtt.Error = ex.Message;
-                // OnError ends each subject's stream, so later OnNext calls on it reach no one.
+                // OnError only marks each reading as failed; the next OnNext updates it and clears the mark.
                 Rtt.Value.OnError(ex);
                 Rtt2.Value.OnError(ex);
             }
