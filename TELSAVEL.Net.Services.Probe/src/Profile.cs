@@ -240,15 +240,15 @@ namespace TELSAVEL.Net.Services.Probe {
         }
 
         /// <summary>
-        /// Runs once; later calls return at once. closed is set after the remote command is issued,
-        /// so a synchronous failing reply re-enters here and sends a second notification.
+        /// Runs once; later calls return at once. closed is set before the remote command is issued,
+        /// so a failing reply, even a synchronous one, does not re-enter here.
         /// </summary>
         void dropConnection(eProfileConnectionLostReason rs, bool skipRemoteSync = false, bool force = false, Action<ProbeResultCode> callback = null) {
             if (closed)
                 return;
+            closed = true;
             if (!skipRemoteSync)
                 control(force ? eProfileAction.paKill : eProfileAction.paDispose, 0, callback);
-            closed = true;
             if (onException != null)
                 onException(this, new ConnectionLost(this, rs));
         }

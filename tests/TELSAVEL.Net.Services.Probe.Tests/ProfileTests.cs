@@ -96,6 +96,32 @@ namespace TELSAVEL.Net.Services.Probe.Tests
         }
 
         [Fact]
+        public void A_profile_closed_after_its_client_lost_the_interface_is_lost_once()
+        {
+            Assert.True(collector.add(ProbeLink.GatePath, ProbeFixture.cGateVid));
+            Assert.True(f.Ticker.run(online, 10000));
+
+            // A failed init leaves the client without its requests, so control answers at once
+            // with Abort.
+            var profile = (Profile)keeper.Profile;
+            Assert.False(profile.Device.InterfaceDriver.init(null));
+            var events = new List<ProfileRuntimeException>();
+            profile.onException += (p, e) =>
+            {
+                events.Add(e);
+                // Stops a close that keeps re-entering before the stack runs out.
+                if (events.Count > 10)
+                    throw new InvalidOperationException("close re-entered");
+            };
+
+            ProbeResultCode rc = null;
+            profile.close(r => rc = r);
+            Assert.False(rc.Ok);
+            Assert.Single(events.OfType<ConnectionLost>());
+            Assert.False(profile.Online);
+        }
+
+        [Fact]
         public void A_device_is_added_with_its_topics_listed_with_a_comma_and_a_space()
         {
             Assert.True(collector.add(new DMProbeDeviceConf { Path = "21", VID = ProbeFixture.cGateVid, TopicsList = "Power, Modes" }));
