@@ -60,6 +60,16 @@ namespace Tormeno.Net.Tests
             fixed3.save(st);
             Assert.Equal(3, st.Length);
 
+            // A variable array longer than its one-byte prefix can count keeps the stream aligned.
+            var many = (ArrayInstance)new ArrayType { ItemType = Types.u8 }.instantiate();
+            many.Length = 300;
+            st = new SerialStream(400);
+            many.save(st);
+            st.push_byte(0x7E);
+            one.load(st);
+            Assert.Equal(255, one.Length);
+            Assert.Equal(0x7E, st.pop_byte());
+
             Assert.Equal(new byte[] { 1, 2 }, (byte[])(dynamic)new VariantInstance().append(1).append(2));
         }
 

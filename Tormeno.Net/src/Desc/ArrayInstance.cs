@@ -195,11 +195,12 @@ namespace Tormeno.Net.Desc
 
         public override void save(SerialStream st)
         {
-            // The length prefix is a single byte, so the cast keeps only the low 8 bits. For
-            // example, 300 items would write a prefix of 44 and then 300 items.
+            // The length prefix is a single byte, so items beyond 255 are not written and the
+            // prefix always matches the items that follow.
+            int l = !FixedLength && Length > 255 ? 255 : Length;
             if (!FixedLength)
-                SerialStreamStuff.push_byte(st, (byte)Length);
-            for (int i = 0; i < Length; ++i)
+                SerialStreamStuff.push_byte(st, (byte)l);
+            for (int i = 0; i < l; ++i)
                 getItem(i).save(st);
         }
 
