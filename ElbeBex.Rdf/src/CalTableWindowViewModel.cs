@@ -247,7 +247,7 @@ namespace ElbeBex.Rdf
             if (_wnd == null) return;
             if (_driver == null)
             {
-                ExportToFile();
+                await ExportToFile();
                 return;
             }
             
@@ -427,7 +427,7 @@ namespace ElbeBex.Rdf
         /// <summary>
         /// Метод для обработки комманды записи всех таблиц в файл
         /// </summary>
-        public async void ExportToFile()
+        public async Task ExportToFile()
         {
             var fileFormat = IoC.Get<IWindowManager>().ShowMessageBox(CalibrationRS.CalTableWindowViewModel_ExportToFile_File_Format, CalibrationRS.CalTableWindowViewModel_ExportToFile_Select_File_Format,
                 MessageBoxIconType.Question, new[] {
